@@ -1,0 +1,37 @@
+using RalsaRio.Json;
+using RalsaRio.Interfaces;
+using HttpServer.Mvc;
+
+namespace RalsaRio.Course
+{
+    public class CourseModel
+    {
+        public static string ReturnJsonResult(int code, object obj)
+        {
+            // Dates are written in ISO format.
+            string result = JsonConvert.SerializeObject(obj,new RalsaRio.Json.Converters.IsoDateTimeConverter());
+            // The serialized value is placed under "msg" as a JSON value, so a string message
+            // arrives quoted.
+            return "{\"code\":" + code + ",\"msg\":" + result + "}";
+        }
+        public static string ReturnJsonResult(int code, object msg, object result)
+        {
+            string _msg = JsonConvert.SerializeObject(msg, new RalsaRio.Json.Converters.IsoDateTimeConverter());
+            string _result = JsonConvert.SerializeObject(result, new RalsaRio.Json.Converters.IsoDateTimeConverter());
+            return "{\"code\":" + code + ",\"msg\":" + _msg + ",\"result\":" + _result + "}";
+        }
+        public static string CheckCoursePermission(string json)
+        {
+            // The remote check runs only after the active server has logged in; otherwise code 1
+            // and a localized alert are returned without a remote call.
+            if (GlobalStates.IsActiveServerLogined)
+            {
+                return GlobalServices.RequestService.RequestData(WebService.RalsaRioFarm, 1, "Course", "CheckCoursePermission", new[] { json });
+            }
+            else
+            {
+                return CourseModel.ReturnJsonResult(1, GlobalServices.MessageResourceService.GetResourceString("NotActiveServerLoginedAlert"));
+            }
+        }
+    }
+}

@@ -1,0 +1,158 @@
+#region
+
+using System;
+using System.IO;
+using System.Net;
+using HttpServer.Mvc;
+using HttpServer.Mvc.ActionResults;
+using HttpServer.Mvc.Controllers;
+using RalsaRio.Interfaces;
+using RalsaRio.User.Models;
+
+#endregion
+
+namespace RalsaRio.User.Controllers
+{
+    [Layout("Common")]
+    internal class CommonController : Controller
+    {
+        #region Public Methods
+
+        public override object Clone()
+        {
+            return this;
+        }
+
+        #endregion
+
+        #region Actions
+
+        /// <summary>
+        ///     读取资源文件
+        /// </summary>
+        /// <returns></returns>
+        public IViewData GetPic()
+        {
+            BinaryReader sr = null;
+            BinaryWriter sw = null;
+            try
+            {
+                var request = (HttpWebRequest) WebRequest.Create(GlobalConstants.ResURL + Parameters["path"]);
+                request.CookieContainer = GlobalStates.thisCookie;
+                request.Proxy = GlobalStates.Proxy;
+                var response = (HttpWebResponse) request.GetResponse();
+                sr = new BinaryReader(response.GetResponseStream());
+                sw = new BinaryWriter(Response.Body);
+                sw.Write(sr.ReadBytes(Convert.ToInt32(response.ContentLength)));
+                return Render();
+            }
+            catch
+            {
+                return Render();
+            }
+        }
+
+        /// <summary>
+        ///     获取验证码
+        /// </summary>
+        /// <returns></returns>
+        public IViewData GetAuthCode()
+        {
+            BinaryReader sr = null;
+            BinaryWriter sw = null;
+            try
+            {
+                var request =
+                    (HttpWebRequest) WebRequest.Create(GlobalConstants.GetAuthCodeURL);
+                request.CookieContainer = GlobalStates.thisCookie;
+                request.Proxy = GlobalStates.Proxy;
+                var response = (HttpWebResponse) request.GetResponse();
+                sr = new BinaryReader(response.GetResponseStream());
+                sw = new BinaryWriter(Response.Body);
+                sw.Write(sr.ReadBytes(Convert.ToInt32(response.ContentLength)));
+                return Render();
+            }
+            catch
+            {
+                return Render();
+            }
+        }
+
+        public IActionResult AddBookmark() //添加用户书签
+        {
+            if (GlobalStates.IsActiveServerLogined)
+            {
+                var jsonResult = CommonModel.AddBookmark(Parameters["json"]);
+                return
+                    new StringContent(jsonResult);
+            }
+            var result = CommonModel.ReturnJsonResult(0, 0);
+            return
+                new StringContent(result);
+        }
+
+        public IActionResult GetLastBookmark()
+        {
+            if (GlobalStates.Bookmarks.Count > 0)
+            {
+                if (!GlobalStates.IsActiveServerLogined)
+                    return Render();
+                else
+                {
+                    var url = GlobalStates.Bookmarks[GlobalStates.Bookmarks.Count - 1];
+                }
+            }
+            return Render();
+        }
+
+        /// <summary>
+        ///     判断是否登陆
+        /// </summary>
+        /// <returns></returns>
+        public IActionResult CheckIsLogin()
+        {
+            if (GlobalStates.IsActiveServerLogined)
+                return
+                    new StringContent(CommonModel.ReturnJsonResult(1, 1));
+            return
+                new StringContent(CommonModel.ReturnJsonResult(0, 0));
+        }
+
+        /// <summary>
+        ///     把上传的图片插入到问题附件目录里面
+        /// </summary>
+        /// <returns></returns>
+        public IActionResult InsertQuesImg()
+        {
+            var frompath = Parameters["filepath"];
+            var extensionName = Path.GetExtension(frompath); //后缀
+            var md5fromname = GlobalServices.CommonService.GetMD5Hash(frompath);
+            //组合路径
+            var topath = GlobalConstants.QuestionFilePath + @"\" + md5fromname + extensionName;
+            File.Copy(frompath, topath, true);
+            return new StringContent(topath);
+        }
+
+        public IActionResult Test()
+        {
+            return new StringContent("OK");
+        }
+
+        public IActionResult GetSystemNotices()
+        {
+            var json = Parameters["json"];
+            var jsonResult = GlobalServices.RequestService.RequestData(WebService.Case, 0, "Case",
+                "GetSystemNotices", json);
+            return new StringContent(jsonResult);
+        }
+
+        public IActionResult GetOneSysteNotice()
+        {
+            var jsonResult = GlobalServices.RequestService.RequestData(WebService.Case, 0, "Case",
+                "GetOneSysteNotice", Parameters["json"]);
+            return new StringContent(jsonResult);
+        }
+
+        #endregion
+    }
+}
