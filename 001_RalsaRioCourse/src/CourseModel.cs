@@ -1,4 +1,4 @@
-using RalsaRio.Json;
+using Newtonsoft.Json;
 using RalsaRio.Interfaces;
 using HttpServer.Mvc;
 
@@ -9,15 +9,15 @@ namespace RalsaRio.Course
         public static string ReturnJsonResult(int code, object obj)
         {
             // Dates are written in ISO format.
-            string result = JsonConvert.SerializeObject(obj,new RalsaRio.Json.Converters.IsoDateTimeConverter());
+            string result = JsonConvert.SerializeObject(obj,new Newtonsoft.Json.Converters.IsoDateTimeConverter());
             // The serialized value is placed under "msg" as a JSON value, so a string message
             // arrives quoted.
             return "{\"code\":" + code + ",\"msg\":" + result + "}";
         }
         public static string ReturnJsonResult(int code, object msg, object result)
         {
-            string _msg = JsonConvert.SerializeObject(msg, new RalsaRio.Json.Converters.IsoDateTimeConverter());
-            string _result = JsonConvert.SerializeObject(result, new RalsaRio.Json.Converters.IsoDateTimeConverter());
+            string _msg = JsonConvert.SerializeObject(msg, new Newtonsoft.Json.Converters.IsoDateTimeConverter());
+            string _result = JsonConvert.SerializeObject(result, new Newtonsoft.Json.Converters.IsoDateTimeConverter());
             return "{\"code\":" + code + ",\"msg\":" + _msg + ",\"result\":" + _result + "}";
         }
         public static string CheckCoursePermission(string json)

@@ -1,8 +1,8 @@
 using System;
 using System.Collections.Generic;
 using RalsaRio.Interfaces.Services;
-using RalsaRio.Json;
-using RalsaRio.Json.Linq;
+using Newtonsoft.Json;
+using Newtonsoft.Json.Linq;
 using System.IO;
 using ICSharpCode.SharpZipLib.Zip;
 using System.Security.Permissions;
@@ -162,7 +162,7 @@ namespace RalsaRio.Toolbox
         /// <returns></returns>
         public static string ReturnJsonResult(int code, object obj)
         {
-            string m = JsonConvert.SerializeObject(obj, new RalsaRio.Json.Converters.IsoDateTimeConverter());
+            string m = JsonConvert.SerializeObject(obj, new Newtonsoft.Json.Converters.IsoDateTimeConverter());
             string result = "{\"code\":" + code + ",\"msg\":" + m + "}";
             return result;
         }
@@ -176,8 +176,8 @@ namespace RalsaRio.Toolbox
         /// <returns></returns>
         public static string ReturnJsonResult(int code, object msg, object result)
         {
-            string m = JsonConvert.SerializeObject(msg, new RalsaRio.Json.Converters.IsoDateTimeConverter());
-            string r = JsonConvert.SerializeObject(result, new RalsaRio.Json.Converters.IsoDateTimeConverter());
+            string m = JsonConvert.SerializeObject(msg, new Newtonsoft.Json.Converters.IsoDateTimeConverter());
+            string r = JsonConvert.SerializeObject(result, new Newtonsoft.Json.Converters.IsoDateTimeConverter());
             string jsonResult = "{\"code\":" + code + ",\"msg\":" + m + ",\"result\":" + r + "}";
             return jsonResult;
         }

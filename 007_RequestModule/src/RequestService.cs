@@ -1,13 +1,12 @@
 using RalsaRio.Interfaces;
 using RalsaRio.Interfaces.Services;
-using RalsaRio.Interfaces.Managers;
-using RalsaRio.Json.Linq;
+using Newtonsoft.Json.Linq;
 using System;
 using System.Threading;
 using System.Net;
 using System.Net.NetworkInformation;
 using System.IO;
-using RalsaRio.Json;
+using Newtonsoft.Json;
 using System.Web.Services.Discovery;
 using System.CodeDom;
 using System.CodeDom.Compiler;

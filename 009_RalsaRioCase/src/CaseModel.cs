@@ -1,7 +1,7 @@
 using RalsaRio.Interfaces;
-using RalsaRio.Json;
-using RalsaRio.Json.Converters;
-using RalsaRio.Json.Linq;
+using Newtonsoft.Json;
+using Newtonsoft.Json.Converters;
+using Newtonsoft.Json.Linq;
 
 using System;
 using System.Collections.Generic;

@@ -6,8 +6,8 @@ using System.Text;
 using System.Windows.Forms;
 using System.Net;
 
-using RalsaRio.Json;
-using RalsaRio.Json.Linq;
+using Newtonsoft.Json;
+using Newtonsoft.Json.Linq;
 using RalsaRio.Interfaces;
 using RalsaRio.UI.Controls;
 using System.Threading;

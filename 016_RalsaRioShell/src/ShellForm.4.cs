@@ -6,15 +6,11 @@ using System.Text;
 using System.Web;
 using System.Web.UI;
 using System.IO;
-using System.Data.SqlClient;
 using System.Windows.Forms;
 
-using RalsaRio.Json;
+using Newtonsoft.Json;
 using RalsaRio.UI.Controls;
 using RalsaRio.Interfaces;
-using RalsaRio.Interfaces.Context.Requests.HistoriesService;
-using RalsaRio.Interfaces.Context.Requests.RequestService;
-using RalsaRio.Interfaces.Utils;
 
 namespace RalsaRio.Shell
 {

@@ -43,7 +43,7 @@ namespace RalsaRio.Shell {
             // The page receives an object wrapping the tab array under "query". For two tabs where
             // the second is selected and tagged "[fix]", this gives
             // {"query":[{"caption":"A","selected":0,"index":0,"fix":0},{"caption":"B","selected":1,"index":1,"fix":1}]}.
-            return "{\"query\":" + RalsaRio.Json.JsonConvert.SerializeObject(tagPages) + "}";
+            return "{\"query\":" + Newtonsoft.Json.JsonConvert.SerializeObject(tagPages) + "}";
         }
 
         private void ShellForm_SizeChanged(object sender, EventArgs e) {

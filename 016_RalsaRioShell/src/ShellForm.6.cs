@@ -1,7 +1,7 @@
 using System.Web;
 using System.Windows.Forms;
-using RalsaRio.Json;
-using RalsaRio.Json.Converters;
+using Newtonsoft.Json;
+using Newtonsoft.Json.Converters;
 using RalsaRio.Interfaces;
 using RalsaRio.Interfaces.Services;
 using RalsaRio.UI.Controls;

@@ -13,8 +13,8 @@ using System.IO;
 using RalsaRio.Interfaces;
 using RalsaRio.Interfaces.Services;
 using RalsaRio.UI.Controls;
-using RalsaRio.Json.Linq;
-using RalsaRio.Json;
+using Newtonsoft.Json.Linq;
+using Newtonsoft.Json;
 using RalsaRio.Shell;
 
 #endregion

@@ -4,8 +4,8 @@ using System.Collections.Specialized;
 using System.Text;
 using System.Web;
 using System.Windows.Forms;
-using RalsaRio.Json;
-using RalsaRio.Json.Converters;
+using Newtonsoft.Json;
+using Newtonsoft.Json.Converters;
 
 
 namespace RalsaRio.Shell

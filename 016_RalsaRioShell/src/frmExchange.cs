@@ -11,8 +11,8 @@ using RalsaRio.Interfaces;
 using RalsaRio.Shell.Properties;
 using RalsaRio.UI.Controls;
 using System.Web;
-using RalsaRio.Json;
-using RalsaRio.Json.Linq;
+using Newtonsoft.Json;
+using Newtonsoft.Json.Linq;
 
 namespace RalsaRio.Shell
 {

@@ -53,8 +53,8 @@ namespace RalsaRio.StartUpApplication
         private int currupdated = 0;
         private ArrayList updateFileList = null;
 
-        private string BASEPATH = Application.StartupPath.Substring(0,Application.StartupPath.LastIndexOf('\\'));
-        private string UPDATETEMP = Application.StartupPath.Substring(0, Application.StartupPath.LastIndexOf('\\')) + "\\UpdateTemp";
+        private string BASEPATH = Application.StartupPath.Substring(0,Application.StartupPath.LastIndexOf(Path.DirectorySeparatorChar));
+        private string UPDATETEMP = Application.StartupPath.Substring(0, Application.StartupPath.LastIndexOf(Path.DirectorySeparatorChar)) + "\\UpdateTemp";
 
         #endregion
 

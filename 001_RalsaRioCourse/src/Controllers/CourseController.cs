@@ -3,13 +3,10 @@ using HttpServer;
 using HttpServer.Mvc;
 using HttpServer.Mvc.Controllers;
 using HttpServer.Mvc.ActionResults;
-using HttpServer.Mvc.Resources;
-using RalsaRio.Json.Linq;
-using RalsaRio.Json;
+using Newtonsoft.Json.Linq;
+using Newtonsoft.Json;
 using RalsaRio.Interfaces;
 using RalsaRio.Interfaces.Services;
-using RalsaRio.Interfaces.ModelService;
-using RalsaRio.Interfaces.Model;
 
 
 namespace RalsaRio.Course.Controllers

@@ -9,8 +9,8 @@ using HttpServer;
 using HttpServer.Headers;
 using RalsaRio.Interfaces;
 using RalsaRio.Interfaces.Services;
-using RalsaRio.Json;
-using RalsaRio.Json.Linq;
+using Newtonsoft.Json;
+using Newtonsoft.Json.Linq;
 using RalsaRio.Toolbox;
 using System.Security.Cryptography;
 

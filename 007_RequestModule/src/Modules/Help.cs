@@ -1,6 +1,5 @@
 using RalsaRio.Interfaces;
-using RalsaRio.Interfaces.Managers;
-using RalsaRio.Json.Linq;
+using Newtonsoft.Json.Linq;
 
 namespace RequestModule.Modules
 {

@@ -5,15 +5,12 @@ using HttpServer;
 using HttpServer.Mvc;
 using HttpServer.Mvc.ActionResults;
 using HttpServer.Mvc.Controllers;
-using HttpServer.Mvc.Layout;
 using RalsaRio.Interfaces;
-using RalsaRio.Interfaces.GlobalServices;
 using System.IO;
 using System.Diagnostics;
-using RalsaRio.Json.Linq;
-using RalsaRio.Json;
+using Newtonsoft.Json.Linq;
+using Newtonsoft.Json;
 using HttpServer.Headers;
-using RalsaRio.Interfaces.GlobalExceptions;
 
 namespace RalsaRio.Case.Controllers
 {

@@ -2,8 +2,8 @@ using System;
 using HttpServer.Mvc;
 using HttpServer.Mvc.ActionResults;
 using RalsaRio.Interfaces;
-using RalsaRio.Json;
-using RalsaRio.Json.Linq;
+using Newtonsoft.Json;
+using Newtonsoft.Json.Linq;
 using System.Web;
 
 namespace RalsaRio.Help.Controllers

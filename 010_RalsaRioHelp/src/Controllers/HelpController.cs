@@ -10,8 +10,8 @@ using HttpServer.Mvc.ActionResults;
 using HttpServer.Mvc.Controllers;
 using RalsaRio.Help.Models;
 using RalsaRio.Interfaces;
-using RalsaRio.Json;
-using RalsaRio.Json.Linq;
+using Newtonsoft.Json;
+using Newtonsoft.Json.Linq;
 
 namespace RalsaRio.Help.Controllers
 {
@@ -415,7 +415,7 @@ namespace RalsaRio.Help.Controllers
             result.Remove("Apps");
             result.Add("TagID", tagid);
 
-            return new StringContent(RalsaRio.Json.JsonConvert.SerializeObject(result));
+            return new StringContent(Newtonsoft.Json.JsonConvert.SerializeObject(result));
         }
 
         #endregion

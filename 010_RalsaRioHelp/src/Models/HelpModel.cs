@@ -1,13 +1,13 @@
 using HttpServer;
-using RalsaRio.Json;
+using Newtonsoft.Json;
 using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Net;
 using RalsaRio.Interfaces;
-using RalsaRio.Json.Linq;
-using RalsaRio.Json.Converters;
+using Newtonsoft.Json.Linq;
+using Newtonsoft.Json.Converters;
 
 namespace RalsaRio.Help.Models
 {

@@ -1,5 +1,5 @@
-using RalsaRio.Json.Linq;
-using RalsaRio.Json;
+using Newtonsoft.Json.Linq;
+using Newtonsoft.Json;
 using HttpServer.Mvc;
 using HttpServer.Mvc.ActionResults;
 using HttpServer.Mvc.Controllers;

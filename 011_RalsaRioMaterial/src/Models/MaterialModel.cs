@@ -4,10 +4,10 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Text;
-using RalsaRio.Json;
-using RalsaRio.Json.Linq;
+using Newtonsoft.Json;
+using Newtonsoft.Json.Linq;
 using System.IO;
-using RalsaRio.Json.Converters;
+using Newtonsoft.Json.Converters;
 namespace RalsaRio.Material.Models
 {
     public class MaterialModel

@@ -6,11 +6,11 @@ using HttpServer.Mvc.ActionResults;
 
 using RalsaRio.Interfaces.Services;
 using RalsaRio.Pattern.Models;
-using RalsaRio.Json.Linq;
+using Newtonsoft.Json.Linq;
 
 using OfficeLib;
 
-using RalsaRio.Json;
+using Newtonsoft.Json;
 
 namespace RalsaRio.Pattern.Controllers
 {

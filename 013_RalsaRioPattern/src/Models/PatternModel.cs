@@ -11,7 +11,7 @@ using RalsaRio.Interfaces.Services;
 using OfficeLib;
 
 
-using RalsaRio.Json;
+using Newtonsoft.Json;
 
 namespace RalsaRio.Pattern.Models
 {

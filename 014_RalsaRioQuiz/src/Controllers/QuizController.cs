@@ -5,15 +5,14 @@ using HttpServer.Mvc;
 using HttpServer.Mvc.ActionResults;
 using HttpServer.Mvc.Controllers;
 using HttpServer;
-using HttpServer.Sessions;
 
 using RalsaRio.Interfaces;
 using RalsaRio.Quiz.Models;
 
-using RalsaRio.Json;
-using RalsaRio.Json.Linq;
-using RalsaRio.Json.Serialization;
-using RalsaRio.Json.Converters;
+using Newtonsoft.Json;
+using Newtonsoft.Json.Linq;
+using Newtonsoft.Json.Serialization;
+using Newtonsoft.Json.Converters;
 
 namespace RalsaRio.Quiz.Controllers
 {

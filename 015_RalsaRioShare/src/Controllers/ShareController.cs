@@ -4,8 +4,8 @@ using HttpServer.Mvc;
 using HttpServer.Mvc.Controllers;
 using HttpServer.Mvc.ActionResults;
 using RalsaRio.Interfaces;
-using RalsaRio.Json;
-using RalsaRio.Json.Linq;
+using Newtonsoft.Json;
+using Newtonsoft.Json.Linq;
 using RalsaRio.Share.Models;
 using System.Web;
 

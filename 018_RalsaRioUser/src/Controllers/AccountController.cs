@@ -6,8 +6,8 @@ using HttpServer.Mvc;
 using HttpServer.Mvc.ActionResults;
 using HttpServer.Mvc.Controllers;
 using RalsaRio.Interfaces;
-using RalsaRio.Json;
-using RalsaRio.Json.Linq;
+using Newtonsoft.Json;
+using Newtonsoft.Json.Linq;
 using RalsaRio.User.Models;
 
 #endregion

@@ -6,8 +6,8 @@ using HttpServer.Mvc;
 using HttpServer.Mvc.ActionResults;
 using HttpServer.Mvc.Controllers;
 
-using RalsaRio.Json;
-using RalsaRio.Json.Linq;
+using Newtonsoft.Json;
+using Newtonsoft.Json.Linq;
 using RalsaRio.Interfaces;
 using RalsaRio.Interfaces.Services;
 using RalsaRio.User.Models;
@@ -132,8 +132,8 @@ namespace RalsaRio.User.Controllers
                 string resultjosn = GlobalServices.RequestService.RequestData(WebService.MainServer, 1, "User", "GetMemberInfo");
                 JObject myjo = JObject.Parse(resultjosn);
                 ViewData["memberid"] = GlobalStates.MemberID;
-                ViewData["interests"] = RalsaRio.Json.JsonConvert.SerializeObject(myjo["interests"]);
-                ViewData["specs"] = RalsaRio.Json.JsonConvert.SerializeObject(myjo["specs"]);
+                ViewData["interests"] = Newtonsoft.Json.JsonConvert.SerializeObject(myjo["interests"]);
+                ViewData["specs"] = Newtonsoft.Json.JsonConvert.SerializeObject(myjo["specs"]);
 
                 ViewData["LoginName"] = myjo["LoginName"].Value<string>();
                 ViewData["RealName"] ="";

@@ -3,10 +3,9 @@ using System;
 using System.IO;
 using RalsaRio.Interfaces;
 using RalsaRio.Interfaces.Services;
-using RalsaRio.Json;
-using RalsaRio.Json.Converters;
-using RalsaRio.Json.Linq;
-using RalsaRio.Interfaces.DTO;
+using Newtonsoft.Json;
+using Newtonsoft.Json.Converters;
+using Newtonsoft.Json.Linq;
 
 namespace RalsaRio.User.Models
 {

@@ -1,10 +1,9 @@
 using HttpServer;
 using RalsaRio.Interfaces;
 using RalsaRio.Interfaces.Services;
-using RalsaRio.Json;
-using RalsaRio.Json.Converters;
-using RalsaRio.Json.Linq;
-using RalsaRio.Interfaces.DTO;
+using Newtonsoft.Json;
+using Newtonsoft.Json.Converters;
+using Newtonsoft.Json.Linq;
 
 namespace RalsaRio.User.Models
 {

@@ -1,8 +1,8 @@
 using System;
 using System.Collections.Generic;
 using System.Text;
-using RalsaRio.Json.Linq;
-using RalsaRio.Json;
+using Newtonsoft.Json.Linq;
+using Newtonsoft.Json;
 using RalsaRio.Interfaces;
 using System.IO;
 using System.Drawing;
@@ -410,7 +410,7 @@ namespace RalsaRio.User.Models
         public static string ReturnJsonResult(int code, object obj)
         {
 
-            string info = JsonConvert.SerializeObject(obj, new RalsaRio.Json.Converters.IsoDateTimeConverter());
+            string info = JsonConvert.SerializeObject(obj, new Newtonsoft.Json.Converters.IsoDateTimeConverter());
 
             string result = "{\"code\":" + code + ",\"msg\":" + info + "}";
 
@@ -420,9 +420,9 @@ namespace RalsaRio.User.Models
         public static string ReturnJsonResult(int code, object msg,object result)
         {
 
-            string info = JsonConvert.SerializeObject(msg, new RalsaRio.Json.Converters.IsoDateTimeConverter());
+            string info = JsonConvert.SerializeObject(msg, new Newtonsoft.Json.Converters.IsoDateTimeConverter());
 
-            string result1 = JsonConvert.SerializeObject(result, new RalsaRio.Json.Converters.IsoDateTimeConverter());
+            string result1 = JsonConvert.SerializeObject(result, new Newtonsoft.Json.Converters.IsoDateTimeConverter());
 
 
             string res = "{\"code\":" + code + ",\"msg\":" + info + ",\"result\":" + result1 +"}";
