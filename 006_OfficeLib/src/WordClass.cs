@@ -52,5 +52,46 @@ namespace OfficeLib
             myWord.Activate();
 
         }
+
+        /// <summary>
+        /// Attaches to a running Word or starts one, then inserts a cover file at the start of the
+        /// active document, requiring version 12.0 or later.
+        /// </summary>
+        public void InsertWordCover(string coverPath)
+        {
+            Microsoft.Office.Interop.Word.Application myWord;
+            try
+            {
+                myWord = (Microsoft.Office.Interop.Word.Application)Marshal.GetActiveObject("Word.Application");
+            }
+            catch (COMException ex)
+            {
+
+                try
+                {
+                    myWord = new Microsoft.Office.Interop.Word.Application();
+                }
+                catch (COMException ex2)
+                {
+                    throw new Exception("未完整安装Office");
+                }
+            }
+            catch (Exception ex)
+            {
+                throw new Exception("打开错误");
+            }
+            object missing = System.Reflection.Missing.Value;
+            if (Convert.ToDouble(myWord.Version) < 12.0)
+                throw new Exception("必须安装Office2007或Office2010");
+            if (myWord.Documents.Count < 1)
+            {
+                myWord.Documents.Add(ref missing, ref missing, ref missing, ref missing);
+            }
+            // A cover comes before the first page, so the file goes into the empty range at position 0.
+            object start = 0;
+            myWord.ActiveDocument.Range(ref start, ref start).InsertFile(coverPath, ref missing, ref missing, ref missing, ref missing);
+            myWord.Visible = true;
+            myWord.Activate();
+        }
     }
 }
