@@ -1,0 +1,89 @@
+using System.IO;
+using System.Net;
+using System.Threading;
+using LoadModule;
+using RalsaRio.Interfaces;
+using Xunit;
+
+namespace RalsaRio.Tests
+{
+    /// <summary>The web server (019) as LoadService starts it, with the parts in this folder, asked over HTTP.</summary>
+    public class WebServerTests
+    {
+        static WebServerTests()
+        {
+            var started = new ManualResetEvent(false);
+            GlobalServices.EventService.SubscribeEvent("holdInitWebServer", args => started.Set());
+            new LoadService().StartAssembly("RalsaRio.WebServer");
+            Assert.True(started.WaitOne(20000));
+        }
+
+        private static HttpWebResponse Get(string path)
+        {
+            var request = (HttpWebRequest)WebRequest.Create(GlobalStates.WebServerUrl + path);
+            request.Proxy = null;
+            request.AllowAutoRedirect = false;
+            try
+            {
+                return (HttpWebResponse)request.GetResponse();
+            }
+            catch (WebException e) when (e.Response != null)
+            {
+                return (HttpWebResponse)e.Response;
+            }
+        }
+
+        private static string Body(HttpWebResponse response)
+        {
+            using (response)
+            {
+                return new StreamReader(response.GetResponseStream()).ReadToEnd();
+            }
+        }
+
+        [Fact]
+        public void AnActionInAnyCaseRendersItsViewInsideTheControllersLayout()
+        {
+            string page = Body(Get("/Custom/CustomList"));
+
+            Assert.Matches("(?s)<title>定制</title>.*<body>\\s*<h1>定制</h1>\\s*<ul id=\"customlist\"></ul>\\s*</body>", page);
+        }
+
+        [Fact]
+        public void AnUnknownControllerOrActionGetsTheErrorPageWith404()
+        {
+            foreach (string path in new[] { "/nosuch/customlist", "/custom/nosuch", "/custom/clone" })
+            {
+                HttpWebResponse response = Get(path);
+
+                Assert.Equal(HttpStatusCode.NotFound, response.StatusCode);
+                Assert.Contains("<h1>404 - Not Found</h1>", Body(response));
+            }
+        }
+
+        [Fact]
+        public void AFileInTheMiscFolderIsServedAtItsPath()
+        {
+            Directory.CreateDirectory(Path.Combine(GlobalConstants.MiscPath, "webtest"));
+            File.WriteAllText(Path.Combine(GlobalConstants.MiscPath, "webtest", "a.txt"), "misc file");
+
+            HttpWebResponse response = Get("/webtest/a.txt");
+
+            Assert.Equal("text/plain", response.ContentType);
+            Assert.Equal("misc file", Body(response));
+        }
+
+        [Fact]
+        public void PlayattStreamsThePooledAttachmentThatItsQueryNames()
+        {
+            GlobalStates.AttPool["ab12"] = new byte[] { 1, 2, 3 };
+            GlobalStates.dTaskDatas["ab12"] = new DTaskData { Size = 3, State = DTaskState.Downloading };
+
+            HttpWebResponse response = Get("/playatt?path=ab12.flv");
+
+            Assert.Equal("video/x-flv", response.ContentType);
+            Assert.Equal(new byte[] { 1, 2, 3 }, new BinaryReader(response.GetResponseStream()).ReadBytes(10));
+            Assert.False(GlobalStates.AttPool.ContainsKey("ab12"));
+        }
+    }
+}
