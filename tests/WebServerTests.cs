@@ -85,5 +85,19 @@ namespace RalsaRio.Tests
             Assert.Equal(new byte[] { 1, 2, 3 }, new BinaryReader(response.GetResponseStream()).ReadBytes(10));
             Assert.False(GlobalStates.AttPool.ContainsKey("ab12"));
         }
+
+        [Fact]
+        public void RestartWebServerServesAgainOnTheSamePort()
+        {
+            int port = GlobalStates.WebServerPort;
+            var restarted = new ManualResetEvent(false);
+            GlobalServices.EventService.SubscribeEvent("holdInitWebServer", args => restarted.Set());
+
+            GlobalServices.WebServerService.RestartWebServer();
+
+            Assert.True(restarted.WaitOne(20000));
+            Assert.Equal(port, GlobalStates.WebServerPort);
+            Assert.Contains("customlist", Body(Get("/custom/customlist")));
+        }
     }
 }
