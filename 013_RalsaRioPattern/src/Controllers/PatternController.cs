@@ -73,7 +73,7 @@ namespace RalsaRio.Pattern.Controllers
             #endregion
 
             string result = GlobalServices.RequestService.RequestData(WebService.AppPublic, 0, "Pattern", "GetPattern",
-                new string[] { "{\"pid\":" + Parameters["pid"] });
+                new string[] { "{\"pid\":" + Parameters["pid"] + "}" });
             JObject json = JObject.Parse(result);
 
             ViewData["title"] = json.SelectToken("query.Title").Value<string>();

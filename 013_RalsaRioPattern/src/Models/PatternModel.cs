@@ -113,14 +113,14 @@ namespace RalsaRio.Pattern.Models
 
         public static string ReturnJsonResult(int code, object obj)
         {
-            string result = JsonConvert.SerializeObject(obj, new Json.Converters.IsoDateTimeConverter());
+            string result = JsonConvert.SerializeObject(obj, new Newtonsoft.Json.Converters.IsoDateTimeConverter());
             return "{\"code\":" + code + ",\"msg\":" + result + "}";
         }
 
         public static string ReturnJsonResult(int code, object msg, object result)
         {
-            string msgAreult = JsonConvert.SerializeObject(msg, new Json.Converters.IsoDateTimeConverter());
-            string resultAreult = JsonConvert.SerializeObject(result, new Json.Converters.IsoDateTimeConverter());
+            string msgAreult = JsonConvert.SerializeObject(msg, new Newtonsoft.Json.Converters.IsoDateTimeConverter());
+            string resultAreult = JsonConvert.SerializeObject(result, new Newtonsoft.Json.Converters.IsoDateTimeConverter());
             return "{\"code\":" + code + ",\"msg\":" + msgAreult + ",\"result\":" + resultAreult + "}";
         }
     }
