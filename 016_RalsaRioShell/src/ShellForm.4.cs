@@ -103,7 +103,7 @@ namespace RalsaRio.Shell
         /// Calls a script function in the given browser's page from any thread. BeginInvoke only
         /// queues the call, so the script may run after this method has returned.
         /// </summary>
-        public void SetWebBorserSafe(object o, string s, object[] tag)
+        public void SetWebBorserSafe(object o, string s, params object[] tag)
         {
             WebBrowser wb = (WebBrowser)o;
             // The cast on the line above throws first if o is not a WebBrowser, so this check does
@@ -364,7 +364,7 @@ namespace RalsaRio.Shell
             ChangeModule("home");
             Application.DoEvents();
             // Every tab but the first is removed, so the main tab at index 0 survives logout.
-            foreach (TabPage tp in this.tabControl.TabPages)
+            foreach (TabPage tp in new System.Collections.ArrayList(this.tabControl.TabPages))
             {
                 if (this.tabControl.TabPages.IndexOf(tp) > 0)
                 {
@@ -732,7 +732,7 @@ namespace RalsaRio.Shell
         /// </summary>
         private void ChangeModule(string moduleName)
         {
-            foreach (TabPage tp in this.tabControl.TabPages)
+            foreach (TabPage tp in new System.Collections.ArrayList(this.tabControl.TabPages))
             {
                 if (this.tabControl.TabPages.IndexOf(tp) > 0 && tp.Tag != null && tp.Tag.ToString().IndexOf("[fix]") < 0)
                 {

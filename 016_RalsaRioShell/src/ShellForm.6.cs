@@ -16,13 +16,7 @@ namespace RalsaRio.Shell
         /// Delegate types that fix handler signatures, so these handlers can be passed where a
         /// Delegate is required, such as Control.Invoke or BeginInvoke, with matching arguments.
         /// </summary>
-        private delegate void DelShowTipForm();
-        private delegate void DelOpenUrlByMsg(string newUrl);
-        private delegate void DelSetProcessBar(long curr, long max);
         private delegate void DelSetStateMsg(string msg);
-        private delegate void DelSetMsgCount(int count);
-        private delegate void SetWebBrowserCallback(object o, string s, object[] tag);
-        private delegate void SetAppNameCallback(string s);
         private delegate void DelOnCheckConnectServer();
         private delegate void DelOnCheckUserStatus();
         private delegate void DelOnDoubleLogin();

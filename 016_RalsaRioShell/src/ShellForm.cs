@@ -25,7 +25,7 @@ namespace RalsaRio.Shell
 {
     public partial class ShellForm : RalsaRioForm
     {
-        protected override void WndProc(ref Message m)
+        protected override void WndProc(ref System.Windows.Forms.Message m)
         {
             // 0x00A3 is WM_NCLBUTTONDBLCLK. Zeroing WParam makes the hit test HTNOWHERE, so a
             // double-click on the caption does not maximise or restore the window.
@@ -35,7 +35,7 @@ namespace RalsaRio.Shell
             base.WndProc(ref m);
         }
 
-        protected override bool ProcessCmdKey(ref Message msg,
+        protected override bool ProcessCmdKey(ref System.Windows.Forms.Message msg,
             Keys keyData)
         {
             switch (keyData)
@@ -692,22 +692,6 @@ namespace RalsaRio.Shell
             // that order; the completion handler relies on this order to copy the finished file to
             // where the user asked.
             hc.DownloadFileAsync(u, DownFileName, new string[] { DownFileName, nvc["filename"], FileName });
-        }
-
-        /// <summary>
-        /// True only when path resolves to something strictly below baseFolder. The trailing
-        /// separator stops a sibling such as "Temp2" from matching a base of "Temp", and the length
-        /// test rejects the folder itself.
-        /// </summary>
-        private static bool IsInsideFolder(string baseFolder, string path)
-        {
-            string root = Path.GetFullPath(baseFolder + "\\");
-            if (!root.EndsWith("\\"))
-                root += "\\";
-            string full = Path.GetFullPath(path);
-            // Comparison ignores case because Windows paths do; "full.Length > root.Length" makes
-            // the base folder itself fail.
-            return full.Length > root.Length && full.StartsWith(root, StringComparison.OrdinalIgnoreCase);
         }
 
         /// <summary>

@@ -1,0 +1,131 @@
+using System;
+using System.Reflection;
+using System.Threading;
+using System.Windows.Forms;
+using RalsaRio.Interfaces;
+using RalsaRio.Shell;
+using Xunit;
+
+namespace RalsaRio.Tests
+{
+    /// <summary>The main window as Start builds and runs it, on its own UI thread.</summary>
+    public class ShellFixture
+    {
+        public readonly ShellForm Form;
+
+        public ShellFixture()
+        {
+            ManualResetEvent shown = new ManualResetEvent(false);
+            Thread ui = new Thread(() =>
+            {
+                Start start = new Start();
+                start.ConstructWorkItem();
+                start.MainForm.Shown += delegate { shown.Set(); };
+                start.ShowShellForm();
+            });
+            ui.SetApartmentState(ApartmentState.STA);
+            ui.IsBackground = true;
+            ui.Start();
+            Assert.True(shown.WaitOne(60000));
+            Form = (ShellForm)GlobalServices.UIService.MainForm;
+        }
+
+        public object Run(Func<object> f)
+        {
+            return Form.Invoke(f);
+        }
+
+        public object Field(string name)
+        {
+            return Run(() => typeof(ShellForm).GetField(name, BindingFlags.NonPublic | BindingFlags.Instance).GetValue(Form));
+        }
+
+        public string Text(string name)
+        {
+            object o = Field(name);
+            return (string)Run(() => o.GetType().GetProperty("Text").GetValue(o));
+        }
+    }
+
+    [CollectionDefinition("Shell", DisableParallelization = true)]
+    public class ShellCollection : ICollectionFixture<ShellFixture>
+    {
+    }
+
+    [Collection("Shell")]
+    public class ShellTests
+    {
+        private readonly ShellFixture shell;
+
+        public ShellTests(ShellFixture shell)
+        {
+            this.shell = shell;
+        }
+
+        [Fact]
+        public void StatusStripFollowsCheckConnectServer()
+        {
+            GlobalStates.IsConnectServer = false;
+            GlobalServices.EventService.PublishEvent("CheckConnectServer");
+            Assert.Equal("已断开", shell.Text("stConnectServer"));
+
+            GlobalStates.IsConnectServer = true;
+            GlobalServices.EventService.PublishEvent("CheckConnectServer");
+            Assert.Equal("已连接", shell.Text("stConnectServer"));
+        }
+
+        [Fact]
+        public void UserAreaFollowsCheckUserStatus()
+        {
+            GlobalStates.NickName = "张三";
+            GlobalStates.IsServerLogined = true;
+            GlobalServices.EventService.PublishEvent("CheckUserStatus");
+            Assert.Equal("| 帐号中心", shell.Text("llLogin"));
+            Assert.Equal("张三", shell.Text("lbUserInfo"));
+
+            GlobalStates.IsServerLogined = false;
+            GlobalServices.EventService.PublishEvent("CheckUserStatus");
+            Assert.Equal("登录 | 注册", shell.Text("llLogin"));
+        }
+
+        [Fact]
+        public void ModuleButtonClickOpensTheModulePageInTheHomeTab()
+        {
+            object pbCase = shell.Field("pbCase");
+            shell.Run(() => typeof(Control).GetMethod("OnMouseClick", BindingFlags.NonPublic | BindingFlags.Instance)
+                .Invoke(pbCase, new object[] { new MouseEventArgs(MouseButtons.Left, 1, 5, 5, 0) }));
+
+            Assert.Equal("case", shell.Field("currModule"));
+            Assert.Equal("caselist", ((TabPage)shell.Field("tabMain")).Tag);
+        }
+
+        [Fact]
+        public void RalsarioCommandFromAPageIsHandledAndCancelled()
+        {
+            object wbMain = shell.Field("wbMain");
+            WebBrowserNavigatingEventArgs e = new WebBrowserNavigatingEventArgs(new Uri("ralsario://changemodule/share"), "");
+            shell.Run(() => typeof(ShellForm).GetMethod("webBrowser_Navigating", BindingFlags.NonPublic | BindingFlags.Instance)
+                .Invoke(shell.Form, new object[] { wbMain, e }));
+
+            Assert.True(e.Cancel);
+            Assert.Equal("share", shell.Field("currModule"));
+            Assert.Equal("shareindex", ((TabPage)shell.Field("tabMain")).Tag);
+        }
+
+        [Fact]
+        public void NewMessageUpdatesTheCountAndStartsBlinking()
+        {
+            GlobalStates.Messages.Add(new RalsaRio.Interfaces.Message { MsgID = 1, Subject = "s", Content = "c", SendTime = DateTime.Now });
+            try
+            {
+                GlobalServices.EventService.PublishEvent("ShowMsgTipForm");
+                Assert.Equal("消息(1)", shell.Text("btnShowMsgTip"));
+                Assert.True(((System.Windows.Forms.Timer)shell.Field("timer2")).Enabled);
+            }
+            finally
+            {
+                GlobalStates.Messages.Clear();
+            }
+        }
+    }
+}
