@@ -5,6 +5,10 @@ using LoadModule;
 using RalsaRio.Interfaces;
 using Xunit;
 
+// One web server serves every test of this process, and RestartWebServerServesAgainOnTheSamePort
+// stops it for a moment: tests that ask it must not run meanwhile.
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
 namespace RalsaRio.Tests
 {
     /// <summary>The web server (019) as LoadService starts it, with the parts in this folder, asked over HTTP.</summary>
