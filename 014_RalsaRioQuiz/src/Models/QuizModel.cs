@@ -3,6 +3,7 @@ using System.Linq;
 using System.Collections.Generic;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
+using Json = Newtonsoft.Json;
 
 
 namespace RalsaRio.Quiz.Models
