@@ -244,7 +244,7 @@ namespace RalsaRio.Toolbox.Controllers
 
             ViewData["Json"] = "";
             ViewData["Title"] = "";
-            var re = GlobalServices.RequestService.RequestData(WebService.RalsaRio2Server, 0, "Toolbox", "GetToolbox", new string[] { "{\"tid\":" + this.Parameters["tid"] });
+            var re = GlobalServices.RequestService.RequestData(WebService.RalsaRio2Server, 0, "Toolbox", "GetToolbox", new string[] { "{\"tid\":" + this.Parameters["tid"] + "}" });
             var o = JObject.Parse(re);
             ViewData["Title"] = o.SelectToken("query.Title").Value<string>();
             ViewData["Json"] = JsonConvert.SerializeObject(o.SelectToken("query"));
