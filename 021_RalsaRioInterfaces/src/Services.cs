@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.Drawing;
 using System.Net;
 using System.Windows.Forms;
@@ -106,6 +107,7 @@ namespace RalsaRio.Interfaces.Services
     public interface IBookmarkService
     {
         bool AddBookmark(string title, int type, string url);
+        List<Bookmark> LoadBookmarks();
     }
 
     public interface ILoadService

@@ -100,6 +100,8 @@ namespace RalsaRio.User.Controllers
                 else
                 {
                     var url = GlobalStates.Bookmarks[GlobalStates.Bookmarks.Count - 1];
+                    ViewData["Title"] = url.Title;
+                    ViewData["Url"] = url.Url;
                 }
             }
             return Render();

@@ -119,6 +119,7 @@ namespace RalsaRio.User.Models
                         System.IO.Directory.CreateDirectory(GlobalConstants.BasePath + "\\" + GlobalStates.LoginName);
                     }
                     GlobalStates.UserDataPath = GlobalConstants.BasePath + "\\" + GlobalStates.LoginName;
+                    GlobalStates.Bookmarks = GlobalServices.BookmarkService.LoadBookmarks();
 
                     GlobalServices.UploadService.LoadUploadTask();
 
@@ -184,6 +185,7 @@ namespace RalsaRio.User.Models
                         }
 
                         GlobalStates.UserDataPath = GlobalConstants.BasePath + "\\" + GlobalStates.LoginName;
+                        GlobalStates.Bookmarks = GlobalServices.BookmarkService.LoadBookmarks();
                         GlobalServices.UploadService.LoadUploadTask();
                         return true;
                     }
