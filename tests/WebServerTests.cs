@@ -11,7 +11,14 @@ using Xunit;
 
 namespace RalsaRio.Tests
 {
+    /// <summary>Runs alone, after the tests that run in parallel: RestartWebServer leaves the port without a server for a moment.</summary>
+    [CollectionDefinition("WebServer", DisableParallelization = true)]
+    public class WebServerCollection
+    {
+    }
+
     /// <summary>The web server (019) as LoadService starts it, with the parts in this folder, asked over HTTP.</summary>
+    [Collection("WebServer")]
     public class WebServerTests
     {
         static WebServerTests()
