@@ -1,5 +1,7 @@
+using System.Collections.Specialized;
 using System.IO;
 using System.Net;
+using System.Text;
 using System.Threading;
 using LoadModule;
 using RalsaRio.Interfaces;
@@ -95,6 +97,17 @@ namespace RalsaRio.Tests
             Assert.Equal("video/x-flv", response.ContentType);
             Assert.Equal(new byte[] { 1, 2, 3 }, new BinaryReader(response.GetResponseStream()).ReadBytes(10));
             Assert.False(GlobalStates.AttPool.ContainsKey("ab12"));
+        }
+
+        [Fact]
+        public void AnActionReadsItsParametersFromTheQueryAndFromAPostedForm()
+        {
+            GlobalStates.dTaskDatas["webtest-task"] = new DTaskData { State = DTaskState.Downloading, Percentage = 42 };
+            var client = new WebClient { Proxy = null };
+
+            Assert.Equal("42", client.DownloadString(GlobalStates.WebServerUrl + "/toolbox/getdownper?filepath=webtest-task"));
+            Assert.Equal("42", Encoding.UTF8.GetString(client.UploadValues(GlobalStates.WebServerUrl + "/toolbox/getdownper",
+                new NameValueCollection { { "filepath", "webtest-task" } })));
         }
 
         [Fact]
