@@ -7,10 +7,6 @@ using LoadModule;
 using RalsaRio.Interfaces;
 using Xunit;
 
-// One web server serves every test of this process, and RestartWebServerServesAgainOnTheSamePort
-// stops it for a moment: tests that ask it must not run meanwhile.
-[assembly: CollectionBehavior(DisableTestParallelization = true)]
-
 namespace RalsaRio.Tests
 {
     /// <summary>Runs alone, after the tests that run in parallel: RestartWebServer leaves the port without a server for a moment.</summary>
