@@ -92,7 +92,7 @@ namespace RalsaRio.Tests
 
             Assert.Equal("video/x-flv", response.ContentType);
             Assert.Equal(new byte[] { 1, 2, 3 }, new BinaryReader(response.GetResponseStream()).ReadBytes(10));
-            Assert.False(GlobalStates.AttPool.ContainsKey("ab12"));
+            Assert.True(SpinWait.SpinUntil(() => !GlobalStates.AttPool.ContainsKey("ab12"), 2000)); // freed after the last byte is sent
         }
 
         [Fact]
