@@ -77,6 +77,9 @@ namespace RequestModule
                     case "Quiz":
                         result = RequestModule.Modules.Quiz.Router(commandName, args);
                         break;
+                    case "User":
+                        result = RequestModule.Modules.User.Router(commandName, args);
+                        break;
                 }
                 return result;
             }
@@ -488,6 +491,24 @@ namespace RequestModule
                 return result;
             }
             return GlobalServices.CommonService.DecryptString(result, GlobalStates.SessionID);
+        }
+        #endregion
+
+        #region 远程调用函数的另两种写法(HTTP谓词、命名参数)，转交上面的函数
+        /// <summary>
+        /// A POST reads public data (state 0); a PUT needs the signed-in session (state 1).
+        /// </summary>
+        public string RequestData(WebService webService, RequestHttpVerb verb, string moduleName, string commandName, params string[] args)
+        {
+            return RequestData(webService, verb == RequestHttpVerb.PUT ? 1 : 0, moduleName, commandName, args);
+        }
+
+        /// <summary>
+        /// approveRequired is the state: a call that needs the signed-in session.
+        /// </summary>
+        public string RequestData(WebService webService, bool approveRequired, string controller, string action, PostType postType, string args)
+        {
+            return RequestData(webService, approveRequired ? 1 : 0, controller, action, args);
         }
         #endregion
     }

@@ -1,0 +1,30 @@
+using System;
+using System.IO;
+using Xunit;
+
+namespace RalsaRio.Tests
+{
+    /// <summary>
+    /// The remote stand-in on 127.0.0.1:3050/3051 over its data copied beside the tests, shared by every
+    /// test class marked [Collection("RemoteServer")] (run one after another; hold /tmp/ralsario.lock).
+    /// </summary>
+    public class RemoteServerFixture : IDisposable
+    {
+        public RemoteServer.Server Server { get; } = new RemoteServer.Server(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "RemoteServerData"));
+
+        public RemoteServerFixture()
+        {
+            Server.Start();
+        }
+
+        public void Dispose()
+        {
+            Server.Stop();
+        }
+    }
+
+    [CollectionDefinition("RemoteServer")]
+    public class RemoteServerCollection : ICollectionFixture<RemoteServerFixture>
+    {
+    }
+}
