@@ -1,6 +1,7 @@
 using System.IO;
 using System.Linq;
 using System.Reflection;
+using System.Runtime.CompilerServices;
 using System.Threading;
 using Newtonsoft.Json.Linq;
 using RalsaRio.Interfaces;
@@ -12,13 +13,6 @@ namespace RalsaRio.Tests
     [Collection("RemoteServer")]
     public class RequestServiceTests
     {
-        private class IdleWebServer : IWebServerService
-        {
-            public void RestartWebServer()
-            {
-            }
-        }
-
         private readonly RemoteServerFixture remote;
 
         public RequestServiceTests(RemoteServerFixture remote)
@@ -47,8 +41,7 @@ namespace RalsaRio.Tests
                 + "\"MsgType\":1,\"Subject\":\"Welcome\",\"Content\":\"Hello\",\"targetUrl\":\"/user/index\",\"Category\":\"system\"}");
             var shown = new ManualResetEventSlim();
             GlobalServices.EventService.SubscribeEvent("ShowMsgTipForm", args => shown.Set());
-            IWebServerService webServer = GlobalServices.WebServerService;
-            GlobalServices.WebServerService = new IdleWebServer();
+            RuntimeHelpers.RunClassConstructor(typeof(WebServerTests).TypeHandle); // the web server that the channel probes
             service.StartChannel();
             try
             {
@@ -64,7 +57,7 @@ namespace RalsaRio.Tests
             finally
             {
                 ((Thread)service.GetType().GetField("thread", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(service)).Abort();
-                GlobalServices.WebServerService = webServer;
+                GlobalStates.Messages.RemoveAll(m => m.MsgID == 9001);
             }
         }
 
