@@ -19,7 +19,8 @@ namespace RemoteServer.Modules
         private static readonly object sync = new object();
         private static JArray boards, topics, posts, atts, logs, comments;
 
-        private static JObject Load(Server server, string[] args)
+        /// <summary>The request, args[0] (or none); the tables are read on the first one.</summary>
+        private static JObject Request(Server server, string[] args)
         {
             if (boards == null)
             {
@@ -116,7 +117,7 @@ namespace RemoteServer.Modules
         {
             lock (sync)
             {
-                Load(server, args);
+                Request(server, args);
                 return Query(new JArray(boards.OfType<JObject>().Select(Board)));
             }
         }
@@ -126,7 +127,7 @@ namespace RemoteServer.Modules
         {
             lock (sync)
             {
-                JObject board = Find(boards, "boardid", Load(server, args)["boardid"]);
+                JObject board = Find(boards, "boardid", Request(server, args)["boardid"]);
                 return Query(board == null ? null : Board(board));
             }
         }
@@ -136,7 +137,7 @@ namespace RemoteServer.Modules
         {
             lock (sync)
             {
-                string board = (string)Load(server, args)["boardid"];
+                string board = (string)Request(server, args)["boardid"];
                 return Topics(t => (string)t["boardid"] == board);
             }
         }
@@ -146,7 +147,7 @@ namespace RemoteServer.Modules
         {
             lock (sync)
             {
-                string keyword = (string)Load(server, args)["keyword"] ?? "";
+                string keyword = (string)Request(server, args)["keyword"] ?? "";
                 return Topics(t => ((string)t["title"]).IndexOf(keyword, StringComparison.OrdinalIgnoreCase) >= 0);
             }
         }
@@ -156,7 +157,7 @@ namespace RemoteServer.Modules
         {
             lock (sync)
             {
-                Load(server, args);
+                Request(server, args);
                 return Topics(t => session.User != null && (int)t["memberid"] == (int)session.User["MemberID"]);
             }
         }
@@ -166,7 +167,7 @@ namespace RemoteServer.Modules
         {
             lock (sync)
             {
-                JObject topic = Find(topics, "topicid", Load(server, args)["topicid"]);
+                JObject topic = Find(topics, "topicid", Request(server, args)["topicid"]);
                 return topic == null ? "{}" : new JObject { ["query"] = topic, ["tagname"] = topic["tagname"] }.ToString(Formatting.None);
             }
         }
@@ -176,7 +177,7 @@ namespace RemoteServer.Modules
         {
             lock (sync)
             {
-                JArray topicPosts = Where(posts, "topicid", Load(server, args)["topicid"]);
+                JArray topicPosts = Where(posts, "topicid", Request(server, args)["topicid"]);
                 Func<JToken, bool> ofPosts = r => topicPosts.Any(p => (int)p["postid"] == (int)r["postid"]);
                 return new JObject { ["query"] = topicPosts, ["atts"] = new JArray(atts.Where(ofPosts)), ["logs"] = new JArray(logs.Where(ofPosts)) }.ToString(Formatting.None);
             }
@@ -187,7 +188,7 @@ namespace RemoteServer.Modules
         {
             lock (sync)
             {
-                JObject post = Find(posts, "postid", Load(server, args)["postid"]);
+                JObject post = Find(posts, "postid", Request(server, args)["postid"]);
                 if (post == null || session.User == null || (int)post["memberid"] != (int)session.User["MemberID"])
                 {
                     return "0";
@@ -203,7 +204,7 @@ namespace RemoteServer.Modules
         {
             lock (sync)
             {
-                return Query(Where(comments, "postid", Load(server, args)["postid"]));
+                return Query(Where(comments, "postid", Request(server, args)["postid"]));
             }
         }
 
@@ -212,7 +213,7 @@ namespace RemoteServer.Modules
         {
             lock (sync)
             {
-                JObject request = Load(server, args);
+                JObject request = Request(server, args);
                 JObject board = Find(boards, "boardid", request["boardid"]);
                 if (session.User == null)
                 {
@@ -253,7 +254,7 @@ namespace RemoteServer.Modules
         {
             lock (sync)
             {
-                JObject request = Load(server, args);
+                JObject request = Request(server, args);
                 JObject topic = Find(topics, "topicid", request["topicid"]);
                 if (session.User == null)
                 {
@@ -279,7 +280,7 @@ namespace RemoteServer.Modules
         {
             lock (sync)
             {
-                JObject request = Load(server, args);
+                JObject request = Request(server, args);
                 JObject post = Find(posts, "postid", request["postid"]);
                 if (session.User == null)
                 {
@@ -300,7 +301,7 @@ namespace RemoteServer.Modules
         {
             lock (sync)
             {
-                JObject request = Load(server, args);
+                JObject request = Request(server, args);
                 JObject post = Find(posts, "postid", request["postid"]);
                 if (post == null || session.User == null || (int)post["memberid"] != (int)session.User["MemberID"])
                 {
@@ -325,7 +326,7 @@ namespace RemoteServer.Modules
         {
             lock (sync)
             {
-                JObject request = Load(server, args);
+                JObject request = Request(server, args);
                 JObject topic = Find(topics, "topicid", request["topicid"]);
                 if (topic == null || session.User == null || (int)topic["memberid"] != (int)session.User["MemberID"])
                 {
@@ -340,7 +341,7 @@ namespace RemoteServer.Modules
         {
             lock (sync)
             {
-                return Update(topics, "topicid", Load(server, args), "isbest", "istop", "ishighlight", "islock");
+                return Update(topics, "topicid", Request(server, args), "isbest", "istop", "ishighlight", "islock");
             }
         }
 
@@ -349,7 +350,7 @@ namespace RemoteServer.Modules
         {
             lock (sync)
             {
-                return Update(posts, "postid", Load(server, args), "state");
+                return Update(posts, "postid", Request(server, args), "state");
             }
         }
 
@@ -358,7 +359,7 @@ namespace RemoteServer.Modules
         {
             lock (sync)
             {
-                return Update(comments, "commentid", Load(server, args), "state");
+                return Update(comments, "commentid", Request(server, args), "state");
             }
         }
 
@@ -367,7 +368,7 @@ namespace RemoteServer.Modules
         {
             lock (sync)
             {
-                JObject request = Load(server, args);
+                JObject request = Request(server, args);
                 return Find(boards, "boardid", request["boardid"]) == null ? Answer(0, "没有这个版块") : Update(topics, "topicid", request, "boardid");
             }
         }
@@ -377,7 +378,7 @@ namespace RemoteServer.Modules
         {
             lock (sync)
             {
-                JObject att = Find(atts, "attid", Load(server, args)["attid"]);
+                JObject att = Find(atts, "attid", Request(server, args)["attid"]);
                 return att == null ? Answer(0, "没有这个附件") : new JObject { ["code"] = 1, ["filepath"] = att["filepath"], ["filename"] = att["filename"] }.ToString(Formatting.None);
             }
         }
