@@ -122,6 +122,16 @@ namespace RalsaRio.Tests
         }
 
         [Fact]
+        public void ATopicIsAddedToTheFavouritesWhichAreListedWithTheUsedOnes()
+        {
+            Assert.Contains("<ul id=\"sharefav\"></ul>", ModulePages.Get("/share/sharefav"));
+            Assert.Equal(1, Code(ModulePages.Get("/share/AddFavList?topicid=1")));
+            Assert.Equal(1, Code(ModulePages.Get("/share/GetFavState?topicid=1")));
+            Assert.NotEmpty(ModulePages.Json("/share/GetFavList", new { pageindex = 1 })["query"]);
+            Assert.NotEmpty(ModulePages.Json("/share/GetUsedList", new { pageindex = 1 })["query"]);
+        }
+
+        [Fact]
         public void SignedOutTheFavouritesAndOwnTopicsAnswerAsTheCodeChecks()
         {
             GlobalServices.RequestService.Logout();
