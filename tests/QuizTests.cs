@@ -74,11 +74,17 @@ namespace RalsaRio.Tests
     }
 
     [Collection("RemoteServer")]
-    public class QuizTests
+    public class QuizTests : IDisposable
     {
         public QuizTests(RemoteServerFixture remote)
         {
             ModulePages.LogIn();
+        }
+
+        /// <summary>Other tests begin signed out.</summary>
+        public void Dispose()
+        {
+            GlobalServices.RequestService.Logout();
         }
 
         [Fact]

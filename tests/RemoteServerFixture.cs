@@ -23,7 +23,7 @@ namespace RalsaRio.Tests
         }
     }
 
-    [CollectionDefinition("RemoteServer")]
+    [CollectionDefinition("RemoteServer", DisableParallelization = true)]
     public class RemoteServerCollection : ICollectionFixture<RemoteServerFixture>
     {
     }

@@ -7,7 +7,7 @@ using Xunit;
 namespace RalsaRio.Tests
 {
     [Collection("RemoteServer")]
-    public class ShareTests
+    public class ShareTests : IDisposable
     {
         private readonly RemoteServerFixture remote;
 
@@ -15,6 +15,12 @@ namespace RalsaRio.Tests
         {
             this.remote = remote;
             ModulePages.LogIn();
+        }
+
+        /// <summary>Other tests begin signed out.</summary>
+        public void Dispose()
+        {
+            GlobalServices.RequestService.Logout();
         }
 
         private static int Code(string reply)
