@@ -1,17 +1,41 @@
 using System.IO;
+using System.Linq;
 using System.Net;
 using System.Runtime.CompilerServices;
+using Newtonsoft.Json.Linq;
 using RalsaRio.Interfaces;
 using Xunit;
 
 namespace RalsaRio.Tests
 {
-    /// <summary>Part 001 (Course) through the web server as the program starts it.</summary>
+    /// <summary>Part 001 (Course) through the web server as the program starts it, with the remote stand-in.</summary>
+    [Collection("RemoteServer")]
     public class CourseTests
     {
+        private readonly RemoteServerFixture remote;
+
         static CourseTests()
         {
             RuntimeHelpers.RunClassConstructor(typeof(WebServerTests).TypeHandle); // starts the web server once
+        }
+
+        public CourseTests(RemoteServerFixture remote)
+        {
+            this.remote = remote;
+            GlobalServices.RequestService.ConnectServer();
+        }
+
+        /// <summary>A JSON value as a query string value.</summary>
+        internal static string Q(string json)
+        {
+            return WebUtility.UrlEncode(json);
+        }
+
+        /// <summary>Signs in the stand-in's user demo, as the log-in page does.</summary>
+        internal static void LogIn()
+        {
+            GlobalServices.RequestService.LoginOn("{\"LoginName\":\"demo\",\"Password\":\"" + GlobalServices.CommonService.MD5EncryptStr("demo") + "\"}");
+            Assert.True(GlobalStates.IsActiveServerLogined);
         }
 
         internal static HttpWebResponse Get(string path)
@@ -38,9 +62,42 @@ namespace RalsaRio.Tests
         }
 
         [Fact]
-        public void TheCourseListRendersInTheCourseLayout()
+        public void TheCourseListRendersInTheCourseLayoutAndGetsTwoCourses()
         {
             Assert.Matches("(?s)<title>课程</title>.*<h1>课程</h1>\\s*<ul id=\"courselist\"></ul>", Body("/course/courselist"));
+            Assert.Equal(2, JObject.Parse(Body("/course/GetCourseList?json=" + Q("{\"page\":1}")))["query"].Count());
+        }
+
+        [Fact]
+        public void ACoursePageShowsThePriceAfterTheVipFactorsTheBuyLinkAndGetsItsChapters()
+        {
+            GlobalStates.VIPLevel = 0;
+            string page = Body("/course/chapterlist?courseid=1");
+
+            Assert.Contains("<h1>Word 排版入门</h1>", page);
+            Assert.Contains("<p id=\"price\"><del>199</del><em>159</em> / V2 199</em> <a href=\"javascript:void(0)\" class=\"m_blurbt r\" id=\"BuyCourse\">购买</a></p>", page);
+            Assert.Equal(2, JObject.Parse(Body("/course/GetChapterList?json=" + Q("{\"courseid\":1}")))["query"].Count());
+        }
+
+        [Fact]
+        public void AFactorOfOneKeepsTheListPriceAndAVipLevelUpToTheCoursesHidesTheBuyLink()
+        {
+            string file = remote.Server.DataFile("replies", "Course/GetCourse.json");
+            string shipped = File.ReadAllText(file);
+            JObject reply = JObject.Parse(shipped);
+            reply["vipdiscount"] = "{\"1\":1,\"2\":0.5}";
+            reply["query"]["IsVip"] = 2;
+            File.WriteAllText(file, reply.ToString());
+            GlobalStates.VIPLevel = 2;
+            try
+            {
+                Assert.Contains("<p id=\"price\">199<em> / V2会员免费</em> </p>", Body("/course/chapterlist?courseid=1"));
+            }
+            finally
+            {
+                File.WriteAllText(file, shipped);
+                GlobalStates.VIPLevel = 0;
+            }
         }
 
         [Fact]
@@ -51,6 +108,32 @@ namespace RalsaRio.Tests
                 Assert.Equal(HttpStatusCode.Redirect, response.StatusCode);
                 Assert.Equal("/error.html?msg=" + GlobalServices.CommonService.MyUrlEnCode("/course/chapterlist?x=1"), response.Headers["Location"]);
             }
+        }
+
+        [Fact]
+        public void PlayingAVideoAsksForAnActiveLogInAndIsThenNotPermitted()
+        {
+            string play = "/course/PlayVideo?json=" + Q("{\"courseid\":1,\"chapterid\":1}");
+            JObject alert = JObject.Parse(Body(play));
+            Assert.Equal(1, (int)alert["code"]);
+            Assert.Equal(GlobalServices.MessageResourceService.GetResourceString("NotActiveServerLoginedAlert"), (string)alert["msg"]);
+
+            LogIn();
+            try
+            {
+                Assert.Equal("{\"code\":2,\"msg\":\"您还没有购买该课程\"}", Body(play).Trim());
+            }
+            finally
+            {
+                GlobalServices.RequestService.Logout();
+            }
+        }
+
+        [Fact]
+        public void BuyingACourseIsAnsweredUnpaid()
+        {
+            Assert.Equal("未付款", (string)JObject.Parse(Body("/course/GetBuyCourseInfo?json=" + Q("{\"courseid\":1}")))["msg"]);
+            Assert.Matches("(?s)<title>课程</title>.*<p>购买</p>", Body("/course/UpdateCourseBuyCount?json=" + Q("{\"courseid\":1}")));
         }
     }
 }
