@@ -23,7 +23,7 @@ namespace RalsaRio.Material.Controllers
         private static bool IsUnderFolder(string folder, string path)
         {
             string root = Path.GetFullPath(folder + "\\");
-            if (!root.EndsWith("\\"))
+            if (!root.EndsWith(Path.DirectorySeparatorChar.ToString()))
                 root += "\\";
             return Path.GetFullPath(path).StartsWith(root, StringComparison.OrdinalIgnoreCase);
         }
