@@ -270,13 +270,15 @@ namespace RemoteServer
         /// <summary>
         /// The reply to a data request: a handler method RemoteServer.Modules.Module.Command(server,
         /// session, args) if one is written, else data/replies/Module/Command.json with {state},
-        /// {arg0}…, {LoginName}, {MemberID} and {NickName} filled in; null when there is neither.
+        /// {arg0}…, {LoginName}, {MemberID} and {NickName} filled in, or where Command is a folder
+        /// data/replies/Module/Command/value.json for the first value in args[0]; null when there is none.
         /// A purchase or permission, or a command that has a Command.denied.json, answers that
         /// refusal unless Permit was called for it.
         /// </summary>
         public string Reply(Session session, int state, string module, string command, string[] args)
         {
-            string file = DataFile("replies", (string.IsNullOrEmpty(module) ? "" : module + "/") + command + ".json");
+            string name = (string.IsNullOrEmpty(module) ? "" : module + "/") + command;
+            string file = DataFile("replies", name + ".json");
             if (file == null)
             {
                 return null;
@@ -295,6 +297,11 @@ namespace RemoteServer
             if (handler != null)
             {
                 return (string)handler.Invoke(null, new object[] { this, session, args });
+            }
+            if (Directory.Exists(Path.ChangeExtension(file, null)))
+            {
+                // One reply per item: named by the first value of the request's JSON.
+                file = DataFile("replies", name + "/" + JObject.Parse(args[0]).Properties().First().Value + ".json") ?? file;
             }
             if (!File.Exists(file))
             {
