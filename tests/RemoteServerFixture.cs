@@ -6,7 +6,8 @@ namespace RalsaRio.Tests
 {
     /// <summary>
     /// The remote stand-in on 127.0.0.1:3050/3051 over its data copied beside the tests, shared by every
-    /// test class marked [Collection("RemoteServer")] (run one after another; hold /tmp/ralsario.lock).
+    /// test class marked [Collection("RemoteServer")]. They run alone, after the tests that run in parallel,
+    /// because they sign in and out and connect, which the program keeps in GlobalStates (hold /tmp/ralsario.lock).
     /// </summary>
     public class RemoteServerFixture : IDisposable
     {
