@@ -8,12 +8,15 @@ using Xunit;
 
 namespace RalsaRio.Tests
 {
-    /// <summary>The main window as Start builds and runs it, on its own UI thread.</summary>
+    /// <summary>The main window as Start builds and runs it, on its own UI thread; one for the test run.</summary>
     public class ShellFixture
     {
+        private static readonly Lazy<ShellFixture> instance = new Lazy<ShellFixture>(() => new ShellFixture());
+        public static ShellFixture Instance { get { return instance.Value; } }
+
         public readonly ShellForm Form;
 
-        public ShellFixture()
+        private ShellFixture()
         {
             ManualResetEvent shown = new ManualResetEvent(false);
             Thread ui = new Thread(() =>
@@ -48,19 +51,14 @@ namespace RalsaRio.Tests
     }
 
     [CollectionDefinition("Shell", DisableParallelization = true)]
-    public class ShellCollection : ICollectionFixture<ShellFixture>
+    public class ShellCollection
     {
     }
 
     [Collection("Shell")]
     public class ShellTests
     {
-        private readonly ShellFixture shell;
-
-        public ShellTests(ShellFixture shell)
-        {
-            this.shell = shell;
-        }
+        private readonly ShellFixture shell = ShellFixture.Instance;
 
         [Fact]
         public void StatusStripFollowsCheckConnectServer()
@@ -121,6 +119,39 @@ namespace RalsaRio.Tests
                 GlobalServices.EventService.PublishEvent("ShowMsgTipForm");
                 Assert.Equal("消息(1)", shell.Text("btnShowMsgTip"));
                 Assert.True(((System.Windows.Forms.Timer)shell.Field("timer2")).Enabled);
+            }
+            finally
+            {
+                GlobalStates.Messages.Clear();
+            }
+        }
+    }
+
+    [Collection("RemoteServer")]
+    public class ShellMessageTipTests
+    {
+        private readonly ShellFixture shell = ShellFixture.Instance;
+
+        /// <summary>The remote stand-in answers the tip's "read" mark of each message it shows.</summary>
+        public ShellMessageTipTests(RemoteServerFixture remote)
+        {
+        }
+
+        [Fact]
+        public void TrayClickAfterANewMessageShowsItInTheTip()
+        {
+            GlobalServices.RequestService.ConnectServer();
+            GlobalServices.MessageCenterService.AddMessage(new RalsaRio.Interfaces.Message { MsgID = 9201, Subject = "欢迎", Content = "你好", SendTime = DateTime.Now, MsgType = 1, TargetUrl = "/user/index" });
+            GlobalServices.EventService.PublishEvent("ShowMsgTipForm");
+            try
+            {
+                shell.Run(() => typeof(ShellForm).GetMethod("notifyIcon1_MouseClick", BindingFlags.NonPublic | BindingFlags.Instance)
+                    .Invoke(shell.Form, new object[] { shell.Field("notifyIcon1"), new MouseEventArgs(MouseButtons.Left, 1, 0, 0, 0) }));
+
+                frmTip tip = (frmTip)shell.Field("taskWnd");
+                Assert.True((bool)shell.Run(() => tip.Visible));
+                Assert.Equal("欢迎", shell.Run(() => ((Control)typeof(frmTip).GetField("liSubject", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(tip)).Text));
+                shell.Run(() => { tip.Close(); return null; });
             }
             finally
             {
