@@ -1,18 +1,33 @@
+using System;
 using System.IO;
 using System.Net;
 using System.Runtime.CompilerServices;
 using System.Text;
+using System.Threading;
+using Newtonsoft.Json.Linq;
 using RalsaRio.Interfaces;
 using Xunit;
 
 namespace RalsaRio.Tests
 {
-    /// <summary>Part 018 (User, Account, Common) through the web server as the program starts it.</summary>
+    /// <summary>Part 018 (User, Account, Common) through the web server as the program starts it, with the remote stand-in.</summary>
+    [Collection("RemoteServer")]
     public class UserTests
     {
         static UserTests()
         {
             RuntimeHelpers.RunClassConstructor(typeof(WebServerTests).TypeHandle); // starts the web server once
+        }
+
+        public UserTests(RemoteServerFixture remote)
+        {
+            GlobalServices.RequestService.ConnectServer();
+        }
+
+        /// <summary>Posts the log-in form of the stand-in's user demo; LogIn() leaves that user logged in.</summary>
+        public static JObject LogIn(string password = "demo", int remember = 0)
+        {
+            return JObject.Parse(Body("/user/LoginPost", "{\"LoginName\":\"demo\",\"Password\":\"" + password + "\",\"isremember\":\"" + remember + "\"}"));
         }
 
         /// <summary>The response of a GET, or of a POST of the form field "json" when json is given; redirects are not followed.</summary>
@@ -87,6 +102,163 @@ namespace RalsaRio.Tests
                 Assert.Equal(HttpStatusCode.Redirect, response.StatusCode);
                 Assert.Contains("/error.html?msg=", response.Headers["Location"]);
                 Assert.Contains("userdetail", response.Headers["Location"]);
+            }
+        }
+    
+        [Fact]
+        public void TheDemoUserLogsInThroughTheFormAndOut()
+        {
+            var fired = new ManualResetEventSlim();
+            GlobalServices.EventService.SubscribeEvent("CheckUserStatus", args => fired.Set());
+            try
+            {
+                JObject reply = LogIn(remember: 1);
+
+                Assert.Equal(1, (int)reply["code"]);
+                Assert.Equal("/user/index", (string)reply["msg"]);
+                Assert.True(GlobalStates.IsActiveServerLogined);
+                Assert.True(fired.IsSet);
+                Assert.True(File.Exists(GlobalConstants.LoginFilePath));
+                Assert.Equal(GlobalConstants.BasePath + "\\demo", GlobalStates.UserDataPath);
+                Assert.True(Directory.Exists(GlobalStates.UserDataPath));
+                Assert.Contains("<p class=\"\">上次登录：2024-01-01 08:00</p>", Body("/user/index"));
+            }
+            finally
+            {
+                Body("/user/logout");
+            }
+            Assert.False(GlobalStates.IsActiveServerLogined);
+            Assert.False(File.Exists(GlobalConstants.LoginFilePath));
+        }
+
+        [Fact]
+        public void AWrongPasswordGetsTheLoginPagesError()
+        {
+            JObject reply = LogIn("wrong");
+
+            Assert.Equal(0, (int)reply["code"]);
+            Assert.Equal("登录失败！（用户名或密码错误）", (string)reply["msg"]["error"]);
+            Assert.False(GlobalStates.IsActiveServerLogined);
+        }
+
+        [Fact]
+        public void TheSavedLoginLogsInAgainWhenTheProgramStartsNotLoggedIn()
+        {
+            try
+            {
+                LogIn(remember: 1);
+                GlobalStates.IsServerLogined = false; // as at the next start
+                GlobalServices.RequestService.ConnectServer();
+
+                Assert.Contains("data-auto=\"1\"", Body("/user/index"));
+                Assert.True(GlobalStates.IsActiveServerLogined);
+            }
+            finally
+            {
+                Body("/user/logout");
+            }
+        }
+
+        [Fact]
+        public void ARegistrationPostsItsFieldsAndShowsTheStandInsAnswer()
+        {
+            Assert.Contains("name=\"Title\" value=\"讲师\"", Body("/user/register"));
+            Assert.Equal("1", Body("/user/IsExistLoginName?LoginName=demo"));
+
+            JObject taken = JObject.Parse(Body("/user/RegisterInsert", "{\"LoginName\":\"demo\",\"NickName\":\"Demo\",\"newPassword\":\"a\",\"agnPassword\":\"b\",\"authcode\":\"1\"}"));
+            JObject registered = JObject.Parse(Body("/user/RegisterInsert", "{\"LoginName\":\"new@example.com\",\"NickName\":\"New\",\"newPassword\":\"a\",\"agnPassword\":\"a\",\"authcode\":\"1\"}"));
+
+            Assert.Equal("{\"LoginName\":\"电子邮箱已被使用！\",\"NickName\":\"该昵称已被使用！\",\"agnPassword\":\"输入的密码不同，请重新输入!\"}", taken["msg"].ToString(Newtonsoft.Json.Formatting.None));
+            Assert.Equal(1, (int)registered["code"]);
+            Assert.Equal("new@example.com", (string)registered["result"]["LoginName"]);
+        }
+
+        [Fact]
+        public void APasswordChangeWithAWrongOldPasswordIsRefusedAndAResetGoesThroughTheRouter()
+        {
+            try
+            {
+                LogIn();
+                JObject changed = JObject.Parse(Body("/user/resetpsw2Post", "{\"orgPassword\":\"wrong\",\"newPassword\":\"b\",\"agnPassword\":\"b\",\"authcode\":\"1\"}"));
+                JObject reset = JObject.Parse(Body("/user/resetpswPost", "{\"newPassword\":\"demo\",\"agnPassword\":\"demo\",\"authcode\":\"1\"}"));
+
+                Assert.Equal("原密码错误，修改失败！", (string)changed["msg"]["error"]);
+                Assert.Equal("修改密码成功。", (string)reset["msg"]["success"]);
+                Assert.Equal("", GlobalStates.LoginName);
+            }
+            finally
+            {
+                Body("/user/logout");
+            }
+        }
+
+        [Fact]
+        public void PersonalInfoShowsTheStandInsDataAndSaves()
+        {
+            try
+            {
+                LogIn();
+                string page = Body("/user/personalinfo");
+
+                Assert.Contains("name=\"RealName\" value=\"张三\"", page);
+                Assert.Contains("value=\"1\" checked = \"checked\" />男", page);
+                Assert.Contains("value=\"1980-5-6\"", page);
+                Assert.Contains("value=\"浙江,杭州,西湖区\"", page);
+                Assert.Equal("{\"code\":1,\"msg\":\"保存成功！\"}", Body("/user/personalinfoPost", "{\"RealName\":\"李四\"}"));
+            }
+            finally
+            {
+                Body("/user/logout");
+            }
+        }
+
+        [Fact]
+        public void TheAccountCentreShowsTheStandInsDataAndPurchasesAnswerUnpaid()
+        {
+            try
+            {
+                LogIn();
+
+                Assert.Contains("U币 0　等级 会员　VIP等级 1", Body("/account/accountcenter"));
+                Assert.Contains("class=\"upgrade_off_bt\"", Body("/account/upgradeviplevel"));
+                Assert.Equal("{\"code\":0,\"msg\":\"not permitted\"}", Body("/account/PurchaseContent", "{\"id\":1}"));
+                Assert.Equal("{\"code\":0,\"msg\":\"not permitted\"}", Body("/user/RechargeBySN", "{\"SN\":\"1\"}"));
+                Assert.Equal(0, GlobalStates.VIPLevel);
+            }
+            finally
+            {
+                Body("/user/logout");
+            }
+        }
+
+        [Fact]
+        public void ABookmarkAddsComesBackAndIsLoadedAtTheNextLogin()
+        {
+            string url = "/case/learning_list?n=" + Guid.NewGuid().ToString("N");
+            try
+            {
+                LogIn();
+                Assert.Equal("{\"code\":1,\"msg\":\"添加书签成功！\"}", Body("/common/AddBookmark", "{\"title\":\"案例\",\"type\":1,\"url\":\"" + url + "\"}"));
+                Body("/user/logout");
+                GlobalStates.Bookmarks.Clear();
+                LogIn();
+
+                Assert.Contains("<a id=\"lastbookmark\" href=\"" + url + "\">案例</a>", Body("/common/GetLastBookmark"));
+            }
+            finally
+            {
+                Body("/user/logout");
+            }
+        }
+
+        [Fact]
+        public void TheCaptchaIsTheStandInsImageWithoutALayout()
+        {
+            using (HttpWebResponse response = Request("/common/GetAuthCode"))
+            {
+                byte[] head = new BinaryReader(response.GetResponseStream()).ReadBytes(4);
+
+                Assert.Equal(new byte[] { 0x89, (byte)'P', (byte)'N', (byte)'G' }, head);
             }
         }
     }

@@ -1,0 +1,74 @@
+// Stand-in for the remote servers, not the real ones: see README, "Remote stand-in".
+// The User commands that check the request against data/users.
+using System;
+using System.IO;
+using System.Linq;
+using Newtonsoft.Json.Linq;
+
+namespace RemoteServer.Modules
+{
+    public static class User
+    {
+        private static JObject[] Users(Server server)
+        {
+            return Directory.GetFiles(Path.Combine(server.DataPath, "users"), "*.json").Select(f => JObject.Parse(File.ReadAllText(f))).ToArray();
+        }
+
+        /// <summary>"1" when the login name is taken, else "0".</summary>
+        public static string CheckLoginName(Server server, Session session, string[] args)
+        {
+            return Users(server).Any(u => string.Equals((string)u["LoginName"], args[0], StringComparison.OrdinalIgnoreCase)) ? "1" : "0";
+        }
+
+        /// <summary>msg 1 when the nickname is taken, else 0.</summary>
+        public static string CheckNickName(Server server, Session session, string[] args)
+        {
+            return "{\"msg\":" + (Users(server).Any(u => (string)u["NickName"] == args[0]) ? 1 : 0) + "}";
+        }
+
+        /// <summary>msg names each field in error; else 1, the account waiting for its activation mail (which is not sent here).</summary>
+        public static string Insert_MemberReg(Server server, Session session, string[] args)
+        {
+            JObject request = JObject.Parse(args[0]);
+            JObject errors = new JObject();
+            if (CheckLoginName(server, session, new[] { (string)request["LoginName"] }) == "1")
+            {
+                errors["LoginName"] = 1;
+            }
+            else if (!((string)request["LoginName"] ?? "").Contains("@"))
+            {
+                errors["LoginName1"] = 1;
+            }
+            if (CheckNickName(server, session, new[] { (string)request["NickName"] }).Contains("1"))
+            {
+                errors["NickName"] = 1;
+            }
+            if ((string)request["newPassword"] != (string)request["agnPassword"])
+            {
+                errors["agnPassword"] = 1;
+            }
+            return new JObject { ["msg"] = errors.HasValues ? (JToken)errors : 1 }.ToString();
+        }
+
+        /// <summary>Checks the signed-in user's password (MD5 hex) and saves the new one.</summary>
+        public static string ModifyPassword(Server server, Session session, string[] args)
+        {
+            JObject request = JObject.Parse(args[0]);
+            int msg = session.User == null ? -3
+                : !string.Equals((string)session.User["Password"], (string)request["orgPassword"], StringComparison.OrdinalIgnoreCase) ? 0
+                : (string)request["newPassword"] != (string)request["agnPassword"] ? -2 : 1;
+            if (msg == 1)
+            {
+                session.User["Password"] = request["newPassword"];
+                File.WriteAllText(server.DataFile("users", (string)session.User["LoginName"] + ".json"), session.User.ToString());
+            }
+            return "{\"code\":" + (msg == 1 ? 1 : 0) + ",\"msg\":" + msg + "}";
+        }
+
+        /// <summary>Refuses an empty feedback.</summary>
+        public static string InsertNewFeedback(Server server, Session session, string[] args)
+        {
+            return string.IsNullOrWhiteSpace((string)JObject.Parse(args[0])["feedbacktext"]) ? "{\"code\":0,\"msg\":\"反馈内容不能为空！\"}" : "{\"code\":1,\"msg\":\"\"}";
+        }
+    }
+}
