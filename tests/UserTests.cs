@@ -19,8 +19,11 @@ namespace RalsaRio.Tests
             RuntimeHelpers.RunClassConstructor(typeof(WebServerTests).TypeHandle); // starts the web server once
         }
 
+        private readonly RemoteServerFixture remote;
+
         public UserTests(RemoteServerFixture remote)
         {
+            this.remote = remote;
             GlobalServices.RequestService.ConnectServer();
         }
 
@@ -210,6 +213,23 @@ namespace RalsaRio.Tests
             {
                 Body("/user/logout");
             }
+        }
+
+        [Fact]
+        public void AnUploadedFaceIsCutSavedAsJpegAndSentToTheUploadUrl()
+        {
+            string uploads = remote.Server.DataFile("uploads", "face");
+            if (Directory.Exists(uploads))
+            {
+                Directory.Delete(uploads, true);
+            }
+            using (var picture = new System.Drawing.Bitmap(4, 4))
+            {
+                picture.Save(Path.Combine(GlobalConstants.FaceFilePath, "uploadimg.png"), System.Drawing.Imaging.ImageFormat.Png);
+            }
+
+            Assert.Equal("{\"code\":1,\"msg\":\"修改头像成功！\"}", Body("/user/UploadFace", "{\"filePath\":\"uploadimg.png\",\"multiple\":1,\"x\":0,\"y\":0,\"w\":2,\"h\":2}"));
+            Assert.Single(Directory.GetFiles(uploads, "*.jpg"));
         }
 
         [Fact]

@@ -438,7 +438,7 @@ namespace RalsaRio.User.Models
             {
                 JObject joResult = JObject.Parse(json);
 
-                string path = GlobalConstants.FaceFilePath + "\\" + joResult["filePath"].Value<string>();
+                string path = Path.Combine(GlobalConstants.FaceFilePath, joResult["filePath"].Value<string>());
 
                 string pathTemp = Path.GetFileNameWithoutExtension(path) + "_temp" + Path.GetExtension(path);
 
@@ -455,12 +455,12 @@ namespace RalsaRio.User.Models
 
                 image = GlobalServices.CommonService.ImgScaleCut(image, multiple, x, y, w, h);
 
-                image.Save(GlobalConstants.FaceFilePath + "\\" + pathTemp);
+                image.Save(Path.Combine(GlobalConstants.FaceFilePath, pathTemp));
 
 
                 string fileName = GlobalServices.CommonService.GetMD5Hash(GlobalConstants.FaceFilePath + "\\" + pathTemp);
 
-                string pathNew = GlobalConstants.FaceFilePath + "\\" + fileName + ".jpg";
+                string pathNew = Path.Combine(GlobalConstants.FaceFilePath, fileName + ".jpg");
 
                 GlobalServices.CommonService.SaveImg(image, 98L, pathNew);
 
