@@ -272,6 +272,13 @@ namespace RalsaRio.Tests
         }
 
         [Fact]
+        public void TheSystemNoticesAreListedAndOneIsShownByItsId()
+        {
+            Assert.Equal(2, ((JArray)JObject.Parse(Body("/common/GetSystemNotices", "{\"page\":1}"))["query"]).Count);
+            Assert.Contains("<h1>新版本发布</h1>", Body("/user/systemnotice?id=2"));
+        }
+
+        [Fact]
         public void TheCaptchaIsTheStandInsImageWithoutALayout()
         {
             using (HttpWebResponse response = Request("/common/GetAuthCode"))
