@@ -26,22 +26,29 @@ namespace HttpServer
             return result;
         }
 
-        /// <summary>Throws when the port is taken.</summary>
+        /// <summary>
+        /// Throws when the port is taken. Accepts with callbacks, not a thread waiting in GetContext:
+        /// under Mono such a thread does not wake when the listener stops.
+        /// </summary>
         internal void Start(WaitCallback process)
         {
             listener.Start();
-            Thread accept = new Thread(() =>
+            listener.BeginGetContext(Accept, process);
+        }
+
+        private void Accept(IAsyncResult result)
+        {
+            HttpListenerContext context;
+            try
             {
-                while (true)
-                {
-                    HttpListenerContext context;
-                    try { context = listener.GetContext(); }
-                    catch { return; } // stopped
-                    ThreadPool.QueueUserWorkItem(process, context);
-                }
-            });
-            accept.IsBackground = true;
-            accept.Start();
+                context = listener.EndGetContext(result);
+                listener.BeginGetContext(Accept, result.AsyncState);
+            }
+            catch
+            {
+                return; // stopped
+            }
+            ((WaitCallback)result.AsyncState)(context);
         }
 
         public void Stop()
