@@ -277,7 +277,7 @@ namespace RalsaRio.Case.Controllers
                         DTaskData tdata = null;
                         if (ext.ToLower() == ".swf" || ext.ToLower() == ".flv")
                         {
-                            tdata = new DTaskData() { URL = GlobalConstants.DownloadURL + "?path=" + md5, MD5 = md5, IsPool = false, CaseId = Parameters["caseid"], CaseTitle = Parameters["casetitle"], ModuleId = 1, ModuleName = "案例", IsEncrypt = true, FileName = Parameters["filename"], Name = Parameters["attachsubject"] };
+                            tdata = new DTaskData() { URL = GlobalConstants.DownloadURL + "?path=" + md5, MD5 = md5, IsPool = true, CaseId = Parameters["caseid"], CaseTitle = Parameters["casetitle"], ModuleId = 1, ModuleName = "案例", IsEncrypt = true, FileName = Parameters["filename"], Name = Parameters["attachsubject"] };
                         }
                         else
                         {
