@@ -1,6 +1,8 @@
 using System.IO;
 using System.Linq;
 using System.Net;
+using System.Text.RegularExpressions;
+using System.Threading;
 using Newtonsoft.Json.Linq;
 using RalsaRio.Case;
 using RalsaRio.Interfaces;
@@ -33,6 +35,30 @@ namespace RalsaRio.Tests
                 Assert.Equal(new[] { "动画", "课件" }, list["query"][0]["Tags"].Select(t => (string)t["TagName"]));
                 Assert.Equal("Word", (string)list["query"][1]["Apps"].Single()["AppName"]);
                 Assert.Null(list["Tags"]);
+            }
+        }
+
+        [Fact]
+        public void ACasePageShowsItsLevelRateTagsAndAttachmentsAndALoggedInUserGrades()
+        {
+            string page = Body("/case/learning_one?caseid=1");
+
+            Assert.Contains("<h1 data-vip=\"1\">用 PowerPoint 做动画课件</h1>", page);
+            Assert.Contains("<p>级别 中级 · 浏览 128 · 购买 9 · 免费</p>", page);
+            Assert.Contains("<p>评分 <span class=\"rate\"><span class=\"rate_bar\" style=\"width:58.5px\"></span></span><em>4.5</em> (6) </p>", page);
+            Assert.Contains(">动画</a><a href=\"/case/learning_list?tags=12&tagname=%e8%af%be%e4%bb%b6\" title=\"课件\">课件</a></p>", page);
+            Assert.Contains("<a class=\"play\" data-parent=\"1\" data-class=\".flv\" data-size=\"3072\" data-md5=\"3f2a9c0d5e6b4a718c9d0e1f2a3b4c5d\">播放</a> 3 KB", page);
+            Assert.Equal(new[] { "示例课件", "步骤说明" }, Regex.Matches(page, "<li class=\"att \\w+\" data-parent=\"1\"[^>]*><span class=\"title\">(.+?)</span>").Cast<Match>().Select(m => m.Groups[1].Value));
+
+            LogIn();
+            try
+            {
+                Assert.Contains("<em>4.5</em> (6) <a href=\"javascript:void(0)\" class=\"graderate\">我要评分</a></p>", Body("/case/learning_one?caseid=1"));
+                Assert.Equal("{\"code\":1,\"msg\":\"评价成功\"}", Body("/case/GradeCase?json=" + Q("{\"caseid\":1,\"rate\":5}")).Trim());
+            }
+            finally
+            {
+                GlobalServices.RequestService.Logout();
             }
         }
 
@@ -85,6 +111,87 @@ namespace RalsaRio.Tests
                     Assert.Equal(HttpStatusCode.Redirect, response.StatusCode);
                     Assert.Equal("/error.html?msg=" + GlobalServices.CommonService.MyUrlEnCode(path), response.Headers["Location"]);
                 }
+            }
+        }
+        private static string OperateAtt(string md5, int size)
+        {
+            return Body("/case/OperateAtt?json=" + Q("{\"caseid\":1,\"md5\":\"" + md5 + "\",\"size\":" + size + "}"));
+        }
+
+        /// <summary>Logs in, lets the stand-in permit the attachments and starts the download of one, as a case page does.</summary>
+        private string DownloadTo100(string md5, string ext, int size)
+        {
+            string file = Path.Combine(GlobalConstants.DataPath, md5.Substring(0, 2), md5);
+            File.Delete(file);
+            LogIn();
+            Assert.Equal("{\"code\":2,\"msg\":\"没有下载该附件的权限\"}", OperateAtt(md5 + ext, size).Trim());
+            remote.Server.Permit("Case", "CheckCasePermission");
+
+            Assert.Equal("{\"code\":0,\"msg\":1}", OperateAtt(md5 + ext, size));
+            Assert.True(SpinWait.SpinUntil(() => (int)JObject.Parse(Body("/case/GetDownAttPer?json=" + Q("{\"md5\":[\"" + md5 + "\"]}")))[md5] == 100, 10000));
+            return file;
+        }
+
+        private static byte[] Bytes(string path, string contentType)
+        {
+            using (HttpWebResponse response = Get(path))
+            {
+                Assert.Equal(contentType, response.ContentType);
+                return new BinaryReader(response.GetResponseStream()).ReadBytes(1 << 20);
+            }
+        }
+
+        [Fact]
+        public void APlayableAttachmentDownloadsIntoThePoolStreamsThroughPlayattBeforeItIsOnDiskAndThenPlaysDecrypted()
+        {
+            const string md5 = "3f2a9c0d5e6b4a718c9d0e1f2a3b4c5d";
+            Assert.Equal(1, (int)JObject.Parse(OperateAtt(md5 + ".flv", 3072))["code"]); // a visitor
+            try
+            {
+                string file = DownloadTo100(md5, ".flv", 3072);
+                byte[] pooled = GlobalStates.AttPool[md5];
+                Assert.Equal(File.ReadAllBytes(file), pooled);
+
+                File.Move(file, file + ".part"); // as while it downloads
+                string play = "/case/playatt?size=3072&caseid=1&md5=" + md5 + ".flv";
+                using (HttpWebResponse response = Get(play))
+                {
+                    Assert.Equal("/playatt?path=" + md5 + ".flv", response.Headers["Location"]);
+                }
+                Assert.Equal(pooled, Bytes("/playatt?path=" + md5 + ".flv", "video/x-flv"));
+                Assert.True(SpinWait.SpinUntil(() => !GlobalStates.AttPool.ContainsKey(md5), 2000));
+                File.Move(file + ".part", file);
+
+                JObject reply = JObject.Parse(OperateAtt(md5 + ".flv", 3072));
+                Assert.Equal(4, (int)reply["code"]);
+                Assert.Equal(1, (int)reply["result"]["code"]);
+                Assert.Equal(File.ReadAllBytes(remote.Server.DataFile("files", "case/" + md5)), Bytes((string)reply["msg"], "video/x-flv"));
+            }
+            finally
+            {
+                remote.Server.Forbid("Case", "CheckCasePermission");
+                GlobalServices.RequestService.Logout();
+            }
+        }
+
+        [Fact]
+        public void AnotherAttachmentDownloadsToDiskAndOpensDecryptedFromTheTempFolder()
+        {
+            const string md5 = "c4d5e6f708192a3b4c5d6e7f8091a2b3";
+            string opened = Path.Combine(GlobalConstants.TempFilePath, md5 + ".txt");
+            File.Delete(opened);
+            try
+            {
+                DownloadTo100(md5, ".txt", 48);
+                Assert.False(GlobalStates.dTaskDatas[md5].IsPool);
+
+                OperateAtt(md5 + ".txt", 48); // Process.Start then opens it where the system has an opener for it
+                Assert.Equal("1. 选中对象 2. 添加动画 3. 设置时间\n", File.ReadAllText(opened));
+            }
+            finally
+            {
+                remote.Server.Forbid("Case", "CheckCasePermission");
+                GlobalServices.RequestService.Logout();
             }
         }
     }
