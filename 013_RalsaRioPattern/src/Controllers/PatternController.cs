@@ -310,7 +310,7 @@ namespace RalsaRio.Pattern.Controllers
             string filePath = Parameters["filepath"];
             if (GlobalStates.dTaskDatas.ContainsKey(filePath))
             {
-                if (GlobalStates.dTaskDatas[filePath].State != DTaskState.Running && GlobalStates.dTaskDatas[filePath].State != DTaskState.NotStarted)
+                if (GlobalStates.dTaskDatas[filePath].State != DTaskState.Running && GlobalStates.dTaskDatas[filePath].State != DTaskState.NotStarted && GlobalStates.dTaskDatas[filePath].State != DTaskState.Downloaded)
                 {
                     return new StringContent("-1");
                 }
