@@ -142,7 +142,7 @@ namespace RalsaRio.Tests
         }
 
         [Fact]
-        public void APlayableAttachmentDownloadsIntoThePoolStreamsThroughPlayattBeforeItIsOnDiskAndThenPlaysDecrypted()
+        public void APlayableAttachmentDownloadsIntoThePoolStreamsThroughPlayattBeforeItIsOnDiskAndThenPlaysFromDisk()
         {
             const string md5 = "3f2a9c0d5e6b4a718c9d0e1f2a3b4c5d";
             Assert.Equal(1, (int)JObject.Parse(OperateAtt(md5 + ".flv", 3072))["code"]); // a visitor
@@ -150,7 +150,8 @@ namespace RalsaRio.Tests
             {
                 string file = DownloadTo100(md5, ".flv", 3072);
                 byte[] pooled = GlobalStates.AttPool[md5];
-                Assert.Equal(File.ReadAllBytes(file), pooled);
+                byte[] attachment = File.ReadAllBytes(remote.Server.DataFile("files", "case/" + md5 + ".flv"));
+                Assert.Equal(attachment, pooled);
 
                 File.Move(file, file + ".part"); // as while it downloads
                 string play = "/case/playatt?size=3072&caseid=1&md5=" + md5 + ".flv";
@@ -165,7 +166,7 @@ namespace RalsaRio.Tests
                 JObject reply = JObject.Parse(OperateAtt(md5 + ".flv", 3072));
                 Assert.Equal(4, (int)reply["code"]);
                 Assert.Equal(1, (int)reply["result"]["code"]);
-                Assert.Equal(File.ReadAllBytes(remote.Server.DataFile("files", "case/" + md5)), Bytes((string)reply["msg"], "video/x-flv"));
+                Assert.Equal(attachment, Bytes((string)reply["msg"], "video/x-flv"));
             }
             finally
             {

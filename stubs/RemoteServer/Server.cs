@@ -132,7 +132,11 @@ namespace RemoteServer
                     NameValueCollection query = context.Request.QueryString;
                     string type = string.IsNullOrEmpty(query["type"]) ? "case" : query["type"];
                     Console.WriteLine("download " + type + " " + query["path"]);
-                    SendFile(response, DataFile("files", type + "/" + query["path"]), EncryptedTypes.Contains(type));
+                    string file = DataFile("files", type + "/" + query["path"]);
+                    // A media attachment, kept with its extension, goes as it is: the player streams it while it downloads.
+                    string media = file == null || File.Exists(file) || !Directory.Exists(Path.GetDirectoryName(file)) ? null
+                        : Directory.GetFiles(Path.GetDirectoryName(file), Path.GetFileName(file) + ".*").FirstOrDefault();
+                    SendFile(response, media ?? file, media == null && EncryptedTypes.Contains(type));
                 }
                 else if (path == "/upload.aspx")
                 {
