@@ -272,7 +272,7 @@ namespace RalsaRio.StartUpApplication
         {
             try
             {
-                string root = Path.GetFullPath(baseFolder).TrimEnd('\\') + "\\";
+                string root = Path.GetFullPath(baseFolder).TrimEnd(Path.DirectorySeparatorChar) + Path.DirectorySeparatorChar;
                 string full = Path.GetFullPath(path);
                 return full.StartsWith(root, StringComparison.OrdinalIgnoreCase);
             }
@@ -434,7 +434,7 @@ namespace RalsaRio.StartUpApplication
                 //移动本文件夹文件
                 for (int i = 0; i < curfilenames.Length; i++)
                 {
-                    string strCurFileName = curfilenames[i].Substring(curfilenames[i].LastIndexOf("\\") + 1, curfilenames[i].Length - curfilenames[i].LastIndexOf("\\") - 1);//文件名
+                    string strCurFileName = Path.GetFileName(curfilenames[i]);//文件名
                     //将原来文件夹中的文件进行移动
                     try
                     {
@@ -462,7 +462,7 @@ namespace RalsaRio.StartUpApplication
                 DirectoryInfo[] subdir = di.GetDirectories();
                 for (int t = 0; t < subdir.Length; t++)
                 {
-                    MoveFolder(strFromPath + "\\" + subdir[t].ToString(), @strToPath + "\\" + strFromPathFolderName);
+                    MoveFolder(strFromPath + "\\" + subdir[t].Name, @strToPath + "\\" + strFromPathFolderName);
                 }
             }
             catch { }
