@@ -122,6 +122,18 @@ namespace RemoteServer.Modules
             }
         }
 
+        /// <summary>The share filter script (part 017): the boards as filterData, the topics' tags as valueData.</summary>
+        public static string GetShareCategory(Server server, Session session, string[] args)
+        {
+            lock (sync)
+            {
+                Request(server, new string[0]);
+                JArray names = new JArray(boards.Select(b => new JObject { ["boardid"] = b["boardid"], ["boardname"] = b["boardname"] }));
+                JArray tags = new JArray(topics.SelectMany(t => ((string)t["tagname"] ?? "").Split(',')).Where(t => t != "").Distinct());
+                return "var filterData = " + Query(names) + ";var valueData = " + Query(tags);
+            }
+        }
+
         /// <summary>{"boardid"}: the board, with null as "query" for no such board.</summary>
         public static string GetShareBoard(Server server, Session session, string[] args)
         {

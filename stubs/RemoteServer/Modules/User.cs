@@ -70,5 +70,16 @@ namespace RemoteServer.Modules
         {
             return string.IsNullOrWhiteSpace((string)JObject.Parse(args[0])["feedbacktext"]) ? "{\"code\":0,\"msg\":\"反馈内容不能为空！\"}" : "{\"code\":1,\"msg\":\"\"}";
         }
+
+        /// <summary>
+        /// {"date","type"}: the script of part 017's interest (type 0) or specialty (type 1) filter,
+        /// made of the tags in replies/User/GetInterestSpecTags.json.
+        /// </summary>
+        public static string GetInterestSpecTagCategory(Server server, Session session, string[] args)
+        {
+            JObject tags = JObject.Parse(File.ReadAllText(server.DataFile("replies", "User/GetInterestSpecTags.json")));
+            bool spec = (int)JObject.Parse(args[0])["type"] == 1;
+            return (spec ? "gVar.specfilter = " : "gVar.interestfilter = ") + new JObject { ["query"] = tags[spec ? "specs" : "interests"] }.ToString(Newtonsoft.Json.Formatting.None);
+        }
     }
 }
