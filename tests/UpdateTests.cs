@@ -77,9 +77,10 @@ namespace RalsaRio.Tests
         {
             Assert.True(GlobalServices.RequestService.ConnectServer());
             string js = Path.Combine(GlobalConstants.MiscPath, "js");
-            if (Directory.Exists(js))
+            Directory.CreateDirectory(js);
+            foreach (string file in Directory.GetFiles(js, "*filter.js"))
             {
-                Directory.Delete(js, true);
+                File.Delete(file);
             }
             Func<string, string> reply = name => File.ReadAllText(remote.Server.DataFile("replies", name + ".json"));
             Func<string, string> script = name => File.ReadAllText(Path.Combine(js, name + ".js"));
