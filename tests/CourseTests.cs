@@ -12,16 +12,13 @@ namespace RalsaRio.Tests
     [Collection("RemoteServer")]
     public class CourseTests
     {
-        private readonly RemoteServerFixture remote;
-
         static CourseTests()
         {
             RuntimeHelpers.RunClassConstructor(typeof(WebServerTests).TypeHandle); // starts the web server once
         }
 
-        public CourseTests(RemoteServerFixture remote)
+        public CourseTests()
         {
-            this.remote = remote;
             GlobalServices.RequestService.ConnectServer();
         }
 
@@ -82,20 +79,14 @@ namespace RalsaRio.Tests
         [Fact]
         public void AFactorOfOneKeepsTheListPriceAndAVipLevelUpToTheCoursesHidesTheBuyLink()
         {
-            string file = remote.Server.DataFile("replies", "Course/GetCourse.json");
-            string shipped = File.ReadAllText(file);
-            JObject reply = JObject.Parse(shipped);
-            reply["vipdiscount"] = "{\"1\":1,\"2\":0.5}";
-            reply["query"]["IsVip"] = 2;
-            File.WriteAllText(file, reply.ToString());
+            Assert.Contains("<p id=\"price\">99<em> / V2会员免费</em> <a ", Body("/course/chapterlist?courseid=2"));
             GlobalStates.VIPLevel = 2;
             try
             {
-                Assert.Contains("<p id=\"price\">199<em> / V2会员免费</em> </p>", Body("/course/chapterlist?courseid=1"));
+                Assert.Contains("<p id=\"price\">99<em> / V2会员免费</em> </p>", Body("/course/chapterlist?courseid=2"));
             }
             finally
             {
-                File.WriteAllText(file, shipped);
                 GlobalStates.VIPLevel = 0;
             }
         }

@@ -1,5 +1,6 @@
 using System.IO;
 using System.Linq;
+using System.Threading;
 using Newtonsoft.Json.Linq;
 using RalsaRio.Interfaces;
 using Xunit;
@@ -37,16 +38,64 @@ namespace RalsaRio.Tests
         [Fact]
         public void AToolsPageAsksForItsTidAsJsonAndShowsTheTool()
         {
-            string file = remote.Server.DataFile("replies", "Toolbox/GetToolbox.json");
-            string shipped = File.ReadAllText(file);
-            File.WriteAllText(file, "{\"query\":{\"Title\":\"t\",\"asked\":{arg0}}}");
+            // The stand-in answers the tool that the first value of the request's JSON names.
+            Assert.Matches("(?s)<h1>图片压缩</h1>\\s*<p>VIP 0</p>\\s*<script>var toolbox = \\{\"TID\":2,", Body("/toolbox/toolboxone?tid=2"));
+        }
+
+        [Fact]
+        public void ADownloadedToolReaches100PercentAndOpensUnzippedUnderToolPath()
+        {
+            string tool = JObject.Parse(File.ReadAllText(remote.Server.DataFile("replies", "Toolbox/GetToolbox/1.json")))["query"].ToString(Newtonsoft.Json.Formatting.None);
+            string zip = "7d3c9a0e1f4b4c2a.zip", folder = Path.Combine(GlobalConstants.ToolPath, "7d3c9a0e1f4b4c2a");
+            File.Delete(Path.Combine(GlobalConstants.DataPath, "7d", zip));
+            if (Directory.Exists(folder))
+            {
+                Directory.Delete(folder, true);
+            }
+            LogIn();
+            remote.Server.Permit("Toolbox", "CheckToolboxPermission");
             try
             {
-                Assert.Contains("<h1>t</h1>\n<p>VIP 0</p>\n<script>var toolbox = {\"Title\":\"t\",\"asked\":{\"tid\":1}};</script>", Body("/toolbox/toolboxone?tid=1"));
+                Assert.Equal("{\"code\":0,\"msg\":1}", Body("/toolbox/DownToolbox?json=" + Q(tool)));
+                string percent = "";
+                for (int i = 0; i < 100 && percent != "100"; i++)
+                {
+                    Thread.Sleep(100);
+                    percent = Body("/toolbox/GetDownPer?filepath=" + zip);
+                }
+                Assert.Equal("100", percent);
+                Assert.Contains("添加成功", Body("/toolbox/AddDownList?json=" + Q("{\"" + zip + "\":" + tool + "}")));
+
+                Assert.Equal("{\"code\":0,\"msg\":0}", Body("/toolbox/OpenToolbox?json=" + Q(tool)));
+                Assert.True(File.Exists(Path.Combine(folder, "tool.exe")));
+                Assert.False(File.Exists(Path.Combine(GlobalConstants.DataPath, "7d", zip)));
+                string opened = Path.Combine(folder, "opened.txt");
+                for (int i = 0; i < 100 && !File.Exists(opened); i++)
+                {
+                    Thread.Sleep(100);
+                }
+                Assert.Equal(GlobalServices.CommonService.MD5EncryptStr(GlobalServices.CommonService.GetLocalMac()), File.ReadAllText(opened));
             }
             finally
             {
-                File.WriteAllText(file, shipped);
+                remote.Server.Forbid("Toolbox", "CheckToolboxPermission");
+                GlobalServices.RequestService.Logout();
+            }
+        }
+
+        [Fact]
+        public void AToolIsNeitherDownloadedNorOpenedWithoutAnActiveLogInAndPermission()
+        {
+            string tool = "{\"TID\":1,\"FilePath\":\"7d3c9a0e1f4b4c2a.zip\",\"StartFile\":\"tool.exe\",\"Size\":1}";
+            Assert.Equal(GlobalServices.MessageResourceService.GetResourceString("NotActiveServerLoginedAlert"), (string)JObject.Parse(Body("/toolbox/DownToolbox?json=" + Q(tool)))["msg"]);
+            LogIn();
+            try
+            {
+                Assert.Equal("{\"code\":2,\"msg\":\"没有使用该工具的权限\"}", Body("/toolbox/OpenToolbox?json=" + Q(tool)).Trim());
+            }
+            finally
+            {
+                GlobalServices.RequestService.Logout();
             }
         }
 
