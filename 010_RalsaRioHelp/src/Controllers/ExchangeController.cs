@@ -220,7 +220,7 @@ namespace RalsaRio.Help.Controllers
             {
                 return new StringContent("{\"code\":0,\"msg\":0}");
             }
-            String jtypeContainer = JsonConvert.SerializeObject(new JObject { { "contentid", JsonId(Parameters["topicid"]) }, { "ctype", 7 } });
+            String jtypeContainer = JsonConvert.SerializeObject(new JObject { { "contentid", JsonId(Parameters["topicid"]) }, { "ctype", 2 } });
             String state = GlobalServices.RequestService.RequestData(WebService.MainServer, 1, "User", "GetFavState", new[] { jtypeContainer });
             return new StringContent(state);
         }

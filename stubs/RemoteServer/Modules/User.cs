@@ -1,6 +1,7 @@
 // Stand-in for the remote servers, not the real ones: see README, "Remote stand-in".
-// The User commands that check the request against data/users.
+// The User commands that check the request against data/users, and the favourites.
 using System;
+using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using Newtonsoft.Json.Linq;
@@ -80,6 +81,52 @@ namespace RemoteServer.Modules
             JObject tags = JObject.Parse(File.ReadAllText(server.DataFile("replies", "User/GetInterestSpecTags.json")));
             bool spec = (int)JObject.Parse(args[0])["type"] == 1;
             return (spec ? "gVar.specfilter = " : "gVar.interestfilter = ") + new JObject { ["query"] = tags[spec ? "specs" : "interests"] }.ToString(Newtonsoft.Json.Formatting.None);
+        }
+
+        /// <summary>Each member's favourites, as "ctype/contentid", kept in memory.</summary>
+        private static readonly Dictionary<int, HashSet<string>> favorites = new Dictionary<int, HashSet<string>>();
+
+        private static HashSet<string> Favorites(Session session)
+        {
+            lock (favorites)
+            {
+                int member = (int)session.User["MemberID"];
+                if (!favorites.ContainsKey(member))
+                {
+                    favorites[member] = new HashSet<string>();
+                }
+                return favorites[member];
+            }
+        }
+
+        public static bool IsFavorite(Session session, int ctype, JToken contentId)
+        {
+            lock (favorites)
+            {
+                return session?.User != null && Favorites(session).Contains(ctype + "/" + contentId);
+            }
+        }
+
+        /// <summary>{"contentid","ctype"}: saves a favourite of the signed-in user.</summary>
+        public static string InsertFavorite(Server server, Session session, string[] args)
+        {
+            JObject request = JObject.Parse(args[0]);
+            if (session?.User == null)
+            {
+                return "{\"code\":3,\"msg\":\"请先登录\"}";
+            }
+            lock (favorites)
+            {
+                Favorites(session).Add(request["ctype"] + "/" + request["contentid"]);
+            }
+            return "{\"code\":1,\"msg\":\"收藏成功\"}";
+        }
+
+        /// <summary>{"contentid","ctype"}: msg 1 when the signed-in user has saved it, else 0.</summary>
+        public static string GetFavState(Server server, Session session, string[] args)
+        {
+            JObject request = JObject.Parse(args[0]);
+            return "{\"code\":1,\"msg\":" + (IsFavorite(session, (int)request["ctype"], request["contentid"]) ? 1 : 0) + "}";
         }
     }
 }
