@@ -273,3 +273,61 @@ namespace RalsaRio.Tests
         }
     }
 }
+
+namespace RalsaRio.Tests
+{
+    /// <summary>The Shell's exchange talk window, with the stand-in (the Shell collection runs alone).</summary>
+    [Collection("Shell")]
+    public class ExchangeWindowTests : IClassFixture<RemoteServerFixture>, IDisposable
+    {
+        private readonly ShellFixture shell;
+
+        public ExchangeWindowTests(ShellFixture shell, RemoteServerFixture remote)
+        {
+            this.shell = shell;
+            ModulePages.LogIn();
+        }
+
+        public void Dispose()
+        {
+            GlobalServices.RequestService.Logout();
+        }
+
+        private void Navigate(object browser, string url)
+        {
+            shell.Run(() => typeof(RalsaRio.Shell.ShellForm).GetMethod("webBrowser_Navigating", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance)
+                .Invoke(shell.Form, new object[] { browser, new System.Windows.Forms.WebBrowserNavigatingEventArgs(new Uri(url), "") }));
+        }
+
+        [Fact]
+        public void TheTalkWindowOpensOncePerAnswerAndReportsTheUserOfflineWhenClosed()
+        {
+            Navigate(shell.Field("wbMain"), "ralsario://showexchangetalk?topicid=1&parentid=1&atuserid=2");
+            Navigate(shell.Field("wbMain"), "ralsario://showexchangetalk?topicid=1&parentid=1");
+            RalsaRio.Shell.frmExchange window = shell.Form.ExchangeForms.Single();
+            Assert.Equal(new[] { 1, 1, 2 }, new[] { window.TopicID, window.ParentID, window.AtUserID });
+
+            // What the window's page asks: the talk (the user is online in it from then on) and what is new.
+            Assert.Contains("<h1>PowerPoint 里的背景音乐怎样循环播放？</h1>", ModulePages.Get("/exchange/exchangetalk?topicid=1&parentid=1&atuserid=2"));
+            JObject news = ModulePages.Json("/exchange/GetNewExchangePostForTalk", new { topicid = 1, parentid = 1, lastid = 0 });
+            Assert.Contains(2, news["posts"].Select(p => (int)p["postid"]));
+            Assert.Equal(new[] { 1 }, news["online"].Select(m => (int)m));
+
+            shell.Run(() => { window.Close(); return null; });
+            Assert.Empty(shell.Form.ExchangeForms);
+            Assert.Empty(ModulePages.Json("/exchange/GetNewExchangePostForTalk", new { topicid = 1, parentid = 1, lastid = 0 })["online"]);
+        }
+
+        [Fact]
+        public void TheChatWindowOpensOncePerAnswerAndLeavesTheListWhenClosed()
+        {
+            Navigate(shell.Field("wbMain"), "ralsario://chat?type=2&questionid=1&answerid=2&qmemberid=1&amemberid=2");
+            Navigate(shell.Field("wbMain"), "ralsario://chat?type=2&questionid=1&answerid=2&qmemberid=1&amemberid=2");
+            RalsaRio.Shell.frmChat window = shell.Form.ChatForms.Single();
+            Assert.Equal(new[] { 2, 1, 2, 1, 2 }, new[] { window.Type, window.QuestionID, window.AnswerID, window.QMemberID, window.AMemberID });
+
+            shell.Run(() => { window.Close(); return null; });
+            Assert.Empty(shell.Form.ChatForms);
+        }
+    }
+}
