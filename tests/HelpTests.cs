@@ -70,7 +70,7 @@ namespace RalsaRio.Tests
             Assert.Equal(1, (int)att["code"]);
             string md5 = (string)att["msg"]["md5"];
 
-            page = ModulePages.Get("/help/question_p3", Form("title", "PowerPoint 动画课件怎样加音乐", "questioncontent", "<p>请看截图</p>", "cateid", "3", "atts", att["msg"].ToString(), "contextImgs", ""));
+            page = ModulePages.Get("/help/question_p3", Form("title", "PowerPoint 动画课件怎样加音乐", "questioncontent", "<p>请看截图</p>", "atts", att["msg"].ToString(), "contextImgs", ""));
             Assert.Contains("<div class=\"hide\"><p></p>", page);
             string id = page.Split(new[] { "question_page?questionid=" }, StringSplitOptions.None)[1].Split('"')[0];
 

@@ -103,17 +103,17 @@ namespace RemoteServer.Modules
             return new JArray(atts.Where(a => ids.Contains((int)a["QBodyID"])));
         }
 
-        /// <summary>A level-3 category with its parents, as the question page reads it; null for none.</summary>
-        private static JToken Cate(JToken cateId)
+        /// <summary>A level-3 category with its parents, as the question page reads it; their fields are null for none.</summary>
+        private static JObject Cate(JToken cateId)
         {
             JObject c3 = Find(categories, "CateID", cateId);
             JObject c2 = c3 == null ? null : Find(categories, "CateID", c3["ParentID"]);
             JObject c1 = c2 == null ? null : Find(categories, "CateID", c2["ParentID"]);
-            return c1 == null ? JValue.CreateNull() : new JObject
+            return new JObject
             {
-                ["C1ID"] = c1["CateID"], ["C1Name"] = c1["CateName"],
-                ["C2ID"] = c2["CateID"], ["C2Name"] = c2["CateName"],
-                ["C3ID"] = c3["CateID"], ["C3Name"] = c3["CateName"]
+                ["C1ID"] = c1?["CateID"], ["C1Name"] = c1?["CateName"],
+                ["C2ID"] = c2?["CateID"], ["C2Name"] = c2?["CateName"],
+                ["C3ID"] = c3?["CateID"], ["C3Name"] = c3?["CateName"]
             };
         }
 
@@ -163,7 +163,7 @@ namespace RemoteServer.Modules
                 return Json(new JObject
                 {
                     ["question"] = question == null ? new JArray() : new JArray(question),
-                    ["cate"] = question == null ? JValue.CreateNull() : Cate(question["CateID"]),
+                    ["cate"] = Cate(question?["CateID"]),
                     ["bodys"] = questionBodys,
                     ["atts"] = AttsOf(questionBodys),
                     ["quesext"] = new JArray(quesext.Where(q => question != null && (int)q["QuestionID"] == (int)question["QuestionID"]))
