@@ -114,9 +114,9 @@ namespace RalsaRio.Tests
         {
             string page = ModulePages.Get("/help/question_page?questionid=1");
             Assert.Contains("<h1>PowerPoint 动画怎样一个接一个播放？</h1>", page);
-            Assert.Contains("<strong>李老师</strong>", page);
+            Assert.Contains("<strong>" + WebUtility.HtmlEncode("李老师") + "</strong>", page);
             Assert.Contains("<div class=\"questiontext\">也可以给后两个动画各设一个延迟。</div>", page);
-            Assert.Contains("<p><strong>Demo</strong> <span class=\"posttime\">", page);
+            Assert.Contains("</span></p><div class=\"questiontext\">动画窗格在哪里打开？</div></dd>", page);
             Assert.Contains("?type=ques&path=9e107d9d372bb6826bd81d3542a419d6.pptx", page);
             Assert.Contains("<h4>李老师 于：", page);
             Assert.Contains("问题补充</a>", page);
@@ -160,7 +160,7 @@ namespace RalsaRio.Tests
             string page = ModulePages.Get("/help/question_page?questionid=3");
             Assert.Contains("<p class=\"solved\">完全解决</p>", page);
             Assert.Contains("style=\"width:65px\"></span></span></p><p>回答速度 <span class=\"stars\"><span style=\"width:52px\"></span></span></p><p>回答态度 <span class=\"stars\"><span style=\"width:39px\">", page);
-            Assert.Contains("<p class=\"somesays\">&lt;很好&gt;</p>", page);
+            Assert.Contains("<p class=\"somesays\">" + WebUtility.HtmlEncode("<很好>") + "</p>", page);
             Assert.DoesNotContain("makesolved", page);
         }
 
