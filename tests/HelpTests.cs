@@ -2,10 +2,13 @@ using System;
 using System.IO;
 using System.Linq;
 using System.Net;
+using System.Reflection;
 using System.Text;
 using System.Threading;
+using System.Windows.Forms;
 using Newtonsoft.Json.Linq;
 using RalsaRio.Interfaces;
+using RalsaRio.Shell;
 using Xunit;
 
 namespace RalsaRio.Tests
@@ -272,19 +275,15 @@ namespace RalsaRio.Tests
             Assert.Equal("", ModulePages.Get("/exchange/GetExchangeFavList?json={}"));
         }
     }
-}
 
-namespace RalsaRio.Tests
-{
-    /// <summary>The Shell's exchange talk window, with the stand-in (the Shell collection runs alone).</summary>
-    [Collection("Shell")]
-    public class ExchangeWindowTests : IClassFixture<RemoteServerFixture>, IDisposable
+    /// <summary>The Shell's exchange talk and chat windows.</summary>
+    [Collection("RemoteServer")]
+    public class ExchangeWindowTests : IDisposable
     {
-        private readonly ShellFixture shell;
+        private readonly ShellFixture shell = ShellFixture.Instance;
 
-        public ExchangeWindowTests(ShellFixture shell, RemoteServerFixture remote)
+        public ExchangeWindowTests(RemoteServerFixture remote)
         {
-            this.shell = shell;
             ModulePages.LogIn();
         }
 
@@ -295,8 +294,8 @@ namespace RalsaRio.Tests
 
         private void Navigate(object browser, string url)
         {
-            shell.Run(() => typeof(RalsaRio.Shell.ShellForm).GetMethod("webBrowser_Navigating", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance)
-                .Invoke(shell.Form, new object[] { browser, new System.Windows.Forms.WebBrowserNavigatingEventArgs(new Uri(url), "") }));
+            shell.Run(() => typeof(ShellForm).GetMethod("webBrowser_Navigating", BindingFlags.NonPublic | BindingFlags.Instance)
+                .Invoke(shell.Form, new object[] { browser, new WebBrowserNavigatingEventArgs(new Uri(url), "") }));
         }
 
         [Fact]
@@ -304,7 +303,7 @@ namespace RalsaRio.Tests
         {
             Navigate(shell.Field("wbMain"), "ralsario://showexchangetalk?topicid=1&parentid=1&atuserid=2");
             Navigate(shell.Field("wbMain"), "ralsario://showexchangetalk?topicid=1&parentid=1");
-            RalsaRio.Shell.frmExchange window = shell.Form.ExchangeForms.Single();
+            frmExchange window = shell.Form.ExchangeForms.Single();
             Assert.Equal(new[] { 1, 1, 2 }, new[] { window.TopicID, window.ParentID, window.AtUserID });
 
             // What the window's page asks: the talk (the user is online in it from then on) and what is new.
@@ -323,7 +322,7 @@ namespace RalsaRio.Tests
         {
             Navigate(shell.Field("wbMain"), "ralsario://chat?type=2&questionid=1&answerid=2&qmemberid=1&amemberid=2");
             Navigate(shell.Field("wbMain"), "ralsario://chat?type=2&questionid=1&answerid=2&qmemberid=1&amemberid=2");
-            RalsaRio.Shell.frmChat window = shell.Form.ChatForms.Single();
+            frmChat window = shell.Form.ChatForms.Single();
             Assert.Equal(new[] { 2, 1, 2, 1, 2 }, new[] { window.Type, window.QuestionID, window.AnswerID, window.QMemberID, window.AMemberID });
 
             shell.Run(() => { window.Close(); return null; });
