@@ -210,7 +210,7 @@ namespace RalsaRio.Tests
             Assert.Contains("action=\"/exchange/GetSearchExchangeTopicList\"", ModulePages.Get("/exchange/searchexchangelist"));
             Assert.Contains(1, TopicIds("GetAllExchangeTopicList", new { pageindex = 1 }));
             Assert.Contains(2, TopicIds("GetAllExchangeTopicList", new { pageindex = 1 }));
-            Assert.Equal(new[] { 2 }, TopicIds("GetAllExchangeTopicList", new { pageindex = 1, categoryid = 4 }));
+            Assert.Equal(new[] { 2 }, TopicIds("GetAllExchangeTopicList", new { pageindex = 1, categoryid = 2 }));
             Assert.Contains(2, TopicIds("GetMyExchangeTopicList", new { pageindex = 1 }));
             Assert.DoesNotContain(1, TopicIds("GetMyExchangeTopicList", new { pageindex = 1 }));
             Assert.Contains(1, TopicIds("GetJoinExchangeTopicList", new { pageindex = 1 }));
@@ -224,7 +224,7 @@ namespace RalsaRio.Tests
             Assert.Contains("action=\"/exchange/InsertExchangeTopic\"", ModulePages.Get("/exchange/addexchange"));
             Assert.Equal("{\"code\":0,\"msg\":\"标题和内容不能为空\"}", ModulePages.Get("/exchange/InsertExchangeTopic?" + ModulePages.JsonParameter(new { title = "", body = "x" })));
             string image = "<img src=\"" + GlobalStates.WebServerUrl + "/face/1.gif\">";
-            int topic = (int)ModulePages.Json("/exchange/InsertExchangeTopic", new { title = "<b>新</b>问题", body = image, categoryid = 2, ispublic = 1 })["topicid"];
+            int topic = (int)ModulePages.Json("/exchange/InsertExchangeTopic", new { title = "<b>新</b>问题", body = image, categoryid = 1, ispublic = 1 })["topicid"];
             string page = ModulePages.Get("/exchange/exchangedetail?topicid=" + topic);
             Assert.Contains("<h1>&lt;b&gt;新&lt;/b&gt;问题</h1>", page);
             Assert.Contains("\"body\":\"<img src=\\\"/face/1.gif\\\">\"", page);
@@ -234,8 +234,8 @@ namespace RalsaRio.Tests
             page = ModulePages.Get("/exchange/exchangetalk?topicid=" + topic + "&parentid=" + answer + "&atuserid=1");
             Assert.Contains("data-atuserid=\"1\"", page);
             Assert.Contains("\"body\":\"追问\"", page);
-            Assert.Equal(1, Code(ModulePages.Get("/exchange/ChangeExchangeCategory?" + ModulePages.JsonParameter(new { topicid = topic, categoryid = 4 }))));
-            Assert.Contains(topic, TopicIds("GetAllExchangeTopicList", new { categoryid = 4 }));
+            Assert.Equal(1, Code(ModulePages.Get("/exchange/ChangeExchangeCategory?" + ModulePages.JsonParameter(new { topicid = topic, categoryid = 2 }))));
+            Assert.Contains(topic, TopicIds("GetAllExchangeTopicList", new { categoryid = 2 }));
 
             Assert.Equal(1, Code(ModulePages.Get("/exchange/UpdateExchangePostState?" + ModulePages.JsonParameter(new { postid = answer, state = -1 }))));
             Assert.DoesNotContain("\"body\":\"答\"", ModulePages.Get("/exchange/exchangedetail?topicid=" + topic));
