@@ -133,6 +133,12 @@ namespace RemoteServer
                     string type = string.IsNullOrEmpty(query["type"]) ? "case" : query["type"];
                     Console.WriteLine("download " + type + " " + query["path"]);
                     string file = DataFile("files", type + "/" + query["path"]);
+                    // What the program uploaded (e.g. a question's attachment) downloads again.
+                    string uploaded = DataFile("uploads", type + "/" + query["path"]);
+                    if (file != null && !File.Exists(file) && uploaded != null && File.Exists(uploaded))
+                    {
+                        file = uploaded;
+                    }
                     // A media attachment, kept with its extension, goes as it is: the player streams it while it downloads.
                     string media = file == null || File.Exists(file) || !Directory.Exists(Path.GetDirectoryName(file)) ? null
                         : Directory.GetFiles(Path.GetDirectoryName(file), Path.GetFileName(file) + ".*").FirstOrDefault();
