@@ -29,17 +29,7 @@ namespace RalsaRio.Tests
 
         private static HttpWebResponse Get(string path)
         {
-            var request = (HttpWebRequest)WebRequest.Create(GlobalStates.WebServerUrl + path);
-            request.Proxy = null;
-            request.AllowAutoRedirect = false;
-            try
-            {
-                return (HttpWebResponse)request.GetResponse();
-            }
-            catch (WebException e) when (e.Response != null)
-            {
-                return (HttpWebResponse)e.Response;
-            }
+            return CourseTests.Get(path);
         }
 
         private static string Body(HttpWebResponse response)
