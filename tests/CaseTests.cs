@@ -8,6 +8,7 @@ using RalsaRio.Case;
 using RalsaRio.Interfaces;
 using Xunit;
 using static RalsaRio.Tests.CourseTests;
+using static RalsaRio.Tests.UserTests;
 
 namespace RalsaRio.Tests
 {
@@ -50,7 +51,7 @@ namespace RalsaRio.Tests
             Assert.Contains("<a class=\"play\" data-parent=\"1\" data-class=\".flv\" data-size=\"3072\" data-md5=\"3f2a9c0d5e6b4a718c9d0e1f2a3b4c5d\">播放</a> 3 KB", page);
             Assert.Equal(new[] { "示例课件", "步骤说明" }, Regex.Matches(page, "<li class=\"att \\w+\" data-parent=\"1\"[^>]*><span class=\"title\">(.+?)</span>").Cast<Match>().Select(m => m.Groups[1].Value));
 
-            LogIn();
+            ModulePages.LogIn();
             try
             {
                 Assert.Contains("<em>4.5</em> (6) <a href=\"javascript:void(0)\" class=\"graderate\">我要评分</a></p>", Body("/case/learning_one?caseid=1"));
@@ -69,7 +70,7 @@ namespace RalsaRio.Tests
             Assert.Equal("", Body("/case/GetFavList?json=" + Q("{\"pageindex\":1}")));
             Assert.Equal("{\"code\":0,\"msg\":0}", Body("/case/GetCaseFavState?caseid=1"));
 
-            LogIn();
+            ModulePages.LogIn();
             try
             {
                 Assert.Equal(1, (int)JObject.Parse(Body("/case/AddFavList?caseid=1"))["code"]);
@@ -106,7 +107,7 @@ namespace RalsaRio.Tests
         {
             foreach (string path in new[] { "/case/learning_one?caseid=999", "/case/learning_one?caseid=abc" })
             {
-                using (HttpWebResponse response = Get(path))
+                using (HttpWebResponse response = Request(path))
                 {
                     Assert.Equal(HttpStatusCode.Redirect, response.StatusCode);
                     Assert.Equal("/error.html?msg=" + GlobalServices.CommonService.MyUrlEnCode(path), response.Headers["Location"]);
@@ -123,7 +124,7 @@ namespace RalsaRio.Tests
         {
             string file = Path.Combine(GlobalConstants.DataPath, md5.Substring(0, 2), md5);
             File.Delete(file);
-            LogIn();
+            ModulePages.LogIn();
             Assert.Equal("{\"code\":2,\"msg\":\"没有下载该附件的权限\"}", OperateAtt(md5 + ext, size).Trim());
             remote.Server.Permit("Case", "CheckCasePermission");
 
@@ -134,7 +135,7 @@ namespace RalsaRio.Tests
 
         private static byte[] Bytes(string path, string contentType)
         {
-            using (HttpWebResponse response = Get(path))
+            using (HttpWebResponse response = Request(path))
             {
                 Assert.Equal(contentType, response.ContentType);
                 return new BinaryReader(response.GetResponseStream()).ReadBytes(1 << 20);
@@ -155,7 +156,7 @@ namespace RalsaRio.Tests
 
                 File.Move(file, file + ".part"); // as while it downloads
                 string play = "/case/playatt?size=3072&caseid=1&md5=" + md5 + ".flv";
-                using (HttpWebResponse response = Get(play))
+                using (HttpWebResponse response = Request(play))
                 {
                     Assert.Equal("/playatt?path=" + md5 + ".flv", response.Headers["Location"]);
                 }

@@ -1,10 +1,9 @@
-using System.IO;
 using System.Linq;
 using System.Net;
-using System.Runtime.CompilerServices;
 using Newtonsoft.Json.Linq;
 using RalsaRio.Interfaces;
 using Xunit;
+using static RalsaRio.Tests.UserTests;
 
 namespace RalsaRio.Tests
 {
@@ -12,11 +11,6 @@ namespace RalsaRio.Tests
     [Collection("RemoteServer")]
     public class CourseTests
     {
-        static CourseTests()
-        {
-            RuntimeHelpers.RunClassConstructor(typeof(WebServerTests).TypeHandle); // starts the web server once
-        }
-
         public CourseTests()
         {
             GlobalServices.RequestService.ConnectServer();
@@ -26,36 +20,6 @@ namespace RalsaRio.Tests
         internal static string Q(string json)
         {
             return WebUtility.UrlEncode(json);
-        }
-
-        /// <summary>Signs in the stand-in's user demo, as the log-in page does.</summary>
-        internal static void LogIn()
-        {
-            GlobalServices.RequestService.LoginOn("{\"LoginName\":\"demo\",\"Password\":\"" + GlobalServices.CommonService.MD5EncryptStr("demo") + "\"}");
-            Assert.True(GlobalStates.IsActiveServerLogined);
-        }
-
-        internal static HttpWebResponse Get(string path)
-        {
-            var request = (HttpWebRequest)WebRequest.Create(GlobalStates.WebServerUrl + path);
-            request.Proxy = null;
-            request.AllowAutoRedirect = false;
-            try
-            {
-                return (HttpWebResponse)request.GetResponse();
-            }
-            catch (WebException e) when (e.Response != null)
-            {
-                return (HttpWebResponse)e.Response;
-            }
-        }
-
-        internal static string Body(string path)
-        {
-            using (HttpWebResponse response = Get(path))
-            {
-                return new StreamReader(response.GetResponseStream()).ReadToEnd();
-            }
         }
 
         [Fact]
@@ -94,7 +58,7 @@ namespace RalsaRio.Tests
         [Fact]
         public void ACoursePageWithoutCourseIdRedirectsToTheErrorPage()
         {
-            using (HttpWebResponse response = Get("/course/chapterlist?x=1"))
+            using (HttpWebResponse response = Request("/course/chapterlist?x=1"))
             {
                 Assert.Equal(HttpStatusCode.Redirect, response.StatusCode);
                 Assert.Equal("/error.html?msg=" + GlobalServices.CommonService.MyUrlEnCode("/course/chapterlist?x=1"), response.Headers["Location"]);
@@ -109,7 +73,7 @@ namespace RalsaRio.Tests
             Assert.Equal(1, (int)alert["code"]);
             Assert.Equal(GlobalServices.MessageResourceService.GetResourceString("NotActiveServerLoginedAlert"), (string)alert["msg"]);
 
-            LogIn();
+            ModulePages.LogIn();
             try
             {
                 Assert.Equal("{\"code\":2,\"msg\":\"您还没有购买该课程\"}", Body(play).Trim());

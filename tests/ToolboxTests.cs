@@ -5,6 +5,7 @@ using Newtonsoft.Json.Linq;
 using RalsaRio.Interfaces;
 using Xunit;
 using static RalsaRio.Tests.CourseTests;
+using static RalsaRio.Tests.UserTests;
 
 namespace RalsaRio.Tests
 {
@@ -52,7 +53,7 @@ namespace RalsaRio.Tests
             {
                 Directory.Delete(folder, true);
             }
-            LogIn();
+            ModulePages.LogIn();
             remote.Server.Permit("Toolbox", "CheckToolboxPermission");
             try
             {
@@ -88,7 +89,7 @@ namespace RalsaRio.Tests
         {
             string tool = "{\"TID\":1,\"FilePath\":\"7d3c9a0e1f4b4c2a.zip\",\"StartFile\":\"tool.exe\",\"Size\":1}";
             Assert.Equal(GlobalServices.MessageResourceService.GetResourceString("NotActiveServerLoginedAlert"), (string)JObject.Parse(Body("/toolbox/DownToolbox?json=" + Q(tool)))["msg"]);
-            LogIn();
+            ModulePages.LogIn();
             try
             {
                 Assert.Equal("{\"code\":2,\"msg\":\"没有使用该工具的权限\"}", Body("/toolbox/OpenToolbox?json=" + Q(tool)).Trim());
@@ -120,7 +121,7 @@ namespace RalsaRio.Tests
             string folder = Path.Combine(GlobalConstants.ToolPath, "de1e7e");
             Directory.CreateDirectory(folder);
             File.WriteAllText(Path.Combine(folder, "gone.exe"), "");
-            LogIn();
+            ModulePages.LogIn();
             try
             {
                 Assert.Contains("删除成功", Body(del));

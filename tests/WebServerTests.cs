@@ -29,7 +29,7 @@ namespace RalsaRio.Tests
 
         private static HttpWebResponse Get(string path)
         {
-            return CourseTests.Get(path);
+            return UserTests.Request(path);
         }
 
         private static string Body(HttpWebResponse response)
