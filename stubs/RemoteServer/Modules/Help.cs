@@ -5,6 +5,7 @@ using System.IO;
 using System.Linq;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
+using static RemoteServer.Tables;
 
 namespace RemoteServer.Modules
 {
@@ -28,9 +29,8 @@ namespace RemoteServer.Modules
         /// <summary>The request, args[0] as JSON (or none); the tables are read on the first one.</summary>
         private static JObject Request(Server server, string[] args)
         {
-            if (questions == null)
+            return Tables.Request(server, "Help", args, questions != null, file =>
             {
-                Func<string, JObject> file = command => JObject.Parse(File.ReadAllText(server.DataFile("replies", "Help/" + command + ".json")));
                 JObject questionFile = file("GetOneQuetionDetail");
                 bodys = (JArray)questionFile["bodys"];
                 atts = (JArray)questionFile["atts"];
@@ -42,29 +42,12 @@ namespace RemoteServer.Modules
                 posts = (JArray)file("GetOneExchangeTopicPost")["posts"];
                 startPoints = (int)file("GetPrivateSEMoney")["msg"];
                 questions = (JArray)questionFile["question"];
-            }
-            return args.Length > 0 && (args[0] ?? "").TrimStart().StartsWith("{") ? JObject.Parse(args[0]) : new JObject();
+            });
         }
 
         private static int Me(Session session)
         {
             return session?.User == null ? 0 : (int)session.User["MemberID"];
-        }
-
-        private static JObject Find(JArray table, string key, JToken id)
-        {
-            int value;
-            return int.TryParse((string)id, out value) ? table.OfType<JObject>().FirstOrDefault(r => (int?)r[key] == value) : null;
-        }
-
-        private static int NextId(JArray table, string key)
-        {
-            return table.Count == 0 ? 1 : table.Max(r => (int)r[key]) + 1;
-        }
-
-        private static string Answer(int code, JToken msg)
-        {
-            return new JObject { ["code"] = code, ["msg"] = msg }.ToString(Formatting.None);
         }
 
         private static string Json(JObject reply)

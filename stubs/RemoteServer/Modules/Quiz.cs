@@ -4,6 +4,7 @@ using System.IO;
 using System.Linq;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
+using static RemoteServer.Tables;
 
 namespace RemoteServer.Modules
 {
@@ -20,11 +21,6 @@ namespace RemoteServer.Modules
         private static JObject Table(Server server, string command)
         {
             return JObject.Parse(File.ReadAllText(server.DataFile("replies", "Quiz/" + command + ".json")));
-        }
-
-        private static string Answer(int code, string msg)
-        {
-            return new JObject { ["code"] = code, ["msg"] = msg }.ToString(Formatting.None);
         }
 
         /// <summary>The signed-in user's last score in a quiz, or null.</summary>

@@ -4,6 +4,7 @@ using System.IO;
 using System.Linq;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
+using static RemoteServer.Tables;
 
 namespace RemoteServer.Modules
 {
@@ -22,9 +23,8 @@ namespace RemoteServer.Modules
         /// <summary>The request, args[0] (or none); the tables are read on the first one.</summary>
         private static JObject Request(Server server, string[] args)
         {
-            if (boards == null)
+            return Tables.Request(server, "Share", args, boards != null, file =>
             {
-                Func<string, JObject> file = command => JObject.Parse(File.ReadAllText(server.DataFile("replies", "Share/" + command + ".json")));
                 JObject postFile = file("GetSharePosts");
                 posts = (JArray)postFile["query"];
                 atts = (JArray)postFile["atts"];
@@ -32,29 +32,12 @@ namespace RemoteServer.Modules
                 comments = (JArray)file("GetShareComments")["query"];
                 topics = (JArray)file("GetShareTopics")["query"];
                 boards = (JArray)file("GetShareBoards")["query"];
-            }
-            return args.Length > 0 && !string.IsNullOrEmpty(args[0]) ? JObject.Parse(args[0]) : new JObject();
-        }
-
-        private static JObject Find(JArray table, string key, JToken id)
-        {
-            int value;
-            return int.TryParse((string)id, out value) ? table.OfType<JObject>().FirstOrDefault(r => (int)r[key] == value) : null;
+            });
         }
 
         private static JArray Where(JArray table, string key, JToken id)
         {
             return new JArray(table.Where(r => (string)r[key] == (string)id));
-        }
-
-        private static int NextId(JArray table, string key)
-        {
-            return table.Count == 0 ? 1 : table.Max(r => (int)r[key]) + 1;
-        }
-
-        private static string Answer(int code, string msg)
-        {
-            return new JObject { ["code"] = code, ["msg"] = msg }.ToString(Formatting.None);
         }
 
         private static string Query(JToken query)
