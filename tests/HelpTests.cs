@@ -248,16 +248,15 @@ namespace RalsaRio.Tests
         }
 
         [Fact]
-        public void TheAskerSelectsAnAnswerAndRewardsItFromHisPoints()
+        public void TheAskerSelectsAnAnswerAndItsRewardIsRefusedUnpaid()
         {
             Assert.Equal(0, Code(ModulePages.Get("/exchange/SelectedAnswer?" + ModulePages.JsonParameter(new { topicid = 1, postid = 1 }))));
             Assert.Equal(1, Code(ModulePages.Get("/exchange/SelectedAnswer?" + ModulePages.JsonParameter(new { topicid = 2, postid = 3 }))));
             Assert.Contains("\"bestpostid\":3", ModulePages.Get("/exchange/exchangedetail?topicid=2"));
 
             int points = (int)JObject.Parse(ModulePages.Get("/exchange/GetPrivateSEMoney"))["msg"];
-            Assert.Equal(points - 10, (int)ModulePages.Json("/exchange/RewardSEMoney", new { postid = 3, money = 10 })["msg"]);
-            Assert.Equal("{\"code\":0,\"msg\":\"积分不足\"}", ModulePages.Get("/exchange/RewardSEMoney?" + ModulePages.JsonParameter(new { postid = 3, money = points })));
-            Assert.Equal(points - 10, (int)JObject.Parse(ModulePages.Get("/exchange/GetPrivateSEMoney"))["msg"]);
+            Assert.Equal("{\"code\":0,\"msg\":\"U币不足，打赏没有完成\"}", ModulePages.Get("/exchange/RewardSEMoney?" + ModulePages.JsonParameter(new { postid = 3, money = 10 })));
+            Assert.Equal(points, (int)JObject.Parse(ModulePages.Get("/exchange/GetPrivateSEMoney"))["msg"]);
         }
 
         [Fact]

@@ -40,9 +40,10 @@ namespace RalsaRio.Tests
         public void TheFriendListLinksEachFriendToThePrivateMessageWindowAndFriendsAreManaged()
         {
             Assert.Contains("ralsario://showprivatemsgtalk/?userid=", Body("/user/FriendList"));
-            Assert.Equal(new[] { "Lee", "Wang" }, Query("/user/GetFriendList").Select(f => (string)f["NickName"]));
+            Assert.Equal(new[] { "Lee" }, Query("/user/GetFriendList").Select(f => (string)f["NickName"]));
             Assert.Equal(2, Query("/user/GetMemberGroups").Count);
             Assert.Equal(1, (int)JObject.Parse(Body("/user/AddFriend", "{\"friendid\":3}"))["code"]);
+            Assert.Equal(new[] { "Lee", "Wang" }, Query("/user/GetFriendList").Select(f => (string)f["NickName"]));
         }
 
         [Fact]
@@ -51,9 +52,9 @@ namespace RalsaRio.Tests
             Assert.Contains("<h1>与 Lee 私信</h1>", Body("/user/privatemsgtalk?userid=2"));
             Assert.Equal(2, Query("/user/GetMemberPrivateMsgNoRead", "{\"userid\":2}").Count);
 
-            JObject sent = JObject.Parse(Body("/user/InsertMemberPrivateMsg", "{\"touserid\":2,\"body\":\"<img src=\\\"" + GlobalStates.WebServerUrl + "/face/a.png\\\" />\"}"));
+            Body("/user/InsertMemberPrivateMsg", "{\"touserid\":2,\"body\":\"<img src=\\\"" + GlobalStates.WebServerUrl + "/face/a.png\\\" />\"}");
 
-            Assert.Equal("<img src=\"/face/a.png\" />", (string)sent["sent"]["body"]);
+            Assert.Equal("<img src=\"/face/a.png\" />", (string)Query("/user/GetMemberPrivateMsgList", "{\"userid\":2}")[0]["Body"]);
         }
 
         [Fact]

@@ -162,6 +162,16 @@ namespace RalsaRio.Tests
             }
         }
 
+        /// <summary>The code of a captcha drawn for the program's session, as the user reads it off the picture.</summary>
+        private string AuthCode()
+        {
+            var request = (HttpWebRequest)WebRequest.Create(GlobalConstants.GetAuthCodeURL);
+            request.CookieContainer = GlobalStates.thisCookie;
+            request.Proxy = null;
+            request.GetResponse().Close();
+            return remote.Server.LastAuthCode;
+        }
+
         [Fact]
         public void ARegistrationPostsItsFieldsAndShowsTheStandInsAnswer()
         {
@@ -169,9 +179,9 @@ namespace RalsaRio.Tests
             Assert.Equal("1", Body("/user/IsExistLoginName?LoginName=demo"));
 
             JObject taken = JObject.Parse(Body("/user/RegisterInsert", "{\"LoginName\":\"demo\",\"NickName\":\"Demo\",\"newPassword\":\"a\",\"agnPassword\":\"b\",\"authcode\":\"1\"}"));
-            JObject registered = JObject.Parse(Body("/user/RegisterInsert", "{\"LoginName\":\"new@example.com\",\"NickName\":\"New\",\"newPassword\":\"a\",\"agnPassword\":\"a\",\"authcode\":\"1\"}"));
+            JObject registered = JObject.Parse(Body("/user/RegisterInsert", "{\"LoginName\":\"new@example.com\",\"NickName\":\"New\",\"newPassword\":\"a\",\"agnPassword\":\"a\",\"authcode\":\"" + AuthCode() + "\"}"));
 
-            Assert.Equal("{\"LoginName\":\"电子邮箱已被使用！\",\"NickName\":\"该昵称已被使用！\",\"agnPassword\":\"输入的密码不同，请重新输入!\"}", taken["msg"].ToString(Newtonsoft.Json.Formatting.None));
+            Assert.Equal("{\"authcode\":\"验证码输入不正确！\",\"LoginName\":\"电子邮箱已被使用！\",\"NickName\":\"该昵称已被使用！\",\"agnPassword\":\"输入的密码不同，请重新输入!\"}", taken["msg"].ToString(Newtonsoft.Json.Formatting.None));
             Assert.Equal(1, (int)registered["code"]);
             Assert.Equal("new@example.com", (string)registered["result"]["LoginName"]);
         }
@@ -182,8 +192,8 @@ namespace RalsaRio.Tests
             try
             {
                 LogIn();
-                JObject changed = JObject.Parse(Body("/user/resetpsw2Post", "{\"orgPassword\":\"wrong\",\"newPassword\":\"b\",\"agnPassword\":\"b\",\"authcode\":\"1\"}"));
-                JObject reset = JObject.Parse(Body("/user/resetpswPost", "{\"newPassword\":\"demo\",\"agnPassword\":\"demo\",\"authcode\":\"1\"}"));
+                JObject changed = JObject.Parse(Body("/user/resetpsw2Post", "{\"orgPassword\":\"wrong\",\"newPassword\":\"b\",\"agnPassword\":\"b\",\"authcode\":\"" + AuthCode() + "\"}"));
+                JObject reset = JObject.Parse(Body("/user/resetpswPost", "{\"answer\":\"杭州\",\"newPassword\":\"demo\",\"agnPassword\":\"demo\",\"authcode\":\"" + AuthCode() + "\"}"));
 
                 Assert.Equal("原密码错误，修改失败！", (string)changed["msg"]["error"]);
                 Assert.Equal("修改密码成功。", (string)reset["msg"]["success"]);

@@ -28,6 +28,15 @@ namespace RemoteServer
 
         /// <summary>The code of the last captcha image sent to this client.</summary>
         public string AuthCode;
+
+        /// <summary>The account whose password question this client asked for last (GetMemberQuestion), for ResetPassword.</summary>
+        public string Recovering;
+
+        /// <summary>Whether code is that of the last captcha image sent to this client.</summary>
+        public bool IsAuthCode(JToken code)
+        {
+            return AuthCode != null && AuthCode == (string)code;
+        }
     }
 
     /// <summary>
@@ -48,6 +57,10 @@ namespace RemoteServer
         private readonly HttpListener listener = new HttpListener();
         private readonly Dictionary<string, Session> sessions = new Dictionary<string, Session>();
         private readonly HashSet<string> permitted = new HashSet<string>();
+        private readonly Dictionary<string, JObject> members = new Dictionary<string, JObject>(StringComparer.OrdinalIgnoreCase);
+
+        /// <summary>The code of the last captcha image drawn, for a test to type it.</summary>
+        public string LastAuthCode { get; private set; }
 
         public Server(string dataPath)
         {
@@ -104,6 +117,53 @@ namespace RemoteServer
             {
                 permitted.Remove(module + "/" + command);
             }
+        }
+
+        public bool IsPermitted(string module, string command)
+        {
+            lock (permitted)
+            {
+                return permitted.Contains(module + "/" + command);
+            }
+        }
+
+        /// <summary>
+        /// Every member of data/users, each read once: what the commands change stays in memory,
+        /// but for a new password (SavePassword).
+        /// </summary>
+        public JObject[] Members()
+        {
+            lock (members)
+            {
+                foreach (string file in Directory.GetFiles(Path.Combine(DataPath, "users"), "*.json"))
+                {
+                    if (!members.ContainsKey(Path.GetFileNameWithoutExtension(file)))
+                    {
+                        members[Path.GetFileNameWithoutExtension(file)] = JObject.Parse(File.ReadAllText(file));
+                    }
+                }
+                return members.Values.ToArray();
+            }
+        }
+
+        /// <summary>The member of this login name, or null.</summary>
+        public JObject Member(string loginName)
+        {
+            return Members().FirstOrDefault(m => string.Equals((string)m["LoginName"], loginName, StringComparison.OrdinalIgnoreCase));
+        }
+
+        public JObject Member(JToken memberId)
+        {
+            return Members().FirstOrDefault(m => (string)m["MemberID"] == (string)memberId);
+        }
+
+        /// <summary>Sets the member's password (MD5 hex) and saves it in his file of the data copy.</summary>
+        public void SavePassword(JObject member, JToken password)
+        {
+            string file = DataFile("users", (string)member["LoginName"] + ".json");
+            JObject saved = JObject.Parse(File.ReadAllText(file));
+            member["Password"] = saved["Password"] = password;
+            File.WriteAllText(file, saved.ToString());
         }
 
         /// <summary>A file under data/folder, or null for a path that leaves that folder.</summary>
@@ -258,9 +318,9 @@ namespace RemoteServer
         }
 
         /// <summary>A captcha image of four digits, which the session keeps to check.</summary>
-        private static void AuthCode(HttpListenerResponse response, Session session)
+        private void AuthCode(HttpListenerResponse response, Session session)
         {
-            string code = new Random().Next(1000, 10000).ToString();
+            string code = LastAuthCode = new Random().Next(1000, 10000).ToString();
             if (session != null)
             {
                 session.AuthCode = code;
@@ -294,12 +354,7 @@ namespace RemoteServer
                 return null;
             }
             string denied = Path.ChangeExtension(file, ".denied.json");
-            bool isPermitted;
-            lock (permitted)
-            {
-                isPermitted = permitted.Contains(module + "/" + command);
-            }
-            if ((Guarded.IsMatch(command) || File.Exists(denied)) && !isPermitted)
+            if ((Guarded.IsMatch(command) || File.Exists(denied)) && !IsPermitted(module, command))
             {
                 return File.Exists(denied) ? File.ReadAllText(denied) : "{\"code\":0,\"msg\":\"not permitted\"}";
             }
@@ -351,6 +406,31 @@ namespace RemoteServer
                 }
             }
             return messages.OrderBy(m => (int)m.Value["MsgID"]).ToList();
+        }
+
+        /// <summary>
+        /// The signed-in member's messages, null for a visitor: each message file meant for him is kept
+        /// in his data (with IsRead) from the first time KeepAlive or a message command sees it.
+        /// </summary>
+        public JArray Inbox(Session session)
+        {
+            JObject member = session.User;
+            if (member == null)
+            {
+                return null;
+            }
+            lock (member)
+            {
+                JArray inbox = (JArray)member["messages"] ?? (JArray)(member["messages"] = new JArray());
+                foreach (JObject message in Messages(session).Select(m => m.Value).Where(m => inbox.All(k => (int)k["MsgID"] != (int)m["MsgID"])))
+                {
+                    JObject kept = (JObject)message.DeepClone();
+                    kept.Remove("To");
+                    kept["IsRead"] = false;
+                    inbox.Add(kept);
+                }
+                return inbox;
+            }
         }
     }
 }

@@ -19,6 +19,9 @@ namespace RemoteServer
         private static readonly XNamespace Xsi = "http://www.w3.org/2001/XMLSchema-instance";
         private static readonly XNamespace Xsd = "http://www.w3.org/2001/XMLSchema";
 
+        /// <summary>The fields of a member's file that LoginOn answers as his memberinfo.</summary>
+        private static readonly string[] MemberInfo = { "LoginName", "MemberID", "NickName", "Status", "LastLoginTime", "VIPState", "VIPExpiredDate", "VIPLevel" };
+
         private static readonly string[] QuizMethods = { "GetQuizList", "GetOneQuizInfo", "GetQuizRelatedCase", "GetQuizQuestAnswer",
             "SubmitQuizQuestAnswer", "GetQuizCommentInfo", "GetQuizRecommendCase", "UpdateQuizUserScoreRate" };
 
@@ -123,6 +126,7 @@ namespace RemoteServer
                         session.LoggedInElsewhere = false;
                         return Cipher.Encrypt("-99", session.Key);
                     }
+                    Inbox(session);
                     return Cipher.Encrypt(new JObject { ["query"] = new JArray(Messages(session).Select(m => m.Value)) }.ToString(Formatting.None), session.Key);
                 case "AcceptMessages":
                     int id = int.Parse(text("id"));
@@ -154,8 +158,7 @@ namespace RemoteServer
         {
             Console.WriteLine("LoginOn " + json);
             JObject request = JObject.Parse(json);
-            string file = DataFile("users", (string)request["LoginName"] + ".json");
-            JObject user = file != null && File.Exists(file) ? JObject.Parse(File.ReadAllText(file)) : null;
+            JObject user = Member((string)request["LoginName"]);
             if (user == null || !string.Equals((string)user["Password"], (string)request["Password"], StringComparison.OrdinalIgnoreCase))
             {
                 return new JObject { ["msg"] = 0, ["result"] = new JObject() };
@@ -169,9 +172,7 @@ namespace RemoteServer
                 }
             }
             session.User = user;
-            JObject info = (JObject)user.DeepClone();
-            info.Remove("Password");
-            info.Remove("memberteams");
+            JObject info = new JObject(MemberInfo.Select(field => new JProperty(field, user[field])));
             // A VIP level is bought: nobody has one here.
             info["VIPState"] = 0;
             info["VIPLevel"] = 0;

@@ -20,6 +20,11 @@ namespace RemoteServer
             {
                 load(command => JObject.Parse(File.ReadAllText(server.DataFile("replies", module + "/" + command + ".json"))));
             }
+            return Request(args);
+        }
+
+        public static JObject Request(string[] args)
+        {
             return args.Length > 0 && (args[0] ?? "").TrimStart().StartsWith("{") ? JObject.Parse(args[0]) : new JObject();
         }
 

@@ -14,16 +14,15 @@ namespace RemoteServer.Modules
     /// once from replies/Help: the questions with their bodies, attachments, ratings and categories
     /// (GetOneQuetionDetail.json), the tags and apps a title is analysed into (AnalyseQuestion.json),
     /// the cases they lead to (GetHelpRelatedCase.json), the topics (GetAllExchangeTopicList.json
-    /// "query") and their posts (GetOneExchangeTopicPost.json "posts"), and the points each member
-    /// starts with (GetPrivateSEMoney.json "msg"). What is posted or changed is kept in memory.
+    /// "query") and their posts (GetOneExchangeTopicPost.json "posts"). What is posted or changed is
+    /// kept in memory. The members' U币 are their files' SEMoney; spending them is refused as unpaid
+    /// unless a test permits it (RewardSEMoney by its .denied.json).
     /// </summary>
     public static class Help
     {
         private static readonly object sync = new object();
         private static JObject analysis, cases;
         private static JArray questions, bodys, atts, quesext, categories, topics, posts;
-        private static int startPoints;
-        private static readonly Dictionary<int, int> points = new Dictionary<int, int>();
         private static readonly HashSet<string> online = new HashSet<string>();
 
         /// <summary>The request, args[0] as JSON (or none); the tables are read on the first one.</summary>
@@ -40,7 +39,6 @@ namespace RemoteServer.Modules
                 cases = file("GetHelpRelatedCase");
                 topics = (JArray)file("GetAllExchangeTopicList")["query"];
                 posts = (JArray)file("GetOneExchangeTopicPost")["posts"];
-                startPoints = (int)file("GetPrivateSEMoney")["msg"];
                 questions = (JArray)questionFile["question"];
             });
         }
@@ -486,7 +484,7 @@ namespace RemoteServer.Modules
             }
         }
 
-        /// <summary>title, body, categoryid, ispublic, money, atts: a new topic.</summary>
+        /// <summary>title, body, categoryid, ispublic, money, atts: a new topic; its reward (money) is refused as unpaid unless a test permits it.</summary>
         public static string InsertExchangeTopic(Server server, Session session, string[] args)
         {
             lock (sync)
@@ -499,6 +497,10 @@ namespace RemoteServer.Modules
                 if (string.IsNullOrWhiteSpace((string)request["title"]) || string.IsNullOrWhiteSpace((string)request["body"]))
                 {
                     return Answer(0, "标题和内容不能为空");
+                }
+                if ((int?)request["money"] > 0 && !server.IsPermitted("Help", "InsertExchangeTopic"))
+                {
+                    return Answer(0, "U币不足，悬赏没有完成");
                 }
                 JObject topic = new JObject
                 {
@@ -648,41 +650,33 @@ namespace RemoteServer.Modules
             }
         }
 
-        private static int Points(int member)
-        {
-            int balance;
-            return points.TryGetValue(member, out balance) ? balance : startPoints;
-        }
-
-        /// <summary>The signed-in user's points.</summary>
+        /// <summary>The signed-in user's U币.</summary>
         public static string GetPrivateSEMoney(Server server, Session session, string[] args)
         {
-            lock (sync)
-            {
-                Request(server, args);
-                return Me(session) == 0 ? Answer(3, "请先登录") : Answer(1, Points(Me(session)));
-            }
+            return session?.User == null ? Answer(3, "请先登录") : Answer(1, session.User["SEMoney"]);
         }
 
-        /// <summary>{"postid","money"}: the signed-in user gives some of his points to a post's author; msg is what he has left.</summary>
+        /// <summary>
+        /// {"postid","money"} (only when a test permits the payment): the signed-in user rewards another
+        /// member's post, paid outside his U币; the author gets it. msg is the giver's U币.
+        /// </summary>
         public static string RewardSEMoney(Server server, Session session, string[] args)
         {
             lock (sync)
             {
                 JObject request = Request(server, args);
                 JObject post = Find(posts, "postid", request["postid"]);
-                int money = (int?)request["money"] ?? 0, me = Me(session);
-                if (post == null || me == 0 || (int)post["memberid"] == me)
+                int money = (int?)request["money"] ?? 0;
+                if (post == null || Me(session) == 0 || (int)post["memberid"] == Me(session) || money <= 0)
                 {
                     return Answer(0, "不能打赏这个回答");
                 }
-                if (money <= 0 || money > Points(me))
+                JObject author = server.Member(post["memberid"]);
+                if (author != null)
                 {
-                    return Answer(0, "积分不足");
+                    author["SEMoney"] = (int)author["SEMoney"] + money;
                 }
-                points[me] = Points(me) - money;
-                points[(int)post["memberid"]] = Points((int)post["memberid"]) + money;
-                return Answer(1, points[me]);
+                return Answer(1, session.User["SEMoney"]);
             }
         }
 
