@@ -75,8 +75,8 @@ namespace RalsaRio.Tests
             {
                 Assert.Equal(1, (int)JObject.Parse(Body("/case/AddFavList?caseid=1"))["code"]);
                 Assert.Equal(1, (int)JObject.Parse(Body("/case/AddDownList?caseid=1"))["code"]);
-                Assert.Equal(2, JObject.Parse(Body("/case/GetFavList?json=" + Q("{\"pageindex\":1}")))["query"].Count());
-                Assert.Equal(2, JObject.Parse(Body("/case/GetUsedList?json=" + Q("{\"pageindex\":1}")))["query"].Count());
+                Assert.Equal(1, JObject.Parse(Body("/case/GetFavList?json=" + Q("{\"pageindex\":1}")))["query"].Count());
+                Assert.Equal(1, JObject.Parse(Body("/case/GetUsedList?json=" + Q("{\"pageindex\":1}")))["query"].Count());
             }
             finally
             {

@@ -65,7 +65,7 @@ namespace RalsaRio.Tests
         public void AQuestionIsAskedWithAnAttachmentWhichIsUploaded()
         {
             Assert.Contains("<form method=\"post\" action=\"/help/question_p3\">", ModulePages.Get("/help/question_p1"));
-            Assert.Contains("免费提问 <span id=\"free\">3</span> 次，已提问 <span id=\"askcount\">1</span> 次，现在是 <span id=\"servertime\">10:30</span>", ModulePages.Get("/help/question_p2"));
+            Assert.Matches("免费提问 <span id=\"free\">1</span> 次，已提问 <span id=\"askcount\">2</span> 次，现在是 <span id=\"servertime\">\\d\\d:\\d\\d</span>", ModulePages.Get("/help/question_p2"));
 
             byte[] data = Encoding.UTF8.GetBytes("picture " + Guid.NewGuid());
             string page = Upload("/help/upfile", "截图.png", data);

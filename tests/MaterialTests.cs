@@ -49,8 +49,10 @@ namespace RalsaRio.Tests
             JArray list = (JArray)ModulePages.Json("/material/GetMaterialList", new { page = 1 })["query"];
             Assert.Equal(new[] { "背景|", "背景|灰色|" }, list.Select(m => string.Concat(m["Tags"].Select(t => t["TagName"] + "|"))));
 
-            Assert.Equal(2, ModulePages.Json("/material/GetFavList", new { page = 1 })["query"].Count());
-            Assert.Equal(2, ModulePages.Json("/material/GetUsedList", new { page = 1 })["query"].Count());
+            ModulePages.Get("/material/AddFavList?mid=2");
+            ModulePages.Get("/material/AddDownList?mid=1");
+            Assert.Equal(2, (int)ModulePages.Json("/material/GetFavList", new { page = 1 })["query"].Single()["MID"]);
+            Assert.Equal(1, (int)ModulePages.Json("/material/GetUsedList", new { page = 1 })["query"].Single()["MID"]);
         }
 
         [Fact]

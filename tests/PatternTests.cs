@@ -50,6 +50,11 @@ namespace RalsaRio.Tests
         public void TheListsAndTheSearchHoldTwoPatterns()
         {
             Assert.Contains("<title>模板</title>", ModulePages.Get("/pattern/patternlist"));
+            foreach (int pid in new[] { 1, 2 })
+            {
+                ModulePages.Get("/pattern/AddFavList?pid=" + pid);
+                ModulePages.Get("/pattern/AddDownList?pid=" + pid);
+            }
             foreach (string action in new[] { "GetPatternList", "SearchPatternList", "GetFavList", "GetUsedList" })
             {
                 Assert.Equal(2, ModulePages.Json("/pattern/" + action, new { page = 1 })["query"].Count());

@@ -134,7 +134,7 @@ namespace RalsaRio.Tests
             Assert.Equal(1, Code(ModulePages.Get("/share/AddFavList?topicid=1")));
             Assert.Equal(1, Code(ModulePages.Get("/share/GetFavState?topicid=1")));
             Assert.NotEmpty(ModulePages.Json("/share/GetFavList", new { pageindex = 1 })["query"]);
-            Assert.NotEmpty(ModulePages.Json("/share/GetUsedList", new { pageindex = 1 })["query"]);
+            Assert.Empty(ModulePages.Json("/share/GetUsedList", new { pageindex = 1 })["query"]);
         }
 
         [Fact]

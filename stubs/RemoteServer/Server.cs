@@ -338,7 +338,7 @@ namespace RemoteServer
         }
 
         /// <summary>
-        /// The reply to a data request: a handler method RemoteServer.Modules.Module.Command(server,
+        /// The reply to a data request: the time for GetServerTime, a handler method RemoteServer.Modules.Module.Command(server,
         /// session, args) if one is written, else data/replies/Module/Command.json with {state},
         /// {arg0}…, {LoginName}, {MemberID} and {NickName} filled in, or where Command is a folder
         /// data/replies/Module/Command/value.json for the first value in args[0]; null when there is none.
@@ -347,6 +347,10 @@ namespace RemoteServer
         /// </summary>
         public string Reply(Session session, int state, string module, string command, string[] args)
         {
+            if (string.IsNullOrEmpty(module) && command == "GetServerTime")
+            {
+                return DateTime.Now.ToString("s");
+            }
             string name = (string.IsNullOrEmpty(module) ? "" : module + "/") + command;
             string file = DataFile("replies", name + ".json");
             if (file == null)

@@ -1,5 +1,6 @@
 // Stand-in for the remote servers, not the real ones: see README, "Remote stand-in".
 using System;
+using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using Newtonsoft.Json;
@@ -38,6 +39,42 @@ namespace RemoteServer
         public static int NextId(JArray table, string key)
         {
             return table.Count == 0 ? 1 : table.Max(r => (int)r[key]) + 1;
+        }
+
+        /// <summary>The reply file replies/name.json, the list that a module's rows are taken from.</summary>
+        public static JObject Table(Server server, string name)
+        {
+            return JObject.Parse(File.ReadAllText(server.DataFile("replies", name + ".json")));
+        }
+
+        /// <summary>Whether text holds the keyword (any case); every text holds none.</summary>
+        public static bool Holds(JToken text, string keyword)
+        {
+            return string.IsNullOrEmpty(keyword) || ((string)text ?? "").IndexOf(keyword, StringComparison.OrdinalIgnoreCase) >= 0;
+        }
+
+        /// <summary>
+        /// A module's list (rows in "query", their id in key) with only these rows, their count as "total",
+        /// and of its other lists (such as "Tags") only the rows of these.
+        /// </summary>
+        public static string Only(JObject list, string key, IEnumerable<JToken> rows)
+        {
+            JArray kept = new JArray(rows);
+            HashSet<string> ids = new HashSet<string>(kept.Select(r => (string)r[key]));
+            foreach (JProperty other in list.Properties().Where(p => p.Name != "query" && p.Value is JArray).ToArray())
+            {
+                other.Value = new JArray(other.Value.Where(r => ids.Contains((string)r[key])));
+            }
+            list["total"] = kept.Count;
+            list["query"] = kept;
+            return list.ToString(Formatting.None);
+        }
+
+        /// <summary>{"keyword"}: the rows of a module's list whose title or tags (their TagName) hold it.</summary>
+        public static string Search(JObject list, string key, string title, string[] args, Func<JToken, IEnumerable<JToken>> tags)
+        {
+            string keyword = (string)Request(args)["keyword"];
+            return Only(list, key, list["query"].Where(r => Holds(r[title], keyword) || tags(r).Any(t => Holds(t["TagName"], keyword))));
         }
 
         public static string Answer(int code, JToken msg)

@@ -14,7 +14,8 @@ namespace RemoteServer.Modules
     /// once from replies/Help: the questions with their bodies, attachments, ratings and categories
     /// (GetOneQuetionDetail.json), the tags and apps a title is analysed into (AnalyseQuestion.json),
     /// the cases they lead to (GetHelpRelatedCase.json), the topics (GetAllExchangeTopicList.json
-    /// "query") and their posts (GetOneExchangeTopicPost.json "posts"). What is posted or changed is
+    /// "query") and their posts (GetOneExchangeTopicPost.json "posts"), and the questions each member
+    /// may ask (InitProcess3.json "free"). What is posted or changed is
     /// kept in memory. The members' U币 are their files' SEMoney; spending them is refused as unpaid
     /// unless a test permits it (RewardSEMoney by its .denied.json).
     /// </summary>
@@ -23,6 +24,7 @@ namespace RemoteServer.Modules
         private static readonly object sync = new object();
         private static JObject analysis, cases;
         private static JArray questions, bodys, atts, quesext, categories, topics, posts;
+        private static int allowance;
         private static readonly HashSet<string> online = new HashSet<string>();
 
         /// <summary>The request, args[0] as JSON (or none); the tables are read on the first one.</summary>
@@ -39,6 +41,7 @@ namespace RemoteServer.Modules
                 cases = file("GetHelpRelatedCase");
                 topics = (JArray)file("GetAllExchangeTopicList")["query"];
                 posts = (JArray)file("GetOneExchangeTopicPost")["posts"];
+                allowance = (int)file("InitProcess3")["free"];
                 questions = (JArray)questionFile["question"];
             });
         }
@@ -98,7 +101,22 @@ namespace RemoteServer.Modules
             };
         }
 
-        /// <summary>title, questioncontent, atts, cateid: a new question; msg is [its first body, the question].</summary>
+        private static int Asked(Session session)
+        {
+            return questions.Count(q => (int)q["MemberID"] == Me(session));
+        }
+
+        /// <summary>The signed-in user's questions left ("free") and asked ("askcount").</summary>
+        public static string InitProcess3(Server server, Session session, string[] args)
+        {
+            lock (sync)
+            {
+                Request(server, args);
+                return Json(new JObject { ["free"] = Math.Max(0, allowance - Asked(session)), ["askcount"] = Asked(session) });
+            }
+        }
+
+        /// <summary>title, questioncontent, atts, cateid: a new question, while the user has some left; msg is [its first body, the question].</summary>
         public static string InsertNewQuestion(Server server, Session session, string[] args)
         {
             lock (sync)
@@ -111,6 +129,10 @@ namespace RemoteServer.Modules
                 if (string.IsNullOrWhiteSpace((string)request["title"]) || string.IsNullOrWhiteSpace((string)request["questioncontent"]))
                 {
                     return Answer(0, "问题的标题和内容不能为空！");
+                }
+                if (Asked(session) >= allowance)
+                {
+                    return Answer(4, "提问次数不足");
                 }
                 int questionId = NextId(questions, "QuestionID");
                 questions.Add(new JObject
@@ -416,12 +438,13 @@ namespace RemoteServer.Modules
             return new JArray(posts.Where(p => (int)p["topicid"] == (int)topic["topicid"] && (int)p["parentid"] == parent && (int)p["state"] >= 0));
         }
 
-        /// <summary>{"topicid"}: the topic and its answers; topic null for no such topic.</summary>
+        /// <summary>{"topicid"}: the topic (with its state: 3 closed) and its answers; topic null for a deleted one or none.</summary>
         public static string GetOneExchangeTopicPost(Server server, Session session, string[] args)
         {
             lock (sync)
             {
                 JObject topic = Find(topics, "topicid", Request(server, args)["topicid"]);
+                topic = (int?)topic?["state"] < 0 ? null : topic;
                 return Json(new JObject { ["topic"] = topic, ["posts"] = topic == null ? new JArray() : PostsOf(topic, 0) });
             }
         }

@@ -35,6 +35,16 @@ namespace RemoteServer.Modules
             });
         }
 
+        /// <summary>All topics, for the members' favourite and used lists.</summary>
+        internal static JArray Topics(Server server)
+        {
+            lock (sync)
+            {
+                Request(server, new string[0]);
+                return new JArray(topics);
+            }
+        }
+
         private static JArray Where(JArray table, string key, JToken id)
         {
             return new JArray(table.Where(r => (string)r[key] == (string)id));

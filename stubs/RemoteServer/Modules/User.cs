@@ -1,8 +1,7 @@
 // Stand-in for the remote servers, not the real ones: see README, "Remote stand-in".
 // The User commands over the members of data/users: registration, passwords and e-mail, each
-// member's personal data, interests and specialities, system messages and favourites.
+// member's personal data, interests and specialities, system messages, favourites and used items.
 using System;
-using System.Collections.Generic;
 using System.Globalization;
 using System.IO;
 using System.Linq;
@@ -341,50 +340,81 @@ namespace RemoteServer.Modules
             return ChangeMessages(server, session, new string[0], m => m["Deleted"] = true);
         }
 
-        /// <summary>Each member's favourites, as "ctype/contentid", kept in memory.</summary>
-        private static readonly Dictionary<int, HashSet<string>> favorites = new Dictionary<int, HashSet<string>>();
-
-        private static HashSet<string> Favorites(Session session)
-        {
-            lock (favorites)
-            {
-                int member = (int)session.User["MemberID"];
-                if (!favorites.ContainsKey(member))
-                {
-                    favorites[member] = new HashSet<string>();
-                }
-                return favorites[member];
-            }
-        }
-
+        /// <summary>Whether the signed-in member has saved the item of this ctype and contentid.</summary>
         public static bool IsFavorite(Session session, int ctype, JToken contentId)
         {
-            lock (favorites)
-            {
-                return session?.User != null && Favorites(session).Contains(ctype + "/" + contentId);
-            }
+            return session?.User != null && Item(List(session.User, "favorites"), ctype, contentId) != null;
         }
 
-        /// <summary>{"contentid","ctype"}: saves a favourite of the signed-in user.</summary>
-        public static string InsertFavorite(Server server, Session session, string[] args)
+        private static JToken Item(JArray items, JToken ctype, JToken contentId)
         {
-            JObject request = JObject.Parse(args[0]);
+            return items.FirstOrDefault(i => (string)i["ctype"] == (string)ctype && (string)i["contentid"] == (string)contentId);
+        }
+
+        /// <summary>{"contentid","ctype"[,"isbuy"]}: the item joins (again, as the newest) the signed-in member's list.</summary>
+        private static string Keep(Session session, string[] args, string list, string done)
+        {
+            JObject request = Request(args);
             if (session?.User == null)
             {
-                return "{\"code\":3,\"msg\":\"请先登录\"}";
+                return Answer(3, "请先登录");
             }
-            lock (favorites)
+            lock (session.User)
             {
-                Favorites(session).Add(request["ctype"] + "/" + request["contentid"]);
+                JArray items = List(session.User, list);
+                Item(items, request["ctype"], request["contentid"])?.Remove();
+                items.Add(new JObject { ["ctype"] = request["ctype"], ["contentid"] = request["contentid"], ["isbuy"] = request["isbuy"] ?? false, ["AddTime"] = DateTime.Now.ToString("s") });
             }
-            return "{\"code\":1,\"msg\":\"收藏成功\"}";
+            return Answer(1, done);
+        }
+
+        public static string InsertFavorite(Server server, Session session, string[] args)
+        {
+            return Keep(session, args, "favorites", "收藏成功");
+        }
+
+        public static string InsertUsed(Server server, Session session, string[] args)
+        {
+            return Keep(session, args, "used", "ok");
         }
 
         /// <summary>{"contentid","ctype"}: msg 1 when the signed-in user has saved it, else 0.</summary>
         public static string GetFavState(Server server, Session session, string[] args)
         {
-            JObject request = JObject.Parse(args[0]);
-            return "{\"code\":1,\"msg\":" + (IsFavorite(session, (int)request["ctype"], request["contentid"]) ? 1 : 0) + "}";
+            JObject request = Request(args);
+            return Answer(1, IsFavorite(session, (int)request["ctype"], request["contentid"]) ? 1 : 0);
+        }
+
+        /// <summary>
+        /// {"ctype"[,"isbuy"]}: the items of the signed-in member's list of that ctype (bought or not, -1 all), the
+        /// newest first, as rows of their module's list: cases 1, materials 3, patterns 4, shared topics 7.
+        /// </summary>
+        private static string Items(Server server, Session session, string[] args, string list)
+        {
+            JObject request = Request(args);
+            int isbuy = (int?)request["isbuy"] ?? -1;
+            string ctype = (string)request["ctype"], key;
+            JObject rows;
+            switch (ctype)
+            {
+                case "1": rows = Table(server, "Case/GetCases"); key = "CaseID"; break;
+                case "3": rows = Table(server, "Material/GetMaterialList"); key = "MID"; break;
+                case "4": rows = Table(server, "Pattern/GetPatternList"); key = "PID"; break;
+                case "7": rows = new JObject { ["code"] = 1, ["query"] = Share.Topics(server) }; key = "topicid"; break;
+                default: rows = new JObject { ["code"] = 1, ["query"] = new JArray() }; key = "id"; break;
+            }
+            JToken[] items = session.User == null ? new JToken[0] : List(session.User, list).Where(i => (string)i["ctype"] == ctype && (isbuy < 0 || (bool)i["isbuy"] == (isbuy == 1))).Reverse().ToArray();
+            return Only(rows, key, items.Select(i => rows["query"].FirstOrDefault(r => (string)r[key] == (string)i["contentid"])).Where(r => r != null));
+        }
+
+        public static string GetFavoriteList(Server server, Session session, string[] args)
+        {
+            return Items(server, session, args, "favorites");
+        }
+
+        public static string GetUsedList(Server server, Session session, string[] args)
+        {
+            return Items(server, session, args, "used");
         }
     }
 }
