@@ -1,0 +1,149 @@
+// The script that every page loads (/res/js/ralsario.js, part RalsaRio.Res). The pages run in the
+// WebBrowser control, so it stays plain ES5.
+
+// Posts data as the "json" that the action reads (other parameters go in the url's query string) and
+// answers the parsed reply: the text itself where it is not JSON, null where it is empty.
+function post(url, data) {
+    var xhr = new XMLHttpRequest();
+    xhr.open("POST", url, false);
+    xhr.setRequestHeader("Content-Type", "application/x-www-form-urlencoded");
+    xhr.send(data == null ? "" : "json=" + encodeURIComponent(typeof data == "string" ? data : JSON.stringify(data)));
+    if (!xhr.responseText) return null;
+    try {
+        return JSON.parse(xhr.responseText);
+    } catch (e) {
+        return xhr.responseText;
+    }
+}
+
+// Shows the reply's msg (an object's values one a line) in the page's #msg, made at the page's end where
+// the page has none.
+function showMsg(reply) {
+    var box = document.getElementById("msg"), msg = reply && typeof reply == "object" ? reply.msg : reply, text = [];
+    if (!box) {
+        box = document.createElement("p");
+        box.id = "msg";
+        document.body.appendChild(box);
+    }
+    if (msg && typeof msg == "object") {
+        for (var key in msg) text.push(esc(msg[key]));
+    } else {
+        text.push(esc(msg == null ? "" : msg));
+    }
+    box.innerHTML = text.join("<br />");
+}
+
+// Calls an action, shows its reply's msg, or, with go, opens the page that a successful reply (code 1)
+// names; answers false, so that a link or form that calls it goes nowhere itself.
+function act(url, data, go) {
+    var reply = post(url, data);
+    if (go && reply && reply.code == 1) {
+        location.href = reply.msg;
+    } else {
+        showMsg(reply);
+    }
+    return false;
+}
+
+// Posts the form's fields as the "json" that the action reads, as act does.
+function send(form, url, go) {
+    return act(url, fields(form), go);
+}
+
+// The form's named fields: a checkbox its value or "0", a radio button only where checked.
+function fields(form) {
+    var data = {};
+    for (var i = 0; i < form.elements.length; i++) {
+        var e = form.elements[i];
+        if (e.name && (e.type != "radio" || e.checked)) {
+            data[e.name] = e.type == "checkbox" ? (e.checked ? e.value : "0") : e.value;
+        }
+    }
+    return data;
+}
+
+// Calls the data action url with data and lists the items of its reply in the element id: the reply's
+// "query" (or "msg") list where path is not given, else the list at path ("a.b"). link(item) answers the
+// item's [href, text] or its own HTML. Answers the reply.
+function list(id, url, data, link, path) {
+    var reply = post(url, data), items = path ? pick(reply, path) : reply, html = [];
+    if (!path && items && !(items instanceof Array)) items = items.query || items.msg;
+    for (var i = 0; items instanceof Array && i < items.length; i++) {
+        var a = link(items[i]);
+        html.push("<li>" + (a instanceof Array ? '<a href="' + esc(a[0]) + '">' + esc(a[1]) + "</a>" : a) + "</li>");
+    }
+    document.getElementById(id).innerHTML = html.length ? html.join("") : "<li>暂无</li>";
+    return reply;
+}
+
+// The value at path ("a.b.0") in o, or undefined.
+function pick(o, path) {
+    var keys = path.split(".");
+    for (var i = 0; o != null && i < keys.length; i++) o = o[keys[i]];
+    return o;
+}
+
+// The parameter name of the page's own URL, decoded ("" where it is missing).
+function param(name) {
+    var m = new RegExp("[?&]" + name + "=([^&#]*)", "i").exec(location.search);
+    return m ? decodeURIComponent(m[1].replace(/\+/g, " ")) : "";
+}
+
+// The text as HTML.
+function esc(text) {
+    return String(text).replace(/&/g, "&amp;").replace(/</g, "&lt;").replace(/>/g, "&gt;").replace(/"/g, "&quot;");
+}
+
+// Calls fn every ms milliseconds (1000 where not given) until it answers true.
+function poll(fn, ms) {
+    var timer = setInterval(function () {
+        if (fn()) clearInterval(timer);
+    }, ms || 1000);
+}
+
+// The functions below are those the Shell (016) calls on the page in its tab.
+var tabInfo = null;
+
+// Draws the tab bar (the Shell clips its own tab headers) from GetTabPageInfo's
+// {"query":[{caption, selected, index, fix}]}: each tab switches to itself; the selected one, but the
+// home tab, can be locked or unlocked and closed.
+function mainendtab(info) {
+    var bar = document.getElementById("tabbar"), html = [];
+    tabInfo = typeof info == "string" ? JSON.parse(info) : info;
+    if (!bar) {
+        bar = document.createElement("p");
+        bar.id = "tabbar";
+        document.body.insertBefore(bar, document.body.firstChild);
+    }
+    for (var i = 0; i < tabInfo.query.length; i++) {
+        var tab = tabInfo.query[i], a = '<a href="ralsario://changetab/' + tab.index + '">' + esc(tab.caption || "…") + "</a>";
+        if (tab.selected == 1) {
+            a = "<b>" + a + "</b>";
+            if (tab.index > 0) {
+                a += ' <a href="ralsario://fixcurrtab/' + (tab.fix == 1 ? 0 : 1) + '">' + (tab.fix == 1 ? "解锁" : "锁定") + '</a> <a href="ralsario://closetab">关闭</a>';
+            }
+        }
+        html.push(a);
+    }
+    bar.innerHTML = html.join(" | ");
+}
+
+// The Shell's answer to fixcurrtab: 1 done, so the selected tab's lock flips; 0 refused.
+function fnfixedtab(state) {
+    if (state != 1) {
+        showMsg("最多只能锁定两个标签页");
+        return;
+    }
+    for (var i = 0; tabInfo && i < tabInfo.query.length; i++) {
+        if (tabInfo.query[i].selected == 1) tabInfo.query[i].fix = tabInfo.query[i].fix == 1 ? 0 : 1;
+    }
+    if (tabInfo) mainendtab(tabInfo);
+}
+
+// The Shell's 登录 link and menu run goLogin.init(done) in the main tab: it opens the log-in page, which
+// goes on to the account's page when the log-in succeeds.
+var goLogin = {
+    init: function (done) {
+        location.href = "/user/login";
+    }
+};
