@@ -101,6 +101,15 @@ function poll(fn, ms) {
     }, ms || 1000);
 }
 
+// Files the page (its path and query) under the user's bookmarks (018 /common/AddBookmark) with the item's
+// title and the type of its part (the ctype its favourites use: case 1, exchange 2, material 3, pattern 4,
+// share 7 …).
+function bookmark(title, type) {
+    var reply = post("/common/AddBookmark", { title: title, type: type, url: location.pathname + location.search });
+    showMsg(reply && reply.code == 0 ? "请先登录" : reply);
+    return false;
+}
+
 // The functions below are those the Shell (016) calls on the page in its tab.
 var tabInfo = null;
 
