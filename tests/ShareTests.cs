@@ -32,10 +32,12 @@ namespace RalsaRio.Tests
         public void TheBoardsShowTheirCountsAndTopicsAndTopicsAreFound()
         {
             Assert.Contains("<title>分享</title>", ModulePages.Get("/share/shareindex"));
-            Assert.Equal(new[] { "课件分享", "模板交流" }, ModulePages.Json("/share/GetShareBoards")["query"].Select(b => (string)b["boardname"]));
+            Assert.Equal(new[] { "课件分享", "模板交流", "意见反馈" }, ModulePages.Json("/share/GetShareBoards")["query"].Select(b => (string)b["boardname"]));
 
             Assert.Contains("<h1>课件分享</h1>\n<p>主题 2　帖子 3　版主 管理员</p>", ModulePages.Get("/share/sharetopics?boardid=1"));
             Assert.Contains("版主 </p>", ModulePages.Get("/share/sharetopics?boardid=2"));
+            // The Shell's 意见反馈 menu opens board 6.
+            Assert.Contains("<h1>意见反馈</h1>", ModulePages.Get("/share/sharetopics?boardid=6"));
             Assert.Equal(new[] { 1, 2 }, ModulePages.Json("/share/GetShareTopics", new { boardid = 1 })["query"].Select(t => (int)t["topicid"]));
             Assert.Equal(new[] { 2 }, ModulePages.Json("/share/GetSearchShareTopic", new { keyword = "配色" })["query"].Select(t => (int)t["topicid"]));
             Assert.Contains(2, ModulePages.Json("/share/GetMyShareTopic", new { })["query"].Select(t => (int)t["topicid"]));
