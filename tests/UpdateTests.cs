@@ -3,6 +3,8 @@ using System.Collections;
 using System.Diagnostics;
 using System.IO;
 using System.Reflection;
+using System.Text;
+using System.Windows.Forms;
 using RalsaRio.Interfaces;
 using RalsaRio.StartUpApplication;
 using RalsaRio.UpdataDataModule;
@@ -56,6 +58,7 @@ namespace RalsaRio.Tests
                 call("DoUpdate");
                 ArrayList list = (ArrayList)field("updateFileList").GetValue(form);
                 Assert.Equal(@"bin\UpdateTest.txt", ((object[])Assert.Single(list))[0]);
+                Assert.Equal(File.ReadAllText(remote.Server.DataFile("res", "AppRes/updatelogs.txt"), Encoding.GetEncoding("gb2312")), ((TextBox)field("txtUpdate").GetValue(form)).Text);
 
                 call("DoUpdate2");
                 Assert.Equal("new", File.ReadAllText(local));

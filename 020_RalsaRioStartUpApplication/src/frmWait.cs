@@ -38,7 +38,7 @@ namespace RalsaRio.StartUpApplication
         private static string AUTOUPDATEURLPri = "http://update.example/updateserver/AppStartUpdate.asmx";
         private static string UpdateConfig = Application.StartupPath + "\\UpdateConfig.xml";
         private const string REMOTEUPDATECONFIGFILE = "RenteMexNewClientUpdate.xml";
-        private static readonly string ResURL = "http://res.example/AppRes"; //在线资源地址
+        private static readonly string ResURL = RalsaRio.Interfaces.GlobalConstants.ResURL + "AppRes"; //在线资源地址
 
         #endregion
 
