@@ -1,9 +1,13 @@
 using System;
+using System.IO;
+using System.Linq;
+using System.Net;
 using System.Reflection;
 using System.Threading;
 using System.Windows.Forms;
 using RalsaRio.Interfaces;
 using RalsaRio.Shell;
+using RequestModule;
 using Xunit;
 
 namespace RalsaRio.Tests
@@ -156,6 +160,68 @@ namespace RalsaRio.Tests
             finally
             {
                 GlobalStates.Messages.Clear();
+            }
+        }
+    }
+
+    [Collection("RemoteServer")]
+    public class ShellNetworkConfigTests
+    {
+        private readonly ShellFixture shell = ShellFixture.Instance;
+
+        public ShellNetworkConfigTests(RemoteServerFixture remote)
+        {
+        }
+
+        /// <summary>Asks f on the UI thread, where the dialogs run their own loop, until it answers something other than null or false.</summary>
+        private object Wait(Func<object> f)
+        {
+            for (int i = 0; i < 100; i++, Thread.Sleep(100))
+            {
+                object o = shell.Run(f);
+                if (o != null && !false.Equals(o))
+                {
+                    return o;
+                }
+            }
+            return null;
+        }
+
+        /// <summary>Types the address into 网络设置 (opened from the main window) and presses 确定; a refusal's message is closed.</summary>
+        private void Save(string address, bool refused)
+        {
+            shell.Form.BeginInvoke((Action)(() => GlobalServices.NetworkConfigService.ShowNetworkConfigForm(shell.Form)));
+            Form dialog = (Form)Wait(() => Application.OpenForms.Cast<Form>().FirstOrDefault(f => f.Modal));
+            shell.Run(() => { dialog.Controls.OfType<TextBox>().Single().Text = address; ((Button)dialog.AcceptButton).PerformClick(); return null; });
+            if (refused)
+            {
+                Form message = (Form)Wait(() => Application.OpenForms.Cast<Form>().FirstOrDefault(f => f.Modal && f != dialog));
+                Assert.NotNull(message);
+                shell.Run(() => { message.Close(); return null; });
+            }
+            Assert.Equal(true, Wait(() => dialog.IsDisposed));
+        }
+
+        [Fact]
+        public void SavedProxyReachesTheServicesAndAMistypedOneIsRefused()
+        {
+            string file = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "NetworkConfig.txt");
+            Assert.True(GlobalServices.RequestService.ConnectServer());
+            try
+            {
+                Save("127.0.0.1:8899", false);
+                Save("127.0.0.1;8899", true);
+
+                Assert.Equal("127.0.0.1:8899", File.ReadAllText(file));
+                Func<object, WebProxy> proxy = service => (WebProxy)service.GetType().GetProperty("Proxy").GetValue(service);
+                Assert.Equal(new Uri("http://127.0.0.1:8899/"), proxy(RequestService._accountService).Address);
+                Assert.Same(proxy(RequestService._accountService), proxy(RequestService._contentService));
+            }
+            finally
+            {
+                File.Delete(file);
+                GlobalStates.Proxy = null;
+                GlobalServices.RequestService.UpdateProxy();
             }
         }
     }

@@ -33,6 +33,7 @@ namespace RalsaRio.Interfaces.Services
         string Logout();
         bool ConnectServer();
         void StartChannel();
+        void UpdateProxy();
     }
 
     public interface ICommonService

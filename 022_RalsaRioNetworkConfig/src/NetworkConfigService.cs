@@ -41,8 +41,18 @@ namespace RalsaRio.NetworkConfig
                 form.Controls.AddRange(new Control[] { txtAddress, btnOK, btnCancel });
                 if (form.ShowDialog(owner) == DialogResult.OK)
                 {
-                    File.WriteAllText(ConfigFile, txtAddress.Text.Trim());
-                    GlobalStates.Proxy = LoadWebProxy();
+                    string address = txtAddress.Text.Trim();
+                    try
+                    {
+                        GlobalStates.Proxy = address.Length == 0 ? null : new WebProxy(address);
+                    }
+                    catch (UriFormatException)
+                    {
+                        MessageBox.Show(owner, "无法识别代理服务器地址：" + address + "，仍用原来的设置。", "网络设置");
+                        return;
+                    }
+                    File.WriteAllText(ConfigFile, address);
+                    GlobalServices.RequestService.UpdateProxy();
                 }
             }
         }
