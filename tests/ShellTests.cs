@@ -101,17 +101,32 @@ namespace RalsaRio.Tests
             Assert.Equal("caselist", ((TabPage)shell.Field("tabMain")).Tag);
         }
 
+        /// <summary>A page in the home tab navigating to the url, as webBrowser_Navigating gets it.</summary>
+        private WebBrowserNavigatingEventArgs Navigate(string url)
+        {
+            object wbMain = shell.Field("wbMain");
+            WebBrowserNavigatingEventArgs e = new WebBrowserNavigatingEventArgs(new Uri(url), "");
+            shell.Run(() => typeof(ShellForm).GetMethod("webBrowser_Navigating", BindingFlags.NonPublic | BindingFlags.Instance)
+                .Invoke(shell.Form, new object[] { wbMain, e }));
+            return e;
+        }
+
         [Fact]
         public void RalsarioCommandFromAPageIsHandledAndCancelled()
         {
-            object wbMain = shell.Field("wbMain");
-            WebBrowserNavigatingEventArgs e = new WebBrowserNavigatingEventArgs(new Uri("ralsario://changemodule/share"), "");
-            shell.Run(() => typeof(ShellForm).GetMethod("webBrowser_Navigating", BindingFlags.NonPublic | BindingFlags.Instance)
-                .Invoke(shell.Form, new object[] { wbMain, e }));
+            WebBrowserNavigatingEventArgs e = Navigate("ralsario://changemodule/share");
 
             Assert.True(e.Cancel);
             Assert.Equal("share", shell.Field("currModule"));
             Assert.Equal("shareindex", ((TabPage)shell.Field("tabMain")).Tag);
+        }
+
+        /// <summary>Under Mono the browser has no engine and no Document: the screenshot finds no page to answer.</summary>
+        [Fact]
+        public void CutscreenWithNoPageToAnswerLeavesTheWindowShown()
+        {
+            Assert.True(Navigate("ralsario://cutscreen").Cancel);
+            Assert.True((bool)shell.Run(() => shell.Form.Visible));
         }
 
         [Fact]

@@ -114,10 +114,10 @@ namespace RalsaRio.Shell
                 {
                     this.BeginInvoke(new SetWebBrowserCallback(SetWebBorserSafe), new object[] { wb, s, tag }); ;
                 }
-                else
+                else if (wb.Document != null)
                 {
-                    // Needs a loaded Document. The page must define a function named s that takes
-                    // the arguments in tag.
+                    // Without a Document (no browser engine, as under Mono) there is no page to
+                    // answer. The page must define a function named s that takes the arguments in tag.
                     wb.Document.InvokeScript(s, tag);
                 }
             }
