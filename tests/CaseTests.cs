@@ -28,7 +28,7 @@ namespace RalsaRio.Tests
         public void TheListAndTheSearchGetTwoCasesEachWithItsOwnTagsAndApps()
         {
             Assert.Matches("(?s)<title>案例</title>.*<h1>案例</h1>\\s*<ul id=\"caselist\"></ul>", Body("/case/learning_list"));
-            foreach (string action in new[] { "GetCase", "GetSearchCases", "GetCaseHotHome", "GetCaseHot" })
+            foreach (string action in new[] { "GetCase", "GetSearchCases", "GetCaseHotHome" })
             {
                 JObject list = JObject.Parse(Body("/case/" + action + "?json=" + Q("{\"pageindex\":1}")));
 
@@ -37,6 +37,9 @@ namespace RalsaRio.Tests
                 Assert.Equal("Word", (string)list["query"][1]["Apps"].Single()["AppName"]);
                 Assert.Null(list["Tags"]);
             }
+            // The list's hot cases are the server's answer as it is, not the home's reshaped one.
+            string hot = File.ReadAllText(remote.Server.DataFile("replies", "Case/GetCaseHot.json"));
+            Assert.True(JToken.DeepEquals(JObject.Parse(hot), JObject.Parse(Body("/case/GetCaseHot?json=" + Q("{\"pageindex\":1}")))));
         }
 
         [Fact]

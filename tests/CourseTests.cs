@@ -36,7 +36,7 @@ namespace RalsaRio.Tests
             string page = Body("/course/chapterlist?courseid=1");
 
             Assert.Contains("<h1>Word 排版入门</h1>", page);
-            Assert.Contains("<p id=\"price\"><del>199</del><em>159</em> / V2 199</em> <a href=\"javascript:void(0)\" class=\"m_blurbt r\" id=\"BuyCourse\">购买</a></p>", page);
+            Assert.Contains("<p id=\"price\"><del>199</del><em>159 / V2 199</em> <a href=\"javascript:void(0)\" class=\"m_blurbt r\" id=\"BuyCourse\">购买</a></p>", page);
             Assert.Equal(2, JObject.Parse(Body("/course/GetChapterList?json=" + Q("{\"courseid\":1}")))["query"].Count());
         }
 

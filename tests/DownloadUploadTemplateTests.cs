@@ -49,6 +49,29 @@ namespace RalsaRio.Tests
         }
 
         [Fact]
+        public void APooledDownloadThatFailsLeavesNoBytesInThePool()
+        {
+            DTaskData task = new DTaskData { URL = GlobalConstants.DownloadURL + "?path=d1missing", MD5 = "d1missing", IsPool = true };
+            Assert.Equal(1, GlobalServices.DownloadCenterService.AddDownloadTask(task));
+
+            Assert.True(SpinWait.SpinUntil(() => !GlobalStates.AttPool.ContainsKey("d1missing"), 10000));
+            Assert.Equal(DTaskState.Failed, task.State);
+        }
+
+        /// <summary>Material's GetDownPer reads a queued download as 0 %, not failed; a stream that 019's AttModule ends over a failed download does not make Case's GetDownAttPer read 100.</summary>
+        [Fact]
+        public void AQueuedDownloadIsNotFailedAndAStreamEndedOverAFailedOneIsNotComplete()
+        {
+            GlobalStates.dTaskDatas["queued.png"] = new DTaskData { MD5 = "queued.png", State = DTaskState.NotStarted };
+            Assert.Equal("0", UserTests.Body("/material/GetDownPer?filepath=queued.png"));
+
+            GlobalStates.dTaskDatas["d2failed"] = new DTaskData { MD5 = "d2failed", IsPool = true, State = DTaskState.Failed, Size = 2, Percentage = 50 };
+            GlobalStates.AttPool["d2failed"] = new byte[2];
+            Assert.Equal(2, UserTests.Body("/playatt?path=d2failed.flv").Length);
+            Assert.Equal("{\"d2failed\":50}", UserTests.Body("/case/GetDownAttPer", "{\"md5\":[\"d2failed\"]}"));
+        }
+
+        [Fact]
         public void AnUploadArrivesAtTheServerBetweenItsStartAndEndEvents()
         {
             string file = Path.Combine(GlobalConstants.QuestionFilePath, Guid.NewGuid().ToString("N") + ".txt");

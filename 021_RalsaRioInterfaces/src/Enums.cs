@@ -47,14 +47,14 @@ namespace RalsaRio.Interfaces
     }
 
     /// <summary>
-    /// State of a download task; the modules name the same four states in their own words.
+    /// State of a download task. The download centre sets NotStarted (queued), Running, Completed
+    /// and Failed, which the modules name in their own words; a module's mark of a task asked for
+    /// again (Waiting, Retry, Copying) and 019's mark of an ended stream (Finish) are states of
+    /// their own.
     /// </summary>
     public enum DTaskState
     {
-        Waiting = 0,
-        NotStarted = Waiting,
-        Retry = Waiting,
-        Copying = Waiting,
+        NotStarted = 0,
 
         Running = 1,
         Downloading = Running,
@@ -63,11 +63,15 @@ namespace RalsaRio.Interfaces
         Finished = Completed,
         Success = Completed,
         Downloaded = Completed,
-        Finish = Completed,
 
         Failed = 3,
         Fail = Failed,
-        Error = Failed
+        Error = Failed,
+
+        Waiting = 4,
+        Retry = 5,
+        Copying = 6,
+        Finish = 7
     }
 
     public static class GlobalEnums

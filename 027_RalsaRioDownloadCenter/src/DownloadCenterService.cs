@@ -31,7 +31,7 @@ namespace RalsaRio.DownloadCenter
                     }
                     running[task.MD5] = false;
                 }
-                task.State = DTaskState.Waiting;
+                task.State = DTaskState.NotStarted;
                 task.Percentage = 0;
                 GlobalStates.dTaskDatas[task.MD5] = task;
                 if (task.IsPool)
@@ -113,6 +113,10 @@ namespace RalsaRio.DownloadCenter
             {
                 task.State = DTaskState.Failed;
                 File.Delete(part);
+                if (task.IsPool)
+                {
+                    GlobalStates.AttPool.Remove(task.MD5);
+                }
                 if (!(ex is OperationCanceledException))
                 {
                     GlobalServices.CommonService.WriteLog(ex);

@@ -89,7 +89,7 @@ namespace RalsaRio.Course.Controllers
             // rounded to whole units, e.g. 199 × 0.8 = 159.2 shows 159.
             if (vipRule["1"].Value<decimal>() < 1)
             {
-                html = html + "<del>" + js["query"]["SEMoney"].Value<string>() + "</del><em>" + decimal.Round(js["query"]["SEMoney"].Value<decimal>()* vipRule["1"].Value<decimal>(),0) + "</em>";
+                html = html + "<del>" + js["query"]["SEMoney"].Value<string>() + "</del><em>" + decimal.Round(js["query"]["SEMoney"].Value<decimal>()* vipRule["1"].Value<decimal>(),0);
             }
             else
             {

@@ -244,7 +244,7 @@ namespace RalsaRio.Case.Controllers
         public IActionResult GetCaseHot()
         {
             string json = Parameters["json"];
-            string result = CaseModel.GetCaseHotHome(json);
+            string result = CaseModel.GetCaseHot(json);
             return new StringContent(result);
         }
         #endregion
