@@ -123,7 +123,7 @@ namespace RalsaRio.Common
 
         public string DESDecrypt(string text)
         {
-            return DecryptString(text, DefaultKey) ?? throw new CryptographicException("bad session id");
+            return DecryptString(text, DefaultKey);
         }
 
         public string EncryptString(string text)
