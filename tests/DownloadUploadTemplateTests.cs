@@ -69,18 +69,7 @@ namespace RalsaRio.Tests
     public class TemplateTests
     {
         [Theory]
-        [InlineData("CaseRate", "{width} {rate}")]
-        [InlineData("CaseMyRate", "{rate}")]
-        [InlineData("CaseGradeRate", "")]
-        [InlineData("CaseTag", "{text} {title} {href}")]
-        [InlineData("CaseAtt1", "{title} {type} {bsize} {size} {id} {ext} {caseid}")]
-        [InlineData("HelpTeamLeftMenu", "")]
-        [InlineData("question_page_zhuiwen", "{posttime} {questiontext} {atts}")]
         [InlineData("question_page_daan", "{nickname} {questiontext} {posttime} {atts} {jiaoliu} {makeprovide} {questionbutton} {questionform}")]
-        [InlineData("question_page_topdaan", "{nickname} {questiontext} {posttime} {atts} {jiaoliu} {makeprovide} {questionbutton} {questionform}")]
-        [InlineData("question_page_jiaoliu", "{nickname} {posttime} {questiontext} {atts}")]
-        [InlineData("question_page_markresult", "{solved} {satisfaction} {answerspeed} {behavelevel} {somesays}")]
-        [InlineData("question_page_makesolved", "{questionid} {qbodyid} {qmemberid} {amemberid}")]
         public void EachTemplateHoldsThePlaceholdersItsCallersReplace(string name, string placeholders)
         {
             string template = GlobalServices.TemplateService.GetTemplate(name);

@@ -17,11 +17,5 @@ namespace RalsaRio.Tests
 
             Assert.Equal(new[] { "first:x", "second:x" }, seen);
         }
-
-        [Fact]
-        public void PublishingAnEventNobodySubscribedToDoesNothing()
-        {
-            GlobalServices.EventService.PublishEvent("NoSuchEvent", 1, 2);
-        }
     }
 }

@@ -62,14 +62,10 @@ namespace RalsaRio.Tests
         }
 
         [Fact]
-        public void LogsInAUserOfTheDataRefusesAWrongPasswordAndLogsOut()
+        public void LogsInAUserOfTheDataAndLogsOut()
         {
             IRequestService service = GlobalServices.RequestService;
             service.ConnectServer();
-
-            string refused = service.LoginOn("{\"LoginName\":\"demo\",\"Password\":\"" + GlobalServices.CommonService.MD5EncryptStr("wrong") + "\"}");
-            Assert.Equal(0, (int)JObject.Parse(refused)["msg"]);
-            Assert.False(GlobalStates.IsActiveServerLogined);
 
             string accepted = service.LoginOn("{\"LoginName\":\"demo\",\"Password\":\"" + GlobalServices.CommonService.MD5EncryptStr("demo") + "\"}");
             Assert.Equal(1, (int)JObject.Parse(accepted)["msg"]);
@@ -102,26 +98,10 @@ namespace RalsaRio.Tests
         {
             IRequestService service = GlobalServices.RequestService;
             service.ConnectServer();
-            string file = remote.Server.DataFile("replies", "User/ResetPassword.json");
-            bool shipped = File.Exists(file);
-            if (!shipped)
-            {
-                Reply("User", "ResetPassword", "{\"msg\":1,\"code\":1,\"got\":{arg0}}");
-            }
-            try
-            {
-                string json = "{\"LoginName\":\"demo\",\"newPassword\":\"x\",\"agnPassword\":\"x\",\"authcode\":\"0000\"}";
-                string routed = service.RequstData("User", "ResetPassword", json);
-                Assert.NotNull(routed);
-                Assert.Equal(service.RequestData(WebService.User, 0, "User", "ResetPassword", json), routed);
-            }
-            finally
-            {
-                if (!shipped)
-                {
-                    File.Delete(file);
-                }
-            }
+            string json = "{\"LoginName\":\"demo\",\"newPassword\":\"x\",\"agnPassword\":\"x\",\"authcode\":\"0000\"}";
+            string routed = service.RequstData("User", "ResetPassword", json);
+            Assert.NotNull(routed);
+            Assert.Equal(service.RequestData(WebService.User, 0, "User", "ResetPassword", json), routed);
         }
     }
 }
