@@ -7,8 +7,7 @@ using Newtonsoft.Json.Linq;
 using RalsaRio.Case;
 using RalsaRio.Interfaces;
 using Xunit;
-using static RalsaRio.Tests.CourseTests;
-using static RalsaRio.Tests.UserTests;
+using static RalsaRio.Tests.ModulePages;
 
 namespace RalsaRio.Tests
 {
@@ -27,10 +26,10 @@ namespace RalsaRio.Tests
         [Fact]
         public void TheListAndTheSearchGetTwoCasesEachWithItsOwnTagsAndApps()
         {
-            Assert.Matches("(?s)<title>案例</title>.*<h1>案例</h1>\\s*<ul id=\"caselist\"></ul>", Body("/case/learning_list"));
+            Assert.Matches("(?s)<title>案例</title>.*<h1>案例</h1>\\s*<ul id=\"caselist\"></ul>", Get("/case/learning_list"));
             foreach (string action in new[] { "GetCase", "GetSearchCases", "GetCaseHotHome", "GetCaseHot" })
             {
-                JObject list = JObject.Parse(Body("/case/" + action + "?json=" + Q("{\"pageindex\":1}")));
+                JObject list = Json("/case/" + action, "{\"pageindex\":1}");
 
                 Assert.Equal(new[] { 1, 2 }, list["query"].Select(c => (int)c["CaseID"]));
                 Assert.Equal(new[] { "动画", "课件" }, list["query"][0]["Tags"].Select(t => (string)t["TagName"]));
@@ -42,7 +41,7 @@ namespace RalsaRio.Tests
         [Fact]
         public void ACasePageShowsItsLevelRateTagsAndAttachmentsAndALoggedInUserGrades()
         {
-            string page = Body("/case/learning_one?caseid=1");
+            string page = Get("/case/learning_one?caseid=1");
 
             Assert.Contains("<h1 data-vip=\"1\">用 PowerPoint 做动画课件</h1>", page);
             Assert.Contains("<p>级别 中级 · 浏览 128 · 购买 9 · 免费</p>", page);
@@ -54,8 +53,8 @@ namespace RalsaRio.Tests
             ModulePages.LogIn();
             try
             {
-                Assert.Contains("<em>4.5</em> (6) <a href=\"javascript:void(0)\" class=\"graderate\">我要评分</a></p>", Body("/case/learning_one?caseid=1"));
-                Assert.Equal("{\"code\":1,\"msg\":\"评价成功\"}", Body("/case/GradeCase?json=" + Q("{\"caseid\":1,\"rate\":5}")).Trim());
+                Assert.Contains("<em>4.5</em> (6) <a href=\"javascript:void(0)\" class=\"graderate\">我要评分</a></p>", Get("/case/learning_one?caseid=1"));
+                Assert.Equal("{\"code\":1,\"msg\":\"评价成功\"}", Get("/case/GradeCase?" + JsonParameter("{\"caseid\":1,\"rate\":5}")).Trim());
             }
             finally
             {
@@ -66,17 +65,17 @@ namespace RalsaRio.Tests
         [Fact]
         public void FavouritesAndUsedListsAskAVisitorToLogInAndComeFromTheServerOnceLoggedIn()
         {
-            Assert.Equal("{\"code\":3,\"msg\":\"请先登录\"}", Body("/case/AddFavList?caseid=1"));
-            Assert.Equal("", Body("/case/GetFavList?json=" + Q("{\"pageindex\":1}")));
-            Assert.Equal("{\"code\":0,\"msg\":0}", Body("/case/GetCaseFavState?caseid=1"));
+            Assert.Equal("{\"code\":3,\"msg\":\"请先登录\"}", Get("/case/AddFavList?caseid=1"));
+            Assert.Equal("", Get("/case/GetFavList?" + JsonParameter("{\"pageindex\":1}")));
+            Assert.Equal("{\"code\":0,\"msg\":0}", Get("/case/GetCaseFavState?caseid=1"));
 
             ModulePages.LogIn();
             try
             {
-                Assert.Equal(1, (int)JObject.Parse(Body("/case/AddFavList?caseid=1"))["code"]);
-                Assert.Equal(1, (int)JObject.Parse(Body("/case/AddDownList?caseid=1"))["code"]);
-                Assert.Equal(2, JObject.Parse(Body("/case/GetFavList?json=" + Q("{\"pageindex\":1}")))["query"].Count());
-                Assert.Equal(2, JObject.Parse(Body("/case/GetUsedList?json=" + Q("{\"pageindex\":1}")))["query"].Count());
+                Assert.Equal(1, (int)Json("/case/AddFavList?caseid=1")["code"]);
+                Assert.Equal(1, (int)Json("/case/AddDownList?caseid=1")["code"]);
+                Assert.Equal(2, Json("/case/GetFavList", "{\"pageindex\":1}")["query"].Count());
+                Assert.Equal(2, Json("/case/GetUsedList", "{\"pageindex\":1}")["query"].Count());
             }
             finally
             {
@@ -92,14 +91,14 @@ namespace RalsaRio.Tests
             CaseModel.CreateFavList();
             CaseModel.CreateDownList("{\"1\":true}");
 
-            Assert.Equal("var CaseFav={}", Body("/js/casefavlist1.js"));
-            Assert.Equal("var CaseDown={\"1\":true}", Body("/js/casedownlist1.js"));
+            Assert.Equal("var CaseFav={}", Get("/js/casefavlist1.js"));
+            Assert.Equal("var CaseDown={\"1\":true}", Get("/js/casedownlist1.js"));
         }
 
         [Fact]
         public void BuyingIsAnsweredUnpaid()
         {
-            Assert.Equal("{\"code\":3,\"msg\":\"余额不足，不能购买！\"}", Body("/case/BuyCase?json=" + Q("{\"caseid\":2}")));
+            Assert.Equal("{\"code\":3,\"msg\":\"余额不足，不能购买！\"}", Get("/case/BuyCase?" + JsonParameter("{\"caseid\":2}")));
         }
 
         [Fact]
@@ -116,7 +115,7 @@ namespace RalsaRio.Tests
         }
         private static string OperateAtt(string md5, int size)
         {
-            return Body("/case/OperateAtt?json=" + Q("{\"caseid\":1,\"md5\":\"" + md5 + "\",\"size\":" + size + "}"));
+            return Get("/case/OperateAtt?" + JsonParameter("{\"caseid\":1,\"md5\":\"" + md5 + "\",\"size\":" + size + "}"));
         }
 
         /// <summary>Logs in, lets the stand-in permit the attachments and starts the download of one, as a case page does.</summary>
@@ -129,7 +128,7 @@ namespace RalsaRio.Tests
             remote.Server.Permit("Case", "CheckCasePermission");
 
             Assert.Equal("{\"code\":0,\"msg\":1}", OperateAtt(md5 + ext, size));
-            Assert.True(SpinWait.SpinUntil(() => (int)JObject.Parse(Body("/case/GetDownAttPer?json=" + Q("{\"md5\":[\"" + md5 + "\"]}")))[md5] == 100, 10000));
+            Assert.True(SpinWait.SpinUntil(() => (int)Json("/case/GetDownAttPer", "{\"md5\":[\"" + md5 + "\"]}")[md5] == 100, 10000));
             return file;
         }
 

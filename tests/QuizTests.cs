@@ -22,16 +22,15 @@ namespace RalsaRio.Tests
             RuntimeHelpers.RunClassConstructor(typeof(WebServerTests).TypeHandle);
         }
 
-        /// <summary>Connects to the stand-in and signs in its user demo.</summary>
-        public static void LogIn()
+        /// <summary>Connects to the stand-in and posts the log-in form of its user demo; LogIn() leaves that user logged in.</summary>
+        public static JObject LogIn(string password = "demo", int remember = 0)
         {
             GlobalServices.RequestService.ConnectServer();
-            GlobalServices.RequestService.LoginOn("{\"LoginName\":\"demo\",\"Password\":\"" + GlobalServices.CommonService.MD5EncryptStr("demo") + "\"}");
-            Assert.True(GlobalStates.IsActiveServerLogined);
+            return JObject.Parse(Get("/user/LoginPost", JsonParameter(new { LoginName = "demo", Password = password, isremember = remember.ToString() })));
         }
 
-        /// <summary>The body, or "redirect " and the address of a redirect.</summary>
-        public static string Get(string path, string form = null)
+        /// <summary>The response of a GET, or of a POST of the form when it is given; redirects are not followed.</summary>
+        public static HttpWebResponse Request(string path, string form = null)
         {
             var request = (HttpWebRequest)WebRequest.Create(GlobalStates.WebServerUrl + path);
             request.Proxy = null;
@@ -46,30 +45,39 @@ namespace RalsaRio.Tests
                     stream.Write(data, 0, data.Length);
                 }
             }
-            HttpWebResponse response;
             try
             {
-                response = (HttpWebResponse)request.GetResponse();
+                return (HttpWebResponse)request.GetResponse();
             }
             catch (WebException e) when (e.Response != null)
             {
-                response = (HttpWebResponse)e.Response;
+                return (HttpWebResponse)e.Response;
             }
-            using (response)
+        }
+
+        /// <summary>The body, or "redirect " and the address of a redirect.</summary>
+        public static string Get(string path, string form = null)
+        {
+            using (HttpWebResponse response = Request(path, form))
             {
                 return response.StatusCode == HttpStatusCode.Redirect ? "redirect " + response.Headers["Location"] : new StreamReader(response.GetResponseStream()).ReadToEnd();
             }
         }
 
-        /// <summary>The parameter json, which most data actions read their request from.</summary>
+        /// <summary>The parameter json, which most data actions read their request from: a JSON text, or an object serialized.</summary>
         public static string JsonParameter(object json)
         {
-            return "json=" + Uri.EscapeDataString(JsonConvert.SerializeObject(json));
+            return "json=" + Uri.EscapeDataString(json as string ?? JsonConvert.SerializeObject(json));
         }
 
         public static JObject Json(string path, object json = null)
         {
             return JObject.Parse(Get(json == null ? path : path + "?" + JsonParameter(json)));
+        }
+
+        public static int Code(string reply)
+        {
+            return (int)JObject.Parse(reply)["code"];
         }
     }
 

@@ -4,8 +4,7 @@ using System.Threading;
 using Newtonsoft.Json.Linq;
 using RalsaRio.Interfaces;
 using Xunit;
-using static RalsaRio.Tests.CourseTests;
-using static RalsaRio.Tests.UserTests;
+using static RalsaRio.Tests.ModulePages;
 
 namespace RalsaRio.Tests
 {
@@ -31,16 +30,16 @@ namespace RalsaRio.Tests
         public void TheToolListAndMyToolsRenderInTheToolboxLayoutAndGetTwoTools()
         {
             GlobalStates.VIPLevel = 0;
-            Assert.Matches("(?s)<title>工具箱</title>.*<h1>工具箱</h1>\\s*<p>VIP 0</p>\\s*<ul id=\"toolboxlist\"></ul>", Body("/toolbox/toolboxlist"));
-            Assert.Matches("(?s)<title>工具箱</title>.*<h1>我的工具</h1>\\s*<p>VIP 0</p>\\s*<ul id=\"toolboxmy\"></ul>", Body("/toolbox/toolboxmy"));
-            Assert.Equal(2, JObject.Parse(Body("/toolbox/GetToolboxList?json=" + Q("{\"page\":1}")))["query"].Count());
+            Assert.Matches("(?s)<title>工具箱</title>.*<h1>工具箱</h1>\\s*<p>VIP 0</p>\\s*<ul id=\"toolboxlist\"></ul>", Get("/toolbox/toolboxlist"));
+            Assert.Matches("(?s)<title>工具箱</title>.*<h1>我的工具</h1>\\s*<p>VIP 0</p>\\s*<ul id=\"toolboxmy\"></ul>", Get("/toolbox/toolboxmy"));
+            Assert.Equal(2, Json("/toolbox/GetToolboxList", "{\"page\":1}")["query"].Count());
         }
 
         [Fact]
         public void AToolsPageAsksForItsTidAsJsonAndShowsTheTool()
         {
             // The stand-in answers the tool that the first value of the request's JSON names.
-            Assert.Matches("(?s)<h1>图片压缩</h1>\\s*<p>VIP 0</p>\\s*<script>var toolbox = \\{\"TID\":2,", Body("/toolbox/toolboxone?tid=2"));
+            Assert.Matches("(?s)<h1>图片压缩</h1>\\s*<p>VIP 0</p>\\s*<script>var toolbox = \\{\"TID\":2,", Get("/toolbox/toolboxone?tid=2"));
         }
 
         [Fact]
@@ -57,17 +56,17 @@ namespace RalsaRio.Tests
             remote.Server.Permit("Toolbox", "CheckToolboxPermission");
             try
             {
-                Assert.Equal("{\"code\":0,\"msg\":1}", Body("/toolbox/DownToolbox?json=" + Q(tool)));
+                Assert.Equal("{\"code\":0,\"msg\":1}", Get("/toolbox/DownToolbox?" + JsonParameter(tool)));
                 string percent = "";
                 for (int i = 0; i < 100 && percent != "100"; i++)
                 {
                     Thread.Sleep(100);
-                    percent = Body("/toolbox/GetDownPer?filepath=" + zip);
+                    percent = Get("/toolbox/GetDownPer?filepath=" + zip);
                 }
                 Assert.Equal("100", percent);
-                Assert.Contains("添加成功", Body("/toolbox/AddDownList?json=" + Q("{\"" + zip + "\":" + tool + "}")));
+                Assert.Contains("添加成功", Get("/toolbox/AddDownList?" + JsonParameter("{\"" + zip + "\":" + tool + "}")));
 
-                Assert.Equal("{\"code\":0,\"msg\":0}", Body("/toolbox/OpenToolbox?json=" + Q(tool)));
+                Assert.Equal("{\"code\":0,\"msg\":0}", Get("/toolbox/OpenToolbox?" + JsonParameter(tool)));
                 Assert.True(File.Exists(Path.Combine(folder, "tool.exe")));
                 Assert.False(File.Exists(Path.Combine(GlobalConstants.DataPath, "7d", zip)));
                 string opened = Path.Combine(folder, "opened.txt");
@@ -88,11 +87,11 @@ namespace RalsaRio.Tests
         public void AToolIsNeitherDownloadedNorOpenedWithoutAnActiveLogInAndPermission()
         {
             string tool = "{\"TID\":1,\"FilePath\":\"7d3c9a0e1f4b4c2a.zip\",\"StartFile\":\"tool.exe\",\"Size\":1}";
-            Assert.Equal(GlobalServices.MessageResourceService.GetResourceString("NotActiveServerLoginedAlert"), (string)JObject.Parse(Body("/toolbox/DownToolbox?json=" + Q(tool)))["msg"]);
+            Assert.Equal(GlobalServices.MessageResourceService.GetResourceString("NotActiveServerLoginedAlert"), (string)Json("/toolbox/DownToolbox", tool)["msg"]);
             ModulePages.LogIn();
             try
             {
-                Assert.Equal("{\"code\":2,\"msg\":\"没有使用该工具的权限\"}", Body("/toolbox/OpenToolbox?json=" + Q(tool)).Trim());
+                Assert.Equal("{\"code\":2,\"msg\":\"没有使用该工具的权限\"}", Get("/toolbox/OpenToolbox?" + JsonParameter(tool)).Trim());
             }
             finally
             {
@@ -105,26 +104,26 @@ namespace RalsaRio.Tests
         {
             string fav = "{\"fav.zip\":{\"TID\":9,\"Title\":\"收藏\"}}";
 
-            Assert.Contains("添加成功", Body("/toolbox/AddFavList?json=" + Q(fav)));
+            Assert.Contains("添加成功", Get("/toolbox/AddFavList?" + JsonParameter(fav)));
             Assert.StartsWith("var ToolboxDownFav={\"fav.zip\":{\"TID\":9", File.ReadAllText(DownFavList));
-            Assert.Contains("取消成功", Body("/toolbox/AddFavList?json=" + Q(fav)));
+            Assert.Contains("取消成功", Get("/toolbox/AddFavList?" + JsonParameter(fav)));
             Assert.DoesNotContain("fav.zip", File.ReadAllText(DownFavList));
         }
 
         [Fact]
         public void RemovingAToolAsksForAnActiveLogInThenDeletesItsFolderAndEntry()
         {
-            string del = "/toolbox/DelToolbox?filepath=de1e7e.zip&startfile=gone.exe&json=" + Q("{\"de1e7e.zip\":{}}");
-            Assert.Equal(GlobalServices.MessageResourceService.GetResourceString("NotActiveServerLoginedAlert"), (string)JObject.Parse(Body(del))["msg"]);
+            string del = "/toolbox/DelToolbox?filepath=de1e7e.zip&startfile=gone.exe&" + JsonParameter("{\"de1e7e.zip\":{}}");
+            Assert.Equal(GlobalServices.MessageResourceService.GetResourceString("NotActiveServerLoginedAlert"), (string)Json(del)["msg"]);
 
-            Body("/toolbox/AddDownList?json=" + Q("{\"de1e7e.zip\":{\"TID\":8}}"));
+            Get("/toolbox/AddDownList?" + JsonParameter("{\"de1e7e.zip\":{\"TID\":8}}"));
             string folder = Path.Combine(GlobalConstants.ToolPath, "de1e7e");
             Directory.CreateDirectory(folder);
             File.WriteAllText(Path.Combine(folder, "gone.exe"), "");
             ModulePages.LogIn();
             try
             {
-                Assert.Contains("删除成功", Body(del));
+                Assert.Contains("删除成功", Get(del));
                 Assert.False(Directory.Exists(folder));
                 Assert.DoesNotContain("de1e7e", File.ReadAllText(DownFavList));
             }

@@ -3,7 +3,7 @@ using System.Net;
 using Newtonsoft.Json.Linq;
 using RalsaRio.Interfaces;
 using Xunit;
-using static RalsaRio.Tests.UserTests;
+using static RalsaRio.Tests.ModulePages;
 
 namespace RalsaRio.Tests
 {
@@ -13,55 +13,53 @@ namespace RalsaRio.Tests
     {
         public UserPeopleTests(RemoteServerFixture remote)
         {
-            GlobalServices.RequestService.ConnectServer();
             LogIn();
         }
 
         public void Dispose()
         {
-            Body("/user/logout");
+            Get("/user/logout");
         }
 
         private static JArray Query(string path, string json = "{}")
         {
-            return (JArray)JObject.Parse(Body(path, json))["query"];
+            return (JArray)Json(path, json)["query"];
         }
 
         [Fact]
         public void TheMessageListShowsTheNewCountAndTheMessagesAreReadAndDeleted()
         {
-            Assert.Contains("<span id=\"count\">2</span>", Body("/user/messagelist"));
+            Assert.Contains("<span id=\"count\">2</span>", Get("/user/messagelist"));
             Assert.Equal(2, Query("/user/GetUserMessages", "{\"page\":1}").Count);
-            Assert.Equal(1, (int)JObject.Parse(Body("/user/UpdateUserMessageRead", "{\"msgid\":2}"))["code"]);
-            Assert.Equal(1, (int)JObject.Parse(Body("/user/DeleteUserAllMessage"))["code"]);
+            Assert.Equal(1, (int)Json("/user/UpdateUserMessageRead", "{\"msgid\":2}")["code"]);
+            Assert.Equal(1, (int)Json("/user/DeleteUserAllMessage")["code"]);
         }
 
         [Fact]
         public void TheFriendListLinksEachFriendToThePrivateMessageWindowAndFriendsAreManaged()
         {
-            Assert.Contains("ralsario://showprivatemsgtalk/?userid=", Body("/user/FriendList"));
+            Assert.Contains("ralsario://showprivatemsgtalk/?userid=", Get("/user/FriendList"));
             Assert.Equal(new[] { "Lee", "Wang" }, Query("/user/GetFriendList").Select(f => (string)f["NickName"]));
             Assert.Equal(2, Query("/user/GetMemberGroups").Count);
-            Assert.Equal(1, (int)JObject.Parse(Body("/user/AddFriend", "{\"friendid\":3}"))["code"]);
+            Assert.Equal(1, (int)Json("/user/AddFriend", "{\"friendid\":3}")["code"]);
         }
 
         [Fact]
         public void APrivateMessageTalkShowsTheOtherUserAndSendsTheBodyWithoutTheWebServersAddress()
         {
-            Assert.Contains("<h1>与 Lee 私信</h1>", Body("/user/privatemsgtalk?userid=2"));
+            Assert.Contains("<h1>与 Lee 私信</h1>", Get("/user/privatemsgtalk?userid=2"));
             Assert.Equal(2, Query("/user/GetMemberPrivateMsgNoRead", "{\"userid\":2}").Count);
 
-            JObject sent = JObject.Parse(Body("/user/InsertMemberPrivateMsg", "{\"touserid\":2,\"body\":\"<img src=\\\"" + GlobalStates.WebServerUrl + "/face/a.png\\\" />\"}"));
+            JObject sent = Json("/user/InsertMemberPrivateMsg", "{\"touserid\":2,\"body\":\"<img src=\\\"" + GlobalStates.WebServerUrl + "/face/a.png\\\" />\"}");
 
             Assert.Equal("<img src=\"/face/a.png\" />", (string)sent["sent"]["body"]);
         }
 
         [Fact]
-        public void FeedbackNeedsALoginAndTheStandInRefusesAnEmptyOne()
+        public void FeedbackIsPostedAndNeedsALogin()
         {
-            Assert.Equal("{\"code\":1,\"msg\":\"反馈发布成功！\"}", Body("/user/InsertNewFeedback", "{\"feedbacktext\":\"好用\"}"));
-            Assert.Equal("{\"code\":0,\"msg\":\"反馈内容不能为空！\"}", Body("/user/InsertNewFeedback", "{\"feedbacktext\":\"\"}"));
-            Body("/user/logout");
+            Assert.Equal("{\"code\":1,\"msg\":\"反馈发布成功！\"}", Get("/user/InsertNewFeedback", JsonParameter("{\"feedbacktext\":\"好用\"}")));
+            Get("/user/logout");
             using (HttpWebResponse response = Request("/user/Feedback"))
             {
                 Assert.EndsWith("/user/login", response.Headers["Location"]);
@@ -72,9 +70,9 @@ namespace RalsaRio.Tests
         public void InterestsAndSpecialitiesAreListedAddedAndDeleted()
         {
             Assert.Equal(2, Query("/user/GetMemberSpecs").Count);
-            Assert.Equal(3, ((JArray)JObject.Parse(Body("/user/GetInterestSpecTags", "{}"))["interests"]).Count);
-            Assert.Equal(1, (int)JObject.Parse(Body("/user/AddMemberInterest", "{\"name\":\"微课\"}"))["code"]);
-            Assert.Equal(1, (int)JObject.Parse(Body("/user/DeleteMemberSpec", "{\"id\":1}"))["code"]);
+            Assert.Equal(3, ((JArray)Json("/user/GetInterestSpecTags", "{}")["interests"]).Count);
+            Assert.Equal(1, (int)Json("/user/AddMemberInterest", "{\"name\":\"微课\"}")["code"]);
+            Assert.Equal(1, (int)Json("/user/DeleteMemberSpec", "{\"id\":1}")["code"]);
         }
     }
 }

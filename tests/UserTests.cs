@@ -1,12 +1,11 @@
 using System;
 using System.IO;
 using System.Net;
-using System.Runtime.CompilerServices;
-using System.Text;
 using System.Threading;
 using Newtonsoft.Json.Linq;
 using RalsaRio.Interfaces;
 using Xunit;
+using static RalsaRio.Tests.ModulePages;
 
 namespace RalsaRio.Tests
 {
@@ -14,11 +13,6 @@ namespace RalsaRio.Tests
     [Collection("RemoteServer")]
     public class UserTests
     {
-        static UserTests()
-        {
-            RuntimeHelpers.RunClassConstructor(typeof(WebServerTests).TypeHandle); // starts the web server once
-        }
-
         private readonly RemoteServerFixture remote;
 
         public UserTests(RemoteServerFixture remote)
@@ -27,56 +21,16 @@ namespace RalsaRio.Tests
             GlobalServices.RequestService.ConnectServer();
         }
 
-        /// <summary>Posts the log-in form of the stand-in's user demo; LogIn() leaves that user logged in.</summary>
-        public static JObject LogIn(string password = "demo", int remember = 0)
-        {
-            return JObject.Parse(Body("/user/LoginPost", "{\"LoginName\":\"demo\",\"Password\":\"" + password + "\",\"isremember\":\"" + remember + "\"}"));
-        }
-
-        /// <summary>The response of a GET, or of a POST of the form field "json" when json is given; redirects are not followed.</summary>
-        public static HttpWebResponse Request(string path, string json = null)
-        {
-            var request = (HttpWebRequest)WebRequest.Create(GlobalStates.WebServerUrl + path);
-            request.Proxy = null;
-            request.AllowAutoRedirect = false;
-            try
-            {
-                if (json != null)
-                {
-                    byte[] form = Encoding.UTF8.GetBytes("json=" + WebUtility.UrlEncode(json));
-                    request.Method = "POST";
-                    request.ContentType = "application/x-www-form-urlencoded";
-                    using (Stream body = request.GetRequestStream())
-                    {
-                        body.Write(form, 0, form.Length);
-                    }
-                }
-                return (HttpWebResponse)request.GetResponse();
-            }
-            catch (WebException e) when (e.Response != null)
-            {
-                return (HttpWebResponse)e.Response;
-            }
-        }
-
-        public static string Body(string path, string json = null)
-        {
-            using (HttpWebResponse response = Request(path, json))
-            {
-                return new StreamReader(response.GetResponseStream()).ReadToEnd();
-            }
-        }
-
         [Fact]
         public void TheKeepAliveProbeAnswersOk()
         {
-            Assert.Equal("OK", Body("/common/test"));
+            Assert.Equal("OK", Get("/common/test"));
         }
 
         [Fact]
         public void TheLoginPageHoldsTheFieldsThatLoginPostReads()
         {
-            string page = Body("/user/login");
+            string page = Get("/user/login");
 
             Assert.Matches("(?s)<title>我的账号</title>.*<form id=\"login\" onsubmit=\"return send\\(this, '/user/LoginPost', true\\)\">", page);
             foreach (string field in new[] { "LoginName", "Password", "isremember" })
@@ -93,8 +47,8 @@ namespace RalsaRio.Tests
                 Assert.Equal(HttpStatusCode.Redirect, response.StatusCode);
                 Assert.EndsWith("/user/login", response.Headers["Location"]);
             }
-            Assert.Equal("{\"code\":0,\"msg\":0}", Body("/common/CheckIsLogin"));
-            Assert.Equal("{\"code\":0,\"msg\":0}", Body("/common/AddBookmark", "{\"title\":\"t\",\"type\":1,\"url\":\"/case/learning_list\"}"));
+            Assert.Equal("{\"code\":0,\"msg\":0}", Get("/common/CheckIsLogin"));
+            Assert.Equal("{\"code\":0,\"msg\":0}", Get("/common/AddBookmark", JsonParameter("{\"title\":\"t\",\"type\":1,\"url\":\"/case/learning_list\"}")));
         }
 
         [Fact]
@@ -124,11 +78,11 @@ namespace RalsaRio.Tests
                 Assert.True(File.Exists(GlobalConstants.LoginFilePath));
                 Assert.Equal(GlobalConstants.BasePath + "\\demo", GlobalStates.UserDataPath);
                 Assert.True(Directory.Exists(GlobalStates.UserDataPath));
-                Assert.Contains("<p class=\"\">上次登录：2024-01-01 08:00</p>", Body("/user/index"));
+                Assert.Contains("<p class=\"\">上次登录：2024-01-01 08:00</p>", Get("/user/index"));
             }
             finally
             {
-                Body("/user/logout");
+                Get("/user/logout");
             }
             Assert.False(GlobalStates.IsActiveServerLogined);
             Assert.False(File.Exists(GlobalConstants.LoginFilePath));
@@ -153,23 +107,23 @@ namespace RalsaRio.Tests
                 GlobalStates.IsServerLogined = false; // as at the next start
                 GlobalServices.RequestService.ConnectServer();
 
-                Assert.Contains("data-auto=\"1\"", Body("/user/index"));
+                Assert.Contains("data-auto=\"1\"", Get("/user/index"));
                 Assert.True(GlobalStates.IsActiveServerLogined);
             }
             finally
             {
-                Body("/user/logout");
+                Get("/user/logout");
             }
         }
 
         [Fact]
         public void ARegistrationPostsItsFieldsAndShowsTheStandInsAnswer()
         {
-            Assert.Contains("name=\"Title\" value=\"讲师\"", Body("/user/register"));
-            Assert.Equal("1", Body("/user/IsExistLoginName?LoginName=demo"));
+            Assert.Contains("name=\"Title\" value=\"讲师\"", Get("/user/register"));
+            Assert.Equal("1", Get("/user/IsExistLoginName?LoginName=demo"));
 
-            JObject taken = JObject.Parse(Body("/user/RegisterInsert", "{\"LoginName\":\"demo\",\"NickName\":\"Demo\",\"newPassword\":\"a\",\"agnPassword\":\"b\",\"authcode\":\"1\"}"));
-            JObject registered = JObject.Parse(Body("/user/RegisterInsert", "{\"LoginName\":\"new@example.com\",\"NickName\":\"New\",\"newPassword\":\"a\",\"agnPassword\":\"a\",\"authcode\":\"1\"}"));
+            JObject taken = Json("/user/RegisterInsert", "{\"LoginName\":\"demo\",\"NickName\":\"Demo\",\"newPassword\":\"a\",\"agnPassword\":\"b\",\"authcode\":\"1\"}");
+            JObject registered = Json("/user/RegisterInsert", "{\"LoginName\":\"new@example.com\",\"NickName\":\"New\",\"newPassword\":\"a\",\"agnPassword\":\"a\",\"authcode\":\"1\"}");
 
             Assert.Equal("{\"LoginName\":\"电子邮箱已被使用！\",\"NickName\":\"该昵称已被使用！\",\"agnPassword\":\"输入的密码不同，请重新输入!\"}", taken["msg"].ToString(Newtonsoft.Json.Formatting.None));
             Assert.Equal(1, (int)registered["code"]);
@@ -182,8 +136,8 @@ namespace RalsaRio.Tests
             try
             {
                 LogIn();
-                JObject changed = JObject.Parse(Body("/user/resetpsw2Post", "{\"orgPassword\":\"wrong\",\"newPassword\":\"b\",\"agnPassword\":\"b\",\"authcode\":\"1\"}"));
-                JObject reset = JObject.Parse(Body("/user/resetpswPost", "{\"newPassword\":\"demo\",\"agnPassword\":\"demo\",\"authcode\":\"1\"}"));
+                JObject changed = Json("/user/resetpsw2Post", "{\"orgPassword\":\"wrong\",\"newPassword\":\"b\",\"agnPassword\":\"b\",\"authcode\":\"1\"}");
+                JObject reset = Json("/user/resetpswPost", "{\"newPassword\":\"demo\",\"agnPassword\":\"demo\",\"authcode\":\"1\"}");
 
                 Assert.Equal("原密码错误，修改失败！", (string)changed["msg"]["error"]);
                 Assert.Equal("修改密码成功。", (string)reset["msg"]["success"]);
@@ -191,7 +145,7 @@ namespace RalsaRio.Tests
             }
             finally
             {
-                Body("/user/logout");
+                Get("/user/logout");
             }
         }
 
@@ -201,17 +155,17 @@ namespace RalsaRio.Tests
             try
             {
                 LogIn();
-                string page = Body("/user/personalinfo");
+                string page = Get("/user/personalinfo");
 
                 Assert.Contains("name=\"RealName\" value=\"张三\"", page);
                 Assert.Contains("value=\"1\" checked = \"checked\" />男", page);
                 Assert.Contains("value=\"1980-5-6\"", page);
                 Assert.Contains("value=\"浙江,杭州,西湖区\"", page);
-                Assert.Equal("{\"code\":1,\"msg\":\"保存成功！\"}", Body("/user/personalinfoPost", "{\"RealName\":\"李四\"}"));
+                Assert.Equal("{\"code\":1,\"msg\":\"保存成功！\"}", Get("/user/personalinfoPost", JsonParameter("{\"RealName\":\"李四\"}")));
             }
             finally
             {
-                Body("/user/logout");
+                Get("/user/logout");
             }
         }
 
@@ -228,7 +182,7 @@ namespace RalsaRio.Tests
                 picture.Save(Path.Combine(GlobalConstants.FaceFilePath, "uploadimg.png"), System.Drawing.Imaging.ImageFormat.Png);
             }
 
-            Assert.Equal("{\"code\":1,\"msg\":\"修改头像成功！\"}", Body("/user/UploadFace", "{\"filePath\":\"uploadimg.png\",\"multiple\":1,\"x\":0,\"y\":0,\"w\":2,\"h\":2}"));
+            Assert.Equal("{\"code\":1,\"msg\":\"修改头像成功！\"}", Get("/user/UploadFace", JsonParameter("{\"filePath\":\"uploadimg.png\",\"multiple\":1,\"x\":0,\"y\":0,\"w\":2,\"h\":2}")));
             Assert.Single(Directory.GetFiles(uploads, "*.jpg"));
         }
 
@@ -239,15 +193,15 @@ namespace RalsaRio.Tests
             {
                 LogIn();
 
-                Assert.Contains("U币 0　等级 会员　VIP等级 1", Body("/account/accountcenter"));
-                Assert.Contains("class=\"upgrade_off_bt\"", Body("/account/upgradeviplevel"));
-                Assert.Equal("{\"code\":0,\"msg\":\"not permitted\"}", Body("/account/PurchaseContent", "{\"id\":1}"));
-                Assert.Equal("{\"code\":0,\"msg\":\"not permitted\"}", Body("/user/RechargeBySN", "{\"SN\":\"1\"}"));
+                Assert.Contains("U币 0　等级 会员　VIP等级 1", Get("/account/accountcenter"));
+                Assert.Contains("class=\"upgrade_off_bt\"", Get("/account/upgradeviplevel"));
+                Assert.Equal("{\"code\":0,\"msg\":\"not permitted\"}", Get("/account/PurchaseContent", JsonParameter("{\"id\":1}")));
+                Assert.Equal("{\"code\":0,\"msg\":\"not permitted\"}", Get("/user/RechargeBySN", JsonParameter("{\"SN\":\"1\"}")));
                 Assert.Equal(0, GlobalStates.VIPLevel);
             }
             finally
             {
-                Body("/user/logout");
+                Get("/user/logout");
             }
         }
 
@@ -258,24 +212,24 @@ namespace RalsaRio.Tests
             try
             {
                 LogIn();
-                Assert.Equal("{\"code\":1,\"msg\":\"添加书签成功！\"}", Body("/common/AddBookmark", "{\"title\":\"案例\",\"type\":1,\"url\":\"" + url + "\"}"));
-                Body("/user/logout");
+                Assert.Equal("{\"code\":1,\"msg\":\"添加书签成功！\"}", Get("/common/AddBookmark", JsonParameter("{\"title\":\"案例\",\"type\":1,\"url\":\"" + url + "\"}")));
+                Get("/user/logout");
                 GlobalStates.Bookmarks.Clear();
                 LogIn();
 
-                Assert.Contains("<a id=\"lastbookmark\" href=\"" + url + "\">案例</a>", Body("/common/GetLastBookmark"));
+                Assert.Contains("<a id=\"lastbookmark\" href=\"" + url + "\">案例</a>", Get("/common/GetLastBookmark"));
             }
             finally
             {
-                Body("/user/logout");
+                Get("/user/logout");
             }
         }
 
         [Fact]
         public void TheSystemNoticesAreListedAndOneIsShownByItsId()
         {
-            Assert.Equal(2, ((JArray)JObject.Parse(Body("/common/GetSystemNotices", "{\"page\":1}"))["query"]).Count);
-            Assert.Contains("<h1>新版本发布</h1>", Body("/user/systemnotice?id=2"));
+            Assert.Equal(2, ((JArray)Json("/common/GetSystemNotices", "{\"page\":1}")["query"]).Count);
+            Assert.Contains("<h1>新版本发布</h1>", Get("/user/systemnotice?id=2"));
         }
 
         [Fact]

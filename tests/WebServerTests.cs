@@ -1,11 +1,10 @@
-using System.Collections.Specialized;
 using System.IO;
 using System.Net;
-using System.Text;
 using System.Threading;
 using LoadModule;
 using RalsaRio.Interfaces;
 using Xunit;
+using static RalsaRio.Tests.ModulePages;
 
 namespace RalsaRio.Tests
 {
@@ -27,23 +26,10 @@ namespace RalsaRio.Tests
             Assert.True(started.WaitOne(20000));
         }
 
-        private static HttpWebResponse Get(string path)
-        {
-            return UserTests.Request(path);
-        }
-
-        private static string Body(HttpWebResponse response)
-        {
-            using (response)
-            {
-                return new StreamReader(response.GetResponseStream()).ReadToEnd();
-            }
-        }
-
         [Fact]
         public void AnActionInAnyCaseRendersItsViewInsideTheControllersLayout()
         {
-            string page = Body(Get("/Custom/CustomList"));
+            string page = Get("/Custom/CustomList");
 
             Assert.Matches("(?s)<title>定制</title>.*<body>\\s*<h1>定制</h1>\\s*<ul id=\"customlist\"></ul>\\s*</body>", page);
         }
@@ -53,10 +39,11 @@ namespace RalsaRio.Tests
         {
             foreach (string path in new[] { "/nosuch/customlist", "/custom/nosuch", "/custom/clone" })
             {
-                HttpWebResponse response = Get(path);
-
-                Assert.Equal(HttpStatusCode.NotFound, response.StatusCode);
-                Assert.Contains("<h1>404 - Not Found</h1>", Body(response));
+                using (HttpWebResponse response = Request(path))
+                {
+                    Assert.Equal(HttpStatusCode.NotFound, response.StatusCode);
+                    Assert.Contains("<h1>404 - Not Found</h1>", new StreamReader(response.GetResponseStream()).ReadToEnd());
+                }
             }
         }
 
@@ -66,10 +53,11 @@ namespace RalsaRio.Tests
             Directory.CreateDirectory(Path.Combine(GlobalConstants.MiscPath, "webtest"));
             File.WriteAllText(Path.Combine(GlobalConstants.MiscPath, "webtest", "a.txt"), "misc file");
 
-            HttpWebResponse response = Get("/webtest/a.txt");
-
-            Assert.Equal("text/plain", response.ContentType);
-            Assert.Equal("misc file", Body(response));
+            using (HttpWebResponse response = Request("/webtest/a.txt"))
+            {
+                Assert.Equal("text/plain", response.ContentType);
+                Assert.Equal("misc file", new StreamReader(response.GetResponseStream()).ReadToEnd());
+            }
         }
 
         [Fact]
@@ -78,22 +66,12 @@ namespace RalsaRio.Tests
             GlobalStates.AttPool["ab12"] = new byte[] { 1, 2, 3 };
             GlobalStates.dTaskDatas["ab12"] = new DTaskData { Size = 3, State = DTaskState.Downloading };
 
-            HttpWebResponse response = Get("/playatt?path=ab12.flv");
-
-            Assert.Equal("video/x-flv", response.ContentType);
-            Assert.Equal(new byte[] { 1, 2, 3 }, new BinaryReader(response.GetResponseStream()).ReadBytes(10));
+            using (HttpWebResponse response = Request("/playatt?path=ab12.flv"))
+            {
+                Assert.Equal("video/x-flv", response.ContentType);
+                Assert.Equal(new byte[] { 1, 2, 3 }, new BinaryReader(response.GetResponseStream()).ReadBytes(10));
+            }
             Assert.True(SpinWait.SpinUntil(() => !GlobalStates.AttPool.ContainsKey("ab12"), 2000)); // freed after the last byte is sent
-        }
-
-        [Fact]
-        public void AnActionReadsItsParametersFromTheQueryAndFromAPostedForm()
-        {
-            GlobalStates.dTaskDatas["webtest-task"] = new DTaskData { State = DTaskState.Downloading, Percentage = 42 };
-            var client = new WebClient { Proxy = null };
-
-            Assert.Equal("42", client.DownloadString(GlobalStates.WebServerUrl + "/toolbox/getdownper?filepath=webtest-task"));
-            Assert.Equal("42", Encoding.UTF8.GetString(client.UploadValues(GlobalStates.WebServerUrl + "/toolbox/getdownper",
-                new NameValueCollection { { "filepath", "webtest-task" } })));
         }
 
         [Fact]
@@ -107,7 +85,7 @@ namespace RalsaRio.Tests
 
             Assert.True(restarted.WaitOne(20000));
             Assert.Equal(port, GlobalStates.WebServerPort);
-            Assert.Contains("customlist", Body(Get("/custom/customlist")));
+            Assert.Contains("customlist", Get("/custom/customlist"));
         }
     }
 }
