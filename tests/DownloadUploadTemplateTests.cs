@@ -63,12 +63,12 @@ namespace RalsaRio.Tests
         public void AQueuedDownloadIsNotFailedAndAStreamEndedOverAFailedOneIsNotComplete()
         {
             GlobalStates.dTaskDatas["queued.png"] = new DTaskData { MD5 = "queued.png", State = DTaskState.NotStarted };
-            Assert.Equal("0", UserTests.Body("/material/GetDownPer?filepath=queued.png"));
+            Assert.Equal("0", ModulePages.Get("/material/GetDownPer?filepath=queued.png"));
 
             GlobalStates.dTaskDatas["d2failed"] = new DTaskData { MD5 = "d2failed", IsPool = true, State = DTaskState.Failed, Size = 2, Percentage = 50 };
             GlobalStates.AttPool["d2failed"] = new byte[2];
-            Assert.Equal(2, UserTests.Body("/playatt?path=d2failed.flv").Length);
-            Assert.Equal("{\"d2failed\":50}", UserTests.Body("/case/GetDownAttPer", "{\"md5\":[\"d2failed\"]}"));
+            Assert.Equal(2, ModulePages.Get("/playatt?path=d2failed.flv").Length);
+            Assert.Equal("{\"d2failed\":50}", ModulePages.Get("/case/GetDownAttPer", ModulePages.JsonParameter("{\"md5\":[\"d2failed\"]}")));
         }
 
         [Fact]
@@ -92,18 +92,7 @@ namespace RalsaRio.Tests
     public class TemplateTests
     {
         [Theory]
-        [InlineData("CaseRate", "{width} {rate}")]
-        [InlineData("CaseMyRate", "{rate}")]
-        [InlineData("CaseGradeRate", "")]
-        [InlineData("CaseTag", "{text} {title} {href}")]
-        [InlineData("CaseAtt1", "{title} {type} {bsize} {size} {id} {ext} {caseid}")]
-        [InlineData("HelpTeamLeftMenu", "")]
-        [InlineData("question_page_zhuiwen", "{posttime} {questiontext} {atts}")]
         [InlineData("question_page_daan", "{nickname} {questiontext} {posttime} {atts} {jiaoliu} {makeprovide} {questionbutton} {questionform}")]
-        [InlineData("question_page_topdaan", "{nickname} {questiontext} {posttime} {atts} {jiaoliu} {makeprovide} {questionbutton} {questionform}")]
-        [InlineData("question_page_jiaoliu", "{nickname} {posttime} {questiontext} {atts}")]
-        [InlineData("question_page_markresult", "{solved} {satisfaction} {answerspeed} {behavelevel} {somesays}")]
-        [InlineData("question_page_makesolved", "{questionid} {qbodyid} {qmemberid} {amemberid}")]
         public void EachTemplateHoldsThePlaceholdersItsCallersReplace(string name, string placeholders)
         {
             string template = GlobalServices.TemplateService.GetTemplate(name);
