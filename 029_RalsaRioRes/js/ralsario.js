@@ -4,10 +4,21 @@
 // Posts data as the "json" that the action reads (other parameters go in the url's query string) and
 // answers the parsed reply: the text itself where it is not JSON, null where it is empty.
 function post(url, data) {
+    return request(url, data == null ? "" : "json=" + encodeURIComponent(typeof data == "string" ? data : JSON.stringify(data)));
+}
+
+// Posts data's fields each under its own name, for the actions that read them so, and answers as post does.
+function postFields(url, data) {
+    var body = [];
+    for (var key in data) body.push(encodeURIComponent(key) + "=" + encodeURIComponent(data[key]));
+    return request(url, body.join("&"));
+}
+
+function request(url, body) {
     var xhr = new XMLHttpRequest();
     xhr.open("POST", url, false);
     xhr.setRequestHeader("Content-Type", "application/x-www-form-urlencoded");
-    xhr.send(data == null ? "" : "json=" + encodeURIComponent(typeof data == "string" ? data : JSON.stringify(data)));
+    xhr.send(body);
     if (!xhr.responseText) return null;
     try {
         return JSON.parse(xhr.responseText);
