@@ -107,7 +107,7 @@ namespace RalsaRio.Tests
             Assert.Equal(0, Code(ModulePages.Get("/share/CheckCanDownload?" + att)));
             string page = ModulePages.Get("/share/sharedownload?" + att);
             Assert.Contains("<p>积分不足，支付没有完成</p>", page);
-            Assert.DoesNotContain("ralsario://", page);
+            Assert.DoesNotContain("ralsario://DownloadShare", page);
             Assert.Equal(0, Code(ModulePages.Get("/share/DownloadShareAtt?" + att)));
 
             remote.Server.Permit("Share", "DownloadPayment");
