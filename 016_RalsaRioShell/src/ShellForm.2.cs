@@ -368,7 +368,7 @@ namespace RalsaRio.Shell
                         this.SetWebBorserSafe(sender, host, JsonConvert.SerializeObject(jobjResult));
                         // Only path=exchange differs from the share upload; type=1 and the
                         // callback handlers are the same as for share attachments.
-                        wcShare.UploadFileAsync(new Uri(GlobalConstants.UploadURL + "?type=1&overwrite=false&path=exchange&filename=" + md5String), null, openFileDialog1.FileName, new object[] { 
+                        wcShare.UploadFileAsync(new Uri(GlobalConstants.UploadURL + "?type=1&overwrite=false&path=exchange&filename=" + md5String + fInfo.Extension), null, openFileDialog1.FileName, new object[] { 
                             Path.GetFileName(openFileDialog1.FileName),sender,host
                         });
                     }
@@ -384,8 +384,8 @@ namespace RalsaRio.Shell
             {
                 GlobalServices.CommonService.WriteLog(ex);
                 this.SetStateMsg("上传 " + Path.GetFileName(openFileDialog1.FileName) + "失败");
-                jobjResult.Add("code", 0);
-                jobjResult.Add("msg", "上传 " + Path.GetFileName(openFileDialog1.FileName) + " 失败");
+                jobjResult["code"] = 0;
+                jobjResult["msg"] = "上传 " + Path.GetFileName(openFileDialog1.FileName) + " 失败";
                 this.SetWebBorserSafe(sender, host, JsonConvert.SerializeObject(jobjResult));
             }
         }
@@ -440,7 +440,7 @@ namespace RalsaRio.Shell
                     jobjFile.Add("filepath", md5String + fInfo.Extension);
                     jobjResult.Add("msg", jobjFile);
                     this.SetWebBorserSafe(sender, host, JsonConvert.SerializeObject(jobjResult));
-                    wcShare.UploadFileAsync(new Uri(GlobalConstants.UploadURL + "?type=1&overwrite=false&path=exchange&filename=" + md5String), null, imgpath, new object[] { 
+                    wcShare.UploadFileAsync(new Uri(GlobalConstants.UploadURL + "?type=1&overwrite=false&path=exchange&filename=" + md5String + fInfo.Extension), null, imgpath, new object[] { 
                         fileName,sender,host
                     });
                 }
@@ -455,8 +455,8 @@ namespace RalsaRio.Shell
                 // In this method the catch message uses the open dialog's FileName rather than the
                 // screenshot name.
                 this.SetStateMsg("上传 " + Path.GetFileName(openFileDialog1.FileName) + "失败");
-                jobjResult.Add("code", 0);
-                jobjResult.Add("msg", "上传 " + Path.GetFileName(openFileDialog1.FileName) + " 失败");
+                jobjResult["code"] = 0;
+                jobjResult["msg"] = "上传 " + Path.GetFileName(openFileDialog1.FileName) + " 失败";
                 this.SetWebBorserSafe(sender, host, JsonConvert.SerializeObject(jobjResult));
             }
         }
