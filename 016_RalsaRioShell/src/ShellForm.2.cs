@@ -104,7 +104,7 @@ namespace RalsaRio.Shell
                         // starts; the final code 1, 0 or failure arrives later through
                         // wcShare_UploadFileCompleted, so the page can get two results for one
                         // file.
-                        wcShare.UploadFileAsync(new Uri(GlobalConstants.UploadURL + "?type=1&overwrite=false&path=share&filename=" + md5String), null, openFileDialog1.FileName, new object[] { 
+                        wcShare.UploadFileAsync(new Uri(GlobalConstants.UploadURL + "?type=1&overwrite=false&path=share&filename=" + md5String + fInfo.Extension), null, openFileDialog1.FileName, new object[] { 
                             Path.GetFileName(openFileDialog1.FileName),sender,host
                         });
                     }
@@ -125,8 +125,8 @@ namespace RalsaRio.Shell
                 // left over from an earlier selection if the exception was thrown before a file
                 // was chosen.
                 this.SetStateMsg("上传 " + Path.GetFileName(openFileDialog1.FileName) + "失败");
-                jobjResult.Add("code", 0);
-                jobjResult.Add("msg", "上传 " + Path.GetFileName(openFileDialog1.FileName) + " 失败");
+                jobjResult["code"] = 0;
+                jobjResult["msg"] = "上传 " + Path.GetFileName(openFileDialog1.FileName) + " 失败";
                 this.SetWebBorserSafe(sender, host, JsonConvert.SerializeObject(jobjResult));
             }
         }
