@@ -4,6 +4,7 @@ using System.Net;
 using System.Runtime.CompilerServices;
 using System.Text;
 using System.Threading;
+using System.Threading.Tasks;
 using Newtonsoft.Json.Linq;
 using RalsaRio.Interfaces;
 using Xunit;
@@ -196,6 +197,24 @@ namespace RalsaRio.Tests
         }
 
         [Fact]
+        public void AChangedPasswordIsTheOneTheReLoginAfterAReconnectSends()
+        {
+            try
+            {
+                LogIn();
+                Assert.Equal(1, (int)JObject.Parse(Body("/user/resetpsw2Post", "{\"orgPassword\":\"demo\",\"newPassword\":\"new\",\"agnPassword\":\"new\",\"authcode\":\"1\"}"))["code"]);
+                GlobalServices.RequestService.ConnectServer(); // as the keep-alive does when the session is lost
+
+                Assert.Equal(1, (int)JObject.Parse(GlobalServices.RequestService.LoginOn(GlobalStates.LoginJson))["msg"]);
+            }
+            finally
+            {
+                Body("/user/resetpsw2Post", "{\"orgPassword\":\"new\",\"newPassword\":\"demo\",\"agnPassword\":\"demo\",\"authcode\":\"1\"}");
+                Body("/user/logout");
+            }
+        }
+
+        [Fact]
         public void PersonalInfoShowsTheStandInsDataAndSaves()
         {
             try
@@ -287,6 +306,20 @@ namespace RalsaRio.Tests
 
                 Assert.Equal(new byte[] { 0x89, (byte)'P', (byte)'N', (byte)'G' }, head);
             }
+        }
+
+        [Fact]
+        public void CaptchasAndAMissingPictureLeaveTheAccountServerAnswering()
+        {
+            for (int i = 0; i < 3; i++)
+            {
+                Body("/common/GetAuthCode");
+            }
+            Assert.Equal("", Body("/common/GetPic?path=face/missing.png"));
+            Task<string> check = Task.Run(() => Body("/user/IsExistLoginName?LoginName=demo"));
+
+            Assert.True(check.Wait(20000));
+            Assert.Equal("1", check.Result);
         }
     }
 }

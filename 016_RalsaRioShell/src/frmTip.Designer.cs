@@ -219,6 +219,7 @@ namespace RalsaRio.Shell
    this.Name = "frmTip";
    this.RoundStyle = RalsaRio.UI.Controls.RoundStyle.None;
    this.ShowInTaskbar = false;
+   this.StartPosition = System.Windows.Forms.FormStartPosition.Manual;
    this.Text = "新消息";
    this.TopMost = true;
    this.FormClosed += new System.Windows.Forms.FormClosedEventHandler(this.frmTip_FormClosed);

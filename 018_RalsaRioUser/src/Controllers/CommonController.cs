@@ -31,7 +31,7 @@ namespace RalsaRio.User.Controllers
         ///     读取资源文件
         /// </summary>
         /// <returns></returns>
-        public IViewData GetPic()
+        public IActionResult GetPic()
         {
             BinaryReader sr = null;
             BinaryWriter sw = null;
@@ -40,7 +40,7 @@ namespace RalsaRio.User.Controllers
                 var request = (HttpWebRequest) WebRequest.Create(GlobalConstants.ResURL + Parameters["path"]);
                 request.CookieContainer = GlobalStates.thisCookie;
                 request.Proxy = GlobalStates.Proxy;
-                var response = (HttpWebResponse) request.GetResponse();
+                using var response = (HttpWebResponse) request.GetResponse();
                 sr = new BinaryReader(response.GetResponseStream());
                 sw = new BinaryWriter(Response.Body);
                 sw.Write(sr.ReadBytes(Convert.ToInt32(response.ContentLength)));
@@ -48,7 +48,7 @@ namespace RalsaRio.User.Controllers
             }
             catch
             {
-                return Render();
+                return new StringContent("");
             }
         }
 
@@ -56,7 +56,7 @@ namespace RalsaRio.User.Controllers
         ///     获取验证码
         /// </summary>
         /// <returns></returns>
-        public IViewData GetAuthCode()
+        public IActionResult GetAuthCode()
         {
             BinaryReader sr = null;
             BinaryWriter sw = null;
@@ -66,7 +66,7 @@ namespace RalsaRio.User.Controllers
                     (HttpWebRequest) WebRequest.Create(GlobalConstants.GetAuthCodeURL);
                 request.CookieContainer = GlobalStates.thisCookie;
                 request.Proxy = GlobalStates.Proxy;
-                var response = (HttpWebResponse) request.GetResponse();
+                using var response = (HttpWebResponse) request.GetResponse();
                 sr = new BinaryReader(response.GetResponseStream());
                 sw = new BinaryWriter(Response.Body);
                 sw.Write(sr.ReadBytes(Convert.ToInt32(response.ContentLength)));
@@ -74,7 +74,7 @@ namespace RalsaRio.User.Controllers
             }
             catch
             {
-                return Render();
+                return new StringContent("");
             }
         }
 

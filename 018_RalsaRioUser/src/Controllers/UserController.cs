@@ -636,7 +636,7 @@ namespace RalsaRio.User.Controllers
             JObject myjo = JObject.Parse(resultjosn);
             ViewData["title"] = "与 " + myjo.SelectToken("query[0].NickName").Value<string>() + " 私信";
             ViewData["nickname"] = myjo.SelectToken("query[0].NickName").Value<string>();
-            ViewData["nicknamelink"] = GlobalServices.CommonService.MyUrlEnCode(GlobalServices.CommonService.MyUrlEnCode(myjo.SelectToken("query[0].NickName").Value<string>()));
+            ViewData["nicknamelink"] = GlobalServices.CommonService.MyUrlEnCode(myjo.SelectToken("query[0].NickName").Value<string>());
             ViewData["prestigelevel"] = myjo.SelectToken("query[0].PrestigeLevel").Value<string>();
             ViewData["userid"] = myjo.SelectToken("query[0].MemberID").Value<string>();
             ViewData["face"] = myjo.SelectToken("query[0].Face").Value<string>();

@@ -246,8 +246,8 @@ namespace RalsaRio.User.Models
             int code=joResponse["code"].Value<int>();
             if (code == 1)
             {
-                GlobalStates.EnPassword = GlobalServices.CommonService.MD5EncryptStr((string)joResult["newPassword"]);
-                GlobalStates.LoginJson = GlobalStates.LoginJson.Replace(GlobalServices.CommonService.MD5EncryptStr((string)joResult["orgPassword"]), GlobalStates.EnPassword);
+                GlobalStates.EnPassword = (string)joResult["newPassword"];
+                GlobalStates.LoginJson = GlobalStates.LoginJson.Replace((string)joResult["orgPassword"], GlobalStates.EnPassword);
                 return ReturnJsonResult(1, dicJson);
             }
             return ReturnJsonResult(0, dicJson);
@@ -265,8 +265,6 @@ namespace RalsaRio.User.Models
 
             jt = (JToken)GlobalServices.CommonService.MD5EncryptStr((string)joResult["agnPassword"]);
             joResult["agnPassword"].Replace(jt);
-
-            joResult.Add("LoginName", (JToken)GlobalStates.LoginName);
 
             string newJson = JsonConvert.SerializeObject(joResult);
 
