@@ -156,15 +156,15 @@ namespace RalsaRio.Tests
             try
             {
                 LogIn();
-                Assert.Equal(1, (int)JObject.Parse(Body("/user/resetpsw2Post", "{\"orgPassword\":\"demo\",\"newPassword\":\"new\",\"agnPassword\":\"new\",\"authcode\":\"1\"}"))["code"]);
+                Assert.Equal(1, (int)Json("/user/resetpsw2Post", "{\"orgPassword\":\"demo\",\"newPassword\":\"new\",\"agnPassword\":\"new\",\"authcode\":\"1\"}")["code"]);
                 GlobalServices.RequestService.ConnectServer(); // as the keep-alive does when the session is lost
 
                 Assert.Equal(1, (int)JObject.Parse(GlobalServices.RequestService.LoginOn(GlobalStates.LoginJson))["msg"]);
             }
             finally
             {
-                Body("/user/resetpsw2Post", "{\"orgPassword\":\"new\",\"newPassword\":\"demo\",\"agnPassword\":\"demo\",\"authcode\":\"1\"}");
-                Body("/user/logout");
+                Json("/user/resetpsw2Post", "{\"orgPassword\":\"new\",\"newPassword\":\"demo\",\"agnPassword\":\"demo\",\"authcode\":\"1\"}");
+                Get("/user/logout");
             }
         }
 
@@ -267,10 +267,10 @@ namespace RalsaRio.Tests
         {
             for (int i = 0; i < 3; i++)
             {
-                Body("/common/GetAuthCode");
+                Get("/common/GetAuthCode");
             }
-            Assert.Equal("", Body("/common/GetPic?path=face/missing.png"));
-            Task<string> check = Task.Run(() => Body("/user/IsExistLoginName?LoginName=demo"));
+            Assert.Equal("", Get("/common/GetPic?path=face/missing.png"));
+            Task<string> check = Task.Run(() => Get("/user/IsExistLoginName?LoginName=demo"));
 
             Assert.True(check.Wait(20000));
             Assert.Equal("1", check.Result);
