@@ -252,22 +252,11 @@ namespace RalsaRio.Tests
         }
 
         [Fact]
-        public void TheCaptchaIsTheStandInsImageWithoutALayout()
-        {
-            using (HttpWebResponse response = Request("/common/GetAuthCode"))
-            {
-                byte[] head = new BinaryReader(response.GetResponseStream()).ReadBytes(4);
-
-                Assert.Equal(new byte[] { 0x89, (byte)'P', (byte)'N', (byte)'G' }, head);
-            }
-        }
-
-        [Fact]
         public void CaptchasAndAMissingPictureLeaveTheAccountServerAnswering()
         {
             for (int i = 0; i < 3; i++)
             {
-                Get("/common/GetAuthCode");
+                Assert.Equal("PNG", Get("/common/GetAuthCode").Substring(1, 3)); // the server's picture, without a layout
             }
             Assert.Equal("", Get("/common/GetPic?path=face/missing.png"));
             Task<string> check = Task.Run(() => Get("/user/IsExistLoginName?LoginName=demo"));
