@@ -51,8 +51,8 @@ namespace RalsaRio.Tests
 
             ModulePages.Get("/material/AddFavList?mid=2");
             ModulePages.Get("/material/AddDownList?mid=1");
-            Assert.Equal(2, (int)ModulePages.Json("/material/GetFavList", new { page = 1 })["query"].Single()["MID"]);
-            Assert.Equal(1, (int)ModulePages.Json("/material/GetUsedList", new { page = 1 })["query"].Single()["MID"]);
+            Assert.Equal(2, (int)ModulePages.Json("/material/GetFavList", new { page = 1 })["query"].Single()["ContentID"]);
+            Assert.Equal(1, (int)ModulePages.Json("/material/GetUsedList", new { page = 1 })["query"].Single()["ContentID"]);
         }
 
         [Fact]

@@ -29,9 +29,6 @@ namespace RemoteServer
         /// <summary>The code of the last captcha image sent to this client.</summary>
         public string AuthCode;
 
-        /// <summary>The account whose password question this client asked for last (GetMemberQuestion), for ResetPassword.</summary>
-        public string Recovering;
-
         /// <summary>Whether code is that of the last captcha image sent to this client.</summary>
         public bool IsAuthCode(JToken code)
         {

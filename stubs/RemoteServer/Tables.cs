@@ -54,12 +54,13 @@ namespace RemoteServer
         }
 
         /// <summary>
-        /// A module's list (rows in "query", their id in key) with only these rows, their count as "total",
-        /// and of its other lists (such as "Tags") only the rows of these.
+        /// {"keyword"}: a module's list (rows in "query", their id in key) with only the rows whose title or tags
+        /// (their TagName) hold it, their count as "total", and of its other lists (such as "Tags") only theirs.
         /// </summary>
-        public static string Only(JObject list, string key, IEnumerable<JToken> rows)
+        public static string Search(JObject list, string key, string title, string[] args, Func<JToken, IEnumerable<JToken>> tags)
         {
-            JArray kept = new JArray(rows);
+            string keyword = (string)Request(args)["keyword"];
+            JArray kept = new JArray(list["query"].Where(r => Holds(r[title], keyword) || tags(r).Any(t => Holds(t["TagName"], keyword))));
             HashSet<string> ids = new HashSet<string>(kept.Select(r => (string)r[key]));
             foreach (JProperty other in list.Properties().Where(p => p.Name != "query" && p.Value is JArray).ToArray())
             {
@@ -68,13 +69,6 @@ namespace RemoteServer
             list["total"] = kept.Count;
             list["query"] = kept;
             return list.ToString(Formatting.None);
-        }
-
-        /// <summary>{"keyword"}: the rows of a module's list whose title or tags (their TagName) hold it.</summary>
-        public static string Search(JObject list, string key, string title, string[] args, Func<JToken, IEnumerable<JToken>> tags)
-        {
-            string keyword = (string)Request(args)["keyword"];
-            return Only(list, key, list["query"].Where(r => Holds(r[title], keyword) || tags(r).Any(t => Holds(t["TagName"], keyword))));
         }
 
         public static string Answer(int code, JToken msg)

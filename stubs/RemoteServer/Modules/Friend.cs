@@ -105,10 +105,11 @@ namespace RemoteServer.Modules
             return Json(new JObject { ["query"] = group == null ? new JArray() : new JArray(group) });
         }
 
-        /// <summary>{"friendid"}: another member becomes the signed-in member's friend, in no group.</summary>
+        /// <summary>{"friendid","groupid"}: another member becomes the signed-in member's friend, in that group of his (or none).</summary>
         public static string AddFriend(Server server, Session session, string[] args)
         {
-            JObject member = server.Member(Request(args)["friendid"]);
+            JObject request = Request(args);
+            JObject member = server.Member(request["friendid"]);
             return User.Change(session, me =>
             {
                 if (member == null || member == me)
@@ -119,7 +120,8 @@ namespace RemoteServer.Modules
                 {
                     return "已经是好友了！";
                 }
-                Friends(session).Add(new JObject { ["FriendID"] = member["MemberID"], ["Remark"] = "", ["Description"] = "", ["IsClose"] = false, ["GroupID"] = 0 });
+                JToken group = Find(Groups(session), "GroupID", request["groupid"])?["GroupID"] ?? 0;
+                Friends(session).Add(new JObject { ["FriendID"] = member["MemberID"], ["Remark"] = "", ["Description"] = "", ["IsClose"] = false, ["GroupID"] = group });
                 return null;
             });
         }

@@ -2,6 +2,7 @@
 // The User commands over the members of data/users: registration, passwords and e-mail, each
 // member's personal data, interests and specialities, system messages, favourites and used items.
 using System;
+using System.Collections.Generic;
 using System.Globalization;
 using System.IO;
 using System.Linq;
@@ -67,7 +68,7 @@ namespace RemoteServer.Modules
             return "{\"code\":" + (msg == 1 ? 1 : 0) + ",\"msg\":" + msg + "}";
         }
 
-        /// <summary>{"LoginName"}: code 1 and the account's password question, which ResetPassword then checks; 0 for no such account, 2 for none set.</summary>
+        /// <summary>{"LoginName"}: code 1 and the account's password question; 0 for no such account, 2 for none set.</summary>
         public static string GetMemberQuestion(Server server, Session session, string[] args)
         {
             JObject member = server.Member((string)Request(args)["LoginName"]);
@@ -75,18 +76,14 @@ namespace RemoteServer.Modules
             {
                 return Answer(0, "");
             }
-            session.Recovering = (string)member["LoginName"];
             return string.IsNullOrEmpty((string)member["Question"]) ? Answer(2, "") : Answer(1, member["Question"]);
         }
 
-        /// <summary>
-        /// answer, newPassword, agnPassword (MD5 hex), authcode and LoginName (the signed-in user's; the account
-        /// of this client's last GetMemberQuestion goes first): saves the new password when the answer is right.
-        /// </summary>
+        /// <summary>LoginName, answer, newPassword, agnPassword (MD5 hex), authcode: saves the new password when the answer is the account's.</summary>
         public static string ResetPassword(Server server, Session session, string[] args)
         {
             JObject request = Request(args);
-            JObject member = server.Member(session.Recovering ?? (string)request["LoginName"]);
+            JObject member = server.Member((string)request["LoginName"]);
             int msg = !session.IsAuthCode(request["authcode"]) ? -1
                 : (string)request["newPassword"] != (string)request["agnPassword"] ? -2
                 : member == null || string.IsNullOrEmpty((string)member["Answer"]) || (string)member["Answer"] != ((string)request["answer"] ?? "").Trim() ? 0 : 1;
@@ -385,26 +382,41 @@ namespace RemoteServer.Modules
             return Answer(1, IsFavorite(session, (int)request["ctype"], request["contentid"]) ? 1 : 0);
         }
 
+        /// <summary>Each ctype's module list: its reply file (null: the shared topics), the id and the title of its rows.</summary>
+        private static readonly Dictionary<string, string[]> Lists = new Dictionary<string, string[]>
+        {
+            ["1"] = new[] { "Case/GetCases", "CaseID", "CaseSubject" },
+            ["3"] = new[] { "Material/GetMaterialList", "MID", "Title" },
+            ["4"] = new[] { "Pattern/GetPatternList", "PID", "Title" },
+            ["7"] = new[] { null, "topicid", "title" }
+        };
+
         /// <summary>
-        /// {"ctype"[,"isbuy"]}: the items of the signed-in member's list of that ctype (bought or not, -1 all), the
-        /// newest first, as rows of their module's list: cases 1, materials 3, patterns 4, shared topics 7.
+        /// {"ctype"[,"isbuy"]}: the signed-in member's items of that ctype (bought or not, -1 all), the newest
+        /// first, each with the title of its row in its module's list (cases 1, materials 3, patterns 4, shared topics 7).
         /// </summary>
         private static string Items(Server server, Session session, string[] args, string list)
         {
             JObject request = Request(args);
             int isbuy = (int?)request["isbuy"] ?? -1;
-            string ctype = (string)request["ctype"], key;
-            JObject rows;
-            switch (ctype)
+            string ctype = (string)request["ctype"];
+            string[] of = Lists.ContainsKey(ctype ?? "") ? Lists[ctype] : null;
+            JToken rows = of == null ? new JArray() : of[0] == null ? Share.Topics(server) : Table(server, of[0])["query"];
+            JArray items = new JArray();
+            foreach (JToken item in (session.User == null ? new JArray() : List(session.User, list)).Reverse())
             {
-                case "1": rows = Table(server, "Case/GetCases"); key = "CaseID"; break;
-                case "3": rows = Table(server, "Material/GetMaterialList"); key = "MID"; break;
-                case "4": rows = Table(server, "Pattern/GetPatternList"); key = "PID"; break;
-                case "7": rows = new JObject { ["code"] = 1, ["query"] = Share.Topics(server) }; key = "topicid"; break;
-                default: rows = new JObject { ["code"] = 1, ["query"] = new JArray() }; key = "id"; break;
+                JToken row = rows.FirstOrDefault(r => (string)r[of[1]] == (string)item["contentid"]);
+                if ((string)item["ctype"] == ctype && row != null && (isbuy < 0 || (bool)item["isbuy"] == (isbuy == 1)))
+                {
+                    JObject shown = new JObject { ["ContentID"] = item["contentid"], ["CType"] = item["ctype"], ["Title"] = row[of[2]], ["AddTime"] = item["AddTime"] };
+                    if (list == "used")
+                    {
+                        shown["IsBuy"] = item["isbuy"];
+                    }
+                    items.Add(shown);
+                }
             }
-            JToken[] items = session.User == null ? new JToken[0] : List(session.User, list).Where(i => (string)i["ctype"] == ctype && (isbuy < 0 || (bool)i["isbuy"] == (isbuy == 1))).Reverse().ToArray();
-            return Only(rows, key, items.Select(i => rows["query"].FirstOrDefault(r => (string)r[key] == (string)i["contentid"])).Where(r => r != null));
+            return new JObject { ["code"] = 1, ["total"] = items.Count, ["query"] = items }.ToString(Newtonsoft.Json.Formatting.None);
         }
 
         public static string GetFavoriteList(Server server, Session session, string[] args)
