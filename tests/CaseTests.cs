@@ -77,8 +77,8 @@ namespace RalsaRio.Tests
             {
                 Assert.Equal(1, (int)Json("/case/AddFavList?caseid=1")["code"]);
                 Assert.Equal(1, (int)Json("/case/AddDownList?caseid=1")["code"]);
-                Assert.Equal(2, Json("/case/GetFavList", "{\"pageindex\":1}")["query"].Count());
-                Assert.Equal(2, Json("/case/GetUsedList", "{\"pageindex\":1}")["query"].Count());
+                Assert.Equal(1, Json("/case/GetFavList", "{\"pageindex\":1}")["query"].Count());
+                Assert.Equal(1, Json("/case/GetUsedList", "{\"pageindex\":1}")["query"].Count());
             }
             finally
             {

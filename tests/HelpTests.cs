@@ -61,7 +61,7 @@ namespace RalsaRio.Tests
         public void AQuestionIsAskedWithAnAttachmentWhichIsUploaded()
         {
             Assert.Contains("<form method=\"post\" action=\"/help/question_p3\">", ModulePages.Get("/help/question_p1"));
-            Assert.Contains("免费提问 <span id=\"free\">3</span> 次，已提问 <span id=\"askcount\">1</span> 次，现在是 <span id=\"servertime\">10:30</span>", ModulePages.Get("/help/question_p2"));
+            Assert.Matches("免费提问 <span id=\"free\">1</span> 次，已提问 <span id=\"askcount\">2</span> 次，现在是 <span id=\"servertime\">\\d\\d:\\d\\d</span>", ModulePages.Get("/help/question_p2"));
 
             byte[] data = Encoding.UTF8.GetBytes("picture " + Guid.NewGuid());
             string page = Upload("/help/upfile", "截图.png", data);
@@ -230,12 +230,13 @@ namespace RalsaRio.Tests
         }
 
         [Fact]
-        public void TheAskerSelectsAnAnswerAndRewardsItFromHisPoints()
+        public void TheAskerSelectsAnAnswerAndItsRewardIsRefusedUnpaid()
         {
             Assert.Equal(1, Code(ModulePages.Get("/exchange/SelectedAnswer?" + ModulePages.JsonParameter(new { topicid = 2, postid = 3 }))));
 
             int points = (int)JObject.Parse(ModulePages.Get("/exchange/GetPrivateSEMoney"))["msg"];
-            Assert.Equal(points - 10, (int)ModulePages.Json("/exchange/RewardSEMoney", new { postid = 3, money = 10 })["msg"]);
+            Assert.Equal("{\"code\":0,\"msg\":\"U币不足，打赏没有完成\"}", ModulePages.Get("/exchange/RewardSEMoney?" + ModulePages.JsonParameter(new { postid = 3, money = 10 })));
+            Assert.Equal(points, (int)JObject.Parse(ModulePages.Get("/exchange/GetPrivateSEMoney"))["msg"]);
         }
 
         [Fact]

@@ -117,6 +117,13 @@ namespace RalsaRio.Tests
             }
         }
 
+        /// <summary>The code of a captcha that the program fetches, as the user reads it off the picture.</summary>
+        private string AuthCode()
+        {
+            Get("/common/GetAuthCode");
+            return remote.Server.LastAuthCode;
+        }
+
         [Fact]
         public void ARegistrationPostsItsFieldsAndShowsTheStandInsAnswer()
         {
@@ -124,9 +131,9 @@ namespace RalsaRio.Tests
             Assert.Equal("1", Get("/user/IsExistLoginName?LoginName=demo"));
 
             JObject taken = Json("/user/RegisterInsert", "{\"LoginName\":\"demo\",\"NickName\":\"Demo\",\"newPassword\":\"a\",\"agnPassword\":\"b\",\"authcode\":\"1\"}");
-            JObject registered = Json("/user/RegisterInsert", "{\"LoginName\":\"new@example.com\",\"NickName\":\"New\",\"newPassword\":\"a\",\"agnPassword\":\"a\",\"authcode\":\"1\"}");
+            JObject registered = Json("/user/RegisterInsert", "{\"LoginName\":\"new@example.com\",\"NickName\":\"New\",\"newPassword\":\"a\",\"agnPassword\":\"a\",\"authcode\":\"" + AuthCode() + "\"}");
 
-            Assert.Equal("{\"LoginName\":\"电子邮箱已被使用！\",\"NickName\":\"该昵称已被使用！\",\"agnPassword\":\"输入的密码不同，请重新输入!\"}", taken["msg"].ToString(Newtonsoft.Json.Formatting.None));
+            Assert.Equal("{\"authcode\":\"验证码输入不正确！\",\"LoginName\":\"电子邮箱已被使用！\",\"NickName\":\"该昵称已被使用！\",\"agnPassword\":\"输入的密码不同，请重新输入!\"}", taken["msg"].ToString(Newtonsoft.Json.Formatting.None));
             Assert.Equal(1, (int)registered["code"]);
             Assert.Equal("new@example.com", (string)registered["result"]["LoginName"]);
         }
@@ -137,8 +144,8 @@ namespace RalsaRio.Tests
             try
             {
                 LogIn();
-                JObject changed = Json("/user/resetpsw2Post", "{\"orgPassword\":\"wrong\",\"newPassword\":\"b\",\"agnPassword\":\"b\",\"authcode\":\"1\"}");
-                JObject reset = Json("/user/resetpswPost", "{\"newPassword\":\"demo\",\"agnPassword\":\"demo\",\"authcode\":\"1\"}");
+                JObject changed = Json("/user/resetpsw2Post", "{\"orgPassword\":\"wrong\",\"newPassword\":\"b\",\"agnPassword\":\"b\",\"authcode\":\"" + AuthCode() + "\"}");
+                JObject reset = Json("/user/resetpswPost", "{\"LoginName\":\"demo\",\"answer\":\"杭州\",\"newPassword\":\"demo\",\"agnPassword\":\"demo\",\"authcode\":\"" + AuthCode() + "\"}");
 
                 Assert.Equal("原密码错误，修改失败！", (string)changed["msg"]["error"]);
                 Assert.Equal("修改密码成功。", (string)reset["msg"]["success"]);
@@ -156,14 +163,14 @@ namespace RalsaRio.Tests
             try
             {
                 LogIn();
-                Assert.Equal(1, (int)Json("/user/resetpsw2Post", "{\"orgPassword\":\"demo\",\"newPassword\":\"new\",\"agnPassword\":\"new\",\"authcode\":\"1\"}")["code"]);
+                Assert.Equal(1, (int)Json("/user/resetpsw2Post", "{\"orgPassword\":\"demo\",\"newPassword\":\"new\",\"agnPassword\":\"new\",\"authcode\":\"" + AuthCode() + "\"}")["code"]);
                 GlobalServices.RequestService.ConnectServer(); // as the keep-alive does when the session is lost
 
                 Assert.Equal(1, (int)JObject.Parse(GlobalServices.RequestService.LoginOn(GlobalStates.LoginJson))["msg"]);
             }
             finally
             {
-                Json("/user/resetpsw2Post", "{\"orgPassword\":\"new\",\"newPassword\":\"demo\",\"agnPassword\":\"demo\",\"authcode\":\"1\"}");
+                Json("/user/resetpsw2Post", "{\"orgPassword\":\"new\",\"newPassword\":\"demo\",\"agnPassword\":\"demo\",\"authcode\":\"" + AuthCode() + "\"}");
                 Get("/user/logout");
             }
         }

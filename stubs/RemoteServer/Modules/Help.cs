@@ -5,6 +5,7 @@ using System.IO;
 using System.Linq;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
+using static RemoteServer.Tables;
 
 namespace RemoteServer.Modules
 {
@@ -13,24 +14,24 @@ namespace RemoteServer.Modules
     /// once from replies/Help: the questions with their bodies, attachments, ratings and categories
     /// (GetOneQuetionDetail.json), the tags and apps a title is analysed into (AnalyseQuestion.json),
     /// the cases they lead to (GetHelpRelatedCase.json), the topics (GetAllExchangeTopicList.json
-    /// "query") and their posts (GetOneExchangeTopicPost.json "posts"), and the points each member
-    /// starts with (GetPrivateSEMoney.json "msg"). What is posted or changed is kept in memory.
+    /// "query") and their posts (GetOneExchangeTopicPost.json "posts"), and the questions each member
+    /// may ask (InitProcess3.json "free"). What is posted or changed is
+    /// kept in memory. The members' U币 are their files' SEMoney; spending them is refused as unpaid
+    /// unless a test permits it (RewardSEMoney by its .denied.json).
     /// </summary>
     public static class Help
     {
         private static readonly object sync = new object();
         private static JObject analysis, cases;
         private static JArray questions, bodys, atts, quesext, categories, topics, posts;
-        private static int startPoints;
-        private static readonly Dictionary<int, int> points = new Dictionary<int, int>();
+        private static int allowance;
         private static readonly HashSet<string> online = new HashSet<string>();
 
         /// <summary>The request, args[0] as JSON (or none); the tables are read on the first one.</summary>
         private static JObject Request(Server server, string[] args)
         {
-            if (questions == null)
+            return Tables.Request(server, "Help", args, questions != null, file =>
             {
-                Func<string, JObject> file = command => JObject.Parse(File.ReadAllText(server.DataFile("replies", "Help/" + command + ".json")));
                 JObject questionFile = file("GetOneQuetionDetail");
                 bodys = (JArray)questionFile["bodys"];
                 atts = (JArray)questionFile["atts"];
@@ -40,31 +41,14 @@ namespace RemoteServer.Modules
                 cases = file("GetHelpRelatedCase");
                 topics = (JArray)file("GetAllExchangeTopicList")["query"];
                 posts = (JArray)file("GetOneExchangeTopicPost")["posts"];
-                startPoints = (int)file("GetPrivateSEMoney")["msg"];
+                allowance = (int)file("InitProcess3")["free"];
                 questions = (JArray)questionFile["question"];
-            }
-            return args.Length > 0 && (args[0] ?? "").TrimStart().StartsWith("{") ? JObject.Parse(args[0]) : new JObject();
+            });
         }
 
         private static int Me(Session session)
         {
             return session?.User == null ? 0 : (int)session.User["MemberID"];
-        }
-
-        private static JObject Find(JArray table, string key, JToken id)
-        {
-            int value;
-            return int.TryParse((string)id, out value) ? table.OfType<JObject>().FirstOrDefault(r => (int?)r[key] == value) : null;
-        }
-
-        private static int NextId(JArray table, string key)
-        {
-            return table.Count == 0 ? 1 : table.Max(r => (int)r[key]) + 1;
-        }
-
-        private static string Answer(int code, JToken msg)
-        {
-            return new JObject { ["code"] = code, ["msg"] = msg }.ToString(Formatting.None);
         }
 
         private static string Json(JObject reply)
@@ -117,7 +101,22 @@ namespace RemoteServer.Modules
             };
         }
 
-        /// <summary>title, questioncontent, atts, cateid: a new question; msg is [its first body, the question].</summary>
+        private static int Asked(Session session)
+        {
+            return questions.Count(q => (int)q["MemberID"] == Me(session));
+        }
+
+        /// <summary>The signed-in user's questions left ("free") and asked ("askcount").</summary>
+        public static string InitProcess3(Server server, Session session, string[] args)
+        {
+            lock (sync)
+            {
+                Request(server, args);
+                return Json(new JObject { ["free"] = Math.Max(0, allowance - Asked(session)), ["askcount"] = Asked(session) });
+            }
+        }
+
+        /// <summary>title, questioncontent, atts, cateid: a new question, while the user has some left; msg is [its first body, the question].</summary>
         public static string InsertNewQuestion(Server server, Session session, string[] args)
         {
             lock (sync)
@@ -130,6 +129,10 @@ namespace RemoteServer.Modules
                 if (string.IsNullOrWhiteSpace((string)request["title"]) || string.IsNullOrWhiteSpace((string)request["questioncontent"]))
                 {
                     return Answer(0, "问题的标题和内容不能为空！");
+                }
+                if (Asked(session) >= allowance)
+                {
+                    return Answer(4, "提问次数不足");
                 }
                 int questionId = NextId(questions, "QuestionID");
                 questions.Add(new JObject
@@ -435,12 +438,13 @@ namespace RemoteServer.Modules
             return new JArray(posts.Where(p => (int)p["topicid"] == (int)topic["topicid"] && (int)p["parentid"] == parent && (int)p["state"] >= 0));
         }
 
-        /// <summary>{"topicid"}: the topic and its answers; topic null for no such topic.</summary>
+        /// <summary>{"topicid"}: the topic (with its state: 3 closed) and its answers; topic null for a deleted one or none.</summary>
         public static string GetOneExchangeTopicPost(Server server, Session session, string[] args)
         {
             lock (sync)
             {
                 JObject topic = Find(topics, "topicid", Request(server, args)["topicid"]);
+                topic = (int?)topic?["state"] < 0 ? null : topic;
                 return Json(new JObject { ["topic"] = topic, ["posts"] = topic == null ? new JArray() : PostsOf(topic, 0) });
             }
         }
@@ -503,7 +507,7 @@ namespace RemoteServer.Modules
             }
         }
 
-        /// <summary>title, body, categoryid, ispublic, money, atts: a new topic.</summary>
+        /// <summary>title, body, categoryid, ispublic, money, atts: a new topic; its reward (money) is refused as unpaid unless a test permits it.</summary>
         public static string InsertExchangeTopic(Server server, Session session, string[] args)
         {
             lock (sync)
@@ -516,6 +520,10 @@ namespace RemoteServer.Modules
                 if (string.IsNullOrWhiteSpace((string)request["title"]) || string.IsNullOrWhiteSpace((string)request["body"]))
                 {
                     return Answer(0, "标题和内容不能为空");
+                }
+                if ((int?)request["money"] > 0 && !server.IsPermitted("Help", "InsertExchangeTopic"))
+                {
+                    return Answer(0, "U币不足，悬赏没有完成");
                 }
                 JObject topic = new JObject
                 {
@@ -665,41 +673,33 @@ namespace RemoteServer.Modules
             }
         }
 
-        private static int Points(int member)
-        {
-            int balance;
-            return points.TryGetValue(member, out balance) ? balance : startPoints;
-        }
-
-        /// <summary>The signed-in user's points.</summary>
+        /// <summary>The signed-in user's U币.</summary>
         public static string GetPrivateSEMoney(Server server, Session session, string[] args)
         {
-            lock (sync)
-            {
-                Request(server, args);
-                return Me(session) == 0 ? Answer(3, "请先登录") : Answer(1, Points(Me(session)));
-            }
+            return session?.User == null ? Answer(3, "请先登录") : Answer(1, session.User["SEMoney"]);
         }
 
-        /// <summary>{"postid","money"}: the signed-in user gives some of his points to a post's author; msg is what he has left.</summary>
+        /// <summary>
+        /// {"postid","money"} (only when a test permits the payment): the signed-in user rewards another
+        /// member's post, paid outside his U币; the author gets it. msg is the giver's U币.
+        /// </summary>
         public static string RewardSEMoney(Server server, Session session, string[] args)
         {
             lock (sync)
             {
                 JObject request = Request(server, args);
                 JObject post = Find(posts, "postid", request["postid"]);
-                int money = (int?)request["money"] ?? 0, me = Me(session);
-                if (post == null || me == 0 || (int)post["memberid"] == me)
+                int money = (int?)request["money"] ?? 0;
+                if (post == null || Me(session) == 0 || (int)post["memberid"] == Me(session) || money <= 0)
                 {
                     return Answer(0, "不能打赏这个回答");
                 }
-                if (money <= 0 || money > Points(me))
+                JObject author = server.Member(post["memberid"]);
+                if (author != null)
                 {
-                    return Answer(0, "积分不足");
+                    author["SEMoney"] = (int)author["SEMoney"] + money;
                 }
-                points[me] = Points(me) - money;
-                points[(int)post["memberid"]] = Points((int)post["memberid"]) + money;
-                return Answer(1, points[me]);
+                return Answer(1, session.User["SEMoney"]);
             }
         }
 
