@@ -65,6 +65,7 @@ namespace RalsaRio.Tests
 
             byte[] data = Encoding.UTF8.GetBytes("picture " + Guid.NewGuid());
             string page = Upload("/help/upfile", "截图.png", data);
+            page = page.Substring(page.IndexOf("<body>")); // the answer in the layout's body
             JObject att = JObject.Parse(page.Substring(page.IndexOf('{'), page.LastIndexOf('}') - page.IndexOf('{') + 1));
             Assert.Equal(1, (int)att["code"]);
             string md5 = (string)att["msg"]["md5"];

@@ -514,6 +514,7 @@ namespace RalsaRio.Help.Controllers
             {
                 return Redirect("/user/notpermission?msg=" + GlobalServices.CommonService.MyUrlEnCode(GlobalServices.MessageResourceService.GetResourceString("NotActiveServerLoginedAlert")));
             }
+
             ViewData["downurl"] = GlobalConstants.DownloadURL;
             return Render();
         }
