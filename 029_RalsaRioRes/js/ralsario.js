@@ -73,25 +73,17 @@ function fields(form) {
     return data;
 }
 
-// Calls the data action url with data and lists the items of its reply in the element id: the reply's
-// "query" (or "msg") list where path is not given, else the list at path ("a.b"). link(item) answers the
-// item's [href, text] or its own HTML. Answers the reply.
-function list(id, url, data, link, path) {
-    var reply = post(url, data), items = path ? pick(reply, path) : reply, html = [];
-    if (!path && items && !(items instanceof Array)) items = items.query || items.msg;
+// Calls the data action url with data and lists the items of its reply (the list itself, or its "query" or
+// "msg" list) in the element id. link(item) answers the item's [href, text] or its own HTML. Answers the reply.
+function list(id, url, data, link) {
+    var reply = post(url, data), items = reply, html = [];
+    if (items && !(items instanceof Array)) items = items.query || items.msg;
     for (var i = 0; items instanceof Array && i < items.length; i++) {
         var a = link(items[i]);
         html.push("<li>" + (a instanceof Array ? '<a href="' + esc(a[0]) + '">' + esc(a[1]) + "</a>" : a) + "</li>");
     }
     document.getElementById(id).innerHTML = html.length ? html.join("") : "<li>暂无</li>";
     return reply;
-}
-
-// The value at path ("a.b.0") in o, or undefined.
-function pick(o, path) {
-    var keys = path.split(".");
-    for (var i = 0; o != null && i < keys.length; i++) o = o[keys[i]];
-    return o;
 }
 
 // The parameter name of the page's own URL, decoded ("" where it is missing).
