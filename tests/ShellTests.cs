@@ -129,6 +129,22 @@ namespace RalsaRio.Tests
             Assert.True((bool)shell.Run(() => shell.Form.Visible));
         }
 
+        /// <summary>Under Mono the removal's own event must not select (nor remove a second time): the window goes on answering.</summary>
+        [Fact]
+        public void ClosingATabSelectsThePreviousOneAndAModuleLeavesTheMainTab()
+        {
+            TabControl tabs = (TabControl)shell.Field("tabControl");
+            foreach (string target in new[] { "t1", "t2", "t3" })
+            {
+                Navigate("ralsario://addtagpage?url=/user/index&target=" + target);
+            }
+            Navigate("ralsario://closetab");
+            Assert.Equal("t2", shell.Run(() => tabs.SelectedTab.Tag));
+
+            Navigate("ralsario://changemodule/case");
+            Assert.Equal(new object[] { 1, 0 }, shell.Run(() => new object[] { tabs.TabCount, tabs.SelectedIndex }));
+        }
+
         [Fact]
         public void NewMessageUpdatesTheCountAndStartsBlinking()
         {

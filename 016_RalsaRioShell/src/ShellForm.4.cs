@@ -632,41 +632,27 @@ namespace RalsaRio.Shell
 
         private void tabControl_ControlRemoved(object sender, ControlEventArgs e)
         {
-            // The index is looked up before anything changes, and the entry is removed only at the
-            // end, so the index still points into the full list.
-            int currIndex = lstTabPages.FindIndex((TabPage tp) =>
-            {
-                return Object.ReferenceEquals(tp, e.Control);
-            });
-
-            ((RalsaRio.UI.Controls.TabControl)sender).TabPages.Remove((TabPage)e.Control);
+            lstTabPages.Remove((TabPage)e.Control);
             e.Control.Dispose();
-            // With pages [A,B,C] and B removed (index 1): 2 < 3, so the last page C is selected.
-            // With C removed (index 2): A is not hit, B at index 1 is selected.
-            if (currIndex > 0 || lstTabPages.Count != 1)
+            // Mono raises this while it is still removing the page (a selection made now throws, and
+            // Mono moves it afterwards), so the selection runs once the removal is done: the last
+            // page left, or the main tab when none is. A caller that selects after a removal
+            // (ChangeModule, CloseCurrTab) queues its selection behind this one.
+            this.BeginInvoke(new MethodInvoker(delegate
             {
-                if (currIndex + 1 < lstTabPages.Count)
+                if (lstTabPages.Count > 0)
                 {
                     this.tabControl.SelectedTab = lstTabPages[lstTabPages.Count - 1];
                 }
                 else
                 {
-                    this.tabControl.SelectedTab = lstTabPages[currIndex - 1];
+                    tabControl.SelectedIndex = 0;
                 }
+                GC.Collect();
 
-            }
-            else
-            {
-                // If the only tracked page is the one removed, selection falls back to the main
-                // tab.
-                tabControl.SelectedIndex = 0;
-            }
-            GC.Collect();
-            lstTabPages.RemoveAt(currIndex);
-
-            // The newly selected page is told which tabs are open now.
-            SetWebBorserSafe(this.tabControl.SelectedTab.Controls[0], "mainendtab", new object[] { GetTabPageInfo() });
-
+                // The newly selected page is told which tabs are open now.
+                SetWebBorserSafe(this.tabControl.SelectedTab.Controls[0], "mainendtab", new object[] { GetTabPageInfo() });
+            }));
         }
 
         private void tabControl_SelectedIndexChanged(object sender, EventArgs e)
@@ -739,7 +725,7 @@ namespace RalsaRio.Shell
                     this.tabControl.TabPages.Remove(tp);
                 }
             }
-            this.tabControl.SelectedIndex = 0;
+            this.BeginInvoke(new MethodInvoker(delegate { this.tabControl.SelectedIndex = 0; }));
             GC.Collect();
             // Module names are case-sensitive and must match the click handlers, for example
             // "Pattern" and "Toolbox". Unknown names change no page but still become currModule.

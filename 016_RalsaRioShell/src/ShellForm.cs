@@ -538,15 +538,18 @@ namespace RalsaRio.Shell
                     this.tabControl.TabPages.RemoveAt(this.tabControl.SelectedIndex);
                     // With a target, the close then selects the first tab whose Tag equals target
                     // exactly; a pinned tab, whose Tag has the "[fix]" prefix, is not found this
-                    // way.
-                    foreach (TabPage tp in this.tabControl.TabPages)
+                    // way. It is queued behind the removal's own selection (tabControl_ControlRemoved).
+                    this.BeginInvoke(new MethodInvoker(delegate
                     {
-                        if (tp.Tag != null && tp.Tag.ToString() == target)
+                        foreach (TabPage tp in this.tabControl.TabPages)
                         {
-                            this.tabControl.SelectedTab = tp;
-                            break;
+                            if (tp.Tag != null && tp.Tag.ToString() == target)
+                            {
+                                this.tabControl.SelectedTab = tp;
+                                break;
+                            }
                         }
-                    }
+                    }));
                 }
             }
         }
