@@ -97,6 +97,7 @@ namespace RalsaRio.Share.Controllers
 
             ViewData["topic"] = jTopicinfo.SelectToken("query.title").Value<string>();
             ViewData["tagname"] = jTopicinfo.SelectToken("tagname").ToString();
+            ViewData["boardid"] = jTopicinfo.SelectToken("query.boardid").ToString();
                         
             return Render();
         }

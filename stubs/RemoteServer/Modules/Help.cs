@@ -267,12 +267,23 @@ namespace RemoteServer.Modules
             }
         }
 
-        /// <summary>{"parentid"}: the categories under it (0: the first level).</summary>
+        /// <summary>{"parentid"}: the categories under it (0: the first level); {"questionid","cateid"}: sets the question's category.</summary>
         public static string SelectQuestionCategory(Server server, Session session, string[] args)
         {
             lock (sync)
             {
-                int parent = (int?)Request(server, args)["parentid"] ?? 0;
+                JObject request = Request(server, args);
+                if (request["questionid"] != null)
+                {
+                    JObject question = Find(questions, "QuestionID", request["questionid"]);
+                    if (question == null)
+                    {
+                        return Answer(0, "没有这个问题");
+                    }
+                    question["CateID"] = request["cateid"];
+                    return Answer(1, "分类已设置");
+                }
+                int parent = (int?)request["parentid"] ?? 0;
                 return Json(new JObject { ["query"] = new JArray(categories.Where(c => (int)c["ParentID"] == parent)) });
             }
         }
