@@ -154,6 +154,15 @@ namespace RemoteServer
             return Members().FirstOrDefault(m => (string)m["MemberID"] == (string)memberId);
         }
 
+        /// <summary>A new member (a registration), kept in memory only.</summary>
+        public void AddMember(JObject member)
+        {
+            lock (members)
+            {
+                members[(string)member["LoginName"]] = member;
+            }
+        }
+
         /// <summary>Sets the member's password (MD5 hex) and saves it in his file of the data copy.</summary>
         public void SavePassword(JObject member, JToken password)
         {
@@ -203,7 +212,7 @@ namespace RemoteServer
                 }
                 else if (path == "/upload.aspx")
                 {
-                    Upload(context);
+                    Upload(context, session);
                 }
                 else if (path == "/authcode.aspx")
                 {
@@ -211,7 +220,10 @@ namespace RemoteServer
                 }
                 else if (path.StartsWith("/res/"))
                 {
-                    SendFile(response, DataFile("res", Uri.UnescapeDataString(context.Request.Url.AbsolutePath.Substring(5))), false);
+                    string relative = Uri.UnescapeDataString(context.Request.Url.AbsolutePath.Substring(5));
+                    string file = DataFile("res", relative);
+                    // What the program uploaded (a member's new face) shows too.
+                    SendFile(response, file != null && !File.Exists(file) ? DataFile("uploads", relative) : file, false);
                 }
                 else
                 {
@@ -281,9 +293,10 @@ namespace RemoteServer
 
         /// <summary>
         /// Saves the first file of a multipart upload under data/uploads/path, named by the query's
-        /// filename or else its own; overwrite=false keeps a file already there.
+        /// filename or else its own; overwrite=false keeps a file already there. A face (path=face) that a
+        /// signed-in session uploads becomes his Face.
         /// </summary>
-        private void Upload(HttpListenerContext context)
+        private void Upload(HttpListenerContext context, Session session)
         {
             NameValueCollection query = context.Request.QueryString;
             byte[] body;
@@ -309,6 +322,10 @@ namespace RemoteServer
             if (!File.Exists(file) || !"false".Equals(query["overwrite"], StringComparison.OrdinalIgnoreCase))
             {
                 File.WriteAllBytes(file, body.Skip(start).Take(end - start).ToArray());
+            }
+            if (session?.User != null && "face".Equals(query["path"], StringComparison.OrdinalIgnoreCase))
+            {
+                session.User["Face"] = name;
             }
             Console.WriteLine("upload " + file);
             Write(context.Response, Encoding.UTF8.GetBytes(query["path"] + "/" + name), "text/plain");

@@ -153,7 +153,10 @@ namespace RemoteServer
             throw new InvalidOperationException("no method " + method);
         }
 
-        /// <summary>Checks the login name and password (MD5 hex) against data/users; a new sign-in of the same user ends the old one's.</summary>
+        /// <summary>
+        /// Checks the login name and password (MD5 hex) against data/users, msg 2 for an account not activated (Status 0);
+        /// a new sign-in of the same user ends the old one's.
+        /// </summary>
         private JObject LoginOn(Session session, string json)
         {
             Console.WriteLine("LoginOn " + json);
@@ -162,6 +165,11 @@ namespace RemoteServer
             if (user == null || !string.Equals((string)user["Password"], (string)request["Password"], StringComparison.OrdinalIgnoreCase))
             {
                 return new JObject { ["msg"] = 0, ["result"] = new JObject() };
+            }
+            if ((int?)user["Status"] == 0)
+            {
+                // Registered, not activated yet (the activation mail is not sent here).
+                return new JObject { ["msg"] = 2, ["result"] = new JObject() };
             }
             lock (sessions)
             {

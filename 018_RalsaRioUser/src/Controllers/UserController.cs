@@ -649,6 +649,7 @@ namespace RalsaRio.User.Controllers
         {
             ViewData["downurl"] = GlobalConstants.DownloadURL;
             ViewData["title"] = "与 " + Parameters["nickname"] + " 的聊天记录";
+            ViewData["memberid"] = GlobalStates.MemberID;
             return Render();
         }
 

@@ -37,6 +37,13 @@ namespace RemoteServer.Modules
             }.ToString(Formatting.None);
         }
 
+        /// <summary>The signed-in member's payments ("payments" of his file, the newest first), the last balance his SEMoney.</summary>
+        public static string GetAccountPayments(Server server, Session session, string[] args)
+        {
+            JArray payments = session.User == null ? new JArray() : User.List(session.User, "payments");
+            return new JObject { ["total"] = payments.Count, ["query"] = payments }.ToString(Formatting.None);
+        }
+
         /// <summary>SN, Password, authcode (only when a test permits a recharge): code 4 for a wrong captcha, else 2, as no card is known here.</summary>
         public static string RechargeBySN(Server server, Session session, string[] args)
         {

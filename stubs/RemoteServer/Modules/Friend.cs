@@ -286,7 +286,7 @@ namespace RemoteServer.Modules
             JToken[] shown = messages.Where(filter).OrderByDescending(m => (int)m["ID"]).ToArray();
             JArray rows = new JArray(shown.Select(m =>
             {
-                JObject row = new JObject { ["ID"] = m["ID"], ["SenderID"] = m["SenderID"], ["NickName"] = server.Member(m["SenderID"])?["NickName"], ["Body"] = m["Body"], ["CreateTime"] = m["CreateTime"] };
+                JObject row = new JObject { ["ID"] = m["ID"], ["SenderID"] = m["SenderID"], ["ReceiverID"] = m["ReceiverID"], ["NickName"] = server.Member(m["SenderID"])?["NickName"], ["Body"] = m["Body"], ["CreateTime"] = m["CreateTime"] };
                 if (withRead)
                 {
                     row["IsRead"] = m["IsRead"];
@@ -300,14 +300,15 @@ namespace RemoteServer.Modules
             return Json(new JObject { ["total"] = rows.Count, ["query"] = rows });
         }
 
-        /// <summary>{"userid"}: the private messages between the signed-in member and that one.</summary>
+        /// <summary>{"userid"}: the private messages between the signed-in member and that one; without one, all his.</summary>
         public static string GetMemberPrivateMsgList(Server server, Session session, string[] args)
         {
             lock (sync)
             {
                 string other = (string)MessageRequest(server, args)["userid"];
                 string me = (string)session.User?["MemberID"];
-                return Shown(server, session, m => me != null && ((string)m["SenderID"] == me && (string)m["ReceiverID"] == other || (string)m["SenderID"] == other && (string)m["ReceiverID"] == me), true);
+                Func<JToken, bool> with = id => string.IsNullOrEmpty(other) || (string)id == other;
+                return Shown(server, session, m => me != null && ((string)m["SenderID"] == me && with(m["ReceiverID"]) || with(m["SenderID"]) && (string)m["ReceiverID"] == me), true);
             }
         }
 

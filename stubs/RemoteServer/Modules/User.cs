@@ -25,7 +25,10 @@ namespace RemoteServer.Modules
             return "{\"msg\":" + (server.Members().Any(u => (string)u["NickName"] == args[0]) ? 1 : 0) + "}";
         }
 
-        /// <summary>msg names each field in error; else 1, the account waiting for its activation mail (which is not sent here).</summary>
+        /// <summary>
+        /// msg names each field in error; else 1, the new member kept (in memory) with Status 0, his account waiting
+        /// for its activation mail (which is not sent here).
+        /// </summary>
         public static string Insert_MemberReg(Server server, Session session, string[] args)
         {
             JObject request = JObject.Parse(args[0]);
@@ -49,6 +52,17 @@ namespace RemoteServer.Modules
             if ((string)request["newPassword"] != (string)request["agnPassword"])
             {
                 errors["agnPassword"] = 1;
+            }
+            if (!errors.HasValues)
+            {
+                server.AddMember(new JObject
+                {
+                    ["LoginName"] = request["LoginName"],
+                    ["Password"] = request["newPassword"],
+                    ["MemberID"] = server.Members().Max(m => (int)m["MemberID"]) + 1,
+                    ["NickName"] = request["NickName"],
+                    ["Status"] = 0
+                });
             }
             return new JObject { ["msg"] = errors.HasValues ? (JToken)errors : 1 }.ToString();
         }
