@@ -67,7 +67,7 @@ namespace RalsaRio.Tests
             string page = ModulePages.Get("/pattern/patternone?pid=1");
             Assert.Contains("<h1>蓝色商务演示</h1>", page);
             Assert.Contains("href=\"/pattern/patternlist?searchtxt=商务\">商务</a>", page);
-            Assert.Contains("data-json='{\"AttID\":12,\"PID\":1,\"FilePath\":\"pb02.thmx\",\"FileSize\":58,\"Thumb\":\"/res/pattern/12.png\",\"ThnSubject\":\"" + GlobalConstants.ResURL + "pattern/12.flv\",\"IsVip\":2}' data-isdown=\"0\"", page);
+            Assert.Contains("data-json='{\"AttID\":12,\"PID\":1,\"FilePath\":\"pb02.thmx\",\"FileSize\":58,\"Thumb\":\"" + GlobalConstants.ResURL + "pattern/12.png\",\"ThnSubject\":\"" + GlobalConstants.ResURL + "pattern/12.flv\",\"IsVip\":2}' data-isdown=\"0\"", page);
             Assert.Contains("<span class=\"lv2_min\"></span><span class=\"img_video\"></span>", page);
 
             Assert.Equal("redirect /error.html?msg=" + GlobalServices.CommonService.MyUrlEnCode("/pattern/patternone?pid=9"), ModulePages.Get("/pattern/patternone?pid=9"));

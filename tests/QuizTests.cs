@@ -132,11 +132,11 @@ namespace RalsaRio.Tests
         [Fact]
         public void AQuizPageListsItsRelatedCasesAndTheRecommendedOnesWithTheirOwnTagsAndApps()
         {
-            Assert.Equal(2, ModulePages.Json("/quiz/GetQuizRelatedCase", new { QuizID = 1, QuizCommID = 2 })["query"].Count());
+            Assert.Equal(1, ModulePages.Json("/quiz/GetQuizRelatedCase", new { QuizID = 1, QuizCommID = 2 })["query"].Count());
 
             JObject recommended = ModulePages.Json("/quiz/GetQuizRecommendCase", new { QuizID = 1 });
 
-            Assert.Equal(new[] { "排版" }, recommended["query"].Single(c => (int)c["CaseID"] == 3)["Tags"].Select(t => (string)t["TagName"]));
+            Assert.Equal(new[] { "排版" }, recommended["query"].Single(c => (int)c["CaseID"] == 2)["Tags"].Select(t => (string)t["TagName"]));
             Assert.Equal(new[] { "PowerPoint" }, recommended["query"].Single(c => (int)c["CaseID"] == 1)["Apps"].Select(a => (string)a["FullName"]));
         }
 

@@ -47,6 +47,9 @@ namespace RemoteServer
         /// <summary>Purchases and permissions: refused unless a test has called Permit.</summary>
         private static readonly Regex Guarded = new Regex(@"^Check\w*Permission$|^CheckCanDownload$|^DownloadShareAtt$|Payment$|^Recharge|VIP|Buy|Purchase");
 
+        /// <summary>The commands of part 017's filter scripts that answer their file, sent the date of the program's script.</summary>
+        private static readonly Regex Refreshed = new Regex(@"^Get\w*Cate(gory)?$|^GetMessageType$");
+
         /// <summary>Download types whose files the program decrypts (the case attachments have no type).</summary>
         private static readonly string[] EncryptedTypes = { "case", "material", "pattern" };
 
@@ -311,7 +314,9 @@ namespace RemoteServer
                 File.WriteAllBytes(file, body.Skip(start).Take(end - start).ToArray());
             }
             Console.WriteLine("upload " + file);
-            Write(context.Response, Encoding.UTF8.GetBytes(query["path"] + "/" + name), "text/plain");
+            // A picture (type=0) goes into a post as it is: its download address.
+            string answer = query["type"] == "0" ? context.Request.Url.GetLeftPart(UriPartial.Authority) + "/download.aspx?type=" + query["path"] + "&path=" + name : query["path"] + "/" + name;
+            Write(context.Response, Encoding.UTF8.GetBytes(answer), "text/plain");
         }
 
         /// <summary>A captcha image of four digits, which the session keeps to check.</summary>
@@ -372,6 +377,10 @@ namespace RemoteServer
             if (!File.Exists(file))
             {
                 Console.WriteLine("  no reply: " + file);
+                return null;
+            }
+            if (Refreshed.IsMatch(command) && !Tables.Newer(this, args.FirstOrDefault(), DateTime.MinValue, name))
+            {
                 return null;
             }
             string reply = File.ReadAllText(file).Replace("{state}", state.ToString());

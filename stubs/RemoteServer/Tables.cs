@@ -1,6 +1,7 @@
 // Stand-in for the remote servers, not the real ones: see README, "Remote stand-in".
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.IO;
 using System.Linq;
 using Newtonsoft.Json;
@@ -60,7 +61,13 @@ namespace RemoteServer
         public static string Search(JObject list, string key, string title, string[] args, Func<JToken, IEnumerable<JToken>> tags)
         {
             string keyword = (string)Request(args)["keyword"];
-            JArray kept = new JArray(list["query"].Where(r => Holds(r[title], keyword) || tags(r).Any(t => Holds(t["TagName"], keyword))));
+            return Keep(list, key, r => Holds(r[title], keyword) || tags(r).Any(t => Holds(t["TagName"], keyword)));
+        }
+
+        /// <summary>A module's list with only the rows kept, their count as "total", and of its other lists only theirs.</summary>
+        public static string Keep(JObject list, string key, Func<JToken, bool> keep)
+        {
+            JArray kept = new JArray(list["query"].Where(keep));
             HashSet<string> ids = new HashSet<string>(kept.Select(r => (string)r[key]));
             foreach (JProperty other in list.Properties().Where(p => p.Name != "query" && p.Value is JArray).ToArray())
             {
@@ -69,6 +76,17 @@ namespace RemoteServer
             list["total"] = kept.Count;
             list["query"] = kept;
             return list.ToString(Formatting.None);
+        }
+
+        /// <summary>
+        /// Whether any of the reply files (names as for Table) or changed is newer than date, the date (to the second) of
+        /// part 017's filter script: where none is, its command answers nothing new.
+        /// </summary>
+        public static bool Newer(Server server, JToken date, DateTime changed, params string[] names)
+        {
+            DateTime since;
+            return !DateTime.TryParse((string)date, CultureInfo.InvariantCulture, DateTimeStyles.None, out since)
+                || names.Select(n => File.GetLastWriteTime(server.DataFile("replies", n + ".json"))).Concat(new[] { changed }).Max() >= since.AddSeconds(1);
         }
 
         public static string Answer(int code, JToken msg)

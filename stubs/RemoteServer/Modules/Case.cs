@@ -1,4 +1,5 @@
 // Stand-in for the remote servers, not the real ones: see README, "Remote stand-in".
+using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
@@ -9,7 +10,7 @@ using static RemoteServer.Tables;
 namespace RemoteServer.Modules
 {
     /// <summary>
-    /// The case searches over the list of replies/Case/GetCases.json and the members' grades of the
+    /// The case lists and searches over the list of replies/Case/GetCases.json and the members' grades of the
     /// cases of replies/Case/GetOneCaseInfo/, kept in memory.
     /// </summary>
     public static class Case
@@ -22,6 +23,15 @@ namespace RemoteServer.Modules
         {
             JObject list = Table(server, "Case/GetCases");
             return Search(list, "CaseID", "CaseSubject", args, c => list["Tags"].Where(t => (int)t["CaseID"] == (int)c["CaseID"]));
+        }
+
+        /// <summary>{"tags","appid"} (either optional): the cases with that tag and app.</summary>
+        public static string GetCases(Server server, Session session, string[] args)
+        {
+            JObject list = Table(server, "Case/GetCases"), request = Request(args);
+            Func<JToken, string, string, string, bool> has = (c, rows, key, sent) => request[sent] == null
+                || list[rows].Any(r => (int)r["CaseID"] == (int)c["CaseID"] && (string)r[key] == (string)request[sent]);
+            return Keep(list, "CaseID", c => has(c, "Tags", "TagID", "tags") && has(c, "Apps", "AppID", "appid"));
         }
 
         /// <summary>The page of the case (GetOneCaseInfo/caseid.json), null for none.</summary>

@@ -443,7 +443,7 @@ namespace RemoteServer.Modules
         {
             lock (sync)
             {
-                JObject topic = Find(topics, "topicid", Request(server, args)["topicid"]);
+                JObject request = Request(server, args), topic = Find(topics, "topicid", request["topicid"]);
                 topic = (int?)topic?["state"] < 0 ? null : topic;
                 return Json(new JObject { ["topic"] = topic, ["posts"] = topic == null ? new JArray() : PostsOf(topic, 0) });
             }

@@ -11,8 +11,8 @@ namespace RemoteServer.Modules
     /// <summary>
     /// The quizzes of the content service. The quizzes are the rows of replies/Quiz/GetQuizList.json,
     /// their questions and answers (each answer with its Score) those of GetQuizQuestAnswer.json, and
-    /// the comment of each score range those of GetQuizCommentInfo.json. A user's submitted scores
-    /// are kept in memory.
+    /// the comment of each score range those of GetQuizCommentInfo.json, and each quiz's cases those of
+    /// GetQuizRelatedCase.json and GetQuizRecommendCase.json. A user's submitted scores are kept in memory.
     /// </summary>
     public static class Quiz
     {
@@ -126,6 +126,25 @@ namespace RemoteServer.Modules
                 });
             }
             return new JObject { ["query"] = query }.ToString(Formatting.None);
+        }
+
+        /// <summary>{"QuizID"}: the cases related to the quiz.</summary>
+        public static string GetQuizRelatedCase(Server server, Session session, string[] args)
+        {
+            return Cases(server, "GetQuizRelatedCase", args);
+        }
+
+        /// <summary>{"QuizID"}: the cases recommended after the quiz, with their tags and apps.</summary>
+        public static string GetQuizRecommendCase(Server server, Session session, string[] args)
+        {
+            return Cases(server, "GetQuizRecommendCase", args);
+        }
+
+        /// <summary>The quiz's rows of the table ("query", each with its QuizID) and of its other lists those of their cases.</summary>
+        private static string Cases(Server server, string command, string[] args)
+        {
+            int id = (int)JObject.Parse(args[0])["QuizID"];
+            return Keep(Table(server, command), "CaseID", c => (int)c["QuizID"] == id);
         }
 
         /// <summary>{"ScoreID","Rate"}: the user rates the comment of one of their scores.</summary>

@@ -20,6 +20,9 @@ namespace RemoteServer.Modules
         private static readonly object sync = new object();
         private static JArray boards, topics, posts, atts, logs, comments;
 
+        /// <summary>When a topic's tags last changed in memory (the share filter script holds them).</summary>
+        private static DateTime tagged;
+
         /// <summary>The request, args[0] (or none); the tables are read on the first one.</summary>
         private static JObject Request(Server server, string[] args)
         {
@@ -91,6 +94,30 @@ namespace RemoteServer.Modules
             return Answer(1, "修改成功");
         }
 
+        /// <summary>
+        /// "atts", the page's JSON list of the post's files (each its filename and filepath, uploaded to share/), become
+        /// the post's attachments, those it had before kept as they were; none sent leaves them.
+        /// </summary>
+        private static void Attach(JToken postId, JObject request)
+        {
+            string sent = (string)request["atts"];
+            if (string.IsNullOrEmpty(sent))
+            {
+                return;
+            }
+            int next = NextId(atts, "attid");
+            JObject[] old = atts.OfType<JObject>().Where(a => (int)a["postid"] == (int)postId).ToArray();
+            foreach (JObject att in old)
+            {
+                atts.Remove(att);
+            }
+            foreach (JObject file in JArray.Parse(sent))
+            {
+                atts.Add(old.FirstOrDefault(a => (string)a["filepath"] == (string)file["filepath"])
+                    ?? new JObject { ["attid"] = next++, ["postid"] = postId, ["filename"] = file["filename"], ["filepath"] = file["filepath"], ["price"] = 0 });
+            }
+        }
+
         private static JObject NewRow(Session session, string key, JArray table, string body)
         {
             JObject row = new JObject
@@ -121,6 +148,10 @@ namespace RemoteServer.Modules
             lock (sync)
             {
                 Request(server, new string[0]);
+                if (!Newer(server, args.FirstOrDefault(), tagged, "Share/GetShareBoards", "Share/GetShareTopics"))
+                {
+                    return null;
+                }
                 JArray names = new JArray(boards.Select(b => new JObject { ["boardid"] = b["boardid"], ["boardname"] = b["boardname"] }));
                 JArray tags = new JArray(topics.SelectMany(t => ((string)t["tagname"] ?? "").Split(',')).Where(t => t != "").Distinct());
                 return "var filterData = " + Query(names) + ";var valueData = " + Query(tags);
@@ -132,7 +163,7 @@ namespace RemoteServer.Modules
         {
             lock (sync)
             {
-                JObject board = Find(boards, "boardid", Request(server, args)["boardid"]);
+                JObject request = Request(server, args), board = Find(boards, "boardid", request["boardid"]);
                 return Query(board == null ? null : Board(board));
             }
         }
@@ -172,7 +203,7 @@ namespace RemoteServer.Modules
         {
             lock (sync)
             {
-                JObject topic = Find(topics, "topicid", Request(server, args)["topicid"]);
+                JObject request = Request(server, args), topic = Find(topics, "topicid", request["topicid"]);
                 return topic == null ? "{}" : new JObject { ["query"] = topic, ["tagname"] = topic["tagname"] }.ToString(Formatting.None);
             }
         }
@@ -193,7 +224,7 @@ namespace RemoteServer.Modules
         {
             lock (sync)
             {
-                JObject post = Find(posts, "postid", Request(server, args)["postid"]);
+                JObject request = Request(server, args), post = Find(posts, "postid", request["postid"]);
                 if (post == null || session.User == null || (int)post["memberid"] != (int)session.User["MemberID"])
                 {
                     return "0";
@@ -247,9 +278,11 @@ namespace RemoteServer.Modules
                     ["ishighlight"] = 0,
                     ["islock"] = 0
                 });
+                tagged = DateTime.Now;
                 JObject post = NewRow(session, "postid", posts, (string)request["body"]);
                 post["topicid"] = topicId;
                 post["isfirst"] = 1;
+                Attach(post["postid"], request);
                 return new JObject { ["code"] = 1, ["msg"] = "发表成功", ["topicid"] = topicId, ["boardid"] = board["boardid"] }.ToString(Formatting.None);
             }
         }
@@ -276,6 +309,7 @@ namespace RemoteServer.Modules
                 JObject post = NewRow(session, "postid", posts, (string)request["body"]);
                 post["topicid"] = topic["topicid"];
                 post["isfirst"] = 0;
+                Attach(post["postid"], request);
                 return new JObject { ["code"] = 1, ["msg"] = "回复成功", ["postid"] = post["postid"] }.ToString(Formatting.None);
             }
         }
@@ -317,6 +351,7 @@ namespace RemoteServer.Modules
                     return Answer(0, "内容不能为空");
                 }
                 post["body"] = request["body"];
+                Attach(post["postid"], request);
                 if ((int)post["isfirst"] == 1 && !string.IsNullOrWhiteSpace((string)request["title"]))
                 {
                     Find(topics, "topicid", post["topicid"])["title"] = request["title"];
@@ -337,6 +372,7 @@ namespace RemoteServer.Modules
                 {
                     return Answer(0, "没有权限");
                 }
+                tagged = DateTime.Now;
                 return Update(topics, "topicid", request, "tagname");
             }
         }
@@ -383,7 +419,7 @@ namespace RemoteServer.Modules
         {
             lock (sync)
             {
-                JObject att = Find(atts, "attid", Request(server, args)["attid"]);
+                JObject request = Request(server, args), att = Find(atts, "attid", request["attid"]);
                 return att == null ? Answer(0, "没有这个附件") : new JObject { ["code"] = 1, ["filepath"] = att["filepath"], ["filename"] = att["filename"] }.ToString(Formatting.None);
             }
         }

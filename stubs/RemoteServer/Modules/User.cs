@@ -207,11 +207,16 @@ namespace RemoteServer.Modules
 
         /// <summary>
         /// {"date","type"}: the script of part 017's interest (type 0) or specialty (type 1) filter,
-        /// made of the tags in replies/User/GetInterestSpecTags.json.
+        /// made of the tags in replies/User/GetInterestSpecTags.json; nothing new where that file is not newer than the date.
         /// </summary>
         public static string GetInterestSpecTagCategory(Server server, Session session, string[] args)
         {
-            bool spec = (int)JObject.Parse(args[0])["type"] == 1;
+            JObject request = JObject.Parse(args[0]);
+            bool spec = (int)request["type"] == 1;
+            if (!Newer(server, request["date"], DateTime.MinValue, "User/GetInterestSpecTags"))
+            {
+                return null;
+            }
             return (spec ? "gVar.specfilter = " : "gVar.interestfilter = ") + new JObject { ["query"] = Tags(server)[spec ? "specs" : "interests"] }.ToString(Newtonsoft.Json.Formatting.None);
         }
 
