@@ -121,12 +121,17 @@ namespace RalsaRio.Tests
             Assert.Equal("shareindex", ((TabPage)shell.Field("tabMain")).Tag);
         }
 
-        /// <summary>Under Mono the browser has no engine and no Document: the screenshot finds no page to answer.</summary>
+        /// <summary>
+        /// Under Mono the browser has no engine and no Document: the screenshot finds no page to answer. It is kept
+        /// for the question's upload as &lt;md5&gt;.jpg, the name the question page links.
+        /// </summary>
         [Fact]
         public void CutscreenWithNoPageToAnswerLeavesTheWindowShown()
         {
             Assert.True(Navigate("ralsario://cutscreen").Cancel);
             Assert.True((bool)shell.Run(() => shell.Form.Visible));
+            string capture = Directory.GetFiles(GlobalConstants.TempFilePath, "capture_*.jpg").OrderBy(File.GetLastWriteTimeUtc).Last();
+            Assert.True(File.Exists(Path.Combine(GlobalConstants.QuestionFilePath, GlobalServices.CommonService.GetMD5Hash(capture) + ".jpg")));
         }
 
         /// <summary>Under Mono the removal's own event must not select (nor remove a second time): the window goes on answering.</summary>
