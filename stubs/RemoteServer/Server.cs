@@ -291,7 +291,9 @@ namespace RemoteServer
                 return;
             }
             byte[] data = File.ReadAllBytes(file);
-            Write(response, encrypt ? Cipher.Transform(data, Cipher.DefaultKey, true) : data, "application/octet-stream");
+            // A page under res/ (a course's, a teacher's, a shop item's) is shown, not downloaded.
+            string type = !encrypt && Path.GetExtension(file).StartsWith(".htm") ? "text/html; charset=utf-8" : "application/octet-stream";
+            Write(response, encrypt ? Cipher.Transform(data, Cipher.DefaultKey, true) : data, type);
         }
 
         /// <summary>
