@@ -291,7 +291,7 @@ namespace RemoteServer
                 return;
             }
             byte[] data = File.ReadAllBytes(file);
-            // A page under res/ (a course's, a teacher's, a shop item's) is shown, not downloaded.
+            // An unencrypted .htm/.html page (e.g. a course's under res/) is shown, not downloaded.
             string type = !encrypt && Path.GetExtension(file).StartsWith(".htm") ? "text/html; charset=utf-8" : "application/octet-stream";
             Write(response, encrypt ? Cipher.Transform(data, Cipher.DefaultKey, true) : data, type);
         }
