@@ -11,8 +11,7 @@ namespace RalsaRio.Custom.Controllers
     {
         public override object Clone()
         {
-            // Clone returns this same instance, so every caller shares one controller object.
-            return this;
+            return MemberwiseClone();
         }
 
         protected override IActionResult OnException(Exception err)

@@ -127,27 +127,24 @@ namespace HttpServer.Mvc
                 return false;
             }
             Controller controller = (Controller)prototype.Clone();
-            lock (controller) // Clone may return the one shared instance
+            controller.Request = context;
+            controller.Response = context;
+            controller.Parameters = context.Parameters;
+            controller.ViewData = new Dictionary<string, object>();
+            controller.ActionName = action.Name;
+            try
             {
-                controller.Request = context;
-                controller.Response = context;
-                controller.Parameters = context.Parameters;
-                controller.ViewData = new Dictionary<string, object>();
-                controller.ActionName = action.Name;
-                try
+                Execute(controller, (IActionResult)action.Invoke(controller, null), context);
+            }
+            catch (Exception e)
+            {
+                Exception error = e is TargetInvocationException ? e.InnerException : e;
+                IActionResult result = controller.HandleException(error);
+                if (result == null)
                 {
-                    Execute(controller, (IActionResult)action.Invoke(controller, null), context);
+                    ExceptionDispatchInfo.Capture(error).Throw();
                 }
-                catch (Exception e)
-                {
-                    Exception error = e is TargetInvocationException ? e.InnerException : e;
-                    IActionResult result = controller.HandleException(error);
-                    if (result == null)
-                    {
-                        ExceptionDispatchInfo.Capture(error).Throw();
-                    }
-                    Execute(controller, result, context);
-                }
+                Execute(controller, result, context);
             }
             return true;
         }

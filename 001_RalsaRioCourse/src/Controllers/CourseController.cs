@@ -29,9 +29,7 @@ namespace RalsaRio.Course.Controllers
 
         public override object Clone()
         {
-            // Returns the same instance instead of a copy, so every clone shares one object and
-            // its state.
-            return this;
+            return MemberwiseClone();
         }
 
         public IActionResult courselist()

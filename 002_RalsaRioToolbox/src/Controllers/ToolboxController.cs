@@ -22,7 +22,7 @@ namespace RalsaRio.Toolbox.Controllers
 
         public override object Clone()
         {
-            return this;
+            return MemberwiseClone();
         }
 
         protected override IActionResult OnException(Exception err)

@@ -26,7 +26,7 @@ namespace RalsaRio.Case.Controllers
         #region 克隆
         public override object Clone()
         {
-            return this;
+            return MemberwiseClone();
         }
         #endregion
         #region 案例列表

@@ -18,7 +18,7 @@ namespace RalsaRio.Help.Controllers
 
         public override object Clone()
         {
-            return this;
+            return MemberwiseClone();
         }
 
         private static JToken JsonId(string value)

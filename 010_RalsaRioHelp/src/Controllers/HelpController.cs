@@ -26,7 +26,7 @@ namespace RalsaRio.Help.Controllers
         #region 解决复制对象 跨域问题
         public override object Clone()
         {
-            return this;
+            return MemberwiseClone();
         }
         #endregion
         #endregion

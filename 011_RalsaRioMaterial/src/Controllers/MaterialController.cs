@@ -17,7 +17,7 @@ namespace RalsaRio.Material.Controllers
     {
         public override object Clone()
         {
-            return this;
+            return MemberwiseClone();
         }
 
         private static bool IsUnderFolder(string folder, string path)

@@ -24,7 +24,7 @@ namespace RalsaRio.Pattern.Controllers
 
         public override object Clone()
         {
-            return this;
+            return MemberwiseClone();
         }
 
         private static bool IsUnderFolder(string baseDir, string path)

@@ -29,7 +29,7 @@ namespace RalsaRio.Quiz.Controllers
         #region
         public override object Clone()
         {
-            return this;
+            return MemberwiseClone();
         }
         #endregion
 

@@ -16,7 +16,7 @@ namespace RalsaRio.Share.Controllers
     {
         public override object Clone()
         {
-            return this;
+            return MemberwiseClone();
         }
 
         protected override IActionResult OnException(Exception err)

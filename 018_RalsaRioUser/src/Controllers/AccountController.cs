@@ -21,7 +21,7 @@ namespace RalsaRio.User.Controllers
 
         public override object Clone()
         {
-            return this;
+            return MemberwiseClone();
         }
 
         #endregion

@@ -23,7 +23,7 @@ namespace RalsaRio.User.Controllers
         }
         public override object Clone()
         {
-            return this;
+            return MemberwiseClone();
         }
 
         private static string ToJsonInteger(string value)
