@@ -39,6 +39,18 @@ namespace RalsaRio.Tests
             // The list's hot cases are the server's answer as it is, not the home's reshaped one.
             string hot = File.ReadAllText(remote.Server.DataFile("replies", "Case/GetCaseHot.json"));
             Assert.True(JToken.DeepEquals(JObject.Parse(hot), Json("/case/GetCaseHot", "{\"pageindex\":1}")));
+
+            // No reply from the server: the home has no hot cases, and no error page.
+            string reply = remote.Server.DataFile("replies", "Case/GetCaseHot.json");
+            File.Move(reply, reply + ".off");
+            try
+            {
+                Assert.Equal("", Get("/case/GetCaseHotHome?" + JsonParameter("{\"pageindex\":1}")));
+            }
+            finally
+            {
+                File.Move(reply + ".off", reply);
+            }
         }
 
         [Fact]
@@ -186,11 +198,18 @@ namespace RalsaRio.Tests
             File.Delete(opened);
             try
             {
-                DownloadTo100(md5, ".txt", 48);
+                string file = DownloadTo100(md5, ".txt", 48);
                 Assert.False(GlobalStates.dTaskDatas[md5].IsPool);
 
                 OperateAtt(md5 + ".txt", 48); // Process.Start then opens it where the system has an opener for it
                 Assert.Equal("1. 选中对象 2. 添加动画 3. 设置时间\n", File.ReadAllText(opened));
+
+                // A damaged copy (not decrypted, not its size) is deleted and not opened.
+                File.Delete(opened);
+                File.WriteAllText(file, "not the file");
+                OperateAtt(md5 + ".txt", 48);
+                Assert.False(File.Exists(file));
+                Assert.False(File.Exists(opened));
             }
             finally
             {

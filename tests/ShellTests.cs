@@ -1,4 +1,5 @@
 using System;
+using System.ComponentModel;
 using System.IO;
 using System.Linq;
 using System.Net;
@@ -119,6 +120,36 @@ namespace RalsaRio.Tests
             Assert.True(e.Cancel);
             Assert.Equal("share", shell.Field("currModule"));
             Assert.Equal("shareindex", ((TabPage)shell.Field("tabMain")).Tag);
+        }
+
+        [Fact]
+        public void ANewWindowWithNoWebAddressInTheStatusTextOpensNothing()
+        {
+            CancelEventArgs e = new CancelEventArgs();
+            object wbMain = shell.Field("wbMain");
+            shell.Run(() => typeof(ShellForm).GetMethod("webBrowser_NewWindow", BindingFlags.NonPublic | BindingFlags.Instance)
+                .Invoke(shell.Form, new object[] { wbMain, e }));
+
+            Assert.True(e.Cancel);
+        }
+
+        [Fact]
+        public void AQueryEndingInAmpersandKeepsItsLastValueAndLowercaseUtf8HexDecodesAsUtf8()
+        {
+            Navigate("ralsario://addtagpage?url=/user/index&target=t9&");
+            TabControl tabs = (TabControl)shell.Field("tabControl");
+            Assert.Equal("t9", shell.Run(() => tabs.SelectedTab.Tag));
+            Assert.Equal("中文", ShellService.MyUrlDeCode("%e4%b8%ad%e6%96%87", null));
+        }
+
+        [Fact]
+        public void LoggingOffOrShuttingDownIsNotVetoedByTheMainWindow()
+        {
+            FormClosingEventArgs e = new FormClosingEventArgs(CloseReason.WindowsShutDown, false);
+            shell.Run(() => typeof(ShellForm).GetMethod("Shell_FormClosing", BindingFlags.NonPublic | BindingFlags.Instance)
+                .Invoke(shell.Form, new object[] { shell.Form, e }));
+
+            Assert.False(e.Cancel);
         }
 
         /// <summary>

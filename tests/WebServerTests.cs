@@ -1,4 +1,6 @@
+using System;
 using System.IO;
+using System.Linq;
 using System.Net;
 using System.Threading;
 using LoadModule;
@@ -32,6 +34,20 @@ namespace RalsaRio.Tests
             string page = Get("/Custom/CustomList");
 
             Assert.Matches("(?s)<title>定制</title>.*<body>\\s*<h1>定制</h1>\\s*<ul id=\"customlist\"></ul>\\s*</body>", page);
+        }
+
+        [Fact]
+        public void RequestsToOneControllerAtTheSameTimeEachGetTheirOwnParameters()
+        {
+            string[] pages = new string[20];
+            Thread[] threads = Enumerable.Range(0, pages.Length).Select(i => new Thread(() => pages[i] = Get("/user/notpermission?msg=m" + i + "x"))).ToArray();
+            Array.ForEach(threads, t => t.Start());
+            Array.ForEach(threads, t => t.Join());
+
+            for (int i = 0; i < pages.Length; i++)
+            {
+                Assert.Contains("<p id=\"msg\">m" + i + "x</p>", pages[i]);
+            }
         }
 
         [Fact]

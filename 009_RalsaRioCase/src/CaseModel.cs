@@ -142,10 +142,14 @@ namespace RalsaRio.Case
             var s = JsonConvert.SerializeObject(j);
             var result = GlobalServices.RequestService.RequestData(WebService.UserWebApi, approveRequired: false, controller: "Case", action: "GetCaseHot", postType: PostType.Json, args: s);
 
+            // No reply (the server not reached) and an empty "query" give an empty string, not
+            // JSON. Callers have to treat "" as "no hot cases".
+            if (string.IsNullOrEmpty(result))
+            {
+                return "";
+            }
             JObject r = JObject.Parse(result);
 
-            // An empty "query" gives an empty string, not JSON. Callers have to treat "" as "no
-            // hot cases".
             if (r.SelectToken("query[0]") == null)
             {
                 return "";

@@ -35,7 +35,7 @@ namespace RalsaRio.Shell
 
                         System.IO.FileInfo fInfo = new System.IO.FileInfo(openFileDialog1.FileName);
                         //格式不合法
-                        if (strFilter.IndexOf(fInfo.Extension.ToLower()) < 0)
+                        if ((strFilter + ";").IndexOf("*" + fInfo.Extension.ToLower() + ";") < 0)
                         {
                             jobjResult.Add("code", 0);
                             jobjResult.Add("msg", "文件格式不合法，不能上传！");
@@ -190,7 +190,7 @@ namespace RalsaRio.Shell
                         string md5String = GlobalServices.CommonService.GetMD5Hash(openFileDialog1.FileName);
                         System.IO.FileInfo fInfo = new System.IO.FileInfo(openFileDialog1.FileName);
                         //格式不合法
-                        if (strJsonFilter1.IndexOf(fInfo.Extension.ToLower()) < 0)
+                        if ((strJsonFilter1 + ";").IndexOf("*" + fInfo.Extension.ToLower() + ";") < 0)
                         {
                             jobjResult.Add("code", 0);
                             jobjResult.Add("msg", "文件格式不合法，不能上传！");
@@ -300,7 +300,7 @@ namespace RalsaRio.Shell
 
                         System.IO.FileInfo fInfo = new System.IO.FileInfo(openFileDialog1.FileName);
                         //格式不合法
-                        if (strFilter.IndexOf(fInfo.Extension.ToLower()) < 0)
+                        if ((strFilter + ";").IndexOf("*" + fInfo.Extension.ToLower() + ";") < 0)
                         {
                             jobjResult.Add("code", 0);
                             jobjResult.Add("msg", "文件格式不合法，不能上传！");

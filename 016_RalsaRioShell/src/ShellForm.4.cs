@@ -305,10 +305,15 @@ namespace RalsaRio.Shell
         #region 控件关闭事件--窗体状态的保持
         /// <summary>
         /// Closing the window only hides it, and the app stays in the tray. ws remembers the state
-        /// so the tray click can restore it. The real exit goes through CloseApp.
+        /// so the tray click can restore it. The real exit goes through CloseApp, or Windows ends it
+        /// when the user logs off or shuts down.
         /// </summary>
         private void Shell_FormClosing(object sender, FormClosingEventArgs e)
         {
+            if (e.CloseReason == CloseReason.WindowsShutDown)
+            {
+                return;
+            }
             //释放将Form的关闭进行暂停的Cancel；
             e.Cancel = true;
             ws = this.WindowState;

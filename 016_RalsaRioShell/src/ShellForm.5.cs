@@ -241,7 +241,9 @@ namespace RalsaRio.Shell {
         /// </summary>
         private void timer2_Tick(object sender, EventArgs e) {
             // Same two-state cycle as timer1. It switches between grey regular text with the
-            // new-message image and blue bold text with the status-bar image.
+            // new-message image and blue bold text with the status-bar image. The replaced font is
+            // disposed, unless it is the status strip's own, which the label starts with.
+            Font font = this.btnShowMsgTip.Font;
             if (timeCount2 < 1) {
                 this.btnShowMsgTip.Image = Properties.Resources.msgNew;
                 this.btnShowMsgTip.LinkColor = Color.FromArgb(102, 102, 102);
@@ -253,6 +255,7 @@ namespace RalsaRio.Shell {
                 this.btnShowMsgTip.Font = new Font(this.btnShowMsgTip.Font, FontStyle.Bold);
                 timeCount2 = 0;
             }
+            if (font != this.statusStrip1.Font) font.Dispose();
         }
 
         /// <summary>

@@ -603,6 +603,7 @@ namespace RalsaRio.Shell
                 {
                     string fileMD5 = GlobalServices.CommonService.GetMD5Hash(file);
                     Image img = Image.FromFile(file);
+                    img.Dispose();
 
                     if (!Directory.Exists(GlobalConstants.QuestionFilePath)) //存放上传文件的物理路径
                         Directory.CreateDirectory(GlobalConstants.QuestionFilePath);

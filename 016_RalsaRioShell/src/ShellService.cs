@@ -93,7 +93,7 @@ namespace RalsaRio.Shell
                     }
                     if ((i == (length - 1)) && (queryString[i] == '&'))
                     {
-                        collection[name] = string.Empty;
+                        collection[null] = string.Empty;
                     }
                 }
             }
@@ -109,11 +109,10 @@ namespace RalsaRio.Shell
             {
                 Encoding utf8 = Encoding.UTF8;
                 // HttpUtility.UrlEncode writes lowercase hex, so both sides are uppercased for the
-                // comparison. Input with lowercase letters or '+' never matches and falls to
-                // gb2312.
+                // comparison. Input with '+' never matches and falls to gb2312.
                 string s = HttpUtility.UrlDecode(str.ToUpper(), utf8);
                 string str3 = HttpUtility.UrlEncode(s, utf8).ToUpper();
-                if (str == str3)
+                if (str.ToUpper() == str3)
                 {
                     encoding = Encoding.UTF8;
                 }

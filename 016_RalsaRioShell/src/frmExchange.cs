@@ -354,9 +354,9 @@ namespace RalsaRio.Shell
                     {
                         string filepath = "";
                         FileInfo fileinfo = new FileInfo(this.openFileDialog1.FileName);
-                        // The extension is matched as text inside the filter string, so it is
-                        // checked case-insensitively.
-                        if (fileFilter.IndexOf(fileinfo.Extension.ToLower()) < 0)
+                        // The extension is matched as a whole "*.ext;" entry of the filter string,
+                        // case-insensitively.
+                        if ((fileFilter + ";").IndexOf("*" + fileinfo.Extension.ToLower() + ";") < 0)
                         {
                             jobject.Add("code", 0);
                             jobject.Add("msg", "文件格式不合法，不能上传！");
@@ -489,9 +489,10 @@ namespace RalsaRio.Shell
             }
             catch (Exception ex)
             {
+                this.Visible = true;
                 GlobalServices.CommonService.WriteLog(ex);
                 jobject.Add("code", 0);
-                jobject.Add("msg", "上传 " + Path.GetFileName(this.openFileDialog1.FileName) + " 失败");
+                jobject.Add("msg", "上传 截屏 失败");
                 SetWebBrowserSafe(sender, host, new object[] { JsonConvert.SerializeObject(jobject) });
             }
         }

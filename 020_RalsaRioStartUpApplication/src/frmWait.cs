@@ -401,8 +401,16 @@ namespace RalsaRio.StartUpApplication
         private void DoUpdate2()
         {
             //下载需要更新的文件
-            AutoUpdateFilesOneByOne(updateFileList);
+            bool isUpdate = AutoUpdateFilesOneByOne(updateFileList);
             currupdated = 0;
+            if (!isUpdate)
+            {
+                // Nothing is installed after a failed download: the files not fetched stay listed, and 立即更新 (or Alt+E) is offered again.
+                totalupdate = updateFileList.Count;
+                this.UpdateMsg = "下载进度：下载失败，请重新更新";
+                this.Invoke((DelUserInterfaceThread)delegate { this.btnUpdate.Enabled = this.btnSkip.Enabled = this.txtUpdate.Enabled = true; });
+                return;
+            }
             //** 把Tempupdate下面的所有文件移动到BaseDirectory(本地当前文件夹)下面
             this.MoveFolder(this.UPDATETEMP + "\\", this.BASEPATH + "\\");
             holdUpdateAssemblies.Set();
@@ -537,8 +545,14 @@ namespace RalsaRio.StartUpApplication
                     byte[] Decompress = Unzip(datum, Length);
 
                     FileStream FS = File.Open(renamedFile, FileMode.Create, FileAccess.Write);
-                    FS.Write(Decompress, 0, Decompress.Length);
-                    FS.Close();
+                    try
+                    {
+                        FS.Write(Decompress, 0, Decompress.Length);
+                    }
+                    finally
+                    {
+                        FS.Close();
+                    }
 
                     DateTime dt = GetDateTime(lastWriteDateTime);
                     File.SetLastWriteTime(renamedFile, dt);
@@ -722,7 +736,8 @@ namespace RalsaRio.StartUpApplication
 
         private void frmWait_KeyDown(object sender, KeyEventArgs e)
         {
-            if (e.KeyCode == Keys.E && e.Alt)
+            // Once the update has started (its buttons are disabled), it is not skipped.
+            if (e.KeyCode == Keys.E && e.Alt && this.btnSkip.Enabled)
             {
                 btnSkip_Click(null, null);
             }

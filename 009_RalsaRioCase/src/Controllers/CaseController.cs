@@ -402,6 +402,7 @@ namespace RalsaRio.Case.Controllers
                 if (encBytes.Length != size)
                 {
                     File.Delete(fullPath);
+                    return;
                 }
             }
             string filePath = GlobalConstants.TempFilePath + '\\' + Path.GetFileName(path);
@@ -417,7 +418,7 @@ namespace RalsaRio.Case.Controllers
             }
             catch
             {
-
+                return;
             }
             finally
             {
