@@ -169,7 +169,8 @@ namespace RalsaRio.Quiz.Controllers
             }
             catch (Exception ex)
             {
-                return new StringContent("");
+                GlobalServices.CommonService.WriteLog(ex);
+                return new StringContent(QuizModel.ReturnJsonResult(-1, "获取题目失败！"));
             }
         }
 
@@ -197,7 +198,7 @@ namespace RalsaRio.Quiz.Controllers
             }
             catch
             {
-                return new StringContent("");
+                return new StringContent(QuizModel.ReturnJsonResult(-1, "提交失败！"));
             }
         }
 
@@ -229,7 +230,7 @@ namespace RalsaRio.Quiz.Controllers
             }
             catch
             {
-                return new StringContent("");
+                return new StringContent(QuizModel.ReturnJsonResult(-1, "评分失败！"));
             }
         }
         #endregion
