@@ -9,9 +9,8 @@ namespace EventModule {
 	public class EventService : IEventService  {
 	
 		/// <summary>
-		/// Synchronized wraps only single table operations; the lookup-then-insert in
-		/// SubscribeEvent is two separate calls, and the per-event ArrayList itself is not
-		/// synchronized.
+		/// Synchronized wraps single table operations; SubscribeEvent holds its SyncRoot over the
+		/// lookup, the insert and the add, and PublishEvent copies the per-event ArrayList under it.
 		/// </summary>
 		private Hashtable events = Hashtable.Synchronized(new Hashtable());
 
@@ -28,10 +27,8 @@ namespace EventModule {
 			ArrayList delegates = events[eventName] as ArrayList;
 			//если делегатов события не найдено, вероятно, слушателей события нет, поэтому просто выходим
 			if( delegates == null ) return;			
+			lock( events.SyncRoot ) delegates = (ArrayList)delegates.Clone();
 
-
-			// Subscribing during this loop changes the ArrayList and makes the enumerator throw
-			// InvalidOperationException.
 			foreach( EventDelegate del in delegates)
 			{
 				// Every subscriber receives the same parms array, so a change one callback makes
@@ -50,19 +47,22 @@ namespace EventModule {
 		
 		public void SubscribeEvent(string eventName, EventDelegate func) 
 		{
-			//список делегатов события 
-			ArrayList delegates = events[eventName] as ArrayList;
-
-            // Adding the same delegate twice stores it twice, so it runs twice per publish.
-            if( delegates == null )
+			lock( events.SyncRoot )
 			{
-				//если список не был создан, создаем его
-				delegates = new ArrayList();
-				//и добавляем в хэш-таблицу с событиями
-				events[eventName] = delegates;
+				//список делегатов события 
+				ArrayList delegates = events[eventName] as ArrayList;
+
+				// Adding the same delegate twice stores it twice, so it runs twice per publish.
+				if( delegates == null )
+				{
+					//если список не был создан, создаем его
+					delegates = new ArrayList();
+					//и добавляем в хэш-таблицу с событиями
+					events[eventName] = delegates;
+				}
+				//добавляем делегат
+				delegates.Add(func);
 			}
-			//добавляем делегат
-			delegates.Add(func);
 			
 		}
 		
