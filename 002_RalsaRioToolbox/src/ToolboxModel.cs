@@ -96,7 +96,7 @@ namespace RalsaRio.Toolbox
 
         public static void UnZip(string[] args)
         {
-            var stream = new ZipInputStream(File.OpenRead(args[0]));
+            using var stream = new ZipInputStream(File.OpenRead(args[0]));
             ZipEntry zip;
             while ((zip = stream.GetNextEntry()) != null)
             {
@@ -112,7 +112,7 @@ namespace RalsaRio.Toolbox
                         throw new InvalidDataException("Zip entry is outside the target directory: " + zip.Name);
                     }
                     Directory.CreateDirectory(Path.GetDirectoryName(xFile));
-                    var streamWriter = File.Create(xFile);
+                    using var streamWriter = File.Create(xFile);
                     var size = 2048;
                     var data = new byte[2048];
                     while (true)
