@@ -252,6 +252,31 @@ namespace RalsaRio.Tests
         }
 
         [Fact]
+        public void ABookmarkFileThatIsLockedAtLoginIsNotOverwrittenByTheNextBookmark()
+        {
+            string url = "/case/learning_list?n=" + Guid.NewGuid().ToString("N");
+            try
+            {
+                LogIn();
+                Assert.Equal("{\"code\":1,\"msg\":\"添加书签成功！\"}", Get("/common/AddBookmark", JsonParameter("{\"title\":\"案例\",\"type\":1,\"url\":\"" + url + "\"}")));
+                Get("/user/logout");
+                using (new FileStream(GlobalConstants.BasePath + "\\demo" + GlobalConstants.BookmarkFile, FileMode.Open, FileAccess.Write, FileShare.None))
+                {
+                    LogIn();
+                }
+
+                Assert.Equal("{\"code\":2,\"msg\":\"添加书签失败！\"}", Get("/common/AddBookmark", JsonParameter("{\"title\":\"其他\",\"type\":1,\"url\":\"/case/learning_list\"}")));
+                Get("/user/logout");
+                LogIn();
+                Assert.Contains("<a id=\"lastbookmark\" href=\"" + url + "\">案例</a>", Get("/common/GetLastBookmark"));
+            }
+            finally
+            {
+                Get("/user/logout");
+            }
+        }
+
+        [Fact]
         public void TheSystemNoticesAreListedAndOneIsShownByItsId()
         {
             Assert.Equal(2, ((JArray)Json("/common/GetSystemNotices", "{\"page\":1}")["query"]).Count);

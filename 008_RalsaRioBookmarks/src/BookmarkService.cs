@@ -10,6 +10,11 @@ namespace RalsaRio.Bookmarks
 
     public class BookmarkService : IBookmarkService
     {
+        /// <summary>
+        /// 	书签文件存在却读不出时为 true，此时不覆盖该文件
+        /// </summary>
+        private bool unreadable;
+
         #region Methods
 
         /// <summary>
@@ -49,6 +54,7 @@ namespace RalsaRio.Bookmarks
             try
             {
                 Bookmark bookmark = new Bookmark { Title = title, Type = type, Url = url };
+                List<Bookmark> before = new List<Bookmark>(GlobalStates.Bookmarks);
                 Bookmark target = GlobalStates.Bookmarks.Find(c => c.Url == url);
 
                 // 如果已经存在，则替换
@@ -58,7 +64,7 @@ namespace RalsaRio.Bookmarks
                     // it counts as the newest entry and is dropped last.
                     GlobalStates.Bookmarks.Remove(target);
                 }
-                else if (GlobalStates.Bookmarks.Count == this.CheckMaxSize())
+                else if (GlobalStates.Bookmarks.Count >= this.CheckMaxSize())
                 {
                     // 不存在，则添加，但是要确认第一个删除，不过需要注意容量
                     GlobalStates.Bookmarks.RemoveAt(0);
@@ -70,12 +76,13 @@ namespace RalsaRio.Bookmarks
                     return true;
                 }
 
+                // A failed save puts the list back as it was, so memory and disk still agree.
+                GlobalStates.Bookmarks.Clear();
+                GlobalStates.Bookmarks.AddRange(before);
                 return false;
             }
             catch
             {
-                // Any failure, including a failed save, leaves the in-memory list already changed
-                // while reporting false.
                 return false;
             }
         }
@@ -89,6 +96,11 @@ namespace RalsaRio.Bookmarks
         private bool SaveBookmarks()
         {
             Stream stream = null;
+            if (this.unreadable)
+            {
+                return false;
+            }
+
             try
             {
                 IFormatter formatter = new BinaryFormatter();
@@ -123,6 +135,7 @@ namespace RalsaRio.Bookmarks
         public List<Bookmark> LoadBookmarks()
         {
             Stream stream = null;
+            this.unreadable = false;
             try
             {
                 IFormatter formatter = new BinaryFormatter();
@@ -133,8 +146,9 @@ namespace RalsaRio.Bookmarks
             }
             catch
             {
-                // A missing, unreadable or rejected file all give an empty list, so callers cannot
-                // tell the first run apart from a failed load.
+                // A missing, unreadable or rejected file all give an empty list; one that exists is
+                // kept from being overwritten by the next save.
+                this.unreadable = File.Exists(GlobalStates.UserDataPath + GlobalConstants.BookmarkFile);
                 return new List<Bookmark>();
             }
             finally
