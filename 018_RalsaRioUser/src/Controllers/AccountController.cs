@@ -285,6 +285,7 @@ namespace RalsaRio.User.Controllers
             }
             catch
             {
+                ViewData["json"] = AccountModel.ReturnJsonResult(0, "上传头像失败！");
                 return Render();
             }
         }

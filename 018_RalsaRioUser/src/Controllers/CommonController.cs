@@ -43,7 +43,7 @@ namespace RalsaRio.User.Controllers
                 using var response = (HttpWebResponse) request.GetResponse();
                 sr = new BinaryReader(response.GetResponseStream());
                 sw = new BinaryWriter(Response.Body);
-                sw.Write(sr.ReadBytes(Convert.ToInt32(response.ContentLength)));
+                sr.BaseStream.CopyTo(sw.BaseStream);
                 return Render();
             }
             catch
@@ -69,7 +69,7 @@ namespace RalsaRio.User.Controllers
                 using var response = (HttpWebResponse) request.GetResponse();
                 sr = new BinaryReader(response.GetResponseStream());
                 sw = new BinaryWriter(Response.Body);
-                sw.Write(sr.ReadBytes(Convert.ToInt32(response.ContentLength)));
+                sr.BaseStream.CopyTo(sw.BaseStream);
                 return Render();
             }
             catch

@@ -96,9 +96,7 @@ namespace RalsaRio.User.Models
             if (File.Exists(httpFile.TempFileName))
             {
                 string str = "";
-                // Substring test on the joined list: an empty extension or pieces like ".p" or
-                // "g|.j" also pass.
-                if (".png|.jpg|.gif".IndexOf(Path.GetExtension(httpFile.OriginalFileName).ToLower()) < 0)
+                if (Array.IndexOf(".png|.jpg|.gif".Split('|'), Path.GetExtension(httpFile.OriginalFileName).ToLower()) < 0)
                 {
                     return ReturnJsonResult(0, "文件格式不合法，不能上传！");
                 }

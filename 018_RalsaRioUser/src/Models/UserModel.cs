@@ -448,10 +448,10 @@ namespace RalsaRio.User.Models
                 int w = joResult["w"].Value<int>();
                 int h = joResult["h"].Value<int>();
 
-                System.Drawing.Image image = System.Drawing.Image.FromFile(path);
+                using System.Drawing.Image source = System.Drawing.Image.FromFile(path);
 
 
-                image = GlobalServices.CommonService.ImgScaleCut(image, multiple, x, y, w, h);
+                using System.Drawing.Image image = GlobalServices.CommonService.ImgScaleCut(source, multiple, x, y, w, h);
 
                 image.Save(Path.Combine(GlobalConstants.FaceFilePath, pathTemp));
 
