@@ -126,8 +126,7 @@ namespace RequestModule
                 return false;
             }
 
-            // A null or empty reply keeps the old SessionID and IsConnectServer, yet still returns
-            // true.
+            // A null or empty reply holds no session key, so it fails as an unreachable server does.
             if (!string.IsNullOrEmpty(result))
             {
                 GlobalStates.IsConnectServer = true;
@@ -140,6 +139,11 @@ namespace RequestModule
                     GlobalStates.IsConnectServer = false;
                     return false;
                 }
+            }
+            else
+            {
+                GlobalStates.IsConnectServer = false;
+                return false;
             }
 
             GlobalServices.EventService.PublishEvent("CheckConnectServer");
