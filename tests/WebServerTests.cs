@@ -1,5 +1,6 @@
 using System.IO;
 using System.Net;
+using System.Net.Sockets;
 using System.Threading;
 using LoadModule;
 using RalsaRio.Interfaces;
@@ -75,6 +76,18 @@ namespace RalsaRio.Tests
         }
 
         [Fact]
+        public void PlayattLeavesTheStateOfADownloadThatFailedWhileStreaming()
+        {
+            GlobalStates.AttPool["cd34"] = new byte[] { 1, 2, 3 };
+            GlobalStates.dTaskDatas["cd34"] = new DTaskData { Size = 10, State = DTaskState.Failed };
+
+            Request("/playatt?path=cd34.flv").Dispose();
+
+            Assert.True(SpinWait.SpinUntil(() => !GlobalStates.AttPool.ContainsKey("cd34"), 2000));
+            Assert.Equal(DTaskState.Failed, GlobalStates.dTaskDatas["cd34"].State);
+        }
+
+        [Fact]
         public void RestartWebServerServesAgainOnTheSamePort()
         {
             int port = GlobalStates.WebServerPort;
@@ -86,6 +99,29 @@ namespace RalsaRio.Tests
             Assert.True(restarted.WaitOne(20000));
             Assert.Equal(port, GlobalStates.WebServerPort);
             Assert.Contains("customlist", Get("/custom/customlist"));
+        }
+
+        [Fact]
+        public void RestartWebServerOnABusyPortNearTheTopGoesOnOnAPortThatExists()
+        {
+            var busy = new TcpListener(IPAddress.Any, 65535);
+            busy.Start();
+            try
+            {
+                var restarted = new ManualResetEvent(false);
+                GlobalServices.EventService.SubscribeEvent("holdInitWebServer", args => restarted.Set());
+                GlobalStates.WebServerPort = 65535;
+
+                GlobalServices.WebServerService.RestartWebServer();
+
+                Assert.True(restarted.WaitOne(20000));
+                Assert.InRange(GlobalStates.WebServerPort, 1, 65534);
+                Assert.Contains("customlist", Get("/custom/customlist"));
+            }
+            finally
+            {
+                busy.Stop();
+            }
         }
     }
 }

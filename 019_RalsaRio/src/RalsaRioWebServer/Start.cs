@@ -188,6 +188,10 @@ namespace RalsaRioWebServer
                 {
                     server.Remove(httpListener);
                     GlobalStates.WebServerPort += new Random().Next(100, 0x2710);
+                    if (GlobalStates.WebServerPort > 0xffff)
+                    {
+                        GlobalStates.WebServerPort = GetFreePort();
+                    }
                     httpListener = HttpServer.HttpListener.Create(IPAddress.Any, GlobalStates.WebServerPort);
                     server.Add(httpListener);
                     continue;

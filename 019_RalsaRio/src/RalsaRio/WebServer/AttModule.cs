@@ -76,7 +76,10 @@ namespace RalsaRio.WebServer
                         }
                         if ((GlobalStates.dTaskDatas[path].State != DTaskState.Downloading) || (num == GlobalStates.dTaskDatas[path].Size))
                         {
-                            GlobalStates.dTaskDatas[path].State = DTaskState.Finish;
+                            if (GlobalStates.dTaskDatas[path].State == DTaskState.Downloading)
+                            {
+                                GlobalStates.dTaskDatas[path].State = DTaskState.Finish;
+                            }
                             break;
                         }
                         Thread.Sleep(100);
