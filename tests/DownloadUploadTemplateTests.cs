@@ -58,9 +58,9 @@ namespace RalsaRio.Tests
             Assert.Equal(DTaskState.Failed, task.State);
         }
 
-        /// <summary>Material's GetDownPer reads a queued download as 0 %, not failed; a stream that 019's AttModule ends over a failed download does not make Case's GetDownAttPer read 100.</summary>
+        /// <summary>Material's GetDownPer reads a queued download as 0 %, not failed; a stream that 019's AttModule ends over a failed download leaves it failed, -1 in Case's GetDownAttPer.</summary>
         [Fact]
-        public void AQueuedDownloadIsNotFailedAndAStreamEndedOverAFailedOneIsNotComplete()
+        public void AQueuedDownloadIsNotFailedAndAStreamEndedOverAFailedOneStaysFailed()
         {
             GlobalStates.dTaskDatas["queued.png"] = new DTaskData { MD5 = "queued.png", State = DTaskState.NotStarted };
             Assert.Equal("0", ModulePages.Get("/material/GetDownPer?filepath=queued.png"));
@@ -68,7 +68,7 @@ namespace RalsaRio.Tests
             GlobalStates.dTaskDatas["d2failed"] = new DTaskData { MD5 = "d2failed", IsPool = true, State = DTaskState.Failed, Size = 2, Percentage = 50 };
             GlobalStates.AttPool["d2failed"] = new byte[2];
             Assert.Equal(2, ModulePages.Get("/playatt?path=d2failed.flv").Length);
-            Assert.Equal("{\"d2failed\":50}", ModulePages.Get("/case/GetDownAttPer", ModulePages.JsonParameter("{\"md5\":[\"d2failed\"]}")));
+            Assert.Equal("{\"d2failed\":-1}", ModulePages.Get("/case/GetDownAttPer", ModulePages.JsonParameter("{\"md5\":[\"d2failed\"]}")));
         }
 
         [Fact]

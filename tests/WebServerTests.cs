@@ -76,18 +76,6 @@ namespace RalsaRio.Tests
         }
 
         [Fact]
-        public void PlayattLeavesTheStateOfADownloadThatFailedWhileStreaming()
-        {
-            GlobalStates.AttPool["cd34"] = new byte[] { 1, 2, 3 };
-            GlobalStates.dTaskDatas["cd34"] = new DTaskData { Size = 10, State = DTaskState.Failed };
-
-            Request("/playatt?path=cd34.flv").Dispose();
-
-            Assert.True(SpinWait.SpinUntil(() => !GlobalStates.AttPool.ContainsKey("cd34"), 2000));
-            Assert.Equal(DTaskState.Failed, GlobalStates.dTaskDatas["cd34"].State);
-        }
-
-        [Fact]
         public void RestartWebServerServesAgainOnTheSamePort()
         {
             int port = GlobalStates.WebServerPort;
