@@ -90,8 +90,13 @@ namespace RalsaRio.WebServer
                 }
                 return ProcessingResult.Abort;
             }
-            catch (Exception)
+            catch (Exception err)
             {
+                GlobalServices.CommonService.WriteLog(err);
+                if (path != null)
+                {
+                    GlobalStates.AttPool.Remove(path);
+                }
             }
             GC.Collect();
             return ProcessingResult.Abort;
