@@ -446,7 +446,7 @@ namespace RalsaRio.Material.Controllers
                     {
                         GlobalServices.CommonService.WriteLog(ex);
                         
-                        return new StringContent("{\"code\":-1,\"msg\":\"" + ex.Message + "\"}");
+                        return new StringContent("{\"code\":-1,\"msg\":" + JsonConvert.SerializeObject(ex.Message) + "}");
                     }
                 }
             }
