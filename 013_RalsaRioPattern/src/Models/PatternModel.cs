@@ -106,7 +106,7 @@ namespace RalsaRio.Pattern.Models
             catch (Exception err)
             {
                 GlobalServices.CommonService.WriteLog(err);
-                return "{\"code\":-1,\"msg\":\"" + err.Message + "\"}";
+                return ReturnJsonResult(-1, err.Message);
             }
         }
 
