@@ -40,10 +40,10 @@ namespace OfficeLib
 
             // Version is parsed as a number, so "12.0" takes the 2007 branch and "14.0" or higher
             // takes the InsertFromFile branch.
-            if (Convert.ToDouble(my_PPT.Version) < 12.0)
+            if (Convert.ToDouble(my_PPT.Version, System.Globalization.CultureInfo.InvariantCulture) < 12.0)
                 throw new Exception("必须安装Office2007或Office2010");
             else
-                if (Convert.ToDouble(my_PPT.Version) == 12.0)
+                if (Convert.ToDouble(my_PPT.Version, System.Globalization.CultureInfo.InvariantCulture) == 12.0)
                 {
                     Microsoft.Office.Interop.PowerPoint.Presentation currentPresentation = null;
                     // Zero makes the pasted slides start at position 1 in an empty presentation.
@@ -82,16 +82,22 @@ namespace OfficeLib
                     // The source opens without a window so the copy loop does not change the
                     // active window.
                     insertPresentation = my_PPT.Presentations.Open(insertFilePath, MsoTriState.msoFalse, MsoTriState.msoFalse, MsoTriState.msoTrue);
-                    for (int i = 1; i <= insertPresentation.Slides.Count; i++)
+                    try
                     {
-                        insertPresentation.Slides[i].Copy();
-                        // Slide i goes to position afterSlideIndex + i, which keeps source order:
-                        // inserting 3 slides after slide 2 places them at 3, 4 and 5.
-                        currentPresentation.Slides.Paste(afterSlideIndex + i);
+                        for (int i = 1; i <= insertPresentation.Slides.Count; i++)
+                        {
+                            insertPresentation.Slides[i].Copy();
+                            // Slide i goes to position afterSlideIndex + i, which keeps source order:
+                            // inserting 3 slides after slide 2 places them at 3, 4 and 5.
+                            currentPresentation.Slides.Paste(afterSlideIndex + i);
+                        }
                     }
-                    // The copied source is closed once every slide is pasted; if the copy loop
-                    // throws, it stays open.
-                    insertPresentation.Close();
+                    finally
+                    {
+                        // The copied source is closed once every slide is pasted, or when the copy
+                        // loop throws.
+                        insertPresentation.Close();
+                    }
                 
                 }
                 else
@@ -154,7 +160,7 @@ namespace OfficeLib
             {
                 throw new Exception("打开错误");
             }
-            if (Convert.ToDouble(my_PPT.Version) < 12.0)
+            if (Convert.ToDouble(my_PPT.Version, System.Globalization.CultureInfo.InvariantCulture) < 12.0)
                 throw new Exception("必须安装Office2007或Office2010");
 
                 my_PPT.Activate();
@@ -199,7 +205,7 @@ namespace OfficeLib
                 throw new Exception("打开错误");
             }
             int afterSlideIndex;
-            if (Convert.ToDouble(my_PPT.Version) < 12.0)
+            if (Convert.ToDouble(my_PPT.Version, System.Globalization.CultureInfo.InvariantCulture) < 12.0)
                 throw new Exception("必须安装Office2007或Office2010");
             if (my_PPT.Presentations.Count < 1)
             {

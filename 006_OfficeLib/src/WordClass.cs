@@ -51,7 +51,7 @@ namespace OfficeLib
             }
             // Missing.Value lets the optional COM parameters of Documents.Add take their defaults.
             object missing = System.Reflection.Missing.Value;
-            if (Convert.ToDouble(myWord.Version) < 12.0)
+            if (Convert.ToDouble(myWord.Version, System.Globalization.CultureInfo.InvariantCulture) < 12.0)
                 throw new Exception("必须安装Office2007或Office2010");
             // A document is created when none is open, so ActiveDocument exists before the theme
             // is applied.
