@@ -118,7 +118,7 @@ namespace RalsaRio.Help.Models
 
 		public static bool ReplayQuestion(IParameterCollection paras)
 		{
-			bool flag;
+			bool flag = false;
 			try
 			{
 				JObject jObject = new JObject();
@@ -138,6 +138,7 @@ namespace RalsaRio.Help.Models
 				jObject = JObject.Parse(str);
 				if (jObject["code"].Value<int>() == 1)
 				{
+					flag = true;
 					string[] strArrays = paras["atts"].Split(new char[] { '|' }, StringSplitOptions.RemoveEmptyEntries);
 					for (int i = 0; i < strArrays.Length; i++)
 					{
@@ -152,16 +153,15 @@ namespace RalsaRio.Help.Models
 						string fileName = Path.GetFileName(str2);
 						GlobalServices.UploadService.AddUploadTask(string.Concat(GlobalConstants.QuestionFilePath, "\\", fileName), string.Concat(GlobalConstants.UploadURL, "?Overwrite=false&path=ques"));
 					}
-					flag = true;
 				}
 				else
 				{
 					flag = false;
 				}
 			}
-			catch
+			catch (Exception exception)
 			{
-				flag = false;
+				GlobalServices.CommonService.WriteLog(exception);
 			}
 			return flag;
 		}
@@ -197,7 +197,7 @@ namespace RalsaRio.Help.Models
 						string str2 = WebUtility.HtmlEncode(jToken1["CRCCode"].Value<string>().Trim());
 						string str3 = WebUtility.HtmlEncode(Path.GetExtension(jToken1["Filename"].Value<string>()).Substring(1));
 						string attName = WebUtility.HtmlEncode(jToken1["Filename"].Value<string>());
-						str1 = string.Concat(str1, "<a href=\"", GlobalConstants.DownloadURL, "?type=ques&path=", str2, ".", str3, "&filename=", attName, "\" target=\"_blank\" class=\"", str3.ToLower(), "\">", attName, "</a>", string.Concat(new string[] { "<a href=\"", GlobalConstants.DownloadURL, "?saveas=&type=ques&path=", str2, ".", str3, "&filename=", attName, "\" target=\"_blank\" class=\"othersave\" title=\"另存为\"></a>" }));
+						str1 = string.Concat(str1, "<a href=\"", GlobalConstants.DownloadURL, "?type=ques&path=", str2, ".", str3, "&filename=", WebUtility.UrlEncode(jToken1["Filename"].Value<string>()), "\" target=\"_blank\" class=\"", str3.ToLower(), "\">", attName, "</a>", string.Concat(new string[] { "<a href=\"", GlobalConstants.DownloadURL, "?saveas=&type=ques&path=", str2, ".", str3, "&filename=", WebUtility.UrlEncode(jToken1["Filename"].Value<string>()), "\" target=\"_blank\" class=\"othersave\" title=\"另存为\"></a>" }));
 					}
 				}
 				if (!string.IsNullOrEmpty(str1))
@@ -238,7 +238,7 @@ namespace RalsaRio.Help.Models
 								string str8 = WebUtility.HtmlEncode(jToken3["CRCCode"].Value<string>().Trim());
 								string str9 = WebUtility.HtmlEncode(Path.GetExtension(jToken3["Filename"].Value<string>()).Substring(1));
 								string attName1 = WebUtility.HtmlEncode(jToken3["Filename"].Value<string>());
-								str7 = string.Concat(str7, "<a href=\"", GlobalConstants.DownloadURL, "?type=ques&path=", str8, ".", str9, "&filename=", attName1, "\" target=\"_blank\" class=\"", str9.ToLower(), "\">", attName1, "</a>", string.Concat(new string[] { "<a href=\"", GlobalConstants.DownloadURL, "?saveas=&type=ques&path=", str8, ".", str9, "&filename=", attName1, "\" target=\"_blank\" class=\"othersave\" title=\"另存为\"></a>" }));
+								str7 = string.Concat(str7, "<a href=\"", GlobalConstants.DownloadURL, "?type=ques&path=", str8, ".", str9, "&filename=", WebUtility.UrlEncode(jToken3["Filename"].Value<string>()), "\" target=\"_blank\" class=\"", str9.ToLower(), "\">", attName1, "</a>", string.Concat(new string[] { "<a href=\"", GlobalConstants.DownloadURL, "?saveas=&type=ques&path=", str8, ".", str9, "&filename=", WebUtility.UrlEncode(jToken3["Filename"].Value<string>()), "\" target=\"_blank\" class=\"othersave\" title=\"另存为\"></a>" }));
 							}
 						}
 						if (!string.IsNullOrEmpty(str7))
