@@ -10,8 +10,8 @@ namespace RalsaRio.UpdataDataModule
     public class UpdateDataService
     {
         /// <summary>
-        /// Any exception ends the whole refresh silently, so a failure in one step skips every step
-        /// after it.
+        /// Any exception is logged and ends the whole refresh, so a failure in one step skips every
+        /// step after it.
         /// </summary>
         public static void UpdateCasesInfo()
         {
@@ -213,8 +213,9 @@ namespace RalsaRio.UpdataDataModule
                     GlobalServices.CommonService.WriteTxt(GlobalConstants.MiscPath + @"\js\specfilter.js", strReturn12);
                 }
             }
-            catch (Exception)
+            catch (Exception ex)
             {
+                GlobalServices.CommonService.WriteLog(ex);
             }
         }
     }
