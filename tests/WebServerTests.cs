@@ -2,6 +2,7 @@ using System;
 using System.IO;
 using System.Linq;
 using System.Net;
+using System.Net.Sockets;
 using System.Threading;
 using LoadModule;
 using RalsaRio.Interfaces;
@@ -102,6 +103,29 @@ namespace RalsaRio.Tests
             Assert.True(restarted.WaitOne(20000));
             Assert.Equal(port, GlobalStates.WebServerPort);
             Assert.Contains("customlist", Get("/custom/customlist"));
+        }
+
+        [Fact]
+        public void RestartWebServerOnABusyPortNearTheTopGoesOnOnAPortThatExists()
+        {
+            var busy = new TcpListener(IPAddress.Any, 65535);
+            busy.Start();
+            try
+            {
+                var restarted = new ManualResetEvent(false);
+                GlobalServices.EventService.SubscribeEvent("holdInitWebServer", args => restarted.Set());
+                GlobalStates.WebServerPort = 65535;
+
+                GlobalServices.WebServerService.RestartWebServer();
+
+                Assert.True(restarted.WaitOne(20000));
+                Assert.InRange(GlobalStates.WebServerPort, 1, 65534);
+                Assert.Contains("customlist", Get("/custom/customlist"));
+            }
+            finally
+            {
+                busy.Stop();
+            }
         }
     }
 }

@@ -76,7 +76,10 @@ namespace RalsaRio.WebServer
                         }
                         if ((GlobalStates.dTaskDatas[path].State != DTaskState.Downloading) || (num == GlobalStates.dTaskDatas[path].Size))
                         {
-                            GlobalStates.dTaskDatas[path].State = DTaskState.Finish;
+                            if (GlobalStates.dTaskDatas[path].State == DTaskState.Downloading)
+                            {
+                                GlobalStates.dTaskDatas[path].State = DTaskState.Finish;
+                            }
                             break;
                         }
                         Thread.Sleep(100);
@@ -87,8 +90,13 @@ namespace RalsaRio.WebServer
                 }
                 return ProcessingResult.Abort;
             }
-            catch (Exception)
+            catch (Exception err)
             {
+                GlobalServices.CommonService.WriteLog(err);
+                if (path != null)
+                {
+                    GlobalStates.AttPool.Remove(path);
+                }
             }
             GC.Collect();
             return ProcessingResult.Abort;
