@@ -447,8 +447,9 @@ namespace RequestModule
                     return true;
                 }
             }
-            catch (Exception)
+            catch (Exception e)
             {
+                (e as WebException)?.Response?.Close();
                 return false;
             }
         }

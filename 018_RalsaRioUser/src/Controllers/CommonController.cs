@@ -46,8 +46,9 @@ namespace RalsaRio.User.Controllers
                 sr.BaseStream.CopyTo(sw.BaseStream);
                 return Render();
             }
-            catch
+            catch (Exception e)
             {
+                (e as WebException)?.Response?.Close();
                 return new StringContent("");
             }
         }
@@ -72,8 +73,9 @@ namespace RalsaRio.User.Controllers
                 sr.BaseStream.CopyTo(sw.BaseStream);
                 return Render();
             }
-            catch
+            catch (Exception e)
             {
+                (e as WebException)?.Response?.Close();
                 return new StringContent("");
             }
         }
