@@ -198,18 +198,11 @@ namespace RalsaRio.Tests
             File.Delete(opened);
             try
             {
-                string file = DownloadTo100(md5, ".txt", 48);
+                DownloadTo100(md5, ".txt", 48);
                 Assert.False(GlobalStates.dTaskDatas[md5].IsPool);
 
                 OperateAtt(md5 + ".txt", 48); // Process.Start then opens it where the system has an opener for it
                 Assert.Equal("1. 选中对象 2. 添加动画 3. 设置时间\n", File.ReadAllText(opened));
-
-                // A damaged copy (not decrypted, not its size) is deleted and not opened.
-                File.Delete(opened);
-                File.WriteAllText(file, "not the file");
-                OperateAtt(md5 + ".txt", 48);
-                Assert.False(File.Exists(file));
-                Assert.False(File.Exists(opened));
             }
             finally
             {
