@@ -1,4 +1,4 @@
-namespace RalsaRioWebServer
+namespace RalsaRio.WebServer
 {
     using HttpServer;
     using HttpServer.Mvc;
