@@ -18,7 +18,7 @@ namespace RalsaRio.Case
         {
             try
             {
-                var result = GlobalServices.RequestService.RequestData(WebService.UserWebApi, approveRequired: false, controller: "Case", action: "GetSearchCases", postType: PostType.Json, args: json);
+                var result = GlobalServices.RequestService.RequestData(WebService.Content, approveRequired: false, controller: "Case", action: "GetSearchCases", postType: PostType.Json, args: json);
 
                 if (result == null)
                 {
@@ -77,7 +77,7 @@ namespace RalsaRio.Case
                 var j = JObject.Parse(json);
 
                 var s = JsonConvert.SerializeObject(j);
-                var result = GlobalServices.RequestService.RequestData(WebService.UserWebApi, approveRequired: false, controller: "Case", action: "GetCases", postType: PostType.Json, args: s);
+                var result = GlobalServices.RequestService.RequestData(WebService.Content, approveRequired: false, controller: "Case", action: "GetCases", postType: PostType.Json, args: s);
 
                 // This method has no null check on the reply. A null reply throws here and the
                 // catch turns it into a null return.
@@ -115,7 +115,7 @@ namespace RalsaRio.Case
         // 获取案件详情
         public static string GetOneCaseInfo(string json)
         {
-            var result = GlobalServices.RequestService.RequestData(WebService.UserWebApi, approveRequired: false, controller: "Case", action: "GetOneCaseInfo", postType: PostType.Json, args: json);
+            var result = GlobalServices.RequestService.RequestData(WebService.Content, approveRequired: false, controller: "Case", action: "GetOneCaseInfo", postType: PostType.Json, args: json);
             return result;
         }
 
@@ -126,7 +126,7 @@ namespace RalsaRio.Case
             // Add throws if the request already carries "cateid". Here 0 is sent for every call.
             j.Add("cateid", 0);
             var s = JsonConvert.SerializeObject(j);
-            var result = GlobalServices.RequestService.RequestData(WebService.UserWebApi, approveRequired: false, controller: "Case", action: "GetCaseHot", postType: PostType.Json, args: s);
+            var result = GlobalServices.RequestService.RequestData(WebService.Content, approveRequired: false, controller: "Case", action: "GetCaseHot", postType: PostType.Json, args: s);
             return result;
         }
 
@@ -140,7 +140,7 @@ namespace RalsaRio.Case
             j.Add("home", "true");
             j.Add("cateid", 0);
             var s = JsonConvert.SerializeObject(j);
-            var result = GlobalServices.RequestService.RequestData(WebService.UserWebApi, approveRequired: false, controller: "Case", action: "GetCaseHot", postType: PostType.Json, args: s);
+            var result = GlobalServices.RequestService.RequestData(WebService.Content, approveRequired: false, controller: "Case", action: "GetCaseHot", postType: PostType.Json, args: s);
 
             // No reply (the server not reached) and an empty "query" give an empty string, not
             // JSON. Callers have to treat "" as "no hot cases".
@@ -180,7 +180,7 @@ namespace RalsaRio.Case
             {
                 return ReturnJsonResult(1, GlobalServices.MessageResourceService.GetResourceString("NotActiveServerLoginedAlert"));
             }
-            var result = GlobalServices.RequestService.RequestData(WebService.UserWebApi, approveRequired: true, controller: "Case", action: "CheckCasePermission", postType: PostType.Json, args: json);
+            var result = GlobalServices.RequestService.RequestData(WebService.Content, approveRequired: true, controller: "Case", action: "CheckCasePermission", postType: PostType.Json, args: json);
             return result;
         }
 
@@ -188,7 +188,7 @@ namespace RalsaRio.Case
         {
             JObject j = JObject.Parse(json);
             var s = JsonConvert.SerializeObject(j);
-            var result = GlobalServices.RequestService.RequestData(WebService.UserWebApi, approveRequired: true, controller: "Case", action: "BuyCase", postType: PostType.Json, args: s);
+            var result = GlobalServices.RequestService.RequestData(WebService.Content, approveRequired: true, controller: "Case", action: "BuyCase", postType: PostType.Json, args: s);
             j = JObject.Parse(result);
 
             // This swaps the service's message for a readable one, keyed by the result code. Any
@@ -257,7 +257,7 @@ namespace RalsaRio.Case
             {
                 return ReturnJsonResult(3, "请先登录");
             }
-            var result = GlobalServices.RequestService.RequestData(WebService.MainWebApi, approveRequired: true, controller: "User", action: "InsertFavorite", postType: PostType.Json, args: json);
+            var result = GlobalServices.RequestService.RequestData(WebService.Account, approveRequired: true, controller: "User", action: "InsertFavorite", postType: PostType.Json, args: json);
             return result;
         }
 
@@ -272,7 +272,7 @@ namespace RalsaRio.Case
             {
                 return ReturnJsonResult(3, "请先登录");
             }
-            var result = GlobalServices.RequestService.RequestData(WebService.MainWebApi, approveRequired: true, controller: "User", action: "InsertUsed", postType: PostType.Json, args: json);
+            var result = GlobalServices.RequestService.RequestData(WebService.Account, approveRequired: true, controller: "User", action: "InsertUsed", postType: PostType.Json, args: json);
             return result;
         }
 

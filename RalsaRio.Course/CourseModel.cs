@@ -26,7 +26,7 @@ namespace RalsaRio.Course
             // and a localized alert are returned without a remote call.
             if (GlobalStates.IsActiveServerLogined)
             {
-                return GlobalServices.RequestService.RequestData(WebService.RalsaRioFarm, 1, "Course", "CheckCoursePermission", new[] { json });
+                return GlobalServices.RequestService.RequestData(WebService.Content, 1, "Course", "CheckCoursePermission", new[] { json });
             }
             else
             {

@@ -9,7 +9,7 @@ namespace RalsaRio.DownloadCenter
 {
     /// <summary>
     /// Downloads the tasks' files in the background into DataPath\&lt;first two letters of the key&gt;\&lt;key&gt;
-    /// (the key is DTaskData.MD5), keeping GlobalStates.dTaskDatas[key] and, for a pooled task,
+    /// (the key is DTaskData.MD5), keeping GlobalStates.DTaskDatas[key] and, for a pooled task,
     /// GlobalStates.AttPool[key] current.
     /// </summary>
     public class DownloadCenterService : IDownloadCenterService
@@ -33,7 +33,7 @@ namespace RalsaRio.DownloadCenter
                 }
                 task.State = DTaskState.NotStarted;
                 task.Percentage = 0;
-                GlobalStates.dTaskDatas[task.MD5] = task;
+                GlobalStates.DTaskDatas[task.MD5] = task;
                 if (task.IsPool)
                 {
                     GlobalStates.AttPool[task.MD5] = new byte[0];
@@ -71,7 +71,7 @@ namespace RalsaRio.DownloadCenter
             try
             {
                 Directory.CreateDirectory(Path.GetDirectoryName(path));
-                using (HttpClient client = new HttpClient(GlobalStates.thisCookie))
+                using (HttpClient client = new HttpClient(GlobalStates.Cookies))
                 {
                     client.Proxy = GlobalStates.Proxy;
                     using (Stream input = client.OpenRead(task.URL))

@@ -1,38 +1,10 @@
 namespace RalsaRio.Interfaces
 {
-    /// <summary>
-    /// The remote web services. The parts name them by many aliases; each alias has the value of the
-    /// endpoint that serves it: 0 the account service, 1 the content service.
-    /// </summary>
+    /// <summary>The remote web services: the account service and the content service.</summary>
     public enum WebService
     {
         Account = 0,
-        Active = Account,
-        AppPlat = Account,
-        AppUser = Account,
-        Data = Account,
-        HandleRequest = Account,
-        MainServer = Account,
-        MainWebApi = Account,
-        SSC_Web = Account,
-        User = Account,
-        UserService = Account,
-
-        Conent = 1,
-        Content = Conent,
-        AppPublic = Conent,
-        Case = Conent,
-        CaseServer = Conent,
-        Com = Conent,
-        Help = Conent,
-        Json = Conent,
-        PMSServer = Conent,
-        QuizService = Conent,
-        RalsaRio2Server = Conent,
-        RalsaRioFarm = Conent,
-        TemplateLib = Conent,
-        UserServer = Conent,
-        UserWebApi = Conent
+        Content = 1
     }
 
     public enum RequestHttpVerb
@@ -48,26 +20,15 @@ namespace RalsaRio.Interfaces
 
     /// <summary>
     /// State of a download task. The download centre sets NotStarted (queued), Running, Completed
-    /// and Failed, which the modules name in their own words; a module's mark of a task asked for
-    /// again (Waiting, Retry, Copying) and 019's mark of an ended stream (Finish) are states of
-    /// their own.
+    /// and Failed; a module's mark of a task asked for again (Waiting, Retry, Copying) and 019's mark
+    /// of an ended stream (Finish) are states of their own.
     /// </summary>
     public enum DTaskState
     {
         NotStarted = 0,
-
         Running = 1,
-        Downloading = Running,
-
         Completed = 2,
-        Finished = Completed,
-        Success = Completed,
-        Downloaded = Completed,
-
         Failed = 3,
-        Fail = Failed,
-        Error = Failed,
-
         Waiting = 4,
         Retry = 5,
         Copying = 6,

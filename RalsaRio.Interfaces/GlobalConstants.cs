@@ -12,7 +12,7 @@ namespace RalsaRio.Interfaces
         private static readonly string AppPath = AppDomain.CurrentDomain.BaseDirectory.TrimEnd('\\', '/');
         private const string RemoteServer = "http://127.0.0.1:3050";
 
-        public static readonly string AccountSerciceURLPri = RemoteServer + "/AccountService/Service.asmx";
+        public static readonly string AccountServiceURLPri = RemoteServer + "/AccountService/Service.asmx";
         public static readonly string ContentServiceURLPri = "http://127.0.0.1:3051/ContentService/Service.asmx";
         public static readonly string DownloadURL = RemoteServer + "/download.aspx";
         public static readonly string UploadURL = RemoteServer + "/upload.aspx";
@@ -21,7 +21,7 @@ namespace RalsaRio.Interfaces
 
         /// <summary>Keep-alive period in milliseconds while a user is logged in, and for a visitor.</summary>
         public static readonly int CheckInterval = 5000;
-        public static readonly int CheckIntervalVistor = 5000;
+        public static readonly int CheckIntervalVisitor = 5000;
 
         public static readonly string MiscPath = Folder("Misc");
         public static readonly string DataPath = Folder("Data");

@@ -26,7 +26,7 @@ namespace RalsaRio.Interfaces
         }
 
         public static IWebProxy Proxy { get; set; }
-        public static CookieContainer thisCookie { get; set; } = new CookieContainer();
+        public static CookieContainer Cookies { get; set; } = new CookieContainer();
         public static string SessionID { get; set; }
         public static string LocalIP { get; set; }
         public static string LoginName { get; set; }
@@ -45,7 +45,7 @@ namespace RalsaRio.Interfaces
 
         public static List<Message> Messages { get; set; } = new List<Message>();
         public static List<Bookmark> Bookmarks { get; set; } = new List<Bookmark>();
-        public static Dictionary<string, DTaskData> dTaskDatas { get; set; } = new Dictionary<string, DTaskData>();
+        public static Dictionary<string, DTaskData> DTaskDatas { get; set; } = new Dictionary<string, DTaskData>();
         public static Dictionary<string, byte[]> AttPool { get; set; } = new Dictionary<string, byte[]>();
     }
 }

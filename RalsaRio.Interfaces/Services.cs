@@ -28,7 +28,7 @@ namespace RalsaRio.Interfaces.Services
         string RequestData(WebService webService, int state, string moduleName, string commandName, params string[] args);
         string RequestData(WebService webService, RequestHttpVerb verb, string moduleName, string commandName, params string[] args);
         string RequestData(WebService webService, bool approveRequired, string controller, string action, PostType postType, string args);
-        string RequstData(string moduleName, string commandName, params object[] args);
+        string RequestData(string moduleName, string commandName, params object[] args);
         string LoginOn(string json);
         string Logout();
         bool ConnectServer();

@@ -83,7 +83,7 @@ namespace RalsaRio.Shell
                         // A new client is made for each upload and stored in the shared wcShare
                         // field, so starting another upload replaces the reference to any one
                         // still running.
-                        wcShare = new HttpClient(GlobalStates.thisCookie);
+                        wcShare = new HttpClient(GlobalStates.Cookies);
                         wcShare.Proxy = GlobalStates.Proxy;
                         // The handlers are attached to the fresh client before UploadFileAsync, so
                         // progress and completion events are never missed.
@@ -213,7 +213,7 @@ namespace RalsaRio.Shell
                             this.SetWebBorserSafe(sender, host, JsonConvert.SerializeObject(jobjResult));
                             return;
                         }
-                        wcShare = new HttpClient(GlobalStates.thisCookie);
+                        wcShare = new HttpClient(GlobalStates.Cookies);
                         wcShare.Proxy = GlobalStates.Proxy;
                         wcShare.UploadProgressChanged += new System.Net.UploadProgressChangedEventHandler(wcShareImg_UploadProgressChanged);
                         wcShare.UploadFileCompleted += new UploadFileCompletedEventHandler(wcShareImg_UploadFileCompleted);
@@ -353,7 +353,7 @@ namespace RalsaRio.Shell
                             return;
                         }
 
-                        wcShare = new HttpClient(GlobalStates.thisCookie);
+                        wcShare = new HttpClient(GlobalStates.Cookies);
                         wcShare.Proxy = GlobalStates.Proxy;
                         wcShare.UploadProgressChanged += new System.Net.UploadProgressChangedEventHandler(wcShare_UploadProgressChanged);
                         wcShare.UploadFileCompleted += new UploadFileCompletedEventHandler(wcShare_UploadFileCompleted);
@@ -424,7 +424,7 @@ namespace RalsaRio.Shell
 
                     string md5String = GlobalServices.CommonService.GetMD5Hash(imgpath);
 
-                    wcShare = new HttpClient(GlobalStates.thisCookie);
+                    wcShare = new HttpClient(GlobalStates.Cookies);
                     wcShare.Proxy = GlobalStates.Proxy;
                     wcShare.UploadProgressChanged += new System.Net.UploadProgressChangedEventHandler(wcShare_UploadProgressChanged);
                     wcShare.UploadFileCompleted += new UploadFileCompletedEventHandler(wcShare_UploadFileCompleted);

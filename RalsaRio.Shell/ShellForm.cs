@@ -323,7 +323,7 @@ namespace RalsaRio.Shell
             fNew.Tag = nvc["topicid"] + "-" + nvc["parentid"];
             // Each discussion window gets its own HttpClient sharing the session cookie and proxy,
             // and its upload progress and completion are reported in this form's status bar.
-            fNew.WC = new RalsaRio.Interfaces.HttpClient(GlobalStates.thisCookie);
+            fNew.WC = new RalsaRio.Interfaces.HttpClient(GlobalStates.Cookies);
             fNew.WC.Proxy = GlobalStates.Proxy;
             fNew.WC.UploadProgressChanged += new UploadProgressChangedEventHandler(wcShare_UploadProgressChanged);
             fNew.WC.UploadFileCompleted += new UploadFileCompletedEventHandler(wcShare_UploadFileCompleted);
@@ -364,7 +364,7 @@ namespace RalsaRio.Shell
             frmPrivateMsg fNew = new frmPrivateMsg();
             fNew.UserID = int.Parse(nvc["userid"]);
             fNew.Tag = nvc["userid"];
-            fNew.WC = new RalsaRio.Interfaces.HttpClient(GlobalStates.thisCookie);
+            fNew.WC = new RalsaRio.Interfaces.HttpClient(GlobalStates.Cookies);
             fNew.WC.Proxy = GlobalStates.Proxy;
             fNew.WC.UploadProgressChanged += new UploadProgressChangedEventHandler(wcShare_UploadProgressChanged);
             fNew.WC.UploadFileCompleted += new UploadFileCompletedEventHandler(wcShare_UploadFileCompleted);
@@ -686,7 +686,7 @@ namespace RalsaRio.Shell
             }
 
             //如果文件不存在，则先将文件下载到临时目录，然后再拷贝过去
-            HttpClient hc = new HttpClient(GlobalStates.thisCookie);
+            HttpClient hc = new HttpClient(GlobalStates.Cookies);
             hc.Proxy = GlobalStates.Proxy;
             hc.DownloadFileCompleted += new System.ComponentModel.AsyncCompletedEventHandler(hc_DownloadFileCompleted);
             hc.DownloadProgressChanged += new DownloadProgressChangedEventHandler(hc_DownloadProgressChanged);

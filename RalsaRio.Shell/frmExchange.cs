@@ -289,7 +289,7 @@ namespace RalsaRio.Shell
             obj.Add("topicid", topicid);
             obj.Add("parentid", parentid);
             obj.Add("online", online);
-            GlobalServices.RequestService.RequestData(WebService.Json, 1, "Help", "UpdateExchangeTalkOnlineStatus", new string[] { JsonConvert.SerializeObject(obj) });
+            GlobalServices.RequestService.RequestData(WebService.Content, 1, "Help", "UpdateExchangeTalkOnlineStatus", new string[] { JsonConvert.SerializeObject(obj) });
         }
         
         private void wb_DocumentCompleted(object sender, WebBrowserDocumentCompletedEventArgs e)

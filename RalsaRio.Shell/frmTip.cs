@@ -102,7 +102,7 @@ namespace RalsaRio.Shell
           this.liView.Visible = true;
    // Showing a message is what marks it read, both on the server and locally. So every message
    // paged past is removed by ClearMessage when the form closes.
-   RalsaRio.Interfaces.GlobalServices.RequestService.RequestData(RalsaRio.Interfaces.WebService.HandleRequest, 1, "User", "UpdateUserMessageRead", new string[]
+   RalsaRio.Interfaces.GlobalServices.RequestService.RequestData(RalsaRio.Interfaces.WebService.Account, 1, "User", "UpdateUserMessageRead", new string[]
    {
     "{\"msgid\":" + RalsaRio.Interfaces.GlobalStates.Messages[this.cur].MsgID + ",\"readed\":true}"
    });
@@ -115,7 +115,7 @@ namespace RalsaRio.Shell
    {
     RalsaRio.Interfaces.GlobalStates.Messages[this.cur].TargetUrl
    });
-   RalsaRio.Interfaces.GlobalServices.RequestService.RequestData(RalsaRio.Interfaces.WebService.HandleRequest, 1, "User", "UpdateUserMessageRead", new string[]
+   RalsaRio.Interfaces.GlobalServices.RequestService.RequestData(RalsaRio.Interfaces.WebService.Account, 1, "User", "UpdateUserMessageRead", new string[]
    {
     "{\"msgid\":" + RalsaRio.Interfaces.GlobalStates.Messages[this.cur].MsgID + ",\"readed\":true}"
    });

@@ -28,7 +28,7 @@ namespace RalsaRio.Toolbox
             {
                 return ReturnJsonResult(1, GlobalServices.MessageResourceService.GetResourceString("NotActiveServerLoginedAlert"));
             }
-            return GlobalServices.RequestService.RequestData(WebService.RalsaRio2Server, 1, "Toolbox", "CheckToolboxPermission", new string[] { json });
+            return GlobalServices.RequestService.RequestData(WebService.Content, 1, "Toolbox", "CheckToolboxPermission", new string[] { json });
         }
 
         /// <summary>

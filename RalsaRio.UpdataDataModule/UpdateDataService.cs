@@ -36,13 +36,13 @@ namespace RalsaRio.UpdataDataModule
                 if (System.IO.File.Exists(GlobalConstants.MiscPath + @"\js\filter.js"))
                 {
                     time = System.IO.File.GetLastWriteTime(GlobalConstants.MiscPath + @"\js\filter.js");
-                    strReturn = GlobalServices.RequestService.RequestData(WebService.Case, 0, "Case", "GetAppCate", new string[] { time.ToString("yyyy-MM-dd HH:mm:ss") });
+                    strReturn = GlobalServices.RequestService.RequestData(WebService.Content, 0, "Case", "GetAppCate", new string[] { time.ToString("yyyy-MM-dd HH:mm:ss") });
                 }
                 else
                 {
                     // With no cache file yet, "2000-01-01" is sent as the date and a placeholder
                     // script is written so pages still find the variable.
-                    strReturn = GlobalServices.RequestService.RequestData(WebService.Case, 0, "Case", "GetAppCate", new string[] { "2000-01-01" });
+                    strReturn = GlobalServices.RequestService.RequestData(WebService.Content, 0, "Case", "GetAppCate", new string[] { "2000-01-01" });
                     GlobalServices.CommonService.WriteTxt(GlobalConstants.MiscPath + @"\js\filter.js", "var NfilterData = {}");
                 }
 
@@ -60,11 +60,11 @@ namespace RalsaRio.UpdataDataModule
                 if (System.IO.File.Exists(GlobalConstants.MiscPath + @"\js\casefilter.js"))
                 {
                     time = System.IO.File.GetLastWriteTime(GlobalConstants.MiscPath + @"\js\casefilter.js");
-                    strReturn2 = GlobalServices.RequestService.RequestData(WebService.Case, 0, "Case", "GetCaseCategory", new string[] { time.ToString("yyyy-MM-dd HH:mm:ss") });
+                    strReturn2 = GlobalServices.RequestService.RequestData(WebService.Content, 0, "Case", "GetCaseCategory", new string[] { time.ToString("yyyy-MM-dd HH:mm:ss") });
                 }
                 else
                 {
-                    strReturn2 = GlobalServices.RequestService.RequestData(WebService.Case, 0, "Case", "GetCaseCategory", new string[] { "2000-01-01" });
+                    strReturn2 = GlobalServices.RequestService.RequestData(WebService.Content, 0, "Case", "GetCaseCategory", new string[] { "2000-01-01" });
                     GlobalServices.CommonService.WriteTxt(GlobalConstants.MiscPath + @"\js\casefilter.js", "var filterData = {}");
                 }
                 if (!string.IsNullOrEmpty(strReturn2))
@@ -76,11 +76,11 @@ namespace RalsaRio.UpdataDataModule
                 if (System.IO.File.Exists(GlobalConstants.MiscPath + @"\js\patternfilter.js"))
                 {
                     time = System.IO.File.GetLastWriteTime(GlobalConstants.MiscPath + @"\js\patternfilter.js");
-                    strReturn3 = GlobalServices.RequestService.RequestData(WebService.Case, 0, "Pattern", "GetPatternCategory", new string[] { time.ToString("yyyy-MM-dd HH:mm:ss") });
+                    strReturn3 = GlobalServices.RequestService.RequestData(WebService.Content, 0, "Pattern", "GetPatternCategory", new string[] { time.ToString("yyyy-MM-dd HH:mm:ss") });
                 }
                 else
                 {
-                    strReturn3 = GlobalServices.RequestService.RequestData(WebService.Case, 0, "Pattern", "GetPatternCategory", new string[] { "2000-01-01" });
+                    strReturn3 = GlobalServices.RequestService.RequestData(WebService.Content, 0, "Pattern", "GetPatternCategory", new string[] { "2000-01-01" });
                     GlobalServices.CommonService.WriteTxt(GlobalConstants.MiscPath + @"\js\patternfilter.js", "var filterData = {}; var sortData = {}");
                 }
                 if (!string.IsNullOrEmpty(strReturn3))
@@ -110,7 +110,7 @@ namespace RalsaRio.UpdataDataModule
                 }
                 // The answer is written as received, with no variable name added, so the server
                 // must return complete script text.
-                strReturn6 = GlobalServices.RequestService.RequestData(WebService.Case, 0, "Course", "GetCourseCategory", new string[] { time.ToString("yyyy-MM-dd HH:mm:ss") });
+                strReturn6 = GlobalServices.RequestService.RequestData(WebService.Content, 0, "Course", "GetCourseCategory", new string[] { time.ToString("yyyy-MM-dd HH:mm:ss") });
                 if (!string.IsNullOrEmpty(strReturn6))
                 {
                     GlobalServices.CommonService.WriteTxt(GlobalConstants.MiscPath + @"\js\coursefilter.js", strReturn6);
@@ -125,7 +125,7 @@ namespace RalsaRio.UpdataDataModule
                 {
                     GlobalServices.CommonService.WriteTxt(GlobalConstants.MiscPath + strReturn7, "var filterData = {};");
                 }
-                strReturn7 = GlobalServices.RequestService.RequestData(WebService.Case, 0, "Case", "GetMessageType", new string[] { time.ToString("yyyy-MM-dd HH:mm:ss") });
+                strReturn7 = GlobalServices.RequestService.RequestData(WebService.Content, 0, "Case", "GetMessageType", new string[] { time.ToString("yyyy-MM-dd HH:mm:ss") });
                 if (!string.IsNullOrEmpty(strReturn7))
                 {
                     GlobalServices.CommonService.WriteTxt(GlobalConstants.MiscPath + @"\js\messagefilter.js", strReturn7);
@@ -142,7 +142,7 @@ namespace RalsaRio.UpdataDataModule
                     // server returns should define the same names.
                     GlobalServices.CommonService.WriteTxt(GlobalConstants.MiscPath + strReturn8, "var filterData = {};var valueData = {}");
                 }
-                strReturn8 = GlobalServices.RequestService.RequestData(WebService.Case, 0, "Help", "GetExchangeCategory", new string[] { time.ToString("yyyy-MM-dd HH:mm:ss") });
+                strReturn8 = GlobalServices.RequestService.RequestData(WebService.Content, 0, "Help", "GetExchangeCategory", new string[] { time.ToString("yyyy-MM-dd HH:mm:ss") });
                 if (!string.IsNullOrEmpty(strReturn8))
                 {
                     GlobalServices.CommonService.WriteTxt(GlobalConstants.MiscPath + @"\js\exchangefilter.js", strReturn8);
@@ -158,7 +158,7 @@ namespace RalsaRio.UpdataDataModule
                     // The placeholder declares filterData and softData.
                     GlobalServices.CommonService.WriteTxt(GlobalConstants.MiscPath + strReturn9, "var filterData = {};var softData = {}");
                 }
-                strReturn9 = GlobalServices.RequestService.RequestData(WebService.Case, 0, "Material", "GetMaterialCategory", new string[] { time.ToString("yyyy-MM-dd HH:mm:ss") });
+                strReturn9 = GlobalServices.RequestService.RequestData(WebService.Content, 0, "Material", "GetMaterialCategory", new string[] { time.ToString("yyyy-MM-dd HH:mm:ss") });
                 if (!string.IsNullOrEmpty(strReturn9))
                 {
                     GlobalServices.CommonService.WriteTxt(GlobalConstants.MiscPath + @"\js\materialfilter.js", strReturn9);
@@ -173,7 +173,7 @@ namespace RalsaRio.UpdataDataModule
                 {
                     GlobalServices.CommonService.WriteTxt(GlobalConstants.MiscPath + strReturn10, "var filterData = {};var valueData = {}");
                 }
-                strReturn10 = GlobalServices.RequestService.RequestData(WebService.Case, 0, "Share", "GetShareCategory", new string[] { time.ToString("yyyy-MM-dd HH:mm:ss") });
+                strReturn10 = GlobalServices.RequestService.RequestData(WebService.Content, 0, "Share", "GetShareCategory", new string[] { time.ToString("yyyy-MM-dd HH:mm:ss") });
                 if (!string.IsNullOrEmpty(strReturn10))
                 {
                     GlobalServices.CommonService.WriteTxt(GlobalConstants.MiscPath + @"\js\sharefilter.js", strReturn10);
@@ -192,7 +192,7 @@ namespace RalsaRio.UpdataDataModule
                 }
                 // The date is sent inside a JSON string; type 0 selects interests and type 1
                 // specialties. Both use the same server method.
-                strReturn11 = GlobalServices.RequestService.RequestData(WebService.User, 0, "User", "GetInterestSpecTagCategory", new string[] { "{\"date\":\"" + time.ToString("yyyy-MM-dd HH:mm:ss") + "\",\"type\":0}" });
+                strReturn11 = GlobalServices.RequestService.RequestData(WebService.Account, 0, "User", "GetInterestSpecTagCategory", new string[] { "{\"date\":\"" + time.ToString("yyyy-MM-dd HH:mm:ss") + "\",\"type\":0}" });
                 if (!string.IsNullOrEmpty(strReturn11))
                 {
                     GlobalServices.CommonService.WriteTxt(GlobalConstants.MiscPath + @"\js\interestfilter.js", strReturn11);
@@ -207,7 +207,7 @@ namespace RalsaRio.UpdataDataModule
                 {
                     GlobalServices.CommonService.WriteTxt(GlobalConstants.MiscPath + strReturn12, "gVar.specfilter = {}");
                 }
-                strReturn12 = GlobalServices.RequestService.RequestData(WebService.User, 0, "User", "GetInterestSpecTagCategory", new string[] { "{\"date\":\"" + time.ToString("yyyy-MM-dd HH:mm:ss") + "\",\"type\":1}" });
+                strReturn12 = GlobalServices.RequestService.RequestData(WebService.Account, 0, "User", "GetInterestSpecTagCategory", new string[] { "{\"date\":\"" + time.ToString("yyyy-MM-dd HH:mm:ss") + "\",\"type\":1}" });
                 if (!string.IsNullOrEmpty(strReturn12))
                 {
                     GlobalServices.CommonService.WriteTxt(GlobalConstants.MiscPath + @"\js\specfilter.js", strReturn12);

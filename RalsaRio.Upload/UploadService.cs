@@ -84,7 +84,7 @@ namespace RalsaRio.Upload
                 GlobalServices.EventService.PublishEvent("ShowStartUploadMsg", Path.GetFileName(task[0]));
                 try
                 {
-                    using (HttpClient client = new HttpClient(GlobalStates.thisCookie))
+                    using (HttpClient client = new HttpClient(GlobalStates.Cookies))
                     {
                         client.Proxy = GlobalStates.Proxy;
                         client.UploadFile(task[1], task[0]);

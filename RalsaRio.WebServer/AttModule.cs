@@ -27,7 +27,7 @@ namespace RalsaRio.WebServer
                 path = Path.GetFileNameWithoutExtension(request.QueryString["path"]);
                 extension = Path.GetExtension(request.QueryString["path"]);
                 string str3 = $"{GlobalConstants.DataPath}\\{path.Substring(0, 2)}\\{path}";
-                if (GlobalStates.AttPool.ContainsKey(path) && GlobalStates.dTaskDatas.ContainsKey(path))
+                if (GlobalStates.AttPool.ContainsKey(path) && GlobalStates.DTaskDatas.ContainsKey(path))
                 {
                     ContentTypeHeader header = null;
                     if (extension.ToLower() == ".swf")
@@ -39,7 +39,7 @@ namespace RalsaRio.WebServer
                         header = new ContentTypeHeader("video/x-flv");
                     }
                     response.ContentType = header;
-                    response.ContentLength.Value = GlobalStates.dTaskDatas[path].Size;
+                    response.ContentLength.Value = GlobalStates.DTaskDatas[path].Size;
                     HttpServer.Messages.ResponseWriter writer = new HttpServer.Messages.ResponseWriter();
                     writer.SendHeaders(context.HttpContext, context.Response);
                     BinaryWriter writer2 = new BinaryWriter(context.HttpContext.Stream);
@@ -69,16 +69,16 @@ namespace RalsaRio.WebServer
                             Thread.Sleep(0x7d0);
                             continue;
                         }
-                        if (GlobalStates.dTaskDatas[path].Size == 0L)
+                        if (GlobalStates.DTaskDatas[path].Size == 0L)
                         {
-                            GlobalStates.dTaskDatas[path].State = DTaskState.Error;
+                            GlobalStates.DTaskDatas[path].State = DTaskState.Failed;
                             break;
                         }
-                        if ((GlobalStates.dTaskDatas[path].State != DTaskState.Downloading) || (num == GlobalStates.dTaskDatas[path].Size))
+                        if ((GlobalStates.DTaskDatas[path].State != DTaskState.Running) || (num == GlobalStates.DTaskDatas[path].Size))
                         {
-                            if (GlobalStates.dTaskDatas[path].State == DTaskState.Downloading)
+                            if (GlobalStates.DTaskDatas[path].State == DTaskState.Running)
                             {
-                                GlobalStates.dTaskDatas[path].State = DTaskState.Finish;
+                                GlobalStates.DTaskDatas[path].State = DTaskState.Finish;
                             }
                             break;
                         }

@@ -57,7 +57,7 @@ namespace RequestModule
         }
         #endregion
 
-        #region 请求数据接口(路由函数) public string RequstData(string moduleName, string commandName, params object[] args)
+        #region 请求数据接口(路由函数) public string RequestData(string moduleName, string commandName, params object[] args)
         /// <summary>
         /// 请求数据接口(路由函数)
         /// </summary>
@@ -65,7 +65,7 @@ namespace RequestModule
         /// <param name="commandName">操作名称</param>
         /// <param name="args">参数</param>
         /// <returns>返回的数据</returns>
-        public string RequstData(string moduleName, string commandName, params object[] args)
+        public string RequestData(string moduleName, string commandName, params object[] args)
         {
             // Any exception becomes null, so a caller cannot tell an unknown module or command
             // from a failed call.
@@ -106,14 +106,14 @@ namespace RequestModule
                 // Both services get the same CookieContainer, so cookies from one are sent with
                 // the other.
                 _accountService = new AccountService.Service();
-                _accountService.Url = GlobalConstants.AccountSerciceURLPri;
+                _accountService.Url = GlobalConstants.AccountServiceURLPri;
                 _accountService.Proxy = GlobalStates.Proxy;
-                _accountService.CookieContainer = GlobalStates.thisCookie;
+                _accountService.CookieContainer = GlobalStates.Cookies;
 
                 _contentService = new ContentService.Service();
                 _contentService.Url = GlobalConstants.ContentServiceURLPri;
                 _contentService.Proxy = GlobalStates.Proxy;
-                _contentService.CookieContainer = GlobalStates.thisCookie;
+                _contentService.CookieContainer = GlobalStates.Cookies;
 
                 // The reply goes through DESDecrypt and is kept as SessionID, the key for every
                 // EncryptString/DecryptString call that follows.
@@ -168,7 +168,7 @@ namespace RequestModule
                 }
                 else
                 {
-                    Thread.Sleep(GlobalConstants.CheckIntervalVistor);
+                    Thread.Sleep(GlobalConstants.CheckIntervalVisitor);
                 }
 
                 try
@@ -485,7 +485,7 @@ namespace RequestModule
                 case WebService.Account:
                     result = _accountService.RequestData(state, moduleName, commandName, args);
                     break;
-                case WebService.Conent:
+                case WebService.Content:
                     result = _contentService.RequestData(state, moduleName, commandName, args);
                     break;
             }

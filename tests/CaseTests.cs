@@ -199,7 +199,7 @@ namespace RalsaRio.Tests
             try
             {
                 DownloadTo100(md5, ".txt", 48);
-                Assert.False(GlobalStates.dTaskDatas[md5].IsPool);
+                Assert.False(GlobalStates.DTaskDatas[md5].IsPool);
 
                 OperateAtt(md5 + ".txt", 48); // Process.Start then opens it where the system has an opener for it
                 Assert.Equal("1. 选中对象 2. 添加动画 3. 设置时间\n", File.ReadAllText(opened));

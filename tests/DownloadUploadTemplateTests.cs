@@ -24,7 +24,7 @@ namespace RalsaRio.Tests
             {
                 Thread.Sleep(100);
             }
-            return GlobalStates.dTaskDatas[md5];
+            return GlobalStates.DTaskDatas[md5];
         }
 
         [Fact]
@@ -37,14 +37,14 @@ namespace RalsaRio.Tests
 
             DTaskData done = Download(md5);
 
-            Assert.Equal(DTaskState.Finished, done.State);
+            Assert.Equal(DTaskState.Completed, done.State);
             Assert.Equal(100, done.Percentage);
             string path = GlobalConstants.DataPath + "\\" + md5.Substring(0, 2) + "\\" + md5;
             Assert.Equal(content, GlobalServices.CommonService.DecryptFile(path));
             Assert.Equal(new FileInfo(path).Length, done.Size);
 
             DTaskData missing = Download("d0missing");
-            Assert.Equal(DTaskState.Error, missing.State);
+            Assert.Equal(DTaskState.Failed, missing.State);
             Assert.False(File.Exists(GlobalConstants.DataPath + "\\d0\\d0missing"));
         }
 
@@ -62,10 +62,10 @@ namespace RalsaRio.Tests
         [Fact]
         public void AQueuedDownloadIsNotFailedAndAStreamEndedOverAFailedOneStaysFailed()
         {
-            GlobalStates.dTaskDatas["queued.png"] = new DTaskData { MD5 = "queued.png", State = DTaskState.NotStarted };
+            GlobalStates.DTaskDatas["queued.png"] = new DTaskData { MD5 = "queued.png", State = DTaskState.NotStarted };
             Assert.Equal("0", ModulePages.Get("/material/GetDownPer?filepath=queued.png"));
 
-            GlobalStates.dTaskDatas["d2failed"] = new DTaskData { MD5 = "d2failed", IsPool = true, State = DTaskState.Failed, Size = 2, Percentage = 50 };
+            GlobalStates.DTaskDatas["d2failed"] = new DTaskData { MD5 = "d2failed", IsPool = true, State = DTaskState.Failed, Size = 2, Percentage = 50 };
             GlobalStates.AttPool["d2failed"] = new byte[2];
             Assert.Equal(2, ModulePages.Get("/playatt?path=d2failed.flv").Length);
             Assert.Equal("{\"d2failed\":-1}", ModulePages.Get("/case/GetDownAttPer", ModulePages.JsonParameter("{\"md5\":[\"d2failed\"]}")));

@@ -85,10 +85,10 @@ namespace RalsaRio.Tests
             service.ConnectServer();
             Reply("Test", "Echo", "{\"state\":{state},\"got\":{arg0}}");
 
-            JObject a = JObject.Parse(service.RequestData(WebService.Data, 1, "Test", "Echo", "{\"n\":1}"));
-            JObject put = JObject.Parse(service.RequestData(WebService.PMSServer, RequestHttpVerb.PUT, "Test", "Echo", "{\"n\":2}"));
-            JObject post = JObject.Parse(service.RequestData(WebService.PMSServer, RequestHttpVerb.POST, "Test", "Echo", "{\"n\":3}"));
-            JObject b = JObject.Parse(service.RequestData(WebService.UserWebApi, approveRequired: true, controller: "Test", action: "Echo", postType: PostType.Json, args: "{\"n\":4}"));
+            JObject a = JObject.Parse(service.RequestData(WebService.Account, 1, "Test", "Echo", "{\"n\":1}"));
+            JObject put = JObject.Parse(service.RequestData(WebService.Content, RequestHttpVerb.PUT, "Test", "Echo", "{\"n\":2}"));
+            JObject post = JObject.Parse(service.RequestData(WebService.Content, RequestHttpVerb.POST, "Test", "Echo", "{\"n\":3}"));
+            JObject b = JObject.Parse(service.RequestData(WebService.Content, approveRequired: true, controller: "Test", action: "Echo", postType: PostType.Json, args: "{\"n\":4}"));
 
             Assert.Equal(new[] { "1:1", "2:1", "3:0", "4:1" }, new[] { a, put, post, b }.Select(j => j["got"]["n"] + ":" + j["state"]));
         }
@@ -99,9 +99,9 @@ namespace RalsaRio.Tests
             IRequestService service = GlobalServices.RequestService;
             service.ConnectServer();
             string json = "{\"LoginName\":\"demo\",\"newPassword\":\"x\",\"agnPassword\":\"x\",\"authcode\":\"0000\"}";
-            string routed = service.RequstData("User", "ResetPassword", json);
+            string routed = service.RequestData("User", "ResetPassword", json);
             Assert.NotNull(routed);
-            Assert.Equal(service.RequestData(WebService.User, 0, "User", "ResetPassword", json), routed);
+            Assert.Equal(service.RequestData(WebService.Account, 0, "User", "ResetPassword", json), routed);
         }
     }
 }

@@ -81,7 +81,7 @@ namespace RalsaRio.Tests
         public void PlayattStreamsThePooledAttachmentThatItsQueryNames()
         {
             GlobalStates.AttPool["ab12"] = new byte[] { 1, 2, 3 };
-            GlobalStates.dTaskDatas["ab12"] = new DTaskData { Size = 3, State = DTaskState.Downloading };
+            GlobalStates.DTaskDatas["ab12"] = new DTaskData { Size = 3, State = DTaskState.Running };
 
             using (HttpWebResponse response = Request("/playatt?path=ab12.flv"))
             {

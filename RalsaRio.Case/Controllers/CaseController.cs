@@ -284,9 +284,9 @@ namespace RalsaRio.Case.Controllers
                             tdata = new DTaskData() { URL = GlobalConstants.DownloadURL + "?path=" + md5, MD5 = md5, IsPool = false, CaseId = Parameters["caseid"], CaseTitle = Parameters["casetitle"], ModuleId = 1, ModuleName = "案例", IsEncrypt = true, FileName = Parameters["filename"], Name = Parameters["attachsubject"] };
                         }
                         //附件检查置顶状态
-                        if (GlobalStates.dTaskDatas.ContainsKey(md5))
+                        if (GlobalStates.DTaskDatas.ContainsKey(md5))
                         {
-                            GlobalStates.dTaskDatas[md5].State = DTaskState.Retry;
+                            GlobalStates.DTaskDatas[md5].State = DTaskState.Retry;
                         }
                         int result = GlobalServices.DownloadCenterService.AddDownloadTask(tdata);
                         if (result == 1)
@@ -303,7 +303,7 @@ namespace RalsaRio.Case.Controllers
                 }
                 if (ext.ToLower() == ".swf" || ext.ToLower() == ".flv")
                 {
-                    string result = GlobalServices.RequestService.RequestData(WebService.Active, 1, "Account", "AddMemberExperience", new string[] { "{\"operid\":" + "4" + "}" });
+                    string result = GlobalServices.RequestService.RequestData(WebService.Account, 1, "Account", "AddMemberExperience", new string[] { "{\"operid\":" + "4" + "}" });
                     return new StringContent("{\"code\":4,\"msg\":\"/case/playatt?size=" + size + "&v=" + DateTime.Now.Ticks + "&caseid=" + caseid + "&md5=" + crc32 + "\",\"lrc\":\"" + GlobalStates.WebServerUrl + "/lrc/" + md5 + ".xml\",\"result\":" + result + "}");
                 }
                 //直接打开文件
@@ -467,17 +467,17 @@ namespace RalsaRio.Case.Controllers
             foreach (JToken item in md5)
             {
                 JValue jv = (JValue)item;
-                if (GlobalStates.dTaskDatas.ContainsKey(jv.Value<string>()))
+                if (GlobalStates.DTaskDatas.ContainsKey(jv.Value<string>()))
                 {
-                    if (GlobalStates.dTaskDatas[jv.Value<string>()].State == DTaskState.Error || GlobalStates.dTaskDatas[jv.Value<string>()].State == DTaskState.Retry)
+                    if (GlobalStates.DTaskDatas[jv.Value<string>()].State == DTaskState.Failed || GlobalStates.DTaskDatas[jv.Value<string>()].State == DTaskState.Retry)
                     {
                         jo.Add(jv.Value<string>(), -1);
                     }
-                    else if (GlobalStates.dTaskDatas[jv.Value<string>()].State == DTaskState.Finished)
+                    else if (GlobalStates.DTaskDatas[jv.Value<string>()].State == DTaskState.Completed)
                     {
                         jo.Add(jv.Value<string>(), 100);
                     }
-                    else { jo.Add(jv.Value<string>(), GlobalStates.dTaskDatas[jv.Value<string>()].Percentage); }
+                    else { jo.Add(jv.Value<string>(), GlobalStates.DTaskDatas[jv.Value<string>()].Percentage); }
                 }
                 else
                 {
@@ -546,7 +546,7 @@ namespace RalsaRio.Case.Controllers
                 return new StringContent(@"{""code"":0,""msg"":0}");
             }
             string json = "{\"contentid\":" + Parameters["caseid"] + ",\"ctype\":" + 1 + "}";
-            string result = GlobalServices.RequestService.RequestData(WebService.Active, 1, "User", "GetFavState", json);
+            string result = GlobalServices.RequestService.RequestData(WebService.Account, 1, "User", "GetFavState", json);
             return new StringContent(result);
         }
         #endregion
@@ -579,7 +579,7 @@ namespace RalsaRio.Case.Controllers
             }
             JObject jo = JObject.Parse(Parameters["json"]);
             jo.Add("ctype", 1);
-            string result = GlobalServices.RequestService.RequestData(WebService.Active, 1, "User", "GetFavoriteList", JsonConvert.SerializeObject(jo));
+            string result = GlobalServices.RequestService.RequestData(WebService.Account, 1, "User", "GetFavoriteList", JsonConvert.SerializeObject(jo));
             return new StringContent(result);
         }
         #endregion
@@ -598,7 +598,7 @@ namespace RalsaRio.Case.Controllers
             JObject jo = JObject.Parse(Parameters["json"]);
             jo.Add("ctype", 1);
             jo.Add("isbuy", -1);
-            string result = GlobalServices.RequestService.RequestData(WebService.Active, 1, @"User", @"GetUsedList", JsonConvert.SerializeObject(jo));
+            string result = GlobalServices.RequestService.RequestData(WebService.Account, 1, @"User", @"GetUsedList", JsonConvert.SerializeObject(jo));
             return new StringContent(result);
         }
         #endregion

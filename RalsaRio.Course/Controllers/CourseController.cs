@@ -57,7 +57,7 @@ namespace RalsaRio.Course.Controllers
             // The course id is parsed with the invariant culture; a missing or non-numeric
             // "courseid" throws and ends in the error redirect.
             var courseQuery = new JObject(new JProperty("courseid", long.Parse(Parameters["courseid"], System.Globalization.CultureInfo.InvariantCulture)));
-            var rs = GlobalServices.RequestService.RequestData(WebService.RalsaRioFarm, 0, "Course", "GetCourse", new[] { courseQuery.ToString(Formatting.None) });
+            var rs = GlobalServices.RequestService.RequestData(WebService.Content, 0, "Course", "GetCourse", new[] { courseQuery.ToString(Formatting.None) });
             var js = JObject.Parse(rs);
             ViewData["CourseTitle"] = js["query"]["CourseTitle"].Value<string>();
             ViewData["Memo"] = js["query"]["Memo"].Value<string>();
@@ -123,13 +123,13 @@ namespace RalsaRio.Course.Controllers
 
         public IActionResult GetCourseList()
         {
-            var rs = GlobalServices.RequestService.RequestData(WebService.RalsaRioFarm, 0, "Course", "GetCourseList", new[] { Parameters["json"] });
+            var rs = GlobalServices.RequestService.RequestData(WebService.Content, 0, "Course", "GetCourseList", new[] { Parameters["json"] });
             return new StringContent(rs);
         }
 
         public IActionResult GetChapterList()
         {
-            var rs = GlobalServices.RequestService.RequestData(WebService.RalsaRioFarm, 0, "Course", "GetChapterList", new[] { Parameters["json"] });
+            var rs = GlobalServices.RequestService.RequestData(WebService.Content, 0, "Course", "GetChapterList", new[] { Parameters["json"] });
             return new StringContent(rs);
         }
 
@@ -143,7 +143,7 @@ namespace RalsaRio.Course.Controllers
 
         public IActionResult UpdateCourseBuyCount()
         {
-            var rs = GlobalServices.RequestService.RequestData(WebService.RalsaRioFarm, 0, "Course", "UpdateCourseBuyCount", new[] { Parameters["json"] });
+            var rs = GlobalServices.RequestService.RequestData(WebService.Content, 0, "Course", "UpdateCourseBuyCount", new[] { Parameters["json"] });
             // The remote reply is not returned; the view is rendered either way.
             return Render();
         }
@@ -152,7 +152,7 @@ namespace RalsaRio.Course.Controllers
         {
             var json = Parameters["json"];
             var js = JObject.Parse(json);
-            var result = GlobalServices.RequestService.RequestData(WebService.RalsaRioFarm, 0, "Course", "GetBuyCourseInfo", new[] { Parameters["json"] });
+            var result = GlobalServices.RequestService.RequestData(WebService.Content, 0, "Course", "GetBuyCourseInfo", new[] { Parameters["json"] });
             return new StringContent(result);
         }
     }

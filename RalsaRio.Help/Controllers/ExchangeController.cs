@@ -46,7 +46,7 @@ namespace RalsaRio.Help.Controllers
         public IActionResult exchangedetail()
         {
             string strJson =
-                GlobalServices.RequestService.RequestData(WebService.UserServer, 1, "Help", "GetOneExchangeTopicPost",
+                GlobalServices.RequestService.RequestData(WebService.Content, 1, "Help", "GetOneExchangeTopicPost",
                                                           new[] { JsonConvert.SerializeObject(new JObject { { "topicid", JsonId(Parameters["topicid"]) } }) });
             JObject jObj = JObject.Parse(strJson);
             ViewData["json"] = strJson;
@@ -62,7 +62,7 @@ namespace RalsaRio.Help.Controllers
         public IActionResult exchangetalk()
         {
             string strJson =
-               GlobalServices.RequestService.RequestData(WebService.UserServer, 1, "Help", "GetExchangePostForTalk",
+               GlobalServices.RequestService.RequestData(WebService.Content, 1, "Help", "GetExchangePostForTalk",
                                                          new[] { JsonConvert.SerializeObject(new JObject { { "topicid", JsonId(Parameters["topicid"]) }, { "parentid", JsonId(Parameters["parentid"]) } }) });
             JObject jObj = JObject.Parse(strJson);
             ViewData["title"] = jObj.SelectToken("topic.title").Value<string>();
@@ -90,7 +90,7 @@ namespace RalsaRio.Help.Controllers
         //得到私有货币余额
         public IActionResult GetPrivateSEMoney()
         {
-            string strXml = GlobalServices.RequestService.RequestData(WebService.UserServer, 1, "Help", "GetPrivateSEMoney", new string[] { });
+            string strXml = GlobalServices.RequestService.RequestData(WebService.Content, 1, "Help", "GetPrivateSEMoney", new string[] { });
             return new StringContent(strXml);
         }
 
@@ -98,7 +98,7 @@ namespace RalsaRio.Help.Controllers
         public IActionResult GetAllExchangeTopicList()
         {
             string strJson =
-                GlobalServices.RequestService.RequestData(WebService.UserServer, 1, "Help", "GetAllExchangeTopicList",
+                GlobalServices.RequestService.RequestData(WebService.Content, 1, "Help", "GetAllExchangeTopicList",
                                                           new[] { Parameters["json"] });
             return new StringContent(strJson);
         }
@@ -107,7 +107,7 @@ namespace RalsaRio.Help.Controllers
         public IActionResult GetMyExchangeTopicList()
         {
             string strJson =
-                GlobalServices.RequestService.RequestData(WebService.UserServer, 1, "Help", "GetMyExchangeTopicList",
+                GlobalServices.RequestService.RequestData(WebService.Content, 1, "Help", "GetMyExchangeTopicList",
                                                           new[] { Parameters["json"] });
             return new StringContent(strJson);
         }
@@ -116,7 +116,7 @@ namespace RalsaRio.Help.Controllers
         public IActionResult GetJoinExchangeTopicList()
         {
             string strJson =
-                GlobalServices.RequestService.RequestData(WebService.UserServer, 1, "Help", "GetJoinExchangeTopicList",
+                GlobalServices.RequestService.RequestData(WebService.Content, 1, "Help", "GetJoinExchangeTopicList",
                                                           new[] { Parameters["json"] });
             return new StringContent(strJson);
         }
@@ -125,7 +125,7 @@ namespace RalsaRio.Help.Controllers
         public IActionResult GetSearchExchangeTopicList()
         {
             string strJson =
-                GlobalServices.RequestService.RequestData(WebService.UserServer, 1, "Help", "GetSearchExchangeTopicList",
+                GlobalServices.RequestService.RequestData(WebService.Content, 1, "Help", "GetSearchExchangeTopicList",
                                                           new[] { Parameters["json"] });
             return new StringContent(strJson);
         }
@@ -136,7 +136,7 @@ namespace RalsaRio.Help.Controllers
             JObject jObj = JObject.Parse(Parameters["json"]);
             jObj["body"].Replace(jObj["body"].Value<String>().Replace(GlobalStates.WebServerUrl, ""));
             jObj["title"].Replace(HttpUtility.HtmlEncode(jObj["title"].Value<string>()));
-            String strJson = GlobalServices.RequestService.RequestData(WebService.UserServer, 1, "Help", "InsertExchangeTopic", new[] { JsonConvert.SerializeObject(jObj) });
+            String strJson = GlobalServices.RequestService.RequestData(WebService.Content, 1, "Help", "InsertExchangeTopic", new[] { JsonConvert.SerializeObject(jObj) });
             return new StringContent(strJson);
         }
 
@@ -146,7 +146,7 @@ namespace RalsaRio.Help.Controllers
             JObject jObj = JObject.Parse(Parameters["json"]);
             jObj["body"].Replace(jObj["body"].Value<String>().Replace(GlobalStates.WebServerUrl, ""));
             jObj["title"].Replace(HttpUtility.HtmlEncode(jObj["title"].Value<string>()));
-            String strJson = GlobalServices.RequestService.RequestData(WebService.UserServer, 1, "Help", "InsertReplyExchangeTopic", new[] { JsonConvert.SerializeObject(jObj) });
+            String strJson = GlobalServices.RequestService.RequestData(WebService.Content, 1, "Help", "InsertReplyExchangeTopic", new[] { JsonConvert.SerializeObject(jObj) });
             return new StringContent(strJson);
         }
 
@@ -157,7 +157,7 @@ namespace RalsaRio.Help.Controllers
             JObject jObj = JObject.Parse(Parameters["json"]);
             jObj.Add("state", 3);
             jObj.Add("islock", -1);
-            String strJson = GlobalServices.RequestService.RequestData(WebService.UserServer, 1, "Help", "UpdateExchangeTopicState", new[] { JsonConvert.SerializeObject(jObj) });
+            String strJson = GlobalServices.RequestService.RequestData(WebService.Content, 1, "Help", "UpdateExchangeTopicState", new[] { JsonConvert.SerializeObject(jObj) });
             return new StringContent(strJson);
         }
 
@@ -167,7 +167,7 @@ namespace RalsaRio.Help.Controllers
 
             JObject jObj = JObject.Parse(Parameters["json"]);
             jObj.Add("state", -1);
-            String strJson = GlobalServices.RequestService.RequestData(WebService.UserServer, 1, "Help", "UpdateExchangeTopicState", new[] { JsonConvert.SerializeObject(jObj) });
+            String strJson = GlobalServices.RequestService.RequestData(WebService.Content, 1, "Help", "UpdateExchangeTopicState", new[] { JsonConvert.SerializeObject(jObj) });
             return new StringContent(strJson);
 
         }
@@ -176,28 +176,28 @@ namespace RalsaRio.Help.Controllers
         //删除回答
         public IActionResult UpdateExchangePostState()
         {
-            String strJson = GlobalServices.RequestService.RequestData(WebService.UserServer, 1, "Help", "UpdateExchangePostState", new[] { Parameters["json"] });
+            String strJson = GlobalServices.RequestService.RequestData(WebService.Content, 1, "Help", "UpdateExchangePostState", new[] { Parameters["json"] });
             return new StringContent(strJson);
         }
 
         //打赏SE币
         public IActionResult RewardSEMoney()
         {
-            String strJson = GlobalServices.RequestService.RequestData(WebService.UserServer, 1, "Help", "RewardSEMoney", new[] { Parameters["json"] });
+            String strJson = GlobalServices.RequestService.RequestData(WebService.Content, 1, "Help", "RewardSEMoney", new[] { Parameters["json"] });
             return new StringContent(strJson);
         }
 
         //选择最终答案
         public IActionResult SelectedAnswer()
         {
-            String strJson = GlobalServices.RequestService.RequestData(WebService.UserServer, 1, "Help", "SelectedAnswer", new[] { Parameters["json"] });
+            String strJson = GlobalServices.RequestService.RequestData(WebService.Content, 1, "Help", "SelectedAnswer", new[] { Parameters["json"] });
             return new StringContent(strJson);
         }
 
         //根据问答ID获取新的评论
         public IActionResult GetNewExchangePostForTalk()
         {
-            String strJson = GlobalServices.RequestService.RequestData(WebService.UserServer, 1, "Help", "GetNewExchangePostForTalk", new[] { Parameters["json"] });
+            String strJson = GlobalServices.RequestService.RequestData(WebService.Content, 1, "Help", "GetNewExchangePostForTalk", new[] { Parameters["json"] });
             return new StringContent(strJson);
         }
 
@@ -209,7 +209,7 @@ namespace RalsaRio.Help.Controllers
                 return new StringContent("{\"code\":3,\"msg\":\"请先登录\"}");
             }
             String jtypeContainer = JsonConvert.SerializeObject(new JObject { { "contentid", JsonId(Parameters["topicid"]) }, { "ctype", 2 } });
-            String state = GlobalServices.RequestService.RequestData(WebService.MainServer, 1, "User", "InsertFavorite", new[] { jtypeContainer });
+            String state = GlobalServices.RequestService.RequestData(WebService.Account, 1, "User", "InsertFavorite", new[] { jtypeContainer });
             return new StringContent(state);
         }
 
@@ -221,7 +221,7 @@ namespace RalsaRio.Help.Controllers
                 return new StringContent("{\"code\":0,\"msg\":0}");
             }
             String jtypeContainer = JsonConvert.SerializeObject(new JObject { { "contentid", JsonId(Parameters["topicid"]) }, { "ctype", 2 } });
-            String state = GlobalServices.RequestService.RequestData(WebService.MainServer, 1, "User", "GetFavState", new[] { jtypeContainer });
+            String state = GlobalServices.RequestService.RequestData(WebService.Account, 1, "User", "GetFavState", new[] { jtypeContainer });
             return new StringContent(state);
         }
 
@@ -232,7 +232,7 @@ namespace RalsaRio.Help.Controllers
             {
                 return new StringContent("");
             }
-            String strJson = GlobalServices.RequestService.RequestData(WebService.UserServer, 1, "Help", "GetExchangeFavList", new[] { Parameters["json"] });
+            String strJson = GlobalServices.RequestService.RequestData(WebService.Content, 1, "Help", "GetExchangeFavList", new[] { Parameters["json"] });
             return new StringContent(strJson);
         }
 
@@ -243,7 +243,7 @@ namespace RalsaRio.Help.Controllers
             jObj["body"].Replace(jObj["body"].Value<String>().Replace(GlobalStates.WebServerUrl, ""));
             jObj["title"].Replace(HttpUtility.HtmlEncode(jObj["title"].Value<string>()));
             String strJson =
-                GlobalServices.RequestService.RequestData(WebService.UserServer, 1, "Help",
+                GlobalServices.RequestService.RequestData(WebService.Content, 1, "Help",
                                                           "InsertReplyExchangePost",
                                                           new[] { JsonConvert.SerializeObject(jObj) });
             return new StringContent(strJson);
@@ -252,7 +252,7 @@ namespace RalsaRio.Help.Controllers
         //修改问题的分类
         public IActionResult ChangeExchangeCategory()
         {
-            String strJson = GlobalServices.RequestService.RequestData(WebService.UserServer, 1, "Help", "ChangeExchangeCategory", new[] { Parameters["json"] });
+            String strJson = GlobalServices.RequestService.RequestData(WebService.Content, 1, "Help", "ChangeExchangeCategory", new[] { Parameters["json"] });
             return new StringContent(strJson);
         }
         #endregion

@@ -39,7 +39,7 @@ namespace RalsaRio.Help.Models
 				}
 			}
 			jObject.Add("nickname", GlobalStates.NickName);
-			string str = GlobalServices.RequestService.RequestData(WebService.Help, 1, "Help", "InsertNewQuestion", new string[] { JsonConvert.SerializeObject(jObject) });
+			string str = GlobalServices.RequestService.RequestData(WebService.Content, 1, "Help", "InsertNewQuestion", new string[] { JsonConvert.SerializeObject(jObject) });
 			jObject = JObject.Parse(str);
 			if (jObject["code"].Value<int>() == 1)
 			{
@@ -134,7 +134,7 @@ namespace RalsaRio.Help.Models
                     }
 				}
 				jObject.Add("nickname", GlobalStates.NickName);
-				string str = GlobalServices.RequestService.RequestData(WebService.Help, 1, "Help", "ReplyQuestion", new string[] { JsonConvert.SerializeObject(jObject) });
+				string str = GlobalServices.RequestService.RequestData(WebService.Content, 1, "Help", "ReplyQuestion", new string[] { JsonConvert.SerializeObject(jObject) });
 				jObject = JObject.Parse(str);
 				if (jObject["code"].Value<int>() == 1)
 				{
@@ -168,7 +168,7 @@ namespace RalsaRio.Help.Models
 
 		public static string SelectedQuestion(string json)
 		{
-			string str = GlobalServices.RequestService.RequestData(WebService.Help, 1, "Help", "SelectedQuestion", new string[] { json });
+			string str = GlobalServices.RequestService.RequestData(WebService.Content, 1, "Help", "SelectedQuestion", new string[] { json });
 			return str;
 		}
 
@@ -365,7 +365,7 @@ namespace RalsaRio.Help.Models
 			string str;
 			try
 			{
-				string str1 = GlobalServices.RequestService.RequestData(WebService.Help, 1, "Help", "GetQuestionBodyForChat", new string[] { json });
+				string str1 = GlobalServices.RequestService.RequestData(WebService.Content, 1, "Help", "GetQuestionBodyForChat", new string[] { json });
 				JObject jObject = JObject.Parse(str1);
 				if (jObject.SelectToken("atts[0]") != null)
 				{
@@ -396,7 +396,7 @@ namespace RalsaRio.Help.Models
 			string str;
 			try
 			{
-				string str1 = GlobalServices.RequestService.RequestData(WebService.Help, 1, "Help", "GetNewAnswerBodyForChat", new string[] { json });
+				string str1 = GlobalServices.RequestService.RequestData(WebService.Content, 1, "Help", "GetNewAnswerBodyForChat", new string[] { json });
 				JObject jObject = JObject.Parse(str1);
 				if (jObject.SelectToken("atts[0]") != null)
 				{

@@ -110,9 +110,9 @@ namespace RalsaRio.Material.Controllers
                             FileName = filePath,
                             Name = filePath
                         };
-                        if (GlobalStates.dTaskDatas.ContainsKey(filePath))
+                        if (GlobalStates.DTaskDatas.ContainsKey(filePath))
                         {
-                            GlobalStates.dTaskDatas[filePath].State = DTaskState.Copying;
+                            GlobalStates.DTaskDatas[filePath].State = DTaskState.Copying;
                         }
                         int res = GlobalServices.DownloadCenterService.AddDownloadTask(dtaskData);
                         if (res == -1)
@@ -482,7 +482,7 @@ namespace RalsaRio.Material.Controllers
             {
                 JObject para = JObject.Parse(Parameters["json"]);
                 para.Add("ctype", 3);
-                var pppResult = GlobalServices.RequestService.RequestData(WebService.AppPlat, 1, "User", "GetFavoriteList", JsonConvert.SerializeObject(para));
+                var pppResult = GlobalServices.RequestService.RequestData(WebService.Account, 1, "User", "GetFavoriteList", JsonConvert.SerializeObject(para));
                 return new StringContent(pppResult);
             }
             else
@@ -498,7 +498,7 @@ namespace RalsaRio.Material.Controllers
                 JObject para = JObject.Parse(Parameters["json"]);
                 para.Add("ctype", 3);
                 para.Add("isbuy", -1);
-                var pppResult = GlobalServices.RequestService.RequestData(WebService.AppPlat, 1, "User", "GetUsedList", JsonConvert.SerializeObject(para));
+                var pppResult = GlobalServices.RequestService.RequestData(WebService.Account, 1, "User", "GetUsedList", JsonConvert.SerializeObject(para));
                 return new StringContent(pppResult);
             }
             else
@@ -512,7 +512,7 @@ namespace RalsaRio.Material.Controllers
             if (GlobalStates.IsActiveServerLogined)
             {
                 string json = "{\"contentid\":" + Parameters["mid"] + ",\"ctype\":" + (int)3 + "}";
-                var pppResult = GlobalServices.RequestService.RequestData(WebService.AppPlat, 1, "User", "GetFavState", json);
+                var pppResult = GlobalServices.RequestService.RequestData(WebService.Account, 1, "User", "GetFavState", json);
                 return new StringContent(pppResult);
             }
             else
@@ -525,17 +525,17 @@ namespace RalsaRio.Material.Controllers
         public IActionResult GetDownPer()
         {
             string mID = Parameters["filepath"];
-            if (GlobalStates.dTaskDatas.ContainsKey(mID))
+            if (GlobalStates.DTaskDatas.ContainsKey(mID))
             {
-                if (GlobalStates.dTaskDatas[mID].State == DTaskState.Fail || GlobalStates.dTaskDatas[mID].State == DTaskState.Copying)
+                if (GlobalStates.DTaskDatas[mID].State == DTaskState.Failed || GlobalStates.DTaskDatas[mID].State == DTaskState.Copying)
                 {
                     return new StringContent("-1");
                 }
-                if (GlobalStates.dTaskDatas[mID].State == DTaskState.Success)
+                if (GlobalStates.DTaskDatas[mID].State == DTaskState.Completed)
                 {
                     return new StringContent("100");
                 }
-                return new StringContent(GlobalStates.dTaskDatas[mID].Percentage.ToString());
+                return new StringContent(GlobalStates.DTaskDatas[mID].Percentage.ToString());
             }
             return new StringContent("-1");
         }

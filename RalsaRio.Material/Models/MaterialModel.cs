@@ -19,7 +19,7 @@ namespace RalsaRio.Material.Models
             try
             {
                 string result = GlobalServices.RequestService.RequestData(
-                    WebService.TemplateLib, 
+                    WebService.Content, 
                     0, 
                     "Material",
                     "GetMaterialList", 
@@ -96,7 +96,7 @@ namespace RalsaRio.Material.Models
             else 
             {
                 GlobalServices.RequestService.RequestData(
-                    WebService.TemplateLib,
+                    WebService.Content,
                     1,
                     "Material",
                     "UpdateMaterialDownCount",
@@ -104,7 +104,7 @@ namespace RalsaRio.Material.Models
                 );
 
                 return GlobalServices.RequestService.RequestData(
-                    WebService.AppPlat,
+                    WebService.Account,
                     1,
                     "User",
                     "InsertUsed",
@@ -121,7 +121,7 @@ namespace RalsaRio.Material.Models
             else 
             {
                 return GlobalServices.RequestService.RequestData(
-                    WebService.AppPlat,
+                    WebService.Account,
                     1,
                     "User",
                     "InsertFavorite",
@@ -137,7 +137,7 @@ namespace RalsaRio.Material.Models
                 return ReturnJsonResult(1, GlobalServices.MessageResourceService.GetResourceString("NotActiveServerLoginedAlert"));
             }
             return GlobalServices.RequestService.RequestData(
-                WebService.TemplateLib, 
+                WebService.Content, 
                 1, 
                 "Material", 
                 "CheckMaterialPermission", 

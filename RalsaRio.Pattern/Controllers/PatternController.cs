@@ -49,7 +49,7 @@ namespace RalsaRio.Pattern.Controllers
 
         public IActionResult GetPatternList()
         {
-            string result = GlobalServices.RequestService.RequestData(WebService.AppPublic, 0, "Pattern", "GetPatternList",
+            string result = GlobalServices.RequestService.RequestData(WebService.Content, 0, "Pattern", "GetPatternList",
                 new string[] { GlobalServices.CommonService.HtmlDecode(Parameters["json"]) });
             return new StringContent(result);
         }
@@ -72,7 +72,7 @@ namespace RalsaRio.Pattern.Controllers
             ViewData["resurl"] = GlobalConstants.ResURL;
             #endregion
 
-            string result = GlobalServices.RequestService.RequestData(WebService.AppPublic, 0, "Pattern", "GetPattern",
+            string result = GlobalServices.RequestService.RequestData(WebService.Content, 0, "Pattern", "GetPattern",
                 new string[] { "{\"pid\":" + Parameters["pid"] + "}" });
             JObject json = JObject.Parse(result);
 
@@ -138,7 +138,7 @@ namespace RalsaRio.Pattern.Controllers
         #region 报表搜索
         public IActionResult SearchPatternList()
         {
-            string result = GlobalServices.RequestService.RequestData(WebService.AppPublic, 0, "Pattern", "SearchPatternList",
+            string result = GlobalServices.RequestService.RequestData(WebService.Content, 0, "Pattern", "SearchPatternList",
                 new string[] { Parameters["json"] });
             return new StringContent(result);
         }
@@ -189,7 +189,7 @@ namespace RalsaRio.Pattern.Controllers
             json.Add("ctype", (int)GlobalEnums.ProductType.Pattern);
             #endregion
 
-            string result = GlobalServices.RequestService.RequestData(WebService.AppUser, 1, "User", "GetFavoriteList",
+            string result = GlobalServices.RequestService.RequestData(WebService.Account, 1, "User", "GetFavoriteList",
                 new string[] { JsonConvert.SerializeObject(json) });
 
             return new StringContent(result);
@@ -208,7 +208,7 @@ namespace RalsaRio.Pattern.Controllers
             json.Add("ctype", (int)GlobalEnums.ProductType.Pattern);
             #endregion
 
-            string result = GlobalServices.RequestService.RequestData(WebService.AppUser, 1, "User", "GetUsedList",
+            string result = GlobalServices.RequestService.RequestData(WebService.Account, 1, "User", "GetUsedList",
                 new string[] { JsonConvert.SerializeObject(json) });
 
             return new StringContent(result);
@@ -222,7 +222,7 @@ namespace RalsaRio.Pattern.Controllers
             }
 
             string json = "{\"contentid\":" + Parameters["pid"] + ",\"ctype\":" + (int)GlobalEnums.ProductType.Pattern + "}";
-            string result = GlobalServices.RequestService.RequestData(WebService.AppUser, 1, "User", "GetFavState", new string[] { json });
+            string result = GlobalServices.RequestService.RequestData(WebService.Account, 1, "User", "GetFavState", new string[] { json });
 
             return new StringContent(result);
         }
@@ -266,9 +266,9 @@ namespace RalsaRio.Pattern.Controllers
                         dataTask.IsEncrypt = true;
                         dataTask.FileName = jobj["FilePath"].Value<string>();
                         dataTask.Name = jobj["FilePath"].Value<string>();
-                        if (GlobalStates.dTaskDatas.ContainsKey(jobj["FilePath"].Value<string>()))
+                        if (GlobalStates.DTaskDatas.ContainsKey(jobj["FilePath"].Value<string>()))
                         {
-                            GlobalStates.dTaskDatas[jobj["FilePath"].Value<string>()].State = DTaskState.NotStarted;
+                            GlobalStates.DTaskDatas[jobj["FilePath"].Value<string>()].State = DTaskState.NotStarted;
                         }
                         int result = GlobalServices.DownloadCenterService.AddDownloadTask(dataTask);
                         #endregion
@@ -276,7 +276,7 @@ namespace RalsaRio.Pattern.Controllers
                         if (result == 1)
                         {
                             string param = ("{\"attid\":" + attid + "}");
-                            GlobalServices.RequestService.RequestData(WebService.AppPublic, 1, "Pattern", "UpdatePatternAttDownCount", new string[] { param });
+                            GlobalServices.RequestService.RequestData(WebService.Content, 1, "Pattern", "UpdatePatternAttDownCount", new string[] { param });
                         }
                         else if (result == -1)
                         {
@@ -308,21 +308,21 @@ namespace RalsaRio.Pattern.Controllers
         public IActionResult GetDownPer()
         {
             string filePath = Parameters["filepath"];
-            if (GlobalStates.dTaskDatas.ContainsKey(filePath))
+            if (GlobalStates.DTaskDatas.ContainsKey(filePath))
             {
-                if (GlobalStates.dTaskDatas[filePath].State != DTaskState.Running && GlobalStates.dTaskDatas[filePath].State != DTaskState.NotStarted && GlobalStates.dTaskDatas[filePath].State != DTaskState.Downloaded)
+                if (GlobalStates.DTaskDatas[filePath].State != DTaskState.Running && GlobalStates.DTaskDatas[filePath].State != DTaskState.NotStarted && GlobalStates.DTaskDatas[filePath].State != DTaskState.Completed)
                 {
                     return new StringContent("-1");
                 }
                 else
                 {
-                    if (GlobalStates.dTaskDatas[filePath].State == DTaskState.Downloaded)
+                    if (GlobalStates.DTaskDatas[filePath].State == DTaskState.Completed)
                     {
                         return new StringContent("100");
                     }
                     else
                     {
-                        return new StringContent(GlobalStates.dTaskDatas[filePath].Percentage.ToString());
+                        return new StringContent(GlobalStates.DTaskDatas[filePath].Percentage.ToString());
                     }
 
                 }

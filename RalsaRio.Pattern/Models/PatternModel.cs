@@ -53,7 +53,7 @@ namespace RalsaRio.Pattern.Models
                 return ReturnJsonResult((int)GlobalEnums.ForumStatus.NotLogined, "请先登录");
             }
 
-            string result = GlobalServices.RequestService.RequestData(WebService.AppUser, 1, "User", "InsertUsed", new string[] { json });
+            string result = GlobalServices.RequestService.RequestData(WebService.Account, 1, "User", "InsertUsed", new string[] { json });
             return result;
         }
 
@@ -63,7 +63,7 @@ namespace RalsaRio.Pattern.Models
             {
                 return ReturnJsonResult((int)GlobalEnums.ForumStatus.NotLogined, "请先登录");
             }
-            return GlobalServices.RequestService.RequestData(WebService.AppUser, 1, "User", "InsertFavorite", new string[] { json });
+            return GlobalServices.RequestService.RequestData(WebService.Account, 1, "User", "InsertFavorite", new string[] { json });
         }
 
         public static string CheckPatternPermission(string json)
@@ -73,7 +73,7 @@ namespace RalsaRio.Pattern.Models
                 return ReturnJsonResult((int)GlobalEnums.ForumStatus.NotActiveServerLogined, GlobalServices.MessageResourceService.GetResourceString("NotActiveServerLoginedAlert"));
             }
             
-            return GlobalServices.RequestService.RequestData(WebService.AppPublic, 1, "Pattern", "CheckPatternPermission", new string[] { json });
+            return GlobalServices.RequestService.RequestData(WebService.Content, 1, "Pattern", "CheckPatternPermission", new string[] { json });
         }
 
         public static string ApplyPattern(string filePath,int oper)

@@ -130,7 +130,7 @@ namespace RalsaRio.Quiz.Controllers
             obj.Add("QuizID", int.Parse(this.Parameters["QuizID"]));
             obj.Add("QuizCommID", int.Parse(this.Parameters["QuizCommID"]));
             string result = GlobalServices.RequestService.RequestData(
-                WebService.QuizService, 1, "Quiz", "GetQuizCommentInfo",
+                WebService.Content, 1, "Quiz", "GetQuizCommentInfo",
                 new string[] {
                     JsonConvert.SerializeObject(obj)
                 });
@@ -179,7 +179,7 @@ namespace RalsaRio.Quiz.Controllers
             try
             {
                 string result = GlobalServices.RequestService.RequestData(
-                    WebService.QuizService, 1, "Quiz", "GetQuizRelatedCase", new string[]{this.Parameters["json"]});
+                    WebService.Content, 1, "Quiz", "GetQuizRelatedCase", new string[]{this.Parameters["json"]});
                 return new StringContent(result);
             }
             catch (Exception ex)
@@ -193,7 +193,7 @@ namespace RalsaRio.Quiz.Controllers
             try
             {
                 string result = GlobalServices.RequestService.RequestData(
-                    WebService.QuizService, 1, "Quiz", "SubmitQuizQuestAnswer", new string[]{this.Parameters["json"]});
+                    WebService.Content, 1, "Quiz", "SubmitQuizQuestAnswer", new string[]{this.Parameters["json"]});
                 return new StringContent(result);
             }
             catch
@@ -225,7 +225,7 @@ namespace RalsaRio.Quiz.Controllers
             try
             {
                 string result = GlobalServices.RequestService.RequestData(
-                    WebService.QuizService, 1, "Quiz", "UpdateQuizUserScoreRate", new string[]{this.Parameters["json"]});
+                    WebService.Content, 1, "Quiz", "UpdateQuizUserScoreRate", new string[]{this.Parameters["json"]});
                 return new StringContent(result);
             }
             catch

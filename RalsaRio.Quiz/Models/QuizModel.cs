@@ -19,7 +19,7 @@ namespace RalsaRio.Quiz.Models
                 // service call.
                 string sJson = JsonConvert.SerializeObject(jsap);
 
-                string strGetVal = RalsaRio.Interfaces.GlobalServices.RequestService.RequestData(RalsaRio.Interfaces.WebService.Com, 1, "Quiz", "GetQuizList", sJson);
+                string strGetVal = RalsaRio.Interfaces.GlobalServices.RequestService.RequestData(RalsaRio.Interfaces.WebService.Content, 1, "Quiz", "GetQuizList", sJson);
                 JObject jobj = JObject.Parse(strGetVal);
                 foreach (JObject item in jobj["query"])
                 {
@@ -49,14 +49,14 @@ namespace RalsaRio.Quiz.Models
             jsap.Add("quizid", quizID);
             string sJson = JsonConvert.SerializeObject(jsap);
 
-            string strGetVal = RalsaRio.Interfaces.GlobalServices.RequestService.RequestData(RalsaRio.Interfaces.WebService.Com, 1, "Quiz", "GetOneQuizInfo", sJson);
+            string strGetVal = RalsaRio.Interfaces.GlobalServices.RequestService.RequestData(RalsaRio.Interfaces.WebService.Content, 1, "Quiz", "GetOneQuizInfo", sJson);
 
             return strGetVal;
         }
 
         public string GetQuizQuestAnswer(string json)
         {
-            string strGetVal = RalsaRio.Interfaces.GlobalServices.RequestService.RequestData(RalsaRio.Interfaces.WebService.Com, 1, "Quiz", "GetQuizQuestAnswer", json);
+            string strGetVal = RalsaRio.Interfaces.GlobalServices.RequestService.RequestData(RalsaRio.Interfaces.WebService.Content, 1, "Quiz", "GetQuizQuestAnswer", json);
             JObject jobj = JObject.Parse(strGetVal);
             foreach (JObject item in jobj["quest"])
             {
@@ -71,7 +71,7 @@ namespace RalsaRio.Quiz.Models
 
         public string GetQuizRecommendCase(string json)
         {
-            string strGetVal = RalsaRio.Interfaces.GlobalServices.RequestService.RequestData(RalsaRio.Interfaces.WebService.Com, 1, "Quiz", "GetQuizRecommendCase", json);
+            string strGetVal = RalsaRio.Interfaces.GlobalServices.RequestService.RequestData(RalsaRio.Interfaces.WebService.Content, 1, "Quiz", "GetQuizRecommendCase", json);
             JObject jobj = JObject.Parse(strGetVal);
             foreach (JObject item in jobj["query"])
             {

@@ -43,7 +43,7 @@ namespace RalsaRio.Share.Controllers
         {
             var jBoardPar = new JObject();
             jBoardPar.Add("boardid", int.Parse(Parameters["boardid"]));
-            string sBoardinfo = GlobalServices.RequestService.RequestData(WebService.PMSServer, RequestHttpVerb.POST, "Share", "GetShareBoard", JsonConvert.SerializeObject(jBoardPar));
+            string sBoardinfo = GlobalServices.RequestService.RequestData(WebService.Content, RequestHttpVerb.POST, "Share", "GetShareBoard", JsonConvert.SerializeObject(jBoardPar));
             JObject jBoardinfo = JObject.Parse(sBoardinfo);
             ViewData["userid"] = GlobalStates.MemberID;
             ViewData["topicnum"] = jBoardinfo.SelectToken("query.topicnum").Value<int>();
@@ -75,7 +75,7 @@ namespace RalsaRio.Share.Controllers
             {
                 var jAdminPar = new JObject();
                 jAdminPar.Add("boardid", int.Parse(Parameters["boardid"]));
-                sIsBoardAdmin = GlobalServices.RequestService.RequestData(WebService.PMSServer, RequestHttpVerb.POST, "Share", "GetShareIsBoardAdmin", JsonConvert.SerializeObject(jAdminPar));
+                sIsBoardAdmin = GlobalServices.RequestService.RequestData(WebService.Content, RequestHttpVerb.POST, "Share", "GetShareIsBoardAdmin", JsonConvert.SerializeObject(jAdminPar));
                 jTopicinfo = JObject.Parse(sIsBoardAdmin);
                 if (jTopicinfo["code"].Value<int>() == 1)
                     ViewData["isAdmin"] = 1;
@@ -83,7 +83,7 @@ namespace RalsaRio.Share.Controllers
 
             var jTopicPar = new JObject();
             jTopicPar.Add("topicid", int.Parse(Parameters["topicid"]));
-            string sTopicinfo = GlobalServices.RequestService.RequestData(WebService.PMSServer, RequestHttpVerb.POST, "Share", "GetShareTopic", JsonConvert.SerializeObject(jTopicPar));
+            string sTopicinfo = GlobalServices.RequestService.RequestData(WebService.Content, RequestHttpVerb.POST, "Share", "GetShareTopic", JsonConvert.SerializeObject(jTopicPar));
             jTopicinfo = JObject.Parse(sTopicinfo);
             if (jTopicinfo.SelectToken("query.islock").Value<int>() == 2)
                 ViewData["topicState"] += "<span class=\"m_lock\"></span>";
@@ -104,19 +104,19 @@ namespace RalsaRio.Share.Controllers
 
         public IActionResult GetShareBoards()
         {
-            string gGetShareBoards = GlobalServices.RequestService.RequestData(WebService.PMSServer, RequestHttpVerb.POST, "Share", "GetShareBoards");
+            string gGetShareBoards = GlobalServices.RequestService.RequestData(WebService.Content, RequestHttpVerb.POST, "Share", "GetShareBoards");
             return new StringContent(gGetShareBoards);
         }
 
         public IActionResult GetShareTopics()
         {
-            string sGetShareTopics = GlobalServices.RequestService.RequestData(WebService.PMSServer, RequestHttpVerb.POST, "Share", "GetShareTopics", Parameters["json"]);
+            string sGetShareTopics = GlobalServices.RequestService.RequestData(WebService.Content, RequestHttpVerb.POST, "Share", "GetShareTopics", Parameters["json"]);
             return new StringContent(sGetShareTopics);
         }
 
         public IActionResult GetSearchShareTopic()
         {
-            string sGetSearchShareTopic = GlobalServices.RequestService.RequestData(WebService.PMSServer, RequestHttpVerb.POST, "Share", "GetSearchShareTopic", Parameters["json"]);
+            string sGetSearchShareTopic = GlobalServices.RequestService.RequestData(WebService.Content, RequestHttpVerb.POST, "Share", "GetSearchShareTopic", Parameters["json"]);
             return new StringContent(sGetSearchShareTopic);
         }
 
@@ -141,7 +141,7 @@ namespace RalsaRio.Share.Controllers
                 }
 	        }
 
-	        string sInsertTopic = GlobalServices.RequestService.RequestData(WebService.PMSServer, RequestHttpVerb.PUT, "Share", "InsertShareTopic", JsonConvert.SerializeObject(jPar));
+	        string sInsertTopic = GlobalServices.RequestService.RequestData(WebService.Content, RequestHttpVerb.PUT, "Share", "InsertShareTopic", JsonConvert.SerializeObject(jPar));
             return new StringContent(sInsertTopic);
         }
 
@@ -184,7 +184,7 @@ namespace RalsaRio.Share.Controllers
                 }
 	        }
 
-	        string sReplySharePost = GlobalServices.RequestService.RequestData(WebService.PMSServer, RequestHttpVerb.PUT, "Share", "ReplySharePost", JsonConvert.SerializeObject(jPar));
+	        string sReplySharePost = GlobalServices.RequestService.RequestData(WebService.Content, RequestHttpVerb.PUT, "Share", "ReplySharePost", JsonConvert.SerializeObject(jPar));
             
             return new StringContent(sReplySharePost);
         }
@@ -205,7 +205,7 @@ namespace RalsaRio.Share.Controllers
                 }
 	        }
 
-	        string sInsertPostComments = GlobalServices.RequestService.RequestData(WebService.PMSServer, RequestHttpVerb.PUT, "Share", "InsertSharePostComment", JsonConvert.SerializeObject(jPar));
+	        string sInsertPostComments = GlobalServices.RequestService.RequestData(WebService.Content, RequestHttpVerb.PUT, "Share", "InsertSharePostComment", JsonConvert.SerializeObject(jPar));
             
             return new StringContent(sInsertPostComments);
         }
@@ -218,7 +218,7 @@ namespace RalsaRio.Share.Controllers
 		    ViewData["topicid"] = "";
 		    ViewData["boardid"] = "";
 
-            string sDownPayResult = GlobalServices.RequestService.RequestData(WebService.PMSServer, RequestHttpVerb.PUT, "Share", "DownloadPayment", Parameters["json"]);
+            string sDownPayResult = GlobalServices.RequestService.RequestData(WebService.Content, RequestHttpVerb.PUT, "Share", "DownloadPayment", Parameters["json"]);
 		    var jDownPayResult = JObject.Parse(sDownPayResult);
 		    var jDownPayPar = JObject.Parse(Parameters["json"]);
 
@@ -241,14 +241,14 @@ namespace RalsaRio.Share.Controllers
 
         public IActionResult UpdateShareTopicState()
         {
-            string sUpdateResult = GlobalServices.RequestService.RequestData(WebService.PMSServer, RequestHttpVerb.PUT, "Share", "UpdateShareTopicState", Parameters["json"]);
+            string sUpdateResult = GlobalServices.RequestService.RequestData(WebService.Content, RequestHttpVerb.PUT, "Share", "UpdateShareTopicState", Parameters["json"]);
 
             return new StringContent(sUpdateResult);
         }
 
         public IActionResult UpdateSharePostState()
         {
-            string sUpdateResult = GlobalServices.RequestService.RequestData(WebService.PMSServer, RequestHttpVerb.PUT, "Share", "UpdateSharePostState", Parameters["json"]);
+            string sUpdateResult = GlobalServices.RequestService.RequestData(WebService.Content, RequestHttpVerb.PUT, "Share", "UpdateSharePostState", Parameters["json"]);
 
 
             return new StringContent(sUpdateResult);
@@ -256,35 +256,35 @@ namespace RalsaRio.Share.Controllers
 
         public IActionResult UpdateSharePostCommentState()
         {
-            string sUpdateResult = GlobalServices.RequestService.RequestData(WebService.PMSServer, RequestHttpVerb.PUT, "Share", "UpdateSharePostCommentState", Parameters["json"]);
+            string sUpdateResult = GlobalServices.RequestService.RequestData(WebService.Content, RequestHttpVerb.PUT, "Share", "UpdateSharePostCommentState", Parameters["json"]);
 
             return new StringContent(sUpdateResult);
         }
 
         public IActionResult UpdateShareTags()
         {
-            string sUpdateResult = GlobalServices.RequestService.RequestData(WebService.PMSServer, RequestHttpVerb.PUT, "Share", "UpdateShareTags", Parameters["json"]);
+            string sUpdateResult = GlobalServices.RequestService.RequestData(WebService.Content, RequestHttpVerb.PUT, "Share", "UpdateShareTags", Parameters["json"]);
 
             return new StringContent(sUpdateResult);
         }
 
         public IActionResult GetShareComments()
         {
-            string sComments = GlobalServices.RequestService.RequestData(WebService.PMSServer, RequestHttpVerb.POST, "Share", "GetShareComments", Parameters["json"]);
+            string sComments = GlobalServices.RequestService.RequestData(WebService.Content, RequestHttpVerb.POST, "Share", "GetShareComments", Parameters["json"]);
 
             return new StringContent(sComments);
         }
 
         public IActionResult CheckCanDownload()
         {
-            string sCanDownload = GlobalServices.RequestService.RequestData(WebService.PMSServer, RequestHttpVerb.PUT, "Share", "CheckCanDownload", Parameters["json"]);
+            string sCanDownload = GlobalServices.RequestService.RequestData(WebService.Content, RequestHttpVerb.PUT, "Share", "CheckCanDownload", Parameters["json"]);
 
             return new StringContent(sCanDownload);
         }
 
         public IActionResult DownloadPayment()
         {
-            string sCanDownload = GlobalServices.RequestService.RequestData(WebService.PMSServer, RequestHttpVerb.PUT, "Share", "DownloadPayment", Parameters["json"]);
+            string sCanDownload = GlobalServices.RequestService.RequestData(WebService.Content, RequestHttpVerb.PUT, "Share", "DownloadPayment", Parameters["json"]);
 
             return new StringContent(sCanDownload);
         }
@@ -337,14 +337,14 @@ namespace RalsaRio.Share.Controllers
                 }
 	        }
 
-	        string sUpdateSharePost = GlobalServices.RequestService.RequestData(WebService.PMSServer, RequestHttpVerb.PUT, "Share", "UpdateSharePost", JsonConvert.SerializeObject(jPar));
+	        string sUpdateSharePost = GlobalServices.RequestService.RequestData(WebService.Content, RequestHttpVerb.PUT, "Share", "UpdateSharePost", JsonConvert.SerializeObject(jPar));
             
             return new StringContent(sUpdateSharePost);
         }
 
         public IActionResult UpdateShareTopicBoard()
         {
-            string sUpdateResult = GlobalServices.RequestService.RequestData(WebService.PMSServer, RequestHttpVerb.PUT, "Share", "UpdateShareTopicBoard", Parameters["json"]);
+            string sUpdateResult = GlobalServices.RequestService.RequestData(WebService.Content, RequestHttpVerb.PUT, "Share", "UpdateShareTopicBoard", Parameters["json"]);
 
             return new StringContent(sUpdateResult);
         }
@@ -358,7 +358,7 @@ namespace RalsaRio.Share.Controllers
             jFavPar.Add("contentid", int.Parse(Parameters["topicid"]));
             jFavPar.Add("ctype", 7);
             string sFavPar = JsonConvert.SerializeObject(jFavPar);
-            string sFavList = GlobalServices.RequestService.RequestData(WebService.SSC_Web, RequestHttpVerb.PUT, "User", "InsertFavorite", sFavPar);
+            string sFavList = GlobalServices.RequestService.RequestData(WebService.Account, RequestHttpVerb.PUT, "User", "InsertFavorite", sFavPar);
 
             return new StringContent(sFavList);
         }
@@ -371,7 +371,7 @@ namespace RalsaRio.Share.Controllers
 	        var jPar = JObject.Parse(Parameters["json"]);
 	        jPar.Add("ctype", 7);
 	        
-            string sFavList = GlobalServices.RequestService.RequestData(WebService.SSC_Web, RequestHttpVerb.PUT, "User", "GetFavoriteList", JsonConvert.SerializeObject(jPar));
+            string sFavList = GlobalServices.RequestService.RequestData(WebService.Account, RequestHttpVerb.PUT, "User", "GetFavoriteList", JsonConvert.SerializeObject(jPar));
 
             return new StringContent(sFavList);
         }
@@ -385,7 +385,7 @@ namespace RalsaRio.Share.Controllers
             jFavPar.Add("contentid", int.Parse(Parameters["topicid"]));
             jFavPar.Add("ctype", 7);
             string sFavPar = JsonConvert.SerializeObject(jFavPar);
-            string sFavList = GlobalServices.RequestService.RequestData(WebService.SSC_Web, RequestHttpVerb.PUT, "User", "GetFavState", sFavPar);
+            string sFavList = GlobalServices.RequestService.RequestData(WebService.Account, RequestHttpVerb.PUT, "User", "GetFavState", sFavPar);
 
             return new StringContent(sFavList);
         }
@@ -404,7 +404,7 @@ namespace RalsaRio.Share.Controllers
 	        jPar.Add("ctype", 7);
 	        jPar.Add("isbuy", -1);
 	        
-            string sUsedList = GlobalServices.RequestService.RequestData(WebService.SSC_Web, RequestHttpVerb.PUT, "User", "GetUsedList", JsonConvert.SerializeObject(jPar));
+            string sUsedList = GlobalServices.RequestService.RequestData(WebService.Account, RequestHttpVerb.PUT, "User", "GetUsedList", JsonConvert.SerializeObject(jPar));
 
             return new StringContent(sUsedList);
         }
@@ -414,14 +414,14 @@ namespace RalsaRio.Share.Controllers
             if (!GlobalStates.IsActiveServerLogined)
         	    return new StringContent("");
         	    
-            string sTopic = GlobalServices.RequestService.RequestData(WebService.PMSServer, RequestHttpVerb.PUT, "Share", "GetMyShareTopic", Parameters["json"]);
+            string sTopic = GlobalServices.RequestService.RequestData(WebService.Content, RequestHttpVerb.PUT, "Share", "GetMyShareTopic", Parameters["json"]);
 
             return new StringContent(sTopic);
         }
 
         public IActionResult DownloadShareAtt()
         {
-            string sAttPath = GlobalServices.RequestService.RequestData(WebService.PMSServer, RequestHttpVerb.PUT, "Share", "DownloadShareAtt", Parameters["json"]);
+            string sAttPath = GlobalServices.RequestService.RequestData(WebService.Content, RequestHttpVerb.PUT, "Share", "DownloadShareAtt", Parameters["json"]);
 
             return new StringContent(sAttPath);
         }

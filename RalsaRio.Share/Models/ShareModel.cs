@@ -11,7 +11,7 @@ namespace RalsaRio.Share.Models
         public static string GetSharePosts(string json)
         {
             try {
-                string sPosts = GlobalServices.RequestService.RequestData(WebService.PMSServer, RequestHttpVerb.POST, "Share", "GetSharePosts", json);
+                string sPosts = GlobalServices.RequestService.RequestData(WebService.Content, RequestHttpVerb.POST, "Share", "GetSharePosts", json);
                 var jPosts = JObject.Parse(sPosts);
 
                 foreach (var item in jPosts["query"])
@@ -39,7 +39,7 @@ namespace RalsaRio.Share.Models
         {
             try
             {
-                string sPost = GlobalServices.RequestService.RequestData(WebService.PMSServer, RequestHttpVerb.PUT, "Share", "GetSharePost", json);
+                string sPost = GlobalServices.RequestService.RequestData(WebService.Content, RequestHttpVerb.PUT, "Share", "GetSharePost", json);
                 if (sPost == "0")
                     return sPost;
                 

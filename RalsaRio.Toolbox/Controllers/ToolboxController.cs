@@ -67,7 +67,7 @@ namespace RalsaRio.Toolbox.Controllers
         ///<returns>IActionResult</returns>
         public IActionResult GetToolboxList()
         {
-            return new StringContent(GlobalServices.RequestService.RequestData(WebService.RalsaRio2Server, 0, "Toolbox", "GetToolboxList", new string[] { GlobalServices.CommonService.HtmlDecode(this.Parameters["json"]) }));
+            return new StringContent(GlobalServices.RequestService.RequestData(WebService.Content, 0, "Toolbox", "GetToolboxList", new string[] { GlobalServices.CommonService.HtmlDecode(this.Parameters["json"]) }));
         }
         ///<summary>
         ///工具箱详细
@@ -114,8 +114,8 @@ namespace RalsaRio.Toolbox.Controllers
                             FileName = filePath,
                             Name = filePath
                         };
-                        if (GlobalStates.dTaskDatas.ContainsKey(filePath))
-                            GlobalStates.dTaskDatas[filePath].State = DTaskState.Waiting;
+                        if (GlobalStates.DTaskDatas.ContainsKey(filePath))
+                            GlobalStates.DTaskDatas[filePath].State = DTaskState.Waiting;
                         int result = GlobalServices.DownloadCenterService.AddDownloadTask(dTaskData);
                         if (result == -1)
                             return new StringContent("{\"code\":-1,\"msg\":" + result + "}");
@@ -146,13 +146,13 @@ namespace RalsaRio.Toolbox.Controllers
         public IActionResult GetDownPer()
         {
             string filePath = this.Parameters["filepath"];
-            if (GlobalStates.dTaskDatas.ContainsKey(filePath))
+            if (GlobalStates.DTaskDatas.ContainsKey(filePath))
             {
-                if (GlobalStates.dTaskDatas[filePath].State == DTaskState.Failed || GlobalStates.dTaskDatas[filePath].State == DTaskState.Waiting)
+                if (GlobalStates.DTaskDatas[filePath].State == DTaskState.Failed || GlobalStates.DTaskDatas[filePath].State == DTaskState.Waiting)
                     return new StringContent("-1");
-                if (GlobalStates.dTaskDatas[filePath].State == DTaskState.Completed)
+                if (GlobalStates.DTaskDatas[filePath].State == DTaskState.Completed)
                     return new StringContent("100");
-                return new StringContent(GlobalStates.dTaskDatas[filePath].Percentage.ToString());
+                return new StringContent(GlobalStates.DTaskDatas[filePath].Percentage.ToString());
             }
             else
                 return new StringContent("-1");
@@ -169,7 +169,7 @@ namespace RalsaRio.Toolbox.Controllers
             {
                 var result = ToolboxModel.AddDownFavList(this.Parameters["json"], true, false);
 
-                var re = GlobalServices.RequestService.RequestData(WebService.RalsaRio2Server, 1, "Toolbox", "UpdateToolboxDownCount", new string[] { this.Parameters["json"] });
+                var re = GlobalServices.RequestService.RequestData(WebService.Content, 1, "Toolbox", "UpdateToolboxDownCount", new string[] { this.Parameters["json"] });
                 return new StringContent(result);
             }
             catch
@@ -244,7 +244,7 @@ namespace RalsaRio.Toolbox.Controllers
 
             ViewData["Json"] = "";
             ViewData["Title"] = "";
-            var re = GlobalServices.RequestService.RequestData(WebService.RalsaRio2Server, 0, "Toolbox", "GetToolbox", new string[] { "{\"tid\":" + this.Parameters["tid"] + "}" });
+            var re = GlobalServices.RequestService.RequestData(WebService.Content, 0, "Toolbox", "GetToolbox", new string[] { "{\"tid\":" + this.Parameters["tid"] + "}" });
             var o = JObject.Parse(re);
             ViewData["Title"] = o.SelectToken("query.Title").Value<string>();
             ViewData["Json"] = JsonConvert.SerializeObject(o.SelectToken("query"));

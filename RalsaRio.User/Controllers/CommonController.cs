@@ -38,7 +38,7 @@ namespace RalsaRio.User.Controllers
             try
             {
                 var request = (HttpWebRequest) WebRequest.Create(GlobalConstants.ResURL + Parameters["path"]);
-                request.CookieContainer = GlobalStates.thisCookie;
+                request.CookieContainer = GlobalStates.Cookies;
                 request.Proxy = GlobalStates.Proxy;
                 using var response = (HttpWebResponse) request.GetResponse();
                 sr = new BinaryReader(response.GetResponseStream());
@@ -65,7 +65,7 @@ namespace RalsaRio.User.Controllers
             {
                 var request =
                     (HttpWebRequest) WebRequest.Create(GlobalConstants.GetAuthCodeURL);
-                request.CookieContainer = GlobalStates.thisCookie;
+                request.CookieContainer = GlobalStates.Cookies;
                 request.Proxy = GlobalStates.Proxy;
                 using var response = (HttpWebResponse) request.GetResponse();
                 sr = new BinaryReader(response.GetResponseStream());
@@ -145,14 +145,14 @@ namespace RalsaRio.User.Controllers
         public IActionResult GetSystemNotices()
         {
             var json = Parameters["json"];
-            var jsonResult = GlobalServices.RequestService.RequestData(WebService.Case, 0, "Case",
+            var jsonResult = GlobalServices.RequestService.RequestData(WebService.Content, 0, "Case",
                 "GetSystemNotices", json);
             return new StringContent(jsonResult);
         }
 
         public IActionResult GetOneSysteNotice()
         {
-            var jsonResult = GlobalServices.RequestService.RequestData(WebService.Case, 0, "Case",
+            var jsonResult = GlobalServices.RequestService.RequestData(WebService.Content, 0, "Case",
                 "GetOneSysteNotice", Parameters["json"]);
             return new StringContent(jsonResult);
         }

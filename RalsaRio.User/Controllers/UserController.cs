@@ -68,7 +68,7 @@ namespace RalsaRio.User.Controllers
 
         public IActionResult Register()
         {
-          string resultjosn=  GlobalServices.RequestService.RequestData(WebService.MainServer, 1, "User", "LoadRegisterUserInfo");
+          string resultjosn=  GlobalServices.RequestService.RequestData(WebService.Account, 1, "User", "LoadRegisterUserInfo");
           JObject myjo = JObject.Parse(resultjosn);
             ViewData["NickName"] = GlobalStates.NickName;
             if (myjo["title"].Value<string>() != null)
@@ -129,7 +129,7 @@ namespace RalsaRio.User.Controllers
 
         public IActionResult personalinfo()
         {
-                string resultjosn = GlobalServices.RequestService.RequestData(WebService.MainServer, 1, "User", "GetMemberInfo");
+                string resultjosn = GlobalServices.RequestService.RequestData(WebService.Account, 1, "User", "GetMemberInfo");
                 JObject myjo = JObject.Parse(resultjosn);
                 ViewData["memberid"] = GlobalStates.MemberID;
                 ViewData["interests"] = Newtonsoft.Json.JsonConvert.SerializeObject(myjo["interests"]);
@@ -266,7 +266,7 @@ namespace RalsaRio.User.Controllers
         public IActionResult userdetail()
         {
             ViewData["memberid"] = GlobalStates.MemberID;
-            string resultjosn = GlobalServices.RequestService.RequestData(WebService.MainServer, 1, "User", "GetUserDetail", "{\"userid\":" + ToJsonInteger(Parameters["userid"]) + "}");
+            string resultjosn = GlobalServices.RequestService.RequestData(WebService.Account, 1, "User", "GetUserDetail", "{\"userid\":" + ToJsonInteger(Parameters["userid"]) + "}");
             ViewData["resultjson"] = resultjosn;
             return Render();
         }
@@ -284,7 +284,7 @@ namespace RalsaRio.User.Controllers
             String LoginName = Parameters["LoginName"];
             if (!String.IsNullOrEmpty(LoginName))
             {
-                resultjason = GlobalServices.RequestService.RequestData(WebService.MainServer, 0, "User", "CheckLoginName", LoginName);
+                resultjason = GlobalServices.RequestService.RequestData(WebService.Account, 0, "User", "CheckLoginName", LoginName);
             }
             else
             {
@@ -335,7 +335,7 @@ namespace RalsaRio.User.Controllers
 
         public IActionResult personalinfoLoad()
         {
-            String resultjason = GlobalServices.RequestService.RequestData(WebService.MainServer, 1, "User", "GetMemberInfo");
+            String resultjason = GlobalServices.RequestService.RequestData(WebService.Account, 1, "User", "GetMemberInfo");
             return new StringContent(resultjason);
         }
 
@@ -418,7 +418,7 @@ namespace RalsaRio.User.Controllers
 
         public IActionResult systemnotice()
         {
-            string flag = GlobalServices.RequestService.RequestData(WebService.CaseServer, 0, "Case", "GetOneSysteNotice", "{\"id\":" + ToJsonInteger(Parameters["id"]) + "}");           
+            string flag = GlobalServices.RequestService.RequestData(WebService.Content, 0, "Case", "GetOneSysteNotice", "{\"id\":" + ToJsonInteger(Parameters["id"]) + "}");           
             JObject myjo = JObject.Parse(flag);
 
             ViewData["Title"] = myjo["Title"].Value<string>();
@@ -438,32 +438,32 @@ namespace RalsaRio.User.Controllers
 
         public IActionResult messagelist()
         {
-            String resultjason = GlobalServices.RequestService.RequestData(WebService.MainServer, 0, "User", "GetUserNewMessageCount");
+            String resultjason = GlobalServices.RequestService.RequestData(WebService.Account, 0, "User", "GetUserNewMessageCount");
             ViewData["count"] = resultjason;
             return Render();
         }
 
         public IActionResult GetUserMessages()
         {
-            String resultjason = GlobalServices.RequestService.RequestData(WebService.MainServer, 0, "User", "GetUserMessages", Parameters["json"]);
+            String resultjason = GlobalServices.RequestService.RequestData(WebService.Account, 0, "User", "GetUserMessages", Parameters["json"]);
             return new StringContent(resultjason);
         }
 
         public IActionResult UpdateUserMessageRead()
         {
-            String resultjason = GlobalServices.RequestService.RequestData(WebService.MainServer, 0, "User", "UpdateUserMessageRead", Parameters["json"]);
+            String resultjason = GlobalServices.RequestService.RequestData(WebService.Account, 0, "User", "UpdateUserMessageRead", Parameters["json"]);
             return new StringContent(resultjason);
         }
 
         public IActionResult DeleteUserMessage()
         {
-            String resultjason = GlobalServices.RequestService.RequestData(WebService.MainServer, 0, "User", "DeleteUserMessage", Parameters["json"]);
+            String resultjason = GlobalServices.RequestService.RequestData(WebService.Account, 0, "User", "DeleteUserMessage", Parameters["json"]);
             return new StringContent(resultjason);
         }
 
         public IActionResult DeleteUserAllMessage()
         {
-            String resultjason = GlobalServices.RequestService.RequestData(WebService.MainServer, 0, "User", "DeleteUserAllMessage");
+            String resultjason = GlobalServices.RequestService.RequestData(WebService.Account, 0, "User", "DeleteUserAllMessage");
             return new StringContent(resultjason);
         }
 
@@ -575,64 +575,64 @@ namespace RalsaRio.User.Controllers
 
         public IActionResult GetMemberGroups()
         {
-            String resultjason = GlobalServices.RequestService.RequestData(WebService.MainServer, 1, "Friend", "GetMemberGroups");
+            String resultjason = GlobalServices.RequestService.RequestData(WebService.Account, 1, "Friend", "GetMemberGroups");
             return new StringContent(resultjason);
         }
 
 
         public IActionResult GetMemberFriendList()
         {
-            String resultjason = GlobalServices.RequestService.RequestData(WebService.MainServer, 1, "Friend", "GetMemberFriendList", Parameters["json"]);
+            String resultjason = GlobalServices.RequestService.RequestData(WebService.Account, 1, "Friend", "GetMemberFriendList", Parameters["json"]);
             return new StringContent(resultjason);
         }
 
         public IActionResult DeleteMemberInterest()
         {
-            String resultjason = GlobalServices.RequestService.RequestData(WebService.MainServer, 1, "User", "DeleteMemberInterest", Parameters["json"]);
+            String resultjason = GlobalServices.RequestService.RequestData(WebService.Account, 1, "User", "DeleteMemberInterest", Parameters["json"]);
             return new StringContent(resultjason);
         }
 
         public IActionResult AddMemberInterest()
         {
-            String resultjason = GlobalServices.RequestService.RequestData(WebService.MainServer, 1, "User", "AddMemberInterest", Parameters["json"]);
+            String resultjason = GlobalServices.RequestService.RequestData(WebService.Account, 1, "User", "AddMemberInterest", Parameters["json"]);
             return new StringContent(resultjason);
         }
 
 
         public IActionResult GetMemberSpecs()
         {
-            String resultjason = GlobalServices.RequestService.RequestData(WebService.MainServer, 1, "User", "GetMemberSpecs", Parameters["json"]);
+            String resultjason = GlobalServices.RequestService.RequestData(WebService.Account, 1, "User", "GetMemberSpecs", Parameters["json"]);
             return new StringContent(resultjason);
         }
 
         public IActionResult DeleteMemberSpec()
         {
-            String resultjason = GlobalServices.RequestService.RequestData(WebService.MainServer, 1, "User", "DeleteMemberSpec", Parameters["json"]);
+            String resultjason = GlobalServices.RequestService.RequestData(WebService.Account, 1, "User", "DeleteMemberSpec", Parameters["json"]);
             return new StringContent(resultjason);
         }
 
         public IActionResult GetUserToMemberSpec()
         {
-            String resultjason = GlobalServices.RequestService.RequestData(WebService.MainServer, 1, "User", "GetUserToMemberSpec", Parameters["json"]);
+            String resultjason = GlobalServices.RequestService.RequestData(WebService.Account, 1, "User", "GetUserToMemberSpec", Parameters["json"]);
             return new StringContent(resultjason);
         }
 
         public IActionResult AddMemberUserSpec()
         {
-            String resultjason = GlobalServices.RequestService.RequestData(WebService.MainServer, 1, "User", "AddMemberUserSpec", Parameters["json"]);
+            String resultjason = GlobalServices.RequestService.RequestData(WebService.Account, 1, "User", "AddMemberUserSpec", Parameters["json"]);
             return new StringContent(resultjason);
         }
 
         public IActionResult GetInterestSpecTags()
         {
-            String resultjason = GlobalServices.RequestService.RequestData(WebService.MainServer, 1, "User", "GetInterestSpecTags", Parameters["json"]);
+            String resultjason = GlobalServices.RequestService.RequestData(WebService.Account, 1, "User", "GetInterestSpecTags", Parameters["json"]);
             return new StringContent(resultjason);
         }
 
         public IActionResult privatemsgtalk()
         {
          
-            string resultjosn = GlobalServices.RequestService.RequestData(WebService.MainServer, 1, "Friend", "GetMemberInfoForPrivateMsgTalk", "{\"userid\":" + ToJsonInteger(Parameters["userid"]) + "}");
+            string resultjosn = GlobalServices.RequestService.RequestData(WebService.Account, 1, "Friend", "GetMemberInfoForPrivateMsgTalk", "{\"userid\":" + ToJsonInteger(Parameters["userid"]) + "}");
             JObject myjo = JObject.Parse(resultjosn);
             ViewData["title"] = "与 " + myjo.SelectToken("query[0].NickName").Value<string>() + " 私信";
             ViewData["nickname"] = myjo.SelectToken("query[0].NickName").Value<string>();
@@ -657,14 +657,14 @@ namespace RalsaRio.User.Controllers
 
         public IActionResult GetMemberPrivateMsgList()
         {
-            String resultjason = GlobalServices.RequestService.RequestData(WebService.MainServer, 1, "Friend", "GetMemberPrivateMsgList", Parameters["json"]);
+            String resultjason = GlobalServices.RequestService.RequestData(WebService.Account, 1, "Friend", "GetMemberPrivateMsgList", Parameters["json"]);
             return new StringContent(resultjason);
         }
 
 
         public IActionResult GetMemberPrivateMsgNoRead()
         {
-            String resultjason = GlobalServices.RequestService.RequestData(WebService.MainServer, 1, "Friend", "GetMemberPrivateMsgNoRead", Parameters["json"]);
+            String resultjason = GlobalServices.RequestService.RequestData(WebService.Account, 1, "Friend", "GetMemberPrivateMsgNoRead", Parameters["json"]);
             return new StringContent(resultjason);
         }
 
@@ -674,7 +674,7 @@ namespace RalsaRio.User.Controllers
             JObject mym = JObject.Parse(Parameters["json"]);
             mym["body"] =  mym["body"].Value<string>().Replace(GlobalStates.WebServerUrl, "");
            
-            String resultjason = GlobalServices.RequestService.RequestData(WebService.MainServer, 1, "Friend", "InsertMemberPrivateMsg", JsonConvert.SerializeObject(mym));
+            String resultjason = GlobalServices.RequestService.RequestData(WebService.Account, 1, "Friend", "InsertMemberPrivateMsg", JsonConvert.SerializeObject(mym));
             return new StringContent(resultjason);
         }
     }

@@ -29,7 +29,7 @@ namespace RalsaRio.User.Models
             IRequestService requestService = GlobalServices.RequestService;
             // Re-serializes the parsed input, so malformed JSON fails at the parse above before
             // any remote call is made.
-            var result = requestService.RequestData(WebService.UserService, 1, "Account", "RechargeBySN", JsonConvert.SerializeObject(jsonJObject));
+            var result = requestService.RequestData(WebService.Account, 1, "Account", "RechargeBySN", JsonConvert.SerializeObject(jsonJObject));
 
             jsonJObject = JObject.Parse(result);
             // Throws if the reply has no "code" field. Only codes -1 to 4 get a local message; any
@@ -58,7 +58,7 @@ namespace RalsaRio.User.Models
         public static string RechargeBySN(string json)
         {
             IRequestService requestService = GlobalServices.RequestService;
-            var result = requestService.RequestData(WebService.UserService, 1, "Account", "RechargeBySN", json);
+            var result = requestService.RequestData(WebService.Account, 1, "Account", "RechargeBySN", json);
 
             // An empty or null reply is passed back as is, without touching the cached membership
             // state.

@@ -29,7 +29,7 @@ namespace RalsaRio.User.Models
 
             string strNew = JsonConvert.SerializeObject(joResult);
 
-            string newResult = GlobalServices.RequestService.RequestData(WebService.Data, 0, "User", "Insert_MemberReg", strNew);
+            string newResult = GlobalServices.RequestService.RequestData(WebService.Account, 0, "User", "Insert_MemberReg", strNew);
 
             joError = JObject.Parse(newResult);
 
@@ -216,7 +216,7 @@ namespace RalsaRio.User.Models
             jt = (JToken)GlobalServices.CommonService.MD5EncryptStr((string)joResult["agnPassword"]);
             joResult["agnPassword"].Replace(jt);
 
-            string newResult = GlobalServices.RequestService.RequestData(WebService.Data, 1, "User", "ModifyPassword", JsonConvert.SerializeObject(joResult));
+            string newResult = GlobalServices.RequestService.RequestData(WebService.Account, 1, "User", "ModifyPassword", JsonConvert.SerializeObject(joResult));
 
             JObject joResponse = JObject.Parse(newResult);
 
@@ -269,7 +269,7 @@ namespace RalsaRio.User.Models
             string newJson = JsonConvert.SerializeObject(joResult);
 
 
-            string newResult = GlobalServices.RequestService.RequstData("User", "ResetPassword", newJson);
+            string newResult = GlobalServices.RequestService.RequestData("User", "ResetPassword", newJson);
             joResult = JObject.Parse(newResult);
 
             Dictionary<string, string> dicJson = new Dictionary<string, string>();
@@ -310,7 +310,7 @@ namespace RalsaRio.User.Models
         /// </summary>
         public static string SendGetPasswordEmail(string json)
         {
-            string newResult = GlobalServices.RequestService.RequestData(WebService.Data, 0, "User", "GetPasswordByEmail", json);
+            string newResult = GlobalServices.RequestService.RequestData(WebService.Account, 0, "User", "GetPasswordByEmail", json);
 
             JObject joResult = JObject.Parse(newResult);
 
@@ -360,7 +360,7 @@ namespace RalsaRio.User.Models
                 dicJson.Add( "success", "昵称可以使用！");
                 return ReturnJsonResult(0, dicJson);
             }
-            string newResult = GlobalServices.RequestService.RequestData(WebService.Data, 0, "User", "CheckNickName", NickName);
+            string newResult = GlobalServices.RequestService.RequestData(WebService.Account, 0, "User", "CheckNickName", NickName);
 
             switch ((int)JObject.Parse(newResult)["msg"])
             {
@@ -385,7 +385,7 @@ namespace RalsaRio.User.Models
         {
             JObject joResult = JObject.Parse(json);      
 
-            string newResult = GlobalServices.RequestService.RequestData(WebService.Data, 1, "User", "SaveMemberInfo", json);
+            string newResult = GlobalServices.RequestService.RequestData(WebService.Account, 1, "User", "SaveMemberInfo", json);
 
             switch ((int)JObject.Parse(newResult)["msg"])
             {
@@ -465,7 +465,7 @@ namespace RalsaRio.User.Models
 
                 File.Delete(GlobalConstants.FaceFilePath + "\\" + pathTemp);
 
-                HttpClient client = new HttpClient(GlobalStates.thisCookie);
+                HttpClient client = new HttpClient(GlobalStates.Cookies);
                 client.Proxy = GlobalStates.Proxy;
                 client.UploadFile(GlobalConstants.UploadURL + "?Overwrite=true&path=face", pathNew);
 
@@ -484,7 +484,7 @@ namespace RalsaRio.User.Models
         {
             try
             {
-                string newResult = GlobalServices.RequestService.RequestData(WebService.Data, 0, "User", "RetryActiveMail", json);
+                string newResult = GlobalServices.RequestService.RequestData(WebService.Account, 0, "User", "RetryActiveMail", json);
 
                 JObject joResult = JObject.Parse(newResult);
 
@@ -524,7 +524,7 @@ namespace RalsaRio.User.Models
         {
             try
             {
-                string newResult = GlobalServices.RequestService.RequestData(WebService.Data, 1, "User", "GetMemberQuestion", json);
+                string newResult = GlobalServices.RequestService.RequestData(WebService.Account, 1, "User", "GetMemberQuestion", json);
 
                 JObject joResult = JObject.Parse(newResult);
 
@@ -560,7 +560,7 @@ namespace RalsaRio.User.Models
             {
                 JObject joResult = JObject.Parse(json);
 
-                string newResult = GlobalServices.RequestService.RequestData(WebService.Data, 1, "User", "SubmitChangeEmail", json);
+                string newResult = GlobalServices.RequestService.RequestData(WebService.Account, 1, "User", "SubmitChangeEmail", json);
 
                 JObject joResultTo = JObject.Parse(newResult);
 
@@ -606,7 +606,7 @@ namespace RalsaRio.User.Models
 
             joResult.Add("nickname", (JToken)GlobalStates.NickName);
 
-            string newResult = GlobalServices.RequestService.RequestData(WebService.Data, 1, "User", "InsertNewFeedback", JsonConvert.SerializeObject(joResult));
+            string newResult = GlobalServices.RequestService.RequestData(WebService.Account, 1, "User", "InsertNewFeedback", JsonConvert.SerializeObject(joResult));
 
             joResult = JObject.Parse(newResult);
 
@@ -629,7 +629,7 @@ namespace RalsaRio.User.Models
         {
             try
             {
-                string newResult = GlobalServices.RequestService.RequestData(WebService.Data, 1, "Friend", "GetFriendList", json);
+                string newResult = GlobalServices.RequestService.RequestData(WebService.Account, 1, "Friend", "GetFriendList", json);
                 return newResult;
             }
             catch (Exception ex)
@@ -646,7 +646,7 @@ namespace RalsaRio.User.Models
         {
             try
             {
-                string newResult = GlobalServices.RequestService.RequestData(WebService.Data, 0, "Friend", "GetFriend", json);
+                string newResult = GlobalServices.RequestService.RequestData(WebService.Account, 0, "Friend", "GetFriend", json);
                 return newResult;
             }
             catch (Exception ex)
@@ -663,7 +663,7 @@ namespace RalsaRio.User.Models
         {
             try
             {
-                string newResult = GlobalServices.RequestService.RequestData(WebService.Data, 1, "Friend", "GetGroup", json);
+                string newResult = GlobalServices.RequestService.RequestData(WebService.Account, 1, "Friend", "GetGroup", json);
                 return newResult;
             }
             catch (Exception ex)
@@ -680,7 +680,7 @@ namespace RalsaRio.User.Models
         {
             try
             {
-                string newResult = GlobalServices.RequestService.RequestData(WebService.Data, 1, "Friend", "GetFriendGroupInfo", json);
+                string newResult = GlobalServices.RequestService.RequestData(WebService.Account, 1, "Friend", "GetFriendGroupInfo", json);
                 return newResult;
             }
             catch (Exception ex)
@@ -697,7 +697,7 @@ namespace RalsaRio.User.Models
         {
             try
             {
-                string newResult = GlobalServices.RequestService.RequestData(WebService.Data, 1, "Friend", "AddFriend", json);
+                string newResult = GlobalServices.RequestService.RequestData(WebService.Account, 1, "Friend", "AddFriend", json);
                 return newResult;
             }
             catch (Exception ex)
@@ -715,7 +715,7 @@ namespace RalsaRio.User.Models
         {
             try
             {
-                string newResult = GlobalServices.RequestService.RequestData(WebService.Data, 1, "Friend", "DeleteFriend", json);
+                string newResult = GlobalServices.RequestService.RequestData(WebService.Account, 1, "Friend", "DeleteFriend", json);
                 return newResult;
             }
             catch (Exception ex)
@@ -733,7 +733,7 @@ namespace RalsaRio.User.Models
         {
             try
             {
-                string newResult = GlobalServices.RequestService.RequestData(WebService.Data, 1, "Friend", "AddFriendToGroup", json);
+                string newResult = GlobalServices.RequestService.RequestData(WebService.Account, 1, "Friend", "AddFriendToGroup", json);
                 return newResult;
             }
             catch (Exception ex)
@@ -751,7 +751,7 @@ namespace RalsaRio.User.Models
         {
             try
             {
-                string newResult = GlobalServices.RequestService.RequestData(WebService.Data, 1, "Friend", "DeleteFriendFromGroup", json);
+                string newResult = GlobalServices.RequestService.RequestData(WebService.Account, 1, "Friend", "DeleteFriendFromGroup", json);
                 return newResult;
             }
             catch (Exception ex)
@@ -769,7 +769,7 @@ namespace RalsaRio.User.Models
         {
             try
             {
-                string newResult = GlobalServices.RequestService.RequestData(WebService.Data, 1, "Friend", "CreateGroup", json);
+                string newResult = GlobalServices.RequestService.RequestData(WebService.Account, 1, "Friend", "CreateGroup", json);
                 return newResult;
             }
             catch (Exception ex)
@@ -787,7 +787,7 @@ namespace RalsaRio.User.Models
         {
             try
             {
-                string newResult = GlobalServices.RequestService.RequestData(WebService.Data, 1, "Friend", "DeleteGroup", json);
+                string newResult = GlobalServices.RequestService.RequestData(WebService.Account, 1, "Friend", "DeleteGroup", json);
                 return newResult;
             }
             catch (Exception ex)
@@ -804,7 +804,7 @@ namespace RalsaRio.User.Models
         {
             try
             {
-                string newResult = GlobalServices.RequestService.RequestData(WebService.Data, 1, "Friend", "UpdateRemark", json);
+                string newResult = GlobalServices.RequestService.RequestData(WebService.Account, 1, "Friend", "UpdateRemark", json);
                 return newResult;
             }
             catch (Exception ex)
@@ -821,7 +821,7 @@ namespace RalsaRio.User.Models
         {
             try
             {
-                string newResult = GlobalServices.RequestService.RequestData(WebService.Data, 1, "Friend", "UpdateDescription", json);
+                string newResult = GlobalServices.RequestService.RequestData(WebService.Account, 1, "Friend", "UpdateDescription", json);
                 return newResult;
             }
             catch (Exception ex)
@@ -838,7 +838,7 @@ namespace RalsaRio.User.Models
         {
             try
             {
-                string newResult = GlobalServices.RequestService.RequestData(WebService.Data, 1, "Friend", "AddCloseFriend", json);
+                string newResult = GlobalServices.RequestService.RequestData(WebService.Account, 1, "Friend", "AddCloseFriend", json);
                 return newResult;
             }
             catch (Exception ex)
@@ -855,7 +855,7 @@ namespace RalsaRio.User.Models
         {
             try
             {
-                string newResult = GlobalServices.RequestService.RequestData(WebService.Data, 1, "Friend", "DeleteCloseFriend", json);
+                string newResult = GlobalServices.RequestService.RequestData(WebService.Account, 1, "Friend", "DeleteCloseFriend", json);
                 return newResult;
             }
             catch (Exception ex)
@@ -872,7 +872,7 @@ namespace RalsaRio.User.Models
         {
             try
             {
-                string newResult = GlobalServices.RequestService.RequestData(WebService.Data, 1, "Friend", "UpdateGroupName", json);
+                string newResult = GlobalServices.RequestService.RequestData(WebService.Account, 1, "Friend", "UpdateGroupName", json);
                 return newResult;
             }
             catch (Exception ex)
@@ -889,7 +889,7 @@ namespace RalsaRio.User.Models
         {
             try
             {
-                string newResult = GlobalServices.RequestService.RequestData(WebService.Data, 1, "Friend", "RequestCloseFriend", json);
+                string newResult = GlobalServices.RequestService.RequestData(WebService.Account, 1, "Friend", "RequestCloseFriend", json);
                 return newResult;
             }
             catch (Exception ex)

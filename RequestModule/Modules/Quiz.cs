@@ -8,7 +8,7 @@ namespace RequestModule.Modules
         /// <summary>
         /// Unknown command names fall through and return null. Only args[0] is used; an empty args
         /// throws IndexOutOfRangeException and a null first argument throws NullReferenceException.
-        /// RequstData catches both and returns null.
+        /// RequestData catches both and returns null.
         /// </summary>
         public static string Router(string commandName, object[] args)
         {

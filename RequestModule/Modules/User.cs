@@ -16,7 +16,7 @@ namespace RequestModule.Modules
             switch (commandName)
             {
                 case "ResetPassword":
-                    result = GlobalServices.RequestService.RequestData(WebService.User, 0, "User", "ResetPassword", args[0].ToString());
+                    result = GlobalServices.RequestService.RequestData(WebService.Account, 0, "User", "ResetPassword", args[0].ToString());
                     break;
             }
 
