@@ -121,11 +121,6 @@ namespace RalsaRio.Common
             return Transform(File.ReadAllBytes(filePath), DefaultKey, false);
         }
 
-        public string DESDecrypt(string text)
-        {
-            return DecryptString(text, DefaultKey);
-        }
-
         public string EncryptString(string text)
         {
             return EncryptString(text, DefaultKey);

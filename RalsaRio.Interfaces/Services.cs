@@ -47,7 +47,6 @@ namespace RalsaRio.Interfaces.Services
         string GetLocalMac();
         string GetLocalIP();
         byte[] DecryptFile(string filePath);
-        string DESDecrypt(string text);
         string EncryptString(string text, string key);
         string EncryptString(string text);
         string DecryptString(string text, string key);

@@ -115,7 +115,7 @@ namespace RequestModule
                 _contentService.Proxy = GlobalStates.Proxy;
                 _contentService.CookieContainer = GlobalStates.Cookies;
 
-                // The reply goes through DESDecrypt and is kept as SessionID, the key for every
+                // The reply goes through DecryptString and is kept as SessionID, the key for every
                 // EncryptString/DecryptString call that follows.
                 result = _accountService.ConnectServer(GlobalStates.LocalIP);
             }
@@ -132,7 +132,7 @@ namespace RequestModule
                 GlobalStates.IsConnectServer = true;
                 try
                 {
-                    GlobalStates.SessionID = GlobalServices.CommonService.DESDecrypt(result);
+                    GlobalStates.SessionID = GlobalServices.CommonService.DecryptString(result);
                 }
                 catch
                 {
