@@ -208,8 +208,8 @@ namespace RalsaRio.Help.Controllers
             {
                 return new StringContent("{\"code\":3,\"msg\":\"请先登录\"}");
             }
-            String jtypeContainer = JsonConvert.SerializeObject(new JObject { { "contentid", JsonId(Parameters["topicid"]) }, { "ctype", 2 } });
-            String state = GlobalServices.RequestService.RequestData(WebService.Account, 1, "User", "InsertFavorite", new[] { jtypeContainer });
+            String json = JsonConvert.SerializeObject(new JObject { { "contentid", JsonId(Parameters["topicid"]) }, { "ctype", 2 } });
+            String state = GlobalServices.RequestService.RequestData(WebService.Account, 1, "User", "InsertFavorite", new[] { json });
             return new StringContent(state);
         }
 
@@ -220,8 +220,8 @@ namespace RalsaRio.Help.Controllers
             {
                 return new StringContent("{\"code\":0,\"msg\":0}");
             }
-            String jtypeContainer = JsonConvert.SerializeObject(new JObject { { "contentid", JsonId(Parameters["topicid"]) }, { "ctype", 2 } });
-            String state = GlobalServices.RequestService.RequestData(WebService.Account, 1, "User", "GetFavState", new[] { jtypeContainer });
+            String json = JsonConvert.SerializeObject(new JObject { { "contentid", JsonId(Parameters["topicid"]) }, { "ctype", 2 } });
+            String state = GlobalServices.RequestService.RequestData(WebService.Account, 1, "User", "GetFavState", new[] { json });
             return new StringContent(state);
         }
 

@@ -53,8 +53,8 @@ namespace RalsaRio.Help.Controllers
         {
             try
             {
-                string json = GlobalServices.RequestService.RequestData((WebService)1, 1, "Help", "InitProcess3", new[] { "" });
-                string StrServerTime = GlobalServices.RequestService.RequestData((WebService)1, 1, null, "GetServerTime");
+                string json = GlobalServices.RequestService.RequestData(WebService.Content, 1, "Help", "InitProcess3", new[] { "" });
+                string StrServerTime = GlobalServices.RequestService.RequestData(WebService.Content, 1, null, "GetServerTime");
 
                 ViewData["free"] = 0;
                 ViewData["AskCount"] = 0;
@@ -87,7 +87,7 @@ namespace RalsaRio.Help.Controllers
             {
                 return Redirect("/user/notpermission?msg=" + GlobalServices.CommonService.MyUrlEnCode(GlobalServices.MessageResourceService.GetResourceString("NotActiveServerLoginedAlert")));
             }
-            string json = HelpModel.process4(Parameters);
+            string json = HelpModel.InsertNewQuestion(Parameters);
 
             JObject result = JObject.Parse(json);
 
@@ -119,17 +119,17 @@ namespace RalsaRio.Help.Controllers
             {
                 return Redirect("/user/notpermission?msg=" + GlobalServices.CommonService.MyUrlEnCode(GlobalServices.MessageResourceService.GetResourceString("NotActiveServerLoginedAlert")));
             }
-            string json = GlobalServices.RequestService.RequestData((WebService)1, 1, "Help", "GetOneQuetionDetail", new[] { Parameters["questionid"] });
+            string json = GlobalServices.RequestService.RequestData(WebService.Content, 1, "Help", "GetOneQuetionDetail", new[] { Parameters["questionid"] });
 
             JObject result = JObject.Parse(json);
 
 
-            int solveid = 0, questionBodyID = 0, qmemberid = 0, isResolved = 0;
+            int questionID = 0, questionBodyID = 0, qmemberid = 0, isResolved = 0;
             if (result.SelectToken("question[0]") != null)
             {
-                solveid = result.SelectToken("question[0].QuestionID").Value<int>();
+                questionID = result.SelectToken("question[0].QuestionID").Value<int>();
                 qmemberid = result.SelectToken("question[0].MemberID").Value<int>();
-                ViewData["QuestionID"] = solveid;
+                ViewData["QuestionID"] = questionID;
                 isResolved = result.SelectToken("question[0].isResolved").Value<int>();
                 ViewData["QuestionTitle"] = HttpUtility.HtmlEncode(result.SelectToken("question[0].Question").Value<string>());
                 ViewData["Question"] = HttpUtility.HtmlEncode(result.SelectToken("question[0].Question").Value<string>());
@@ -139,7 +139,7 @@ namespace RalsaRio.Help.Controllers
                 ViewData["AnsweringUser"]="";
                 if( result.SelectToken("question[0].AnsweringUser").Value<string>()!=null)
                 {
-                    ViewData["AnsweringUser"] = "<span class=\"line\"></span><h4>" + HttpUtility.HtmlEncode(result.SelectToken("question[0].AnsweringUser").Value<string>()) + " 于：" + result.SelectToken("question[0].AnsweringTime").Value<DateTime>().GetDateTimeFormats('g')[0].ToString() + " 响应服务请求</h4>";
+                    ViewData["AnsweringUser"] = "<span class=\"line\"></span><h4>" + HttpUtility.HtmlEncode(result.SelectToken("question[0].AnsweringUser").Value<string>()) + " 于：" + result.SelectToken("question[0].AnsweringTime").Value<DateTime>().GetDateTimeFormats('g')[0] + " 响应服务请求</h4>";
                 }
 
 
@@ -172,7 +172,7 @@ namespace RalsaRio.Help.Controllers
                     questionBodyID = (int)q["QBodyID"];
 
                     ViewData["QuestionText"] = GlobalServices.CommonService.HtmlDecode(q["QuestionText"].Value<string>());
-                    ViewData["PostTime"] = q["PostTime"].Value<DateTime>().GetDateTimeFormats('g')[0].ToString();
+                    ViewData["PostTime"] = q["PostTime"].Value<DateTime>().GetDateTimeFormats('g')[0];
                     ViewData["Atts"] = "";
 
                     if (result.SelectToken("atts[0]") != null)
@@ -205,7 +205,7 @@ namespace RalsaRio.Help.Controllers
                     {
                         num++;
                         string appendtext = GlobalServices.TemplateService.GetTemplate("question_page_zhuiwen");
-                        appendtext = appendtext.Replace("{posttime}", appendQuestion["PostTime"].Value<DateTime>().GetDateTimeFormats('g')[0].ToString()).
+                        appendtext = appendtext.Replace("{posttime}", appendQuestion["PostTime"].Value<DateTime>().GetDateTimeFormats('g')[0]).
                             Replace("{questiontext}", GlobalServices.CommonService.HtmlDecode(appendQuestion["QuestionText"].Value<string>()));
 
                         string atts = "";
@@ -246,7 +246,7 @@ namespace RalsaRio.Help.Controllers
                     //是否问题本人
                     if (GlobalStates.MemberID == qmemberid && isResolved <4)
                     {
-                        QuestionForm = "<div class=\"button clearfloat\"><a href=\"javascript:void(0)\" id=\"aa\" class=\"AnswerAddedBt m_blurbt\" data-form=\"q1\" data-json=\"{'type':0,'questionid':" + solveid + ",'parentid':" + questionBodyID + ",'qmemberid':" + qmemberid + ",'amemberid':" + GlobalStates.MemberID + "}\">问题补充</a></div>";
+                        QuestionForm = "<div class=\"button clearfloat\"><a href=\"javascript:void(0)\" id=\"aa\" class=\"AnswerAddedBt m_blurbt\" data-form=\"q1\" data-json=\"{'type':0,'questionid':" + questionID + ",'parentid':" + questionBodyID + ",'qmemberid':" + qmemberid + ",'amemberid':" + GlobalStates.MemberID + "}\">问题补充</a></div>";
                         QuestionForm += "<div  class=\"aboutquestion\" id=\"q1\"></div>";
                         ViewData["QuestionForm"] = QuestionForm;
                     }
@@ -265,7 +265,7 @@ namespace RalsaRio.Help.Controllers
                                             "<input type=\"radio\" name=\"SolveTime\" value=\"20\" id=\"SolveTime_20\"/><label for=\"SolveTime_20\">20分钟</label>" +
                                             "<input type=\"radio\" name=\"SolveTime\" value=\"25\" id=\"SolveTime_25\"/><label for=\"SolveTime_25\">25分钟</label>" +
                                             "<input type=\"radio\" name=\"SolveTime\" value=\"30\" id=\"SolveTime_30\"/><label for=\"SolveTime_30\">30分钟</label>" +
-                                            "<span class=\"button\" id=\"SolveTimeBt\" data-json=\"'questionid':" + solveid + ",'parentid':" + questionBodyID + ",'qmemberid':" + qmemberid + ",'amemberid':" + GlobalStates.MemberID + "\">[我来解答]</span><span class=\"tips\" id=\"SolveTimeResult\"></span></div>";
+                                            "<span class=\"button\" id=\"SolveTimeBt\" data-json=\"'questionid':" + questionID + ",'parentid':" + questionBodyID + ",'qmemberid':" + qmemberid + ",'amemberid':" + GlobalStates.MemberID + "\">[我来解答]</span><span class=\"tips\" id=\"SolveTimeResult\"></span></div>";
                             }
                             else if (result.SelectToken("question[0].SolveID").Value<int>() != GlobalStates.MemberID)
                             {
@@ -274,7 +274,7 @@ namespace RalsaRio.Help.Controllers
 
                             ViewData["QuestionButton"] = QuestionButton;
 
-                            QuestionForm = QuestionForm + "<a href=\"javascript:void(0)\" id=\"ToAnswer\" class=\"AnswerAddedBt m_blurbt hide\" data-form=\"q1\" data-json=\"{'type':1,'questionid':" + solveid + ",'parentid':" + questionBodyID + ",'qmemberid':" + qmemberid + ",'amemberid':" + GlobalStates.MemberID + "}\" ></a>";
+                            QuestionForm = QuestionForm + "<a href=\"javascript:void(0)\" id=\"ToAnswer\" class=\"AnswerAddedBt m_blurbt hide\" data-form=\"q1\" data-json=\"{'type':1,'questionid':" + questionID + ",'parentid':" + questionBodyID + ",'qmemberid':" + qmemberid + ",'amemberid':" + GlobalStates.MemberID + "}\" ></a>";
                             QuestionForm = QuestionForm + "<div  class=\"aboutquestion\" id=\"q1\"></div>";
                             ViewData["QuestionForm"] = QuestionForm;
                         }
@@ -290,7 +290,7 @@ namespace RalsaRio.Help.Controllers
                              select b;
 
                 ///已解决问题验证
-                daan += HelpModel.MakeAnswers(result, solved, qmemberid, solveid, isResolved, false);
+                daan += HelpModel.MakeAnswers(result, solved, qmemberid, questionID, isResolved, false);
                 ViewData["daan"] = daan;
             }
 
@@ -374,22 +374,22 @@ namespace RalsaRio.Help.Controllers
         /// <returns></returns>
         public IActionResult GetHelpRelatedCase()
         {
-            string rtnstr = GlobalServices.RequestService.RequestData((WebService)1, 1, "Help", "AnalyseQuestion", new[] { Parameters["title"] });
+            string rtnstr = GlobalServices.RequestService.RequestData(WebService.Content, 1, "Help", "AnalyseQuestion", new[] { Parameters["title"] });
             if (string.IsNullOrEmpty(rtnstr)) return new StringContent("{\"query\":[]}");
 
 
             string appid = "", tagid = "";
             JObject result = JObject.Parse(rtnstr);
-            if (((JToken)result).SelectToken("tags").ToString() != "null")
+            if (result.SelectToken("tags").ToString() != "null")
             {
-                foreach (JToken tag in ((JToken)result).SelectToken("tags"))
+                foreach (JToken tag in result.SelectToken("tags"))
                 {
                     tagid += tag["TagID"].Value<string>() + " ";
                 }
             }
-            if (((JToken)result).SelectToken("apps").ToString() != "null")
+            if (result.SelectToken("apps").ToString() != "null")
             {
-                foreach (JToken app in ((JToken)result).SelectToken("apps"))
+                foreach (JToken app in result.SelectToken("apps"))
                 {
                     appid += app["AppID"].Value<string>() + " ";
                 }
@@ -399,7 +399,7 @@ namespace RalsaRio.Help.Controllers
             query.Add("TagID",tagid);
             query.Add("AppID",appid);
 
-            rtnstr = GlobalServices.RequestService.RequestData((WebService)1, 1, "Help", "GetHelpRelatedCase", new[] { JsonConvert.SerializeObject(query) });
+            rtnstr = GlobalServices.RequestService.RequestData(WebService.Content, 1, "Help", "GetHelpRelatedCase", new[] { JsonConvert.SerializeObject(query) });
             if (string.IsNullOrEmpty(rtnstr)) return new StringContent("{\"query\":[]}");
 
             //解析json
@@ -447,7 +447,7 @@ namespace RalsaRio.Help.Controllers
         /// <returns></returns>
         public IActionResult GetMyQuestion()
         {
-            string result = GlobalServices.RequestService.RequestData((WebService)1, 1, "Help", "GetMyQuestion", new[] { Parameters["json"] });
+            string result = GlobalServices.RequestService.RequestData(WebService.Content, 1, "Help", "GetMyQuestion", new[] { Parameters["json"] });
             return new StringContent(result);
         }
         /// <summary>
@@ -456,7 +456,7 @@ namespace RalsaRio.Help.Controllers
         /// <returns></returns>
         public IActionResult GetMyQuestionMission()
         {
-            string result = GlobalServices.RequestService.RequestData((WebService)1, 1, "Help", "GetMyQuestionMission", new[] { Parameters["json"] });
+            string result = GlobalServices.RequestService.RequestData(WebService.Content, 1, "Help", "GetMyQuestionMission", new[] { Parameters["json"] });
             return new StringContent(result);
         }
         /// <summary>
@@ -465,7 +465,7 @@ namespace RalsaRio.Help.Controllers
         /// <returns></returns>
         public IActionResult ReplayQuestion()
         {
-            if (HelpModel.ReplayQuestion(Parameters)) return Redirect("/help/question_page?questionid=" + Parameters["questionid"]);
+            if (HelpModel.ReplyQuestion(Parameters)) return Redirect("/help/question_page?questionid=" + Parameters["questionid"]);
             else
             {
                 StreamWriter output = new StreamWriter(Response.Body, Encoding.UTF8);
@@ -485,7 +485,7 @@ namespace RalsaRio.Help.Controllers
         /// <returns></returns>
         public IActionResult UpdateQuestionResolved()
         {
-            string rtnstr = GlobalServices.RequestService.RequestData((WebService)1, 1, "Help", "UpdateQuestionResolved", new[] { Parameters["json"] });
+            string rtnstr = GlobalServices.RequestService.RequestData(WebService.Content, 1, "Help", "UpdateQuestionResolved", new[] { Parameters["json"] });
             return new StringContent(rtnstr);
         }
         /// <summary>
@@ -494,7 +494,7 @@ namespace RalsaRio.Help.Controllers
         /// <returns></returns>
         public IActionResult SelectQuestionCategory()
         {
-            string rtnstr = GlobalServices.RequestService.RequestData((WebService)1, 1, "Help", "SelectQuestionCategory", new[] { Parameters["json"] });
+            string rtnstr = GlobalServices.RequestService.RequestData(WebService.Content, 1, "Help", "SelectQuestionCategory", new[] { Parameters["json"] });
             return new StringContent(rtnstr);
         }
         /// <summary>
@@ -503,7 +503,7 @@ namespace RalsaRio.Help.Controllers
         /// <returns></returns>
         public IActionResult MarkProvideAnswer()
         {
-            string json = GlobalServices.RequestService.RequestData((WebService)1, 1, "Help", "MarkProvideAnswer", new[] { Parameters["json"] });
+            string json = GlobalServices.RequestService.RequestData(WebService.Content, 1, "Help", "MarkProvideAnswer", new[] { Parameters["json"] });
             return new StringContent(json);
         }
         #endregion
