@@ -22,7 +22,7 @@ namespace RalsaRio.UpdataDataModule
 
         private void DoUpdateData()
         {
-            UpdateDataService.UpdateCasesInfo();
+            UpdateDataService.UpdateFilterScripts();
             thread.Abort();
         }
     }

@@ -76,7 +76,7 @@ namespace RalsaRio.Tests
         }
 
         [Fact]
-        public void UpdateCasesInfoWritesTheServersFilterScripts()
+        public void UpdateFilterScriptsWritesTheServersFilterScripts()
         {
             Assert.True(GlobalServices.RequestService.ConnectServer());
             string js = Path.Combine(GlobalConstants.MiscPath, "js");
@@ -88,7 +88,7 @@ namespace RalsaRio.Tests
             Func<string, string> reply = name => File.ReadAllText(remote.Server.DataFile("replies", name + ".json"));
             Func<string, string> script = name => File.ReadAllText(Path.Combine(js, name + ".js"));
 
-            UpdateDataService.UpdateCasesInfo();
+            UpdateDataService.UpdateFilterScripts();
             Assert.Equal("var NfilterData = " + reply("Case/GetAppCate"), script("filter"));
             string[] pattern = reply("Pattern/GetPatternCategory").Split(new[] { "||" }, StringSplitOptions.None);
             Assert.Equal("var filterData = " + pattern[0] + ";var sortData = " + pattern[1], script("patternfilter"));
