@@ -36,11 +36,11 @@ namespace RalsaRio.User.Controllers
             ViewData["isAutoLogin"] = 0;
             ViewData["resultjson"] = "{}";
 
-            string resultjosn;
-            if (GlobalStates.IsConnectServer && !GlobalStates.IsActiveServerLogined && UserModel.AutoLogin(out resultjosn))
+            string jsonResult;
+            if (GlobalStates.IsConnectServer && !GlobalStates.IsActiveServerLogined && UserModel.AutoLogin(out jsonResult))
             {
                 ViewData["isAutoLogin"] =1;
-                ViewData["resultjson"] = resultjosn;
+                ViewData["resultjson"] = jsonResult;
             }
             ViewData["LastLoginTime"] = "";
             ViewData["Mac"]="";
@@ -68,20 +68,20 @@ namespace RalsaRio.User.Controllers
 
         public IActionResult Register()
         {
-          string resultjosn=  GlobalServices.RequestService.RequestData(WebService.Account, 1, "User", "LoadRegisterUserInfo");
-          JObject myjo = JObject.Parse(resultjosn);
+          string jsonResult=  GlobalServices.RequestService.RequestData(WebService.Account, 1, "User", "LoadRegisterUserInfo");
+          JObject info = JObject.Parse(jsonResult);
             ViewData["NickName"] = GlobalStates.NickName;
-            if (myjo["title"].Value<string>() != null)
+            if (info["title"].Value<string>() != null)
             {
-                ViewData["Title"] = myjo["title"].Value<string>();
+                ViewData["Title"] = info["title"].Value<string>();
             }
             else
             {
                 ViewData["Title"] = "";
             }
-            if (myjo["career"].Value<string>() != null)
+            if (info["career"].Value<string>() != null)
             {
-                ViewData["Career"] = myjo["career"].Value<string>();
+                ViewData["Career"] = info["career"].Value<string>();
             }
             else
             {
@@ -129,23 +129,23 @@ namespace RalsaRio.User.Controllers
 
         public IActionResult personalinfo()
         {
-                string resultjosn = GlobalServices.RequestService.RequestData(WebService.Account, 1, "User", "GetMemberInfo");
-                JObject myjo = JObject.Parse(resultjosn);
+                string jsonResult = GlobalServices.RequestService.RequestData(WebService.Account, 1, "User", "GetMemberInfo");
+                JObject info = JObject.Parse(jsonResult);
                 ViewData["memberid"] = GlobalStates.MemberID;
-                ViewData["interests"] = Newtonsoft.Json.JsonConvert.SerializeObject(myjo["interests"]);
-                ViewData["specs"] = Newtonsoft.Json.JsonConvert.SerializeObject(myjo["specs"]);
+                ViewData["interests"] = Newtonsoft.Json.JsonConvert.SerializeObject(info["interests"]);
+                ViewData["specs"] = Newtonsoft.Json.JsonConvert.SerializeObject(info["specs"]);
 
-                ViewData["LoginName"] = myjo["LoginName"].Value<string>();
+                ViewData["LoginName"] = info["LoginName"].Value<string>();
                 ViewData["RealName"] ="";
-                if (myjo.SelectToken("query.RealName").Value<string>()!=null)
+                if (info.SelectToken("query.RealName").Value<string>()!=null)
                 {
-                    ViewData["RealName"]= myjo.SelectToken("query.RealName").Value<string>();
+                    ViewData["RealName"]= info.SelectToken("query.RealName").Value<string>();
                 }
                 ViewData["Male"] = "checked = \"checked\"";
                 ViewData["Female"] = "";
-                if (myjo.SelectToken("query.Sex").Value<string>()!=null)
+                if (info.SelectToken("query.Sex").Value<string>()!=null)
                 {
-                    if (myjo.SelectToken("query.Sex").Value<int>() == 1)
+                    if (info.SelectToken("query.Sex").Value<int>() == 1)
                     {
                        ViewData["Male"] = "checked = \"checked\"";
                     }
@@ -159,9 +159,9 @@ namespace RalsaRio.User.Controllers
                 ViewData["YearTxt"] = "1950";
                 ViewData["MonthTxt"] = "1";
                 ViewData["DayTxt"] = "1";
-                if (myjo.SelectToken("query.Birthday").Value<string>()!=null)
+                if (info.SelectToken("query.Birthday").Value<string>()!=null)
                 {
-                    DateTime time= myjo.SelectToken("query.Birthday").Value<DateTime>();
+                    DateTime time= info.SelectToken("query.Birthday").Value<DateTime>();
                     ViewData["YearTxt"] = time.Year;
                     ViewData["MonthTxt"] = time.Month;
                     ViewData["DayTxt"] = time.Day;
@@ -170,10 +170,10 @@ namespace RalsaRio.User.Controllers
                 ViewData["ProvinceTxt"] = "";
                 ViewData["CityTxt"] = "";
                 ViewData["AreaTxt"] = "";
-                if (myjo.SelectToken("query.City").Value<string>()!=null)
+                if (info.SelectToken("query.City").Value<string>()!=null)
                 {
-                    string strtemp= myjo.SelectToken("query.City").Value<string>();
-                    string[] arr = strtemp.Split(',');
+                    string city= info.SelectToken("query.City").Value<string>();
+                    string[] arr = city.Split(',');
                     if (arr.Length >= 3)
                     {
                         ViewData["ProvinceTxt"] = arr[0];
@@ -184,57 +184,57 @@ namespace RalsaRio.User.Controllers
 
 
                 ViewData["Career"] = "";
-                if (myjo.SelectToken("query.Career").Value<string>() != null)
+                if (info.SelectToken("query.Career").Value<string>() != null)
                 {
-                    ViewData["Career"] = myjo.SelectToken("query.Career").Value<string>();
+                    ViewData["Career"] = info.SelectToken("query.Career").Value<string>();
                 }
 
                 ViewData["Address"] = "";
-                if (myjo.SelectToken("query.Address").Value<string>() != null)
+                if (info.SelectToken("query.Address").Value<string>() != null)
                 {
-                    ViewData["Address"] = myjo.SelectToken("query.Address").Value<string>();
+                    ViewData["Address"] = info.SelectToken("query.Address").Value<string>();
                 }
 
                 ViewData["Zipcode"] = "";
-                if (myjo.SelectToken("query.Zipcode").Value<string>() != null)
+                if (info.SelectToken("query.Zipcode").Value<string>() != null)
                 {
-                    ViewData["Zipcode"] = myjo.SelectToken("query.Zipcode").Value<string>();
+                    ViewData["Zipcode"] = info.SelectToken("query.Zipcode").Value<string>();
                 }
 
                 ViewData["Phone"] = "";
-                if (myjo.SelectToken("query.Phone").Value<string>() != null)
+                if (info.SelectToken("query.Phone").Value<string>() != null)
                 {
-                    ViewData["Phone"] = myjo.SelectToken("query.Phone").Value<string>();
+                    ViewData["Phone"] = info.SelectToken("query.Phone").Value<string>();
                 }
 
                 ViewData["Intro"] = "";
-                if (myjo.SelectToken("query.Intro").Value<string>() != null)
+                if (info.SelectToken("query.Intro").Value<string>() != null)
                 {
-                    ViewData["Intro"] = myjo.SelectToken("query.Intro").Value<string>();
+                    ViewData["Intro"] = info.SelectToken("query.Intro").Value<string>();
                 }
 
                 ViewData["Trade"] = "";
-                if (myjo.SelectToken("query.Trade").Value<string>() != null)
+                if (info.SelectToken("query.Trade").Value<string>() != null)
                 {
-                    ViewData["Trade"] = myjo.SelectToken("query.Trade").Value<string>();
+                    ViewData["Trade"] = info.SelectToken("query.Trade").Value<string>();
                 }
 
                 ViewData["Education"] = "";
-                if (myjo.SelectToken("query.Education").Value<string>() != null)
+                if (info.SelectToken("query.Education").Value<string>() != null)
                 {
-                    ViewData["Education"] = myjo.SelectToken("query.Education").Value<string>();
+                    ViewData["Education"] = info.SelectToken("query.Education").Value<string>();
                 }
 
                 ViewData["QQ"] = "";
-                if (myjo.SelectToken("query.QQ").Value<string>() != null)
+                if (info.SelectToken("query.QQ").Value<string>() != null)
                 {
-                    ViewData["QQ"] = myjo.SelectToken("query.QQ").Value<string>();
+                    ViewData["QQ"] = info.SelectToken("query.QQ").Value<string>();
                 }
 
                 ViewData["Email"] = "";
-                if (myjo.SelectToken("query.Email").Value<string>() != null)
+                if (info.SelectToken("query.Email").Value<string>() != null)
                 {
-                    ViewData["Email"] = myjo.SelectToken("query.Email").Value<string>();
+                    ViewData["Email"] = info.SelectToken("query.Email").Value<string>();
                 }
            
 
@@ -266,47 +266,47 @@ namespace RalsaRio.User.Controllers
         public IActionResult userdetail()
         {
             ViewData["memberid"] = GlobalStates.MemberID;
-            string resultjosn = GlobalServices.RequestService.RequestData(WebService.Account, 1, "User", "GetUserDetail", "{\"userid\":" + ToJsonInteger(Parameters["userid"]) + "}");
-            ViewData["resultjson"] = resultjosn;
+            string jsonResult = GlobalServices.RequestService.RequestData(WebService.Account, 1, "User", "GetUserDetail", "{\"userid\":" + ToJsonInteger(Parameters["userid"]) + "}");
+            ViewData["resultjson"] = jsonResult;
             return Render();
         }
 
         //post
         public IActionResult RegisterInsert()
         {
-            String resultjason = UserModel.Insert_MemberReg(Parameters["json"]);
-            return new StringContent(resultjason);
+            String jsonResult = UserModel.Insert_MemberReg(Parameters["json"]);
+            return new StringContent(jsonResult);
         }
 
         public IActionResult IsExistLoginName()
         {
-            String resultjason = "1";
-            String LoginName = Parameters["LoginName"];
-            if (!String.IsNullOrEmpty(LoginName))
+            String jsonResult = "1";
+            String loginName = Parameters["LoginName"];
+            if (!String.IsNullOrEmpty(loginName))
             {
-                resultjason = GlobalServices.RequestService.RequestData(WebService.Account, 0, "User", "CheckLoginName", LoginName);
+                jsonResult = GlobalServices.RequestService.RequestData(WebService.Account, 0, "User", "CheckLoginName", loginName);
             }
             else
             {
-                resultjason = "1";
+                jsonResult = "1";
             }
             
-            return new StringContent(resultjason);
+            return new StringContent(jsonResult);
         }
 
 
         public IActionResult IsExistNickName()
         {
-            String resultjason = UserModel.CheckIsExistNickName(Parameters["NickName"]);
-            return new StringContent(resultjason);
+            String jsonResult = UserModel.CheckIsExistNickName(Parameters["NickName"]);
+            return new StringContent(jsonResult);
         }
 
         public IActionResult LoginPost()
         {
             if (!String.IsNullOrEmpty(Parameters["json"]))
            {      
-             String resultjason = UserModel.LoginOn(Parameters["json"]);
-             return new StringContent(resultjason);
+             String jsonResult = UserModel.LoginOn(Parameters["json"]);
+             return new StringContent(jsonResult);
             }
             else
             {
@@ -316,33 +316,33 @@ namespace RalsaRio.User.Controllers
 
         public IActionResult resetpsw2Post()
         {
-            String resultjason = UserModel.ModifyPassword(Parameters["json"]);
-            return new StringContent(resultjason);
+            String jsonResult = UserModel.ModifyPassword(Parameters["json"]);
+            return new StringContent(jsonResult);
         }
 
         public IActionResult findpswbyemailPost()
         {
-            String resultjason = UserModel.SendGetPasswordEmail(Parameters["json"]);
-            return new StringContent(resultjason);
+            String jsonResult = UserModel.SendGetPasswordEmail(Parameters["json"]);
+            return new StringContent(jsonResult);
         }
 
         public IActionResult resetpswPost()
         {
-            String resultjason = UserModel.ResetPassword(Parameters["json"]);
-            return new StringContent(resultjason);
+            String jsonResult = UserModel.ResetPassword(Parameters["json"]);
+            return new StringContent(jsonResult);
         }
 
 
         public IActionResult personalinfoLoad()
         {
-            String resultjason = GlobalServices.RequestService.RequestData(WebService.Account, 1, "User", "GetMemberInfo");
-            return new StringContent(resultjason);
+            String jsonResult = GlobalServices.RequestService.RequestData(WebService.Account, 1, "User", "GetMemberInfo");
+            return new StringContent(jsonResult);
         }
 
         public IActionResult personalinfoPost()
         {    
-            String resultjason = UserModel.SaveMemberInfo(Parameters["json"]);
-            return new StringContent(resultjason);
+            String jsonResult = UserModel.SaveMemberInfo(Parameters["json"]);
+            return new StringContent(jsonResult);
         }
 
         public IActionResult logout()
@@ -360,26 +360,26 @@ namespace RalsaRio.User.Controllers
 
         public IActionResult UploadFace()
         { 
-            String resultjason = UserModel.UploadFace(Parameters["json"]);
-            return new StringContent(resultjason);
+            String jsonResult = UserModel.UploadFace(Parameters["json"]);
+            return new StringContent(jsonResult);
         }
 
         public IActionResult RetryActiveMail()
         {
-            String resultjason = UserModel.RetryActiveMail(Parameters["json"]);
-            return new StringContent(resultjason);
+            String jsonResult = UserModel.RetryActiveMail(Parameters["json"]);
+            return new StringContent(jsonResult);
         }
 
         public IActionResult GetMemberQuestion()
         {
-            String resultjason = UserModel.GetMemberQuestion(Parameters["json"]);
-            return new StringContent(resultjason);
+            String jsonResult = UserModel.GetMemberQuestion(Parameters["json"]);
+            return new StringContent(jsonResult);
         }
 
         public IActionResult submitchangemail()
         {
-            String resultjason = UserModel.SubmitChangeMail(Parameters["json"]);
-            return new StringContent(resultjason);
+            String jsonResult = UserModel.SubmitChangeMail(Parameters["json"]);
+            return new StringContent(jsonResult);
         }
 
         public IActionResult Feedback()
@@ -394,8 +394,8 @@ namespace RalsaRio.User.Controllers
 
         public IActionResult InsertNewFeedback()
         {
-            String resultjason = UserModel.InsertNewFeedback(Parameters["json"]);
-            return new StringContent(resultjason);
+            String jsonResult = UserModel.InsertNewFeedback(Parameters["json"]);
+            return new StringContent(jsonResult);
         }
 
         public IActionResult Recharge()
@@ -418,12 +418,12 @@ namespace RalsaRio.User.Controllers
 
         public IActionResult systemnotice()
         {
-            string flag = GlobalServices.RequestService.RequestData(WebService.Content, 0, "Case", "GetOneSysteNotice", "{\"id\":" + ToJsonInteger(Parameters["id"]) + "}");           
-            JObject myjo = JObject.Parse(flag);
+            string jsonResult = GlobalServices.RequestService.RequestData(WebService.Content, 0, "Case", "GetOneSysteNotice", "{\"id\":" + ToJsonInteger(Parameters["id"]) + "}");           
+            JObject notice = JObject.Parse(jsonResult);
 
-            ViewData["Title"] = myjo["Title"].Value<string>();
-            ViewData["PublishTime"] = myjo["PublishTime"].Value<DateTime>().ToLocalTime();
-            ViewData["Content"] = myjo["Content"].Value<string>();
+            ViewData["Title"] = notice["Title"].Value<string>();
+            ViewData["PublishTime"] = notice["PublishTime"].Value<DateTime>().ToLocalTime();
+            ViewData["Content"] = notice["Content"].Value<string>();
 
  
             return Render();
@@ -438,33 +438,33 @@ namespace RalsaRio.User.Controllers
 
         public IActionResult messagelist()
         {
-            String resultjason = GlobalServices.RequestService.RequestData(WebService.Account, 0, "User", "GetUserNewMessageCount");
-            ViewData["count"] = resultjason;
+            String jsonResult = GlobalServices.RequestService.RequestData(WebService.Account, 0, "User", "GetUserNewMessageCount");
+            ViewData["count"] = jsonResult;
             return Render();
         }
 
         public IActionResult GetUserMessages()
         {
-            String resultjason = GlobalServices.RequestService.RequestData(WebService.Account, 0, "User", "GetUserMessages", Parameters["json"]);
-            return new StringContent(resultjason);
+            String jsonResult = GlobalServices.RequestService.RequestData(WebService.Account, 0, "User", "GetUserMessages", Parameters["json"]);
+            return new StringContent(jsonResult);
         }
 
         public IActionResult UpdateUserMessageRead()
         {
-            String resultjason = GlobalServices.RequestService.RequestData(WebService.Account, 0, "User", "UpdateUserMessageRead", Parameters["json"]);
-            return new StringContent(resultjason);
+            String jsonResult = GlobalServices.RequestService.RequestData(WebService.Account, 0, "User", "UpdateUserMessageRead", Parameters["json"]);
+            return new StringContent(jsonResult);
         }
 
         public IActionResult DeleteUserMessage()
         {
-            String resultjason = GlobalServices.RequestService.RequestData(WebService.Account, 0, "User", "DeleteUserMessage", Parameters["json"]);
-            return new StringContent(resultjason);
+            String jsonResult = GlobalServices.RequestService.RequestData(WebService.Account, 0, "User", "DeleteUserMessage", Parameters["json"]);
+            return new StringContent(jsonResult);
         }
 
         public IActionResult DeleteUserAllMessage()
         {
-            String resultjason = GlobalServices.RequestService.RequestData(WebService.Account, 0, "User", "DeleteUserAllMessage");
-            return new StringContent(resultjason);
+            String jsonResult = GlobalServices.RequestService.RequestData(WebService.Account, 0, "User", "DeleteUserAllMessage");
+            return new StringContent(jsonResult);
         }
 
 
@@ -477,97 +477,97 @@ namespace RalsaRio.User.Controllers
 
         public IActionResult GetFriendList()
         {
-            String resultjason = UserModel.GetFriendList(Parameters["json"]);
-            return new StringContent(resultjason);
+            String jsonResult = UserModel.GetFriendList(Parameters["json"]);
+            return new StringContent(jsonResult);
         }
 
 
         public IActionResult GetFriend()
         {
-            String resultjason = UserModel.GetFriend(Parameters["json"]);
-            return new StringContent(resultjason);
+            String jsonResult = UserModel.GetFriend(Parameters["json"]);
+            return new StringContent(jsonResult);
         }
 
         public IActionResult GetGroup()
         {
-            String resultjason = UserModel.GetGroup(Parameters["json"]);
-            return new StringContent(resultjason);
+            String jsonResult = UserModel.GetGroup(Parameters["json"]);
+            return new StringContent(jsonResult);
         }
 
 
         public IActionResult GetFriendGroupInfo()
         {
-            String resultjason = UserModel.GetFriendGroupInfo(Parameters["json"]);
-            return new StringContent(resultjason);
+            String jsonResult = UserModel.GetFriendGroupInfo(Parameters["json"]);
+            return new StringContent(jsonResult);
         }
 
 
         public IActionResult AddFriend()
         {
-            String resultjason = UserModel.AddFriend(Parameters["json"]);
-            return new StringContent(resultjason);
+            String jsonResult = UserModel.AddFriend(Parameters["json"]);
+            return new StringContent(jsonResult);
         }
 
         public IActionResult DeleteFriend()
         {
-            String resultjason = UserModel.DeleteFriend(Parameters["json"]);
-            return new StringContent(resultjason);
+            String jsonResult = UserModel.DeleteFriend(Parameters["json"]);
+            return new StringContent(jsonResult);
         }
 
         public IActionResult AddFriendToGroup()
         {
-            String resultjason = UserModel.AddFriendToGroup(Parameters["json"]);
-            return new StringContent(resultjason);
+            String jsonResult = UserModel.AddFriendToGroup(Parameters["json"]);
+            return new StringContent(jsonResult);
         }
 
         public IActionResult DeleteFriendFromGroup()
         {
-            String resultjason = UserModel.DeleteFriendFromGroup(Parameters["json"]);
-            return new StringContent(resultjason);
+            String jsonResult = UserModel.DeleteFriendFromGroup(Parameters["json"]);
+            return new StringContent(jsonResult);
         }
 
         public IActionResult CreateGroup()
         {
-            String resultjason = UserModel.CreateGroup(Parameters["json"]);
-            return new StringContent(resultjason);
+            String jsonResult = UserModel.CreateGroup(Parameters["json"]);
+            return new StringContent(jsonResult);
         }
 
         public IActionResult DeleteGroup()
         {
-            String resultjason = UserModel.DeleteGroup(Parameters["json"]);
-            return new StringContent(resultjason);
+            String jsonResult = UserModel.DeleteGroup(Parameters["json"]);
+            return new StringContent(jsonResult);
         }
 
 
         public IActionResult UpdateRemark()
         {
-            String resultjason = UserModel.UpdateRemark(Parameters["json"]);
-            return new StringContent(resultjason);
+            String jsonResult = UserModel.UpdateRemark(Parameters["json"]);
+            return new StringContent(jsonResult);
         }
 
         public IActionResult UpdateDescription()
         {
-            String resultjason = UserModel.UpdateDescription(Parameters["json"]);
-            return new StringContent(resultjason);
+            String jsonResult = UserModel.UpdateDescription(Parameters["json"]);
+            return new StringContent(jsonResult);
         }
 
         public IActionResult UpdateGroupName()
         {
-            String resultjason = UserModel.UpdateGroupName(Parameters["json"]);
-            return new StringContent(resultjason);
+            String jsonResult = UserModel.UpdateGroupName(Parameters["json"]);
+            return new StringContent(jsonResult);
         }
 
 
         public IActionResult RequestCloseFriend()
         {
-            String resultjason = UserModel.RequestCloseFriend(Parameters["json"]);
-            return new StringContent(resultjason);
+            String jsonResult = UserModel.RequestCloseFriend(Parameters["json"]);
+            return new StringContent(jsonResult);
         }
 
         public IActionResult DeleteCloseFriend()
         {
-            String resultjason = UserModel.DeleteCloseFriend(Parameters["json"]);
-            return new StringContent(resultjason);
+            String jsonResult = UserModel.DeleteCloseFriend(Parameters["json"]);
+            return new StringContent(jsonResult);
         }
 
 
@@ -575,71 +575,71 @@ namespace RalsaRio.User.Controllers
 
         public IActionResult GetMemberGroups()
         {
-            String resultjason = GlobalServices.RequestService.RequestData(WebService.Account, 1, "Friend", "GetMemberGroups");
-            return new StringContent(resultjason);
+            String jsonResult = GlobalServices.RequestService.RequestData(WebService.Account, 1, "Friend", "GetMemberGroups");
+            return new StringContent(jsonResult);
         }
 
 
         public IActionResult GetMemberFriendList()
         {
-            String resultjason = GlobalServices.RequestService.RequestData(WebService.Account, 1, "Friend", "GetMemberFriendList", Parameters["json"]);
-            return new StringContent(resultjason);
+            String jsonResult = GlobalServices.RequestService.RequestData(WebService.Account, 1, "Friend", "GetMemberFriendList", Parameters["json"]);
+            return new StringContent(jsonResult);
         }
 
         public IActionResult DeleteMemberInterest()
         {
-            String resultjason = GlobalServices.RequestService.RequestData(WebService.Account, 1, "User", "DeleteMemberInterest", Parameters["json"]);
-            return new StringContent(resultjason);
+            String jsonResult = GlobalServices.RequestService.RequestData(WebService.Account, 1, "User", "DeleteMemberInterest", Parameters["json"]);
+            return new StringContent(jsonResult);
         }
 
         public IActionResult AddMemberInterest()
         {
-            String resultjason = GlobalServices.RequestService.RequestData(WebService.Account, 1, "User", "AddMemberInterest", Parameters["json"]);
-            return new StringContent(resultjason);
+            String jsonResult = GlobalServices.RequestService.RequestData(WebService.Account, 1, "User", "AddMemberInterest", Parameters["json"]);
+            return new StringContent(jsonResult);
         }
 
 
         public IActionResult GetMemberSpecs()
         {
-            String resultjason = GlobalServices.RequestService.RequestData(WebService.Account, 1, "User", "GetMemberSpecs", Parameters["json"]);
-            return new StringContent(resultjason);
+            String jsonResult = GlobalServices.RequestService.RequestData(WebService.Account, 1, "User", "GetMemberSpecs", Parameters["json"]);
+            return new StringContent(jsonResult);
         }
 
         public IActionResult DeleteMemberSpec()
         {
-            String resultjason = GlobalServices.RequestService.RequestData(WebService.Account, 1, "User", "DeleteMemberSpec", Parameters["json"]);
-            return new StringContent(resultjason);
+            String jsonResult = GlobalServices.RequestService.RequestData(WebService.Account, 1, "User", "DeleteMemberSpec", Parameters["json"]);
+            return new StringContent(jsonResult);
         }
 
         public IActionResult GetUserToMemberSpec()
         {
-            String resultjason = GlobalServices.RequestService.RequestData(WebService.Account, 1, "User", "GetUserToMemberSpec", Parameters["json"]);
-            return new StringContent(resultjason);
+            String jsonResult = GlobalServices.RequestService.RequestData(WebService.Account, 1, "User", "GetUserToMemberSpec", Parameters["json"]);
+            return new StringContent(jsonResult);
         }
 
         public IActionResult AddMemberUserSpec()
         {
-            String resultjason = GlobalServices.RequestService.RequestData(WebService.Account, 1, "User", "AddMemberUserSpec", Parameters["json"]);
-            return new StringContent(resultjason);
+            String jsonResult = GlobalServices.RequestService.RequestData(WebService.Account, 1, "User", "AddMemberUserSpec", Parameters["json"]);
+            return new StringContent(jsonResult);
         }
 
         public IActionResult GetInterestSpecTags()
         {
-            String resultjason = GlobalServices.RequestService.RequestData(WebService.Account, 1, "User", "GetInterestSpecTags", Parameters["json"]);
-            return new StringContent(resultjason);
+            String jsonResult = GlobalServices.RequestService.RequestData(WebService.Account, 1, "User", "GetInterestSpecTags", Parameters["json"]);
+            return new StringContent(jsonResult);
         }
 
         public IActionResult privatemsgtalk()
         {
          
-            string resultjosn = GlobalServices.RequestService.RequestData(WebService.Account, 1, "Friend", "GetMemberInfoForPrivateMsgTalk", "{\"userid\":" + ToJsonInteger(Parameters["userid"]) + "}");
-            JObject myjo = JObject.Parse(resultjosn);
-            ViewData["title"] = "与 " + myjo.SelectToken("query[0].NickName").Value<string>() + " 私信";
-            ViewData["nickname"] = myjo.SelectToken("query[0].NickName").Value<string>();
-            ViewData["nicknamelink"] = GlobalServices.CommonService.MyUrlEnCode(myjo.SelectToken("query[0].NickName").Value<string>());
-            ViewData["prestigelevel"] = myjo.SelectToken("query[0].PrestigeLevel").Value<string>();
-            ViewData["userid"] = myjo.SelectToken("query[0].MemberID").Value<string>();
-            ViewData["face"] = myjo.SelectToken("query[0].Face").Value<string>();
+            string jsonResult = GlobalServices.RequestService.RequestData(WebService.Account, 1, "Friend", "GetMemberInfoForPrivateMsgTalk", "{\"userid\":" + ToJsonInteger(Parameters["userid"]) + "}");
+            JObject info = JObject.Parse(jsonResult);
+            ViewData["title"] = "与 " + info.SelectToken("query[0].NickName").Value<string>() + " 私信";
+            ViewData["nickname"] = info.SelectToken("query[0].NickName").Value<string>();
+            ViewData["nicknamelink"] = GlobalServices.CommonService.MyUrlEnCode(info.SelectToken("query[0].NickName").Value<string>());
+            ViewData["prestigelevel"] = info.SelectToken("query[0].PrestigeLevel").Value<string>();
+            ViewData["userid"] = info.SelectToken("query[0].MemberID").Value<string>();
+            ViewData["face"] = info.SelectToken("query[0].Face").Value<string>();
             ViewData["downurl"] = GlobalConstants.DownloadURL;
 
             return Render();
@@ -657,25 +657,25 @@ namespace RalsaRio.User.Controllers
 
         public IActionResult GetMemberPrivateMsgList()
         {
-            String resultjason = GlobalServices.RequestService.RequestData(WebService.Account, 1, "Friend", "GetMemberPrivateMsgList", Parameters["json"]);
-            return new StringContent(resultjason);
+            String jsonResult = GlobalServices.RequestService.RequestData(WebService.Account, 1, "Friend", "GetMemberPrivateMsgList", Parameters["json"]);
+            return new StringContent(jsonResult);
         }
 
 
         public IActionResult GetMemberPrivateMsgNoRead()
         {
-            String resultjason = GlobalServices.RequestService.RequestData(WebService.Account, 1, "Friend", "GetMemberPrivateMsgNoRead", Parameters["json"]);
-            return new StringContent(resultjason);
+            String jsonResult = GlobalServices.RequestService.RequestData(WebService.Account, 1, "Friend", "GetMemberPrivateMsgNoRead", Parameters["json"]);
+            return new StringContent(jsonResult);
         }
 
         public IActionResult InsertMemberPrivateMsg()
         {
 
-            JObject mym = JObject.Parse(Parameters["json"]);
-            mym["body"] =  mym["body"].Value<string>().Replace(GlobalStates.WebServerUrl, "");
+            JObject msg = JObject.Parse(Parameters["json"]);
+            msg["body"] =  msg["body"].Value<string>().Replace(GlobalStates.WebServerUrl, "");
            
-            String resultjason = GlobalServices.RequestService.RequestData(WebService.Account, 1, "Friend", "InsertMemberPrivateMsg", JsonConvert.SerializeObject(mym));
-            return new StringContent(resultjason);
+            String jsonResult = GlobalServices.RequestService.RequestData(WebService.Account, 1, "Friend", "InsertMemberPrivateMsg", JsonConvert.SerializeObject(msg));
+            return new StringContent(jsonResult);
         }
     }
 }
