@@ -18,62 +18,62 @@ namespace RalsaRio.User.Models
         public static string Insert_MemberReg(string json)
         {
             JObject joResult = JObject.Parse(json);
-            JObject joError = new JObject();
+            JObject joResponse = new JObject();
 
 
-            JToken jt = (JToken)GlobalServices.CommonService.MD5EncryptStr((string)joResult["newPassword"]);
+            JToken jt = GlobalServices.CommonService.MD5EncryptStr((string)joResult["newPassword"]);
             joResult["newPassword"].Replace(jt);
 
-            jt = (JToken)GlobalServices.CommonService.MD5EncryptStr((string)joResult["agnPassword"]);
+            jt = GlobalServices.CommonService.MD5EncryptStr((string)joResult["agnPassword"]);
             joResult["agnPassword"].Replace(jt);
 
-            string strNew = JsonConvert.SerializeObject(joResult);
+            string newJson = JsonConvert.SerializeObject(joResult);
 
-            string newResult = GlobalServices.RequestService.RequestData(WebService.Account, 0, "User", "Insert_MemberReg", strNew);
+            string newResult = GlobalServices.RequestService.RequestData(WebService.Account, 0, "User", "Insert_MemberReg", newJson);
 
-            joError = JObject.Parse(newResult);
+            joResponse = JObject.Parse(newResult);
 
             Dictionary<string, string> dicJson = new Dictionary<string, string>();
 
-            Dictionary<string, string> dicJson2 = new Dictionary<string, string>();
+            Dictionary<string, string> dicAccount = new Dictionary<string, string>();
 
-            if (joError.SelectToken("msg.authcode") != null)
+            if (joResponse.SelectToken("msg.authcode") != null)
             {
                 dicJson.Add( "authcode", "验证码输入不正确！");
             }
-            if (joError.SelectToken("msg.LoginName") != null)
+            if (joResponse.SelectToken("msg.LoginName") != null)
             {
                 dicJson.Add( "LoginName", "电子邮箱已被使用！");
             }
 
-            if (joError.SelectToken("msg.NickName") != null)
+            if (joResponse.SelectToken("msg.NickName") != null)
             {
                 dicJson.Add( "NickName", "该昵称已被使用！");
             }
 
-            if (joError.SelectToken("msg.agnPassword") != null)
+            if (joResponse.SelectToken("msg.agnPassword") != null)
             {
                 dicJson.Add( "agnPassword", "输入的密码不同，请重新输入!");
             }
 
-            if (joError.SelectToken("msg.LoginName1") != null)
+            if (joResponse.SelectToken("msg.LoginName1") != null)
             {
                 dicJson.Add( "error", "电子邮箱格式不正确！");
             }            
 
-            dicJson2.Add("LoginName", (string)joResult["LoginName"]);
-            dicJson2.Add("NickName", (string)joResult["NickName"]);
+            dicAccount.Add("LoginName", (string)joResult["LoginName"]);
+            dicAccount.Add("NickName", (string)joResult["NickName"]);
 
             if (dicJson.Count > 0)
             {
                 return ReturnJsonResult(0, dicJson);
             }
 
-            switch ((int)joError.SelectToken("msg"))
+            switch ((int)joResponse.SelectToken("msg"))
             {
                 case 1:
                     dicJson.Add( "success", "注册成功，请检查邮件，按步骤激活账号！");
-                    return ReturnJsonResult(1, dicJson,dicJson2);                  
+                    return ReturnJsonResult(1, dicJson,dicAccount);                  
                 case 0:
                     dicJson.Add( "error", "注册失败，请重试！#0");
                     return ReturnJsonResult(0, dicJson);                   
@@ -99,9 +99,9 @@ namespace RalsaRio.User.Models
             JObject joResult = JObject.Parse(json);            
             //对密码进行加密
             
-            JToken jt = (JToken)GlobalServices.CommonService.MD5EncryptStr((string)joResult["Password"]);
+            JToken jt = GlobalServices.CommonService.MD5EncryptStr((string)joResult["Password"]);
             joResult["Password"].Replace(jt);
-            joResult.Add("LocalIP",(JToken)GlobalStates.LocalIP);
+            joResult.Add("LocalIP",GlobalStates.LocalIP);
             int isRemember=0;
             int.TryParse(joResult["isremember"].Value<string>(), out isRemember);
 
@@ -130,18 +130,18 @@ namespace RalsaRio.User.Models
                     }
                     #endregion
                     
-                    string LoginReturnStr = "";
+                    string nextUrl = "";
                     if (GlobalStates.LoginName == "null" || string.IsNullOrEmpty(GlobalStates.LoginName))//未登录
                     {
-                        LoginReturnStr = "/user/register";
+                        nextUrl = "/user/register";
                         
                     }
                     else//已登录
                     {
-                        LoginReturnStr = "/user/index";
+                        nextUrl = "/user/index";
                         
                     }
-                    return ReturnJsonResult(1, LoginReturnStr, joResult.SelectToken("result"));                    
+                    return ReturnJsonResult(1, nextUrl, joResult.SelectToken("result"));                    
                 case 2:
                     System.IO.File.Delete(GlobalConstants.LoginFilePath);
                     dicJson.Add("error", "没有激活，请检查邮箱并通过激活邮件激活账号！（如果收不到，可以在垃圾邮件中查找）");
@@ -172,10 +172,10 @@ namespace RalsaRio.User.Models
             {
                 if (System.IO.File.Exists(GlobalConstants.LoginFilePath))
                 {
-                    string resultJson = System.IO.File.ReadAllText(GlobalConstants.LoginFilePath, System.Text.Encoding.UTF8);
-                    resultJson=GlobalServices.CommonService.DecryptString(resultJson);
+                    string loginJson = System.IO.File.ReadAllText(GlobalConstants.LoginFilePath, System.Text.Encoding.UTF8);
+                    loginJson=GlobalServices.CommonService.DecryptString(loginJson);
 
-                    result = GlobalServices.RequestService.LoginOn(resultJson);
+                    result = GlobalServices.RequestService.LoginOn(loginJson);
                     JObject joResult = JObject.Parse(result);
                     if ((int)joResult.SelectToken("msg") == 1)
                     {
@@ -207,13 +207,13 @@ namespace RalsaRio.User.Models
         {
             JObject joResult = JObject.Parse(json);
 
-            JToken jt = (JToken)GlobalServices.CommonService.MD5EncryptStr((string)joResult["orgPassword"]);
+            JToken jt = GlobalServices.CommonService.MD5EncryptStr((string)joResult["orgPassword"]);
             joResult["orgPassword"].Replace(jt);
 
-            jt = (JToken)GlobalServices.CommonService.MD5EncryptStr((string)joResult["newPassword"]);
+            jt = GlobalServices.CommonService.MD5EncryptStr((string)joResult["newPassword"]);
             joResult["newPassword"].Replace(jt);
 
-            jt = (JToken)GlobalServices.CommonService.MD5EncryptStr((string)joResult["agnPassword"]);
+            jt = GlobalServices.CommonService.MD5EncryptStr((string)joResult["agnPassword"]);
             joResult["agnPassword"].Replace(jt);
 
             string newResult = GlobalServices.RequestService.RequestData(WebService.Account, 1, "User", "ModifyPassword", JsonConvert.SerializeObject(joResult));
@@ -260,10 +260,10 @@ namespace RalsaRio.User.Models
         {
             JObject joResult = JObject.Parse(json);
 
-            JToken jt = (JToken)GlobalServices.CommonService.MD5EncryptStr((string)joResult["newPassword"]);
+            JToken jt = GlobalServices.CommonService.MD5EncryptStr((string)joResult["newPassword"]);
             joResult["newPassword"].Replace(jt);
 
-            jt = (JToken)GlobalServices.CommonService.MD5EncryptStr((string)joResult["agnPassword"]);
+            jt = GlobalServices.CommonService.MD5EncryptStr((string)joResult["agnPassword"]);
             joResult["agnPassword"].Replace(jt);
 
             string newJson = JsonConvert.SerializeObject(joResult);
@@ -351,16 +351,16 @@ namespace RalsaRio.User.Models
         /// <summary>
         /// 2013年9月3日 检查昵称是否已经存在
         /// </summary>
-        public static string CheckIsExistNickName(string NickName)
+        public static string CheckIsExistNickName(string nickName)
         {
             Dictionary<string, string> dicJson = new Dictionary<string, string>();
 
-            if (NickName == GlobalStates.NickName)
+            if (nickName == GlobalStates.NickName)
             {
                 dicJson.Add( "success", "昵称可以使用！");
                 return ReturnJsonResult(0, dicJson);
             }
-            string newResult = GlobalServices.RequestService.RequestData(WebService.Account, 0, "User", "CheckNickName", NickName);
+            string newResult = GlobalServices.RequestService.RequestData(WebService.Account, 0, "User", "CheckNickName", nickName);
 
             switch ((int)JObject.Parse(newResult)["msg"])
             {
@@ -412,9 +412,7 @@ namespace RalsaRio.User.Models
 
             string info = JsonConvert.SerializeObject(obj, new Newtonsoft.Json.Converters.IsoDateTimeConverter());
 
-            string result = "{\"code\":" + code + ",\"msg\":" + info + "}";
-
-            return result;
+            return "{\"code\":" + code + ",\"msg\":" + info + "}";
         }
 
         public static string ReturnJsonResult(int code, object msg,object result)
@@ -422,12 +420,10 @@ namespace RalsaRio.User.Models
 
             string info = JsonConvert.SerializeObject(msg, new Newtonsoft.Json.Converters.IsoDateTimeConverter());
 
-            string result1 = JsonConvert.SerializeObject(result, new Newtonsoft.Json.Converters.IsoDateTimeConverter());
+            string resultJson = JsonConvert.SerializeObject(result, new Newtonsoft.Json.Converters.IsoDateTimeConverter());
 
 
-            string res = "{\"code\":" + code + ",\"msg\":" + info + ",\"result\":" + result1 +"}";
-
-            return res;
+            return "{\"code\":" + code + ",\"msg\":" + info + ",\"result\":" + resultJson +"}";
         }
 
         public static string UploadFace(string json)
@@ -558,37 +554,37 @@ namespace RalsaRio.User.Models
         {
             try
             {
-                JObject joResult = JObject.Parse(json);
+                JObject joRequest = JObject.Parse(json);
 
                 string newResult = GlobalServices.RequestService.RequestData(WebService.Account, 1, "User", "SubmitChangeEmail", json);
 
-                JObject joResultTo = JObject.Parse(newResult);
+                JObject joResponse = JObject.Parse(newResult);
 
-                switch (joResultTo["code"].Value<int>())
+                switch (joResponse["code"].Value<int>())
                 {
                     case -5:
-                        joResultTo["msg"] = JToken.FromObject("邮件发送失败！(插入数据失败#0）");
+                        joResponse["msg"] = JToken.FromObject("邮件发送失败！(插入数据失败#0）");
                         break;
                     case -4:
-                        joResultTo["msg"] = JToken.FromObject("邮件发送失败！");
+                        joResponse["msg"] = JToken.FromObject("邮件发送失败！");
                         break;
                     case -3:
-                        joResultTo["msg"] = JToken.FromObject("两次输入邮箱地址不一样！");
+                        joResponse["msg"] = JToken.FromObject("两次输入邮箱地址不一样！");
                         break;
                     case -2:
-                        joResultTo["msg"] = JToken.FromObject("验证码错误！");
+                        joResponse["msg"] = JToken.FromObject("验证码错误！");
                         break;
                     case -1:
-                        joResultTo["msg"] = JToken.FromObject("意外错误，请稍后重试！");
+                        joResponse["msg"] = JToken.FromObject("意外错误，请稍后重试！");
                         break;
                     case 1:
-                        joResultTo["msg"] = JToken.FromObject("绑定邮件已发到 "+joResult["newLoginName"].Value<string>()+"，请查收邮件并按步骤绑定邮箱！");
+                        joResponse["msg"] = JToken.FromObject("绑定邮件已发到 "+joRequest["newLoginName"].Value<string>()+"，请查收邮件并按步骤绑定邮箱！");
                         break;
                     default:
                         break;
                 }
 
-                return JsonConvert.SerializeObject(joResultTo);
+                return JsonConvert.SerializeObject(joResponse);
             }
             catch (Exception ex)
             {
@@ -600,11 +596,11 @@ namespace RalsaRio.User.Models
         public static string InsertNewFeedback(string json)
         {
             JObject joResult = JObject.Parse(json);
-            JToken jt = (JToken)joResult["feedbacktext"].Value<string>().Replace(GlobalStates.WebServerUrl, "");
+            JToken jt = joResult["feedbacktext"].Value<string>().Replace(GlobalStates.WebServerUrl, "");
 
             joResult["feedbacktext"].Replace(jt);
 
-            joResult.Add("nickname", (JToken)GlobalStates.NickName);
+            joResult.Add("nickname", GlobalStates.NickName);
 
             string newResult = GlobalServices.RequestService.RequestData(WebService.Account, 1, "User", "InsertNewFeedback", JsonConvert.SerializeObject(joResult));
 
@@ -629,8 +625,7 @@ namespace RalsaRio.User.Models
         {
             try
             {
-                string newResult = GlobalServices.RequestService.RequestData(WebService.Account, 1, "Friend", "GetFriendList", json);
-                return newResult;
+                return GlobalServices.RequestService.RequestData(WebService.Account, 1, "Friend", "GetFriendList", json);
             }
             catch (Exception ex)
             {
@@ -646,8 +641,7 @@ namespace RalsaRio.User.Models
         {
             try
             {
-                string newResult = GlobalServices.RequestService.RequestData(WebService.Account, 0, "Friend", "GetFriend", json);
-                return newResult;
+                return GlobalServices.RequestService.RequestData(WebService.Account, 0, "Friend", "GetFriend", json);
             }
             catch (Exception ex)
             {
@@ -663,8 +657,7 @@ namespace RalsaRio.User.Models
         {
             try
             {
-                string newResult = GlobalServices.RequestService.RequestData(WebService.Account, 1, "Friend", "GetGroup", json);
-                return newResult;
+                return GlobalServices.RequestService.RequestData(WebService.Account, 1, "Friend", "GetGroup", json);
             }
             catch (Exception ex)
             {
@@ -680,8 +673,7 @@ namespace RalsaRio.User.Models
         {
             try
             {
-                string newResult = GlobalServices.RequestService.RequestData(WebService.Account, 1, "Friend", "GetFriendGroupInfo", json);
-                return newResult;
+                return GlobalServices.RequestService.RequestData(WebService.Account, 1, "Friend", "GetFriendGroupInfo", json);
             }
             catch (Exception ex)
             {
@@ -697,8 +689,7 @@ namespace RalsaRio.User.Models
         {
             try
             {
-                string newResult = GlobalServices.RequestService.RequestData(WebService.Account, 1, "Friend", "AddFriend", json);
-                return newResult;
+                return GlobalServices.RequestService.RequestData(WebService.Account, 1, "Friend", "AddFriend", json);
             }
             catch (Exception ex)
             {
@@ -715,8 +706,7 @@ namespace RalsaRio.User.Models
         {
             try
             {
-                string newResult = GlobalServices.RequestService.RequestData(WebService.Account, 1, "Friend", "DeleteFriend", json);
-                return newResult;
+                return GlobalServices.RequestService.RequestData(WebService.Account, 1, "Friend", "DeleteFriend", json);
             }
             catch (Exception ex)
             {
@@ -733,8 +723,7 @@ namespace RalsaRio.User.Models
         {
             try
             {
-                string newResult = GlobalServices.RequestService.RequestData(WebService.Account, 1, "Friend", "AddFriendToGroup", json);
-                return newResult;
+                return GlobalServices.RequestService.RequestData(WebService.Account, 1, "Friend", "AddFriendToGroup", json);
             }
             catch (Exception ex)
             {
@@ -751,8 +740,7 @@ namespace RalsaRio.User.Models
         {
             try
             {
-                string newResult = GlobalServices.RequestService.RequestData(WebService.Account, 1, "Friend", "DeleteFriendFromGroup", json);
-                return newResult;
+                return GlobalServices.RequestService.RequestData(WebService.Account, 1, "Friend", "DeleteFriendFromGroup", json);
             }
             catch (Exception ex)
             {
@@ -769,8 +757,7 @@ namespace RalsaRio.User.Models
         {
             try
             {
-                string newResult = GlobalServices.RequestService.RequestData(WebService.Account, 1, "Friend", "CreateGroup", json);
-                return newResult;
+                return GlobalServices.RequestService.RequestData(WebService.Account, 1, "Friend", "CreateGroup", json);
             }
             catch (Exception ex)
             {
@@ -787,8 +774,7 @@ namespace RalsaRio.User.Models
         {
             try
             {
-                string newResult = GlobalServices.RequestService.RequestData(WebService.Account, 1, "Friend", "DeleteGroup", json);
-                return newResult;
+                return GlobalServices.RequestService.RequestData(WebService.Account, 1, "Friend", "DeleteGroup", json);
             }
             catch (Exception ex)
             {
@@ -804,8 +790,7 @@ namespace RalsaRio.User.Models
         {
             try
             {
-                string newResult = GlobalServices.RequestService.RequestData(WebService.Account, 1, "Friend", "UpdateRemark", json);
-                return newResult;
+                return GlobalServices.RequestService.RequestData(WebService.Account, 1, "Friend", "UpdateRemark", json);
             }
             catch (Exception ex)
             {
@@ -821,8 +806,7 @@ namespace RalsaRio.User.Models
         {
             try
             {
-                string newResult = GlobalServices.RequestService.RequestData(WebService.Account, 1, "Friend", "UpdateDescription", json);
-                return newResult;
+                return GlobalServices.RequestService.RequestData(WebService.Account, 1, "Friend", "UpdateDescription", json);
             }
             catch (Exception ex)
             {
@@ -838,8 +822,7 @@ namespace RalsaRio.User.Models
         {
             try
             {
-                string newResult = GlobalServices.RequestService.RequestData(WebService.Account, 1, "Friend", "AddCloseFriend", json);
-                return newResult;
+                return GlobalServices.RequestService.RequestData(WebService.Account, 1, "Friend", "AddCloseFriend", json);
             }
             catch (Exception ex)
             {
@@ -855,8 +838,7 @@ namespace RalsaRio.User.Models
         {
             try
             {
-                string newResult = GlobalServices.RequestService.RequestData(WebService.Account, 1, "Friend", "DeleteCloseFriend", json);
-                return newResult;
+                return GlobalServices.RequestService.RequestData(WebService.Account, 1, "Friend", "DeleteCloseFriend", json);
             }
             catch (Exception ex)
             {
@@ -872,8 +854,7 @@ namespace RalsaRio.User.Models
         {
             try
             {
-                string newResult = GlobalServices.RequestService.RequestData(WebService.Account, 1, "Friend", "UpdateGroupName", json);
-                return newResult;
+                return GlobalServices.RequestService.RequestData(WebService.Account, 1, "Friend", "UpdateGroupName", json);
             }
             catch (Exception ex)
             {
@@ -889,8 +870,7 @@ namespace RalsaRio.User.Models
         {
             try
             {
-                string newResult = GlobalServices.RequestService.RequestData(WebService.Account, 1, "Friend", "RequestCloseFriend", json);
-                return newResult;
+                return GlobalServices.RequestService.RequestData(WebService.Account, 1, "Friend", "RequestCloseFriend", json);
             }
             catch (Exception ex)
             {
