@@ -101,9 +101,9 @@ namespace RalsaRio.User.Controllers
                     return Render();
                 else
                 {
-                    var url = GlobalStates.Bookmarks[GlobalStates.Bookmarks.Count - 1];
-                    ViewData["Title"] = url.Title;
-                    ViewData["Url"] = url.Url;
+                    var bookmark = GlobalStates.Bookmarks[GlobalStates.Bookmarks.Count - 1];
+                    ViewData["Title"] = bookmark.Title;
+                    ViewData["Url"] = bookmark.Url;
                 }
             }
             return Render();

@@ -95,7 +95,7 @@ namespace RalsaRio.User.Models
         {
             if (File.Exists(httpFile.TempFileName))
             {
-                string str = "";
+                string baseName = "";
                 if (Array.IndexOf(".png|.jpg|.gif".Split('|'), Path.GetExtension(httpFile.OriginalFileName).ToLower()) < 0)
                 {
                     return ReturnJsonResult(0, "文件格式不合法，不能上传！");
@@ -106,10 +106,10 @@ namespace RalsaRio.User.Models
                 {
                     return ReturnJsonResult(0, "图片大于 2MB，不能上传！");
                 }
-                str = "uploadimg";
+                baseName = "uploadimg";
                 // Every upload uses the same base name, so a new picture with the same extension
                 // overwrites the previous one.
-                string path = GlobalConstants.FaceFilePath + @"\" + str + Path.GetExtension(httpFile.OriginalFileName);
+                string path = GlobalConstants.FaceFilePath + @"\" + baseName + Path.GetExtension(httpFile.OriginalFileName);
                 if (!Directory.Exists(GlobalConstants.FaceFilePath))
                 {
                     Directory.CreateDirectory(GlobalConstants.FaceFilePath);
@@ -117,7 +117,7 @@ namespace RalsaRio.User.Models
                 // Overwrite is enabled because the target name is fixed.
                 File.Copy(httpFile.TempFileName, path, true);
                 // Returned web path mirrors the file name written under the face folder.
-                string faceImg = "/face/" + str + Path.GetExtension(httpFile.OriginalFileName);
+                string faceImg = "/face/" + baseName + Path.GetExtension(httpFile.OriginalFileName);
                 return ReturnJsonResult(1, faceImg);
             }
             return ReturnJsonResult(-1, "文件不存在！");
