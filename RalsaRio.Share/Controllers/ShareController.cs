@@ -104,8 +104,8 @@ namespace RalsaRio.Share.Controllers
 
         public IActionResult GetShareBoards()
         {
-            string gGetShareBoards = GlobalServices.RequestService.RequestData(WebService.Content, RequestHttpVerb.POST, "Share", "GetShareBoards");
-            return new StringContent(gGetShareBoards);
+            string sGetShareBoards = GlobalServices.RequestService.RequestData(WebService.Content, RequestHttpVerb.POST, "Share", "GetShareBoards");
+            return new StringContent(sGetShareBoards);
         }
 
         public IActionResult GetShareTopics()
@@ -127,13 +127,11 @@ namespace RalsaRio.Share.Controllers
 	        foreach (var item in Parameters) {
                 if (item.Name == "body")
                 {
-                    var sBodyTemp = item.Value.Replace(GlobalStates.WebServerUrl, "");
-                    jPar.Add(item.Name, sBodyTemp);
+                    jPar.Add(item.Name, item.Value.Replace(GlobalStates.WebServerUrl, ""));
                 }
                 else if (item.Name == "title")
                 {
-                    var sTopicTemp = HttpUtility.HtmlEncode(item.Value);
-                    jPar.Add(item.Name, sTopicTemp);
+                    jPar.Add(item.Name, HttpUtility.HtmlEncode(item.Value));
                 }
                 else
                 {
@@ -170,13 +168,11 @@ namespace RalsaRio.Share.Controllers
 	        foreach (var item in Parameters) {
                 if (item.Name == "body")
                 {
-                    var sBodyTemp = item.Value.Replace(GlobalStates.WebServerUrl, "");
-                    jPar.Add(item.Name, sBodyTemp);
+                    jPar.Add(item.Name, item.Value.Replace(GlobalStates.WebServerUrl, ""));
                 }
                 else if (item.Name == "title")
                 {
-                    var sTopicTemp = HttpUtility.HtmlEncode( item.Value);
-                    jPar.Add(item.Name, sTopicTemp);
+                    jPar.Add(item.Name, HttpUtility.HtmlEncode( item.Value));
                 }
                 else
                 {
@@ -196,8 +192,7 @@ namespace RalsaRio.Share.Controllers
 	        foreach (var item in Parameters) {
                 if (item.Name == "body")
                 {
-                    var sBodyTemp = item.Value.Replace(GlobalStates.WebServerUrl, "");
-                    jPar.Add(item.Name, sBodyTemp);
+                    jPar.Add(item.Name, item.Value.Replace(GlobalStates.WebServerUrl, ""));
                 }
                 else
                 {
@@ -323,13 +318,11 @@ namespace RalsaRio.Share.Controllers
 	        foreach (var item in Parameters) {
                 if (item.Name == "body")
                 {
-                    var sBodyTemp = item.Value.Replace(GlobalStates.WebServerUrl, "");
-                    jPar.Add(item.Name, sBodyTemp);
+                    jPar.Add(item.Name, item.Value.Replace(GlobalStates.WebServerUrl, ""));
                 }
                 else if (item.Name == "title")
                 {
-                    var sTopicTemp = HttpUtility.HtmlEncode(item.Value);
-                    jPar.Add(item.Name, sTopicTemp);
+                    jPar.Add(item.Name, HttpUtility.HtmlEncode(item.Value));
                 }
                 else
                 {
@@ -356,11 +349,11 @@ namespace RalsaRio.Share.Controllers
 
             var jFavPar = new JObject();
             jFavPar.Add("contentid", int.Parse(Parameters["topicid"]));
-            jFavPar.Add("ctype", 7);
+            jFavPar.Add("ctype", (int)GlobalEnums.ProductType.Share);
             string sFavPar = JsonConvert.SerializeObject(jFavPar);
-            string sFavList = GlobalServices.RequestService.RequestData(WebService.Account, RequestHttpVerb.PUT, "User", "InsertFavorite", sFavPar);
+            string sFavResult = GlobalServices.RequestService.RequestData(WebService.Account, RequestHttpVerb.PUT, "User", "InsertFavorite", sFavPar);
 
-            return new StringContent(sFavList);
+            return new StringContent(sFavResult);
         }
 
         public IActionResult GetFavList()
@@ -369,7 +362,7 @@ namespace RalsaRio.Share.Controllers
         	    return new StringContent("");
 
 	        var jPar = JObject.Parse(Parameters["json"]);
-	        jPar.Add("ctype", 7);
+	        jPar.Add("ctype", (int)GlobalEnums.ProductType.Share);
 	        
             string sFavList = GlobalServices.RequestService.RequestData(WebService.Account, RequestHttpVerb.PUT, "User", "GetFavoriteList", JsonConvert.SerializeObject(jPar));
 
@@ -383,11 +376,11 @@ namespace RalsaRio.Share.Controllers
 
             var jFavPar = new JObject();
             jFavPar.Add("contentid", int.Parse(Parameters["topicid"]));
-            jFavPar.Add("ctype", 7);
+            jFavPar.Add("ctype", (int)GlobalEnums.ProductType.Share);
             string sFavPar = JsonConvert.SerializeObject(jFavPar);
-            string sFavList = GlobalServices.RequestService.RequestData(WebService.Account, RequestHttpVerb.PUT, "User", "GetFavState", sFavPar);
+            string sFavState = GlobalServices.RequestService.RequestData(WebService.Account, RequestHttpVerb.PUT, "User", "GetFavState", sFavPar);
 
-            return new StringContent(sFavList);
+            return new StringContent(sFavState);
         }
 
         public IActionResult sharefav()
@@ -401,7 +394,7 @@ namespace RalsaRio.Share.Controllers
         	    return new StringContent("");
 
 	        var jPar = JObject.Parse(Parameters["json"]);
-	        jPar.Add("ctype", 7);
+	        jPar.Add("ctype", (int)GlobalEnums.ProductType.Share);
 	        jPar.Add("isbuy", -1);
 	        
             string sUsedList = GlobalServices.RequestService.RequestData(WebService.Account, RequestHttpVerb.PUT, "User", "GetUsedList", JsonConvert.SerializeObject(jPar));
