@@ -55,40 +55,40 @@ namespace RalsaRio.Quiz.Controllers
 
         public IActionResult quiz_test()
         {
-            string quizrows = _quizModel.GetOneQuizInfo(this.Parameters["QuizID"]);
-            JObject quizrowsObj = JObject.Parse(quizrows);
+            string quizInfo = _quizModel.GetOneQuizInfo(this.Parameters["QuizID"]);
+            JObject quizInfoObj = JObject.Parse(quizInfo);
             //存取值进入页面
-            if (quizrowsObj.SelectToken("query.QuizID") != null)
+            if (quizInfoObj.SelectToken("query.QuizID") != null)
             {
-                this.ViewData["Title"] = quizrowsObj.SelectToken("query.Title").Value<string>();
-                this.ViewData["QuizID"] = quizrowsObj.SelectToken("query.QuizID").Value<int>();
-                this.ViewData["Content"] = quizrowsObj.SelectToken("query.Content").Value<string>();
-                this.ViewData["QuizNum"] = quizrowsObj.SelectToken("query.QuizNum").Value<int>();
-                this.ViewData["TimeLimit"] = quizrowsObj.SelectToken("query.TimeLimit").Value<int>();
+                this.ViewData["Title"] = quizInfoObj.SelectToken("query.Title").Value<string>();
+                this.ViewData["QuizID"] = quizInfoObj.SelectToken("query.QuizID").Value<int>();
+                this.ViewData["Content"] = quizInfoObj.SelectToken("query.Content").Value<string>();
+                this.ViewData["QuizNum"] = quizInfoObj.SelectToken("query.QuizNum").Value<int>();
+                this.ViewData["TimeLimit"] = quizInfoObj.SelectToken("query.TimeLimit").Value<int>();
                 this.ViewData["Apps"] = "";
-                if (quizrowsObj.SelectToken("apps[0]") != null)
+                if (quizInfoObj.SelectToken("apps[0]") != null)
                 {
-                    string Apps = string.Empty;
-                    foreach (JToken tk in quizrowsObj.SelectToken("apps").ToArray())
+                    string apps = string.Empty;
+                    foreach (JToken tk in quizInfoObj.SelectToken("apps").ToArray())
                     {
-                        Apps += "<span class=\"" + tk["FullName"].Value<string>().ToLower() + "\"></span>";
+                        apps += "<span class=\"" + tk["FullName"].Value<string>().ToLower() + "\"></span>";
                     }
-                    this.ViewData["Apps"] = Apps;
+                    this.ViewData["Apps"] = apps;
                 }
 
                 this.ViewData["StartTestButton"] = "";//开始测试按钮
                 this.ViewData["Tips"] = "";
 
 
-                int interval = quizrowsObj.SelectToken("query.Interval").Value<int>();
+                int interval = quizInfoObj.SelectToken("query.Interval").Value<int>();
 
                 //按 QuizTime 判断重新测评的间隔时间
-                if (quizrowsObj.SelectToken("comment.QuizTime") != null)
+                if (quizInfoObj.SelectToken("comment.QuizTime") != null)
                 {
-                    DateTime quizTime = quizrowsObj.SelectToken("comment.QuizTime").Value<DateTime>();
+                    DateTime quizTime = quizInfoObj.SelectToken("comment.QuizTime").Value<DateTime>();
                     if (quizTime.AddMinutes(interval) < DateTime.Now)
                     {
-                        this.ViewData["StartTestButton"] = "<a href=\"javascript:void(0)\" class=\"m_blurbt\" id=\"StartTest\" data-id=\"" + quizrowsObj.SelectToken("query.QuizID").Value<int>() + " \">开始测试</a>";
+                        this.ViewData["StartTestButton"] = "<a href=\"javascript:void(0)\" class=\"m_blurbt\" id=\"StartTest\" data-id=\"" + quizInfoObj.SelectToken("query.QuizID").Value<int>() + " \">开始测试</a>";
                     }
                     else
                     {
@@ -116,7 +116,7 @@ namespace RalsaRio.Quiz.Controllers
                 }
                 else
                 {
-                    this.ViewData["StartTestButton"] = "<input type=\"button\" class=\"m_bt\" value=\"开始测试\" id=\"StartTest\" data-id=\"" + quizrowsObj.SelectToken("query.QuizID").Value<int>() + " \"/>";
+                    this.ViewData["StartTestButton"] = "<input type=\"button\" class=\"m_bt\" value=\"开始测试\" id=\"StartTest\" data-id=\"" + quizInfoObj.SelectToken("query.QuizID").Value<int>() + " \"/>";
 
                 }
             }
@@ -126,28 +126,28 @@ namespace RalsaRio.Quiz.Controllers
         public IActionResult quiz_info()
         {
 
-            JObject obj = new JObject();
-            obj.Add("QuizID", int.Parse(this.Parameters["QuizID"]));
-            obj.Add("QuizCommID", int.Parse(this.Parameters["QuizCommID"]));
+            JObject par = new JObject();
+            par.Add("QuizID", int.Parse(this.Parameters["QuizID"]));
+            par.Add("QuizCommID", int.Parse(this.Parameters["QuizCommID"]));
             string result = GlobalServices.RequestService.RequestData(
                 WebService.Content, 1, "Quiz", "GetQuizCommentInfo",
                 new string[] {
-                    JsonConvert.SerializeObject(obj)
+                    JsonConvert.SerializeObject(par)
                 });
 
             //设置页面显示内容
-            obj = JObject.Parse(result);
-            this.ViewData["Title"] = obj.SelectToken("query[0].Title").Value<string>();
-            this.ViewData["ScoreTAG"] = obj.SelectToken("query[0].QuizScore").Value<string>();
-            this.ViewData["Comment"] = obj.SelectToken("query[0].Comment").Value<string>();
-            this.ViewData["ScoreID"] = obj.SelectToken("query[0].ScoreID").Value<string>();
+            JObject commentInfo = JObject.Parse(result);
+            this.ViewData["Title"] = commentInfo.SelectToken("query[0].Title").Value<string>();
+            this.ViewData["ScoreTAG"] = commentInfo.SelectToken("query[0].QuizScore").Value<string>();
+            this.ViewData["Comment"] = commentInfo.SelectToken("query[0].Comment").Value<string>();
+            this.ViewData["ScoreID"] = commentInfo.SelectToken("query[0].ScoreID").Value<string>();
             this.ViewData["QuizID"] = this.Parameters["QuizID"];
             this.ViewData["CommID"] = this.Parameters["QuizCommID"];
             this.ViewData["Rate"] = "";
-            if (obj.SelectToken("query[0].CommRate").Value<string>() != null)
+            if (commentInfo.SelectToken("query[0].CommRate").Value<string>() != null)
             {
                 this.ViewData["Rate"] = "<div id=\"RatingBox\" class=\"ratingbox clearfloat\"><p class=\"staringfraction\">我的评分：</p><div class=\"staring\"><span id=\"StaringLen\" style=\"width:"
-                 + (obj.SelectToken("query[0].CommRate").Value<int>() * 18) + "px\"></span></div></div>";
+                 + (commentInfo.SelectToken("query[0].CommRate").Value<int>() * 18) + "px\"></span></div></div>";
             }
             else
             {

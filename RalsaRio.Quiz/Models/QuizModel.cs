@@ -14,20 +14,20 @@ namespace RalsaRio.Quiz.Models
         {
             try
             {
-                JObject jsap = JObject.Parse(json);
+                JObject par = JObject.Parse(json);
                 // Parsing and reserializing means malformed input JSON fails here, before any
                 // service call.
-                string sJson = JsonConvert.SerializeObject(jsap);
+                string sJson = JsonConvert.SerializeObject(par);
 
-                string strGetVal = RalsaRio.Interfaces.GlobalServices.RequestService.RequestData(RalsaRio.Interfaces.WebService.Content, 1, "Quiz", "GetQuizList", sJson);
-                JObject jobj = JObject.Parse(strGetVal);
+                string reply = RalsaRio.Interfaces.GlobalServices.RequestService.RequestData(RalsaRio.Interfaces.WebService.Content, 1, "Quiz", "GetQuizList", sJson);
+                JObject jobj = JObject.Parse(reply);
                 foreach (JObject item in jobj["query"])
                 {
                     // Each query row gets the apps whose QuizID equals its own; a row with no
                     // match gets an empty array. A missing or non-integer QuizID throws and ends
                     // in the catch.
-                    var reval = JToken.FromObject(jobj["Apps"].Where(p => (int)p["QuizID"] == (int)item["QuizID"]));
-                    item.Add("Apps", reval);
+                    var matched = JToken.FromObject(jobj["Apps"].Where(p => (int)p["QuizID"] == (int)item["QuizID"]));
+                    item.Add("Apps", matched);
                 }
                 // The flat Apps array is dropped only after every query row has its own copy, so
                 // the reply carries apps nested per quiz and not twice.
@@ -45,25 +45,23 @@ namespace RalsaRio.Quiz.Models
 
         public string GetOneQuizInfo(string quizID)
         {
-            JObject jsap = new JObject();
-            jsap.Add("quizid", quizID);
-            string sJson = JsonConvert.SerializeObject(jsap);
+            JObject par = new JObject();
+            par.Add("quizid", quizID);
+            string sJson = JsonConvert.SerializeObject(par);
 
-            string strGetVal = RalsaRio.Interfaces.GlobalServices.RequestService.RequestData(RalsaRio.Interfaces.WebService.Content, 1, "Quiz", "GetOneQuizInfo", sJson);
-
-            return strGetVal;
+            return RalsaRio.Interfaces.GlobalServices.RequestService.RequestData(RalsaRio.Interfaces.WebService.Content, 1, "Quiz", "GetOneQuizInfo", sJson);
         }
 
         public string GetQuizQuestAnswer(string json)
         {
-            string strGetVal = RalsaRio.Interfaces.GlobalServices.RequestService.RequestData(RalsaRio.Interfaces.WebService.Content, 1, "Quiz", "GetQuizQuestAnswer", json);
-            JObject jobj = JObject.Parse(strGetVal);
+            string reply = RalsaRio.Interfaces.GlobalServices.RequestService.RequestData(RalsaRio.Interfaces.WebService.Content, 1, "Quiz", "GetQuizQuestAnswer", json);
+            JObject jobj = JObject.Parse(reply);
             foreach (JObject item in jobj["quest"])
             {
                 // Answers are grouped under their question by QuestID. This method has no catch,
                 // so a parse or cast failure reaches the caller.
-                var reval = JToken.FromObject(jobj["answer"].Where(p => (int)p["QuestID"] == (int)item["QuestID"]));
-                item.Add("answer", reval);
+                var matched = JToken.FromObject(jobj["answer"].Where(p => (int)p["QuestID"] == (int)item["QuestID"]));
+                item.Add("answer", matched);
             }
             jobj.Remove("answer");
             return JsonConvert.SerializeObject(jobj);
@@ -71,16 +69,16 @@ namespace RalsaRio.Quiz.Models
 
         public string GetQuizRecommendCase(string json)
         {
-            string strGetVal = RalsaRio.Interfaces.GlobalServices.RequestService.RequestData(RalsaRio.Interfaces.WebService.Content, 1, "Quiz", "GetQuizRecommendCase", json);
-            JObject jobj = JObject.Parse(strGetVal);
+            string reply = RalsaRio.Interfaces.GlobalServices.RequestService.RequestData(RalsaRio.Interfaces.WebService.Content, 1, "Quiz", "GetQuizRecommendCase", json);
+            JObject jobj = JObject.Parse(reply);
             foreach (JObject item in jobj["query"])
             {
-                var reval = JToken.FromObject(jobj["Tags"].Where(p => (int)p["CaseID"] == (int)item["CaseID"]));
-                item.Add("Tags", reval);
+                var matched = JToken.FromObject(jobj["Tags"].Where(p => (int)p["CaseID"] == (int)item["CaseID"]));
+                item.Add("Tags", matched);
                 // Tags and Apps are both matched on CaseID; each case row gets two arrays, which
                 // may be empty.
-                reval = JToken.FromObject(jobj["Apps"].Where(p => (int)p["CaseID"] == (int)item["CaseID"]));
-                item.Add("Apps", reval);
+                matched = JToken.FromObject(jobj["Apps"].Where(p => (int)p["CaseID"] == (int)item["CaseID"]));
+                item.Add("Apps", matched);
             }
             jobj.Remove("Tags");
             jobj.Remove("Apps");
@@ -101,8 +99,7 @@ namespace RalsaRio.Quiz.Models
             var msg = JsonConvert.SerializeObject(obj, new Json.Converters.IsoDateTimeConverter());
             // The reply is concatenated by hand; msg is already JSON text, so a string becomes
             // quoted and null becomes null, for example {"code":0,"msg":"ok"}.
-            string json = "{\"code\":" + code + ",\"msg\":" + msg + "}";
-            return json;
+            return "{\"code\":" + code + ",\"msg\":" + msg + "}";
         }
 
         /// <summary>
@@ -116,8 +113,7 @@ namespace RalsaRio.Quiz.Models
         {
             var strmsg = JsonConvert.SerializeObject(msg, new Json.Converters.IsoDateTimeConverter());
             var strresult = JsonConvert.SerializeObject(result, new Json.Converters.IsoDateTimeConverter());
-            string json = "{\"code\":" + code + ",\"msg\":" + strmsg + ",\"result\":" + strresult + "}";
-            return json;
+            return "{\"code\":" + code + ",\"msg\":" + strmsg + ",\"result\":" + strresult + "}";
         }
 
         #endregion
