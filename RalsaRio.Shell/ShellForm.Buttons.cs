@@ -13,7 +13,7 @@ namespace RalsaRio.Shell {
         /// time of the call.
         /// </summary>
         private string GetTabPageInfo() {
-            List<object> tagPages = new List<object>();
+            List<object> tabPages = new List<object>();
             for (int i = 0; i < tabControl.TabCount; i++) {
                 object obj = new object();
                 int selected = 0;
@@ -38,12 +38,12 @@ namespace RalsaRio.Shell {
                     index = i,
                     fix = fixTag
                 };
-                tagPages.Add(obj);
+                tabPages.Add(obj);
             }
             // The page receives an object wrapping the tab array under "query". For two tabs where
             // the second is selected and tagged "[fix]", this gives
             // {"query":[{"caption":"A","selected":0,"index":0,"fix":0},{"caption":"B","selected":1,"index":1,"fix":1}]}.
-            return "{\"query\":" + Newtonsoft.Json.JsonConvert.SerializeObject(tagPages) + "}";
+            return "{\"query\":" + Newtonsoft.Json.JsonConvert.SerializeObject(tabPages) + "}";
         }
 
         private void ShellForm_SizeChanged(object sender, EventArgs e) {
@@ -57,7 +57,7 @@ namespace RalsaRio.Shell {
         private void wbMain_DocumentCompleted(object sender, WebBrowserDocumentCompletedEventArgs e) {
             // Once the document has loaded, the current tab list is passed to the page under the
             // name "mainendtab".
-            SetWebBorserSafe(sender, "mainendtab", GetTabPageInfo());
+            SetWebBrowserSafe(sender, "mainendtab", GetTabPageInfo());
             ((WebBrowser)sender).Document.Body.Style = "zoom:1";
         }
 
@@ -103,13 +103,13 @@ namespace RalsaRio.Shell {
                 this.wbMain.Navigate("javascript:goLogin.init(function(){window.location.href=location.href;});");
             } else if (tag == "reg") {
                 // The random rtime value makes each registration URL different.
-                this.AddTagPage("http://reg.portal.example/reg.aspx?mac=" +
+                this.AddTabPage("http://reg.portal.example/reg.aspx?mac=" +
                     GlobalServices.CommonService.GetLocalMac() + "&rtime=" + (new Random()).NextDouble(),
                     false, "info");
             } else if (tag == "user") {
                 this.contextMenuStrip1.Show(this.llLogin, 0, 20);
             } else if (tag == "account") {
-                this.AddTagPage(GlobalStates.WebServerUrl + "/account/accountcenter", true, "accountcenter");
+                this.AddTabPage(GlobalStates.WebServerUrl + "/account/accountcenter", true, "accountcenter");
             }
         }
 
@@ -191,8 +191,8 @@ namespace RalsaRio.Shell {
             this.pbQuiz_MouseClick(sender, null);
         }
 
-        private void miFreeback_Click(object sender, EventArgs e) {
-            this.AddTagPage(GlobalStates.WebServerUrl + "/share/sharetopics?boardid=6", true, "sharetopics");
+        private void miFeedback_Click(object sender, EventArgs e) {
+            this.AddTabPage(GlobalStates.WebServerUrl + "/share/sharetopics?boardid=6", true, "sharetopics");
         }
 
         private void cmsMore_Closed(object sender, ToolStripDropDownClosedEventArgs e) {

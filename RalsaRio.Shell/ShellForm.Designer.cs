@@ -25,7 +25,7 @@ namespace RalsaRio.Shell
             this.mnuMyAccount = new System.Windows.Forms.ToolStripMenuItem();
             this.mnuLogout = new System.Windows.Forms.ToolStripMenuItem();
             this.mnuExit = new System.Windows.Forms.ToolStripMenuItem();
-            this.btnFreeback = new System.Windows.Forms.ToolStripDropDownButton();
+            this.btnFeedback = new System.Windows.Forms.ToolStripDropDownButton();
             this.contextMenuStrip1 = new System.Windows.Forms.ContextMenuStrip(this.components);
             this.LoginMenuItem = new System.Windows.Forms.ToolStripMenuItem();
             this.LogoffStripMenuItem = new System.Windows.Forms.ToolStripMenuItem();
@@ -40,7 +40,7 @@ namespace RalsaRio.Shell
             this.toolStripSeparator1 = new System.Windows.Forms.ToolStripSeparator();
             this.miQuiz = new System.Windows.Forms.ToolStripMenuItem();
             this.toolStripSeparator2 = new System.Windows.Forms.ToolStripSeparator();
-            this.miFreeback = new System.Windows.Forms.ToolStripMenuItem();
+            this.miFeedback = new System.Windows.Forms.ToolStripMenuItem();
             this.tabControl = new RalsaRio.UI.Controls.TabControl();
             this.tabMain = new System.Windows.Forms.TabPage();
             this.wbMain = new System.Windows.Forms.WebBrowser();
@@ -92,7 +92,7 @@ namespace RalsaRio.Shell
             ((System.ComponentModel.ISupportInitialize)(this.pictureBox2)).BeginInit();
             this.SuspendLayout();
             // statusStrip1
-            this.statusStrip1.Items.AddRange(new System.Windows.Forms.ToolStripItem[] { this.stConnectServer, this.toolStripStatusLabel1, this.lblStateMsg, this.toolStripProgressBar1, this.toolStripStatusLabel2, this.liRefresh, this.toolStripStatusLabel3, this.btnNetworkConfig, this.toolStripStatusLabel4, this.btnShowMsgTip, this.toolStripStatusLabel5, this.tsUserStats, this.btnFreeback });
+            this.statusStrip1.Items.AddRange(new System.Windows.Forms.ToolStripItem[] { this.stConnectServer, this.toolStripStatusLabel1, this.lblStateMsg, this.toolStripProgressBar1, this.toolStripStatusLabel2, this.liRefresh, this.toolStripStatusLabel3, this.btnNetworkConfig, this.toolStripStatusLabel4, this.btnShowMsgTip, this.toolStripStatusLabel5, this.tsUserStats, this.btnFeedback });
             this.statusStrip1.SizingGrip = false;
             this.statusStrip1.Text = "statusStrip1";
             this.toolStripStatusLabel1.ForeColor = System.Drawing.Color.Silver;
@@ -135,10 +135,10 @@ namespace RalsaRio.Shell
             this.mnuLogout.Click += new System.EventHandler(this.mnuLogout_Click);
             this.mnuExit.Text = "退出";
             this.mnuExit.Click += new System.EventHandler(this.mnuExit_Click);
-            this.btnFreeback.ShowDropDownArrow = false;
-            this.btnFreeback.Text = "反馈";
-            this.btnFreeback.Visible = false;
-            this.btnFreeback.Click += new System.EventHandler(this.btnFreeback_Click);
+            this.btnFeedback.ShowDropDownArrow = false;
+            this.btnFeedback.Text = "反馈";
+            this.btnFeedback.Visible = false;
+            this.btnFeedback.Click += new System.EventHandler(this.btnFeedback_Click);
             // contextMenuStrip1
             this.contextMenuStrip1.Items.AddRange(new System.Windows.Forms.ToolStripItem[] { this.LoginMenuItem, this.LogoffStripMenuItem, this.exitToolStripMenuItem });
             this.LoginMenuItem.Text = "登录";
@@ -160,7 +160,7 @@ namespace RalsaRio.Shell
             this.tripPaste.Text = "粘贴";
             this.tripPaste.Click += new System.EventHandler(this.tripPaste_Click);
             // cmsMore
-            this.cmsMore.Items.AddRange(new System.Windows.Forms.ToolStripItem[] { this.miCustom, this.miToolbox, this.toolStripSeparator1, this.miQuiz, this.toolStripSeparator2, this.miFreeback });
+            this.cmsMore.Items.AddRange(new System.Windows.Forms.ToolStripItem[] { this.miCustom, this.miToolbox, this.toolStripSeparator1, this.miQuiz, this.toolStripSeparator2, this.miFeedback });
             this.cmsMore.Closed += new System.Windows.Forms.ToolStripDropDownClosedEventHandler(this.cmsMore_Closed);
             this.miCustom.Text = "自定义";
             this.miCustom.Click += new System.EventHandler(this.miCustom_Click);
@@ -168,8 +168,8 @@ namespace RalsaRio.Shell
             this.miToolbox.Click += new System.EventHandler(this.miToolbox_Click);
             this.miQuiz.Text = "测验";
             this.miQuiz.Click += new System.EventHandler(this.miQuiz_Click);
-            this.miFreeback.Text = "意见反馈";
-            this.miFreeback.Click += new System.EventHandler(this.miFreeback_Click);
+            this.miFeedback.Text = "意见反馈";
+            this.miFeedback.Click += new System.EventHandler(this.miFeedback_Click);
             // tabControl
             this.tabControl.Controls.Add(this.tabMain);
             this.tabControl.Dock = System.Windows.Forms.DockStyle.Fill;

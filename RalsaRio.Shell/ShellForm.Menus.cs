@@ -38,16 +38,16 @@ namespace RalsaRio.Shell
         /// <summary>
         /// 委托，用来设置进度条
         /// </summary>
-        private delegate void DelSetProcessBar(long curr, long max);
+        private delegate void DelSetProgressBar(long curr, long max);
         /// <summary>
         /// Safe to call from a worker thread: it re-enters itself on the UI thread with Invoke and
         /// blocks until the bar is updated.
         /// </summary>
-        private void SetProcessBar(long curr, long max)
+        private void SetProgressBar(long curr, long max)
         {
             if (statusStrip1.InvokeRequired)
             {
-                DelSetProcessBar del = new DelSetProcessBar(SetProcessBar);
+                DelSetProgressBar del = new DelSetProgressBar(SetProgressBar);
                 this.Invoke(del, new object[] { curr, max });
             }
             else
@@ -103,27 +103,27 @@ namespace RalsaRio.Shell
         /// Calls a script function in the given browser's page from any thread. BeginInvoke only
         /// queues the call, so the script may run after this method has returned.
         /// </summary>
-        public void SetWebBorserSafe(object o, string s, params object[] tag)
+        public void SetWebBrowserSafe(object browser, string functionName, params object[] args)
         {
-            WebBrowser wb = (WebBrowser)o;
-            // The cast on the line above throws first if o is not a WebBrowser, so this check does
+            WebBrowser wb = (WebBrowser)browser;
+            // The cast on the line above throws first if browser is not a WebBrowser, so this check does
             // not filter by type.
-            if (o == wb)
+            if (browser == wb)
             {
                 if (wb.InvokeRequired)
                 {
-                    this.BeginInvoke(new SetWebBrowserCallback(SetWebBorserSafe), new object[] { wb, s, tag }); ;
+                    this.BeginInvoke(new SetWebBrowserCallback(SetWebBrowserSafe), new object[] { wb, functionName, args }); ;
                 }
                 else if (wb.Document != null)
                 {
                     // Without a Document (no browser engine, as under Mono) there is no page to
-                    // answer. The page must define a function named s that takes the arguments in tag.
-                    wb.Document.InvokeScript(s, tag);
+                    // answer. The page must define a function named functionName that takes the arguments in args.
+                    wb.Document.InvokeScript(functionName, args);
                 }
             }
         }
 
-        private delegate void SetWebBrowserCallback(WebBrowser Wb, string s, object[] tag);
+        private delegate void SetWebBrowserCallback(WebBrowser wb, string functionName, object[] args);
 
         private delegate void SetAppNameCallback(string s);
         /// <summary>
@@ -249,7 +249,7 @@ namespace RalsaRio.Shell
                 ((WebBrowser)this.tabControl.SelectedTab.Controls[0]).Navigate(newUrl);
                 return;
             }
-            AddTagPage(GlobalStates.WebServerUrl + newUrl, true, "messagecenter");
+            AddTabPage(GlobalStates.WebServerUrl + newUrl, true, "messagecenter");
         }
         private delegate void DelOpenUrlByMsg(string newUrl);
 
@@ -427,7 +427,7 @@ namespace RalsaRio.Shell
                 mnuLogin_Click(null, null);
                 return;
             }
-            AddTagPage(GlobalStates.WebServerUrl + "/user/messagelist", true, "messagecenter");
+            AddTabPage(GlobalStates.WebServerUrl + "/user/messagelist", true, "messagecenter");
             startNotify(false);
             startNotifyMsg(false);
             // Opening the list counts as reading all messages. The local queue is emptied and the
@@ -515,7 +515,7 @@ namespace RalsaRio.Shell
             // Login runs in the main tab. The page is told which tabs are open, then its goLogin
             // script reloads it once login succeeds.
             this.tabControl.SelectedIndex = 0;
-            SetWebBorserSafe(wbMain, "mainendtab", new object[] { GetTabPageInfo() });
+            SetWebBrowserSafe(wbMain, "mainendtab", new object[] { GetTabPageInfo() });
             wbMain.Navigate("javascript:goLogin.init(function(){window.location.href=location.href;});");
         }
 
@@ -570,7 +570,7 @@ namespace RalsaRio.Shell
         #endregion
 
         ////反馈
-        private void btnFreeback_Click(object sender, EventArgs e)
+        private void btnFeedback_Click(object sender, EventArgs e)
         {
         }
 
@@ -602,21 +602,21 @@ namespace RalsaRio.Shell
         /// on the web server.
         /// </summary>
         private void OpenAgreementForm(string url) {
-            if (this._frmAggrement != null)
+            if (this._frmAgreement != null)
             {
-                bool wasClosed = this._frmAggrement.IsDisposed;
+                bool wasClosed = this._frmAgreement.IsDisposed;
                 if (wasClosed)
-                    this._frmAggrement = new frmAgreement();
-                this._frmAggrement.Url = GlobalStates.WebServerUrl + "/" + url;
-                this._frmAggrement.Show();
-                this._frmAggrement.BringToFront();
+                    this._frmAgreement = new frmAgreement();
+                this._frmAgreement.Url = GlobalStates.WebServerUrl + "/" + url;
+                this._frmAgreement.Show();
+                this._frmAgreement.BringToFront();
             }
             else
             {
-                this._frmAggrement = new frmAgreement();
-                this._frmAggrement.Url = GlobalStates.WebServerUrl + "/" + url;
-                this._frmAggrement.Show();
-                this._frmAggrement.BringToFront();
+                this._frmAgreement = new frmAgreement();
+                this._frmAgreement.Url = GlobalStates.WebServerUrl + "/" + url;
+                this._frmAgreement.Show();
+                this._frmAgreement.BringToFront();
             }
         }
 
@@ -656,7 +656,7 @@ namespace RalsaRio.Shell
                 GC.Collect();
 
                 // The newly selected page is told which tabs are open now.
-                SetWebBorserSafe(this.tabControl.SelectedTab.Controls[0], "mainendtab", new object[] { GetTabPageInfo() });
+                SetWebBrowserSafe(this.tabControl.SelectedTab.Controls[0], "mainendtab", new object[] { GetTabPageInfo() });
             }));
         }
 

@@ -39,7 +39,7 @@ namespace RalsaRio.Shell
                         {
                             jobjResult.Add("code", 0);
                             jobjResult.Add("msg", "文件格式不合法，不能上传！");
-                            this.SetWebBorserSafe(sender, host, JsonConvert.SerializeObject(jobjResult));
+                            this.SetWebBrowserSafe(sender, host, JsonConvert.SerializeObject(jobjResult));
                             return;
                         }
 
@@ -48,7 +48,7 @@ namespace RalsaRio.Shell
                         {
                             jobjResult.Add("code", 0);
                             jobjResult.Add("msg", "文件名长度不能大于250个字符，请修改文件名后再上传！");
-                            this.SetWebBorserSafe(sender, host, JsonConvert.SerializeObject(jobjResult));
+                            this.SetWebBrowserSafe(sender, host, JsonConvert.SerializeObject(jobjResult));
                             return;
                         }
 
@@ -56,7 +56,7 @@ namespace RalsaRio.Shell
                         {
                             jobjResult.Add("code", 0);
                             jobjResult.Add("msg", "附件大小为0字节，不能上传！");
-                            this.SetWebBorserSafe(sender, host, JsonConvert.SerializeObject(jobjResult));
+                            this.SetWebBrowserSafe(sender, host, JsonConvert.SerializeObject(jobjResult));
                             return;
                         }
                         //大于5M
@@ -64,7 +64,7 @@ namespace RalsaRio.Shell
                         {
                             jobjResult.Add("code", 0);
                             jobjResult.Add("msg", "附件大于5M，不能上传！");
-                            this.SetWebBorserSafe(sender, host, JsonConvert.SerializeObject(jobjResult));
+                            this.SetWebBrowserSafe(sender, host, JsonConvert.SerializeObject(jobjResult));
                             return;
                         }
 
@@ -76,7 +76,7 @@ namespace RalsaRio.Shell
                         {
                             jobjResult.Add("code", 0);
                             jobjResult.Add("msg", "已经上传，不能重复上传！");
-                            this.SetWebBorserSafe(sender, host, JsonConvert.SerializeObject(jobjResult));
+                            this.SetWebBrowserSafe(sender, host, JsonConvert.SerializeObject(jobjResult));
                             return;
                         }
 
@@ -99,7 +99,7 @@ namespace RalsaRio.Shell
                         // the original name is kept only in "filename" for display.
                         jobjFile.Add("filepath", md5String + fInfo.Extension);
                         jobjResult.Add("msg", jobjFile);
-                        this.SetWebBorserSafe(sender, host, JsonConvert.SerializeObject(jobjResult));
+                        this.SetWebBrowserSafe(sender, host, JsonConvert.SerializeObject(jobjResult));
                         // The page is told code 2 with the file's metadata before the upload
                         // starts; the final code 1, 0 or failure arrives later through
                         // wcShare_UploadFileCompleted, so the page can get two results for one
@@ -115,7 +115,7 @@ namespace RalsaRio.Shell
                     // rejected or failed file.
                     jobjResult.Add("code", -1);
                     jobjResult.Add("msg", "取消上传");
-                    this.SetWebBorserSafe(sender, host, JsonConvert.SerializeObject(jobjResult));
+                    this.SetWebBrowserSafe(sender, host, JsonConvert.SerializeObject(jobjResult));
                 }
             }
             catch (Exception ex)
@@ -127,7 +127,7 @@ namespace RalsaRio.Shell
                 this.SetStateMsg("上传 " + Path.GetFileName(openFileDialog1.FileName) + "失败");
                 jobjResult["code"] = 0;
                 jobjResult["msg"] = "上传 " + Path.GetFileName(openFileDialog1.FileName) + " 失败";
-                this.SetWebBorserSafe(sender, host, JsonConvert.SerializeObject(jobjResult));
+                this.SetWebBrowserSafe(sender, host, JsonConvert.SerializeObject(jobjResult));
             }
         }
 
@@ -144,7 +144,7 @@ namespace RalsaRio.Shell
                 this.SetStateMsg("上传 " + ((object[])e.UserState)[0] + " 失败!");
                 jobjResult.Add("code", 0);
                 jobjResult.Add("msg", "上传 " + ((object[])e.UserState)[0] + " 失败!");
-                this.SetWebBorserSafe(((object[])e.UserState)[1], ((object[])e.UserState)[2].ToString(), JsonConvert.SerializeObject(jobjResult));
+                this.SetWebBrowserSafe(((object[])e.UserState)[1], ((object[])e.UserState)[2].ToString(), JsonConvert.SerializeObject(jobjResult));
                 return;
             }
 
@@ -155,7 +155,7 @@ namespace RalsaRio.Shell
                 this.SetStateMsg("取消上传");
                 jobjResult.Add("code", 0);
                 jobjResult.Add("msg", "取消上传");
-                this.SetWebBorserSafe(((object[])e.UserState)[1], ((object[])e.UserState)[2].ToString(), JsonConvert.SerializeObject(jobjResult));
+                this.SetWebBrowserSafe(((object[])e.UserState)[1], ((object[])e.UserState)[2].ToString(), JsonConvert.SerializeObject(jobjResult));
                 return;
             }
 
@@ -165,7 +165,7 @@ namespace RalsaRio.Shell
             // On success the page gets code 1 with the display name; the server response body is
             // not read.
             jobjResult.Add("msg", ((object[])e.UserState)[0].ToString());
-            this.SetWebBorserSafe(((object[])e.UserState)[1], ((object[])e.UserState)[2].ToString(), JsonConvert.SerializeObject(jobjResult));
+            this.SetWebBrowserSafe(((object[])e.UserState)[1], ((object[])e.UserState)[2].ToString(), JsonConvert.SerializeObject(jobjResult));
         }
 
         private void wcShare_UploadProgressChanged(object sender, UploadProgressChangedEventArgs e)
@@ -194,7 +194,7 @@ namespace RalsaRio.Shell
                         {
                             jobjResult.Add("code", 0);
                             jobjResult.Add("msg", "文件格式不合法，不能上传！");
-                            this.SetWebBorserSafe(sender, host, JsonConvert.SerializeObject(jobjResult));
+                            this.SetWebBrowserSafe(sender, host, JsonConvert.SerializeObject(jobjResult));
                             return;
                         }
 
@@ -202,7 +202,7 @@ namespace RalsaRio.Shell
                         {
                             jobjResult.Add("code", 0);
                             jobjResult.Add("msg", "附件大小为0字节，不能上传！");
-                            this.SetWebBorserSafe(sender, host, JsonConvert.SerializeObject(jobjResult));
+                            this.SetWebBrowserSafe(sender, host, JsonConvert.SerializeObject(jobjResult));
                             return;
                         }
                         //大于512KB
@@ -210,7 +210,7 @@ namespace RalsaRio.Shell
                         {
                             jobjResult.Add("code", 0);
                             jobjResult.Add("msg", "图片大于512KB，不能上传！");
-                            this.SetWebBorserSafe(sender, host, JsonConvert.SerializeObject(jobjResult));
+                            this.SetWebBrowserSafe(sender, host, JsonConvert.SerializeObject(jobjResult));
                             return;
                         }
                         wcShare = new HttpClient(GlobalStates.Cookies);
@@ -230,7 +230,7 @@ namespace RalsaRio.Shell
                 {
                     jobjResult.Add("code", -1);
                     jobjResult.Add("msg", "取消上传");
-                    this.SetWebBorserSafe(sender, host, JsonConvert.SerializeObject(jobjResult));
+                    this.SetWebBrowserSafe(sender, host, JsonConvert.SerializeObject(jobjResult));
                 }
             }
             catch (Exception ex)
@@ -238,7 +238,7 @@ namespace RalsaRio.Shell
                 GlobalServices.CommonService.WriteLog(ex);
                 jobjResult.Add("code", 0);
                 jobjResult.Add("msg", "上传 " + Path.GetFileName(openFileDialog1.FileName) + " 失败");
-                this.SetWebBorserSafe(sender, host, JsonConvert.SerializeObject(jobjResult));
+                this.SetWebBrowserSafe(sender, host, JsonConvert.SerializeObject(jobjResult));
             }
         }
 
@@ -254,7 +254,7 @@ namespace RalsaRio.Shell
                 this.SetStateMsg("上传 " + ((object[])e.UserState)[1] + " 失败!");
                 jobjResult.Add("code", 0);
                 jobjResult.Add("msg", "上传 " + ((object[])e.UserState)[1] + " 失败!");
-                this.SetWebBorserSafe(((object[])e.UserState)[2], ((object[])e.UserState)[0].ToString(), JsonConvert.SerializeObject(jobjResult));
+                this.SetWebBrowserSafe(((object[])e.UserState)[2], ((object[])e.UserState)[0].ToString(), JsonConvert.SerializeObject(jobjResult));
                 return;
             }
 
@@ -263,13 +263,13 @@ namespace RalsaRio.Shell
                 this.SetStateMsg("取消上传");
                 jobjResult.Add("code", 0);
                 jobjResult.Add("msg", "取消上传");
-                this.SetWebBorserSafe(((object[])e.UserState)[2], ((object[])e.UserState)[0].ToString(), JsonConvert.SerializeObject(jobjResult));
+                this.SetWebBrowserSafe(((object[])e.UserState)[2], ((object[])e.UserState)[0].ToString(), JsonConvert.SerializeObject(jobjResult));
                 return;
             }
 
             this.SetStateMsg("上传 " + ((object[])e.UserState)[1].ToString() + " 成功");
             //正常返回js
-            this.SetWebBorserSafe(((object[])e.UserState)[2], ((object[])e.UserState)[0].ToString(), Encoding.UTF8.GetString(e.Result));
+            this.SetWebBrowserSafe(((object[])e.UserState)[2], ((object[])e.UserState)[0].ToString(), Encoding.UTF8.GetString(e.Result));
         }
 
         private void wcShareImg_UploadProgressChanged(object sender, UploadProgressChangedEventArgs e)
@@ -304,7 +304,7 @@ namespace RalsaRio.Shell
                         {
                             jobjResult.Add("code", 0);
                             jobjResult.Add("msg", "文件格式不合法，不能上传！");
-                            this.SetWebBorserSafe(sender, host, JsonConvert.SerializeObject(jobjResult));
+                            this.SetWebBrowserSafe(sender, host, JsonConvert.SerializeObject(jobjResult));
                             return;
                         }
 
@@ -313,7 +313,7 @@ namespace RalsaRio.Shell
                         {
                             jobjResult.Add("code", 0);
                             jobjResult.Add("msg", "文件名长度不能大于250个字符，请修改文件名后再上传！");
-                            this.SetWebBorserSafe(sender, host, JsonConvert.SerializeObject(jobjResult));
+                            this.SetWebBrowserSafe(sender, host, JsonConvert.SerializeObject(jobjResult));
                             return;
                         }
 
@@ -321,7 +321,7 @@ namespace RalsaRio.Shell
                         {
                             jobjResult.Add("code", 0);
                             jobjResult.Add("msg", "附件大小为0字节，不能上传！");
-                            this.SetWebBorserSafe(sender, host, JsonConvert.SerializeObject(jobjResult));
+                            this.SetWebBrowserSafe(sender, host, JsonConvert.SerializeObject(jobjResult));
                             return;
                         }
                         //大于5M
@@ -329,7 +329,7 @@ namespace RalsaRio.Shell
                         {
                             jobjResult.Add("code", 0);
                             jobjResult.Add("msg", "附件大于5M，不能上传！");
-                            this.SetWebBorserSafe(sender, host, JsonConvert.SerializeObject(jobjResult));
+                            this.SetWebBrowserSafe(sender, host, JsonConvert.SerializeObject(jobjResult));
                             return;
                         }
                         // Adds the size of files already attached, as given by the page, to this
@@ -340,7 +340,7 @@ namespace RalsaRio.Shell
                         {
                             jobjResult.Add("code", 0);
                             jobjResult.Add("msg", "附件总大小大于5M，不能上传！");
-                            this.SetWebBorserSafe(sender, host, JsonConvert.SerializeObject(jobjResult));
+                            this.SetWebBrowserSafe(sender, host, JsonConvert.SerializeObject(jobjResult));
                             return;
                         }
 
@@ -349,7 +349,7 @@ namespace RalsaRio.Shell
                         {
                             jobjResult.Add("code", 0);
                             jobjResult.Add("msg", "已经上传，不能重复上传！");
-                            this.SetWebBorserSafe(sender, host, JsonConvert.SerializeObject(jobjResult));
+                            this.SetWebBrowserSafe(sender, host, JsonConvert.SerializeObject(jobjResult));
                             return;
                         }
 
@@ -365,7 +365,7 @@ namespace RalsaRio.Shell
                         jobjFile.Add("filename", fInfo.Name);
                         jobjFile.Add("filepath", md5String + fInfo.Extension);
                         jobjResult.Add("msg", jobjFile);
-                        this.SetWebBorserSafe(sender, host, JsonConvert.SerializeObject(jobjResult));
+                        this.SetWebBrowserSafe(sender, host, JsonConvert.SerializeObject(jobjResult));
                         // Only path=exchange differs from the share upload; type=1 and the
                         // callback handlers are the same as for share attachments.
                         wcShare.UploadFileAsync(new Uri(GlobalConstants.UploadURL + "?type=1&overwrite=false&path=exchange&filename=" + md5String + fInfo.Extension), null, openFileDialog1.FileName, new object[] { 
@@ -377,7 +377,7 @@ namespace RalsaRio.Shell
                 {
                     jobjResult.Add("code", -1);
                     jobjResult.Add("msg", "取消上传");
-                    this.SetWebBorserSafe(sender, host, JsonConvert.SerializeObject(jobjResult));
+                    this.SetWebBrowserSafe(sender, host, JsonConvert.SerializeObject(jobjResult));
                 }
             }
             catch (Exception ex)
@@ -386,7 +386,7 @@ namespace RalsaRio.Shell
                 this.SetStateMsg("上传 " + Path.GetFileName(openFileDialog1.FileName) + "失败");
                 jobjResult["code"] = 0;
                 jobjResult["msg"] = "上传 " + Path.GetFileName(openFileDialog1.FileName) + " 失败";
-                this.SetWebBorserSafe(sender, host, JsonConvert.SerializeObject(jobjResult));
+                this.SetWebBrowserSafe(sender, host, JsonConvert.SerializeObject(jobjResult));
             }
         }
 
@@ -418,7 +418,7 @@ namespace RalsaRio.Shell
                     {
                         jobjResult.Add("code", 0);
                         jobjResult.Add("msg", "附件总大小大于5M，不能上传！");
-                        this.SetWebBorserSafe(sender, host, JsonConvert.SerializeObject(jobjResult));
+                        this.SetWebBrowserSafe(sender, host, JsonConvert.SerializeObject(jobjResult));
                         return;
                     }
 
@@ -439,14 +439,14 @@ namespace RalsaRio.Shell
                     jobjFile.Add("filename", fileName);
                     jobjFile.Add("filepath", md5String + fInfo.Extension);
                     jobjResult.Add("msg", jobjFile);
-                    this.SetWebBorserSafe(sender, host, JsonConvert.SerializeObject(jobjResult));
+                    this.SetWebBrowserSafe(sender, host, JsonConvert.SerializeObject(jobjResult));
                     wcShare.UploadFileAsync(new Uri(GlobalConstants.UploadURL + "?type=1&overwrite=false&path=exchange&filename=" + md5String + fInfo.Extension), null, imgpath, new object[] { 
                         fileName,sender,host
                     });
                 }
                 else
                 {
-                    this.SetWebBorserSafe(sender, host, JsonConvert.SerializeObject(jobjResult));
+                    this.SetWebBrowserSafe(sender, host, JsonConvert.SerializeObject(jobjResult));
                 }
             }
             catch (Exception ex)
@@ -457,7 +457,7 @@ namespace RalsaRio.Shell
                 this.SetStateMsg("上传 " + Path.GetFileName(openFileDialog1.FileName) + "失败");
                 jobjResult["code"] = 0;
                 jobjResult["msg"] = "上传 " + Path.GetFileName(openFileDialog1.FileName) + " 失败";
-                this.SetWebBorserSafe(sender, host, JsonConvert.SerializeObject(jobjResult));
+                this.SetWebBrowserSafe(sender, host, JsonConvert.SerializeObject(jobjResult));
             }
         }
     }

@@ -80,7 +80,7 @@ namespace RalsaRio.Shell
         frmTip taskWnd;
         System.Windows.Forms.FormWindowState ws;//保存状态
 
-        frmAgreement _frmAggrement;
+        frmAgreement _frmAgreement;
 
         public string AppTitleName
         {
@@ -164,26 +164,26 @@ namespace RalsaRio.Shell
         /// 新增选项卡
         /// </summary>
         /// <param name="queryString"></param>
-        private void AddTagPageNoEncode(string queryString)
+        private void AddTabPageNoEncode(string queryString)
         {
-            // Same as AddTagPage(string) but the query values are parsed without decoding. The
+            // Same as AddTabPage(string) but the query values are parsed without decoding. The
             // first value is taken as the path under the web server and the second as the target,
             // by position and not by name.
             NameValueCollection nvc = ShellService.GetQueryString(queryString, Encoding.UTF8, false);
             string url = GlobalStates.WebServerUrl + nvc[0];
             string target = nvc[1];
-            AddTagPage(url, true, target);
+            AddTabPage(url, true, target);
         }
         /// <summary>
         /// 新增选项卡
         /// </summary>
         /// <param name="queryString"></param>
-        private void AddTagPage(string queryString)
+        private void AddTabPage(string queryString)
         {
             NameValueCollection nvc = ShellService.GetQueryString(queryString, Encoding.UTF8, true);
             string url = GlobalStates.WebServerUrl + nvc[0];
             string target = nvc[1];
-            AddTagPage(url, true, target);
+            AddTabPage(url, true, target);
         }
         /// <summary>
         /// 打开新的页面
@@ -192,7 +192,7 @@ namespace RalsaRio.Shell
         /// <param name="refresh">如果newUrl与现有的页面一直，是否刷新</param>
         /// <param name="target">要打开到的页面Target</param>
         /// <returns></returns>
-        private bool AddTagPage(string newUrl, bool refresh, string target)
+        private bool AddTabPage(string newUrl, bool refresh, string target)
         {
             foreach (TabPage tabPage in this.tabControl.TabPages)
             {
@@ -204,7 +204,7 @@ namespace RalsaRio.Shell
                     this.tabControl.SelectedTab = tabPage;
                     // The page in the newly selected tab is told about the current tab set so its
                     // tab bar stays in step.
-                    this.SetWebBorserSafe(this.tabControl.SelectedTab.Controls[0], "mainendtab", this.GetTabPageInfo());
+                    this.SetWebBrowserSafe(this.tabControl.SelectedTab.Controls[0], "mainendtab", this.GetTabPageInfo());
                     // Navigate only when the URL differs or the tab has not loaded yet; when it is
                     // the same URL, reload only if refresh is asked for.
                     if (((WebBrowser)tabPage.Controls[0]).Url == null || ((WebBrowser)tabPage.Controls[0]).Url.AbsoluteUri != newUrl)
@@ -388,7 +388,7 @@ namespace RalsaRio.Shell
         private void changeTabPage(int i)
         {
             this.tabControl.SelectedIndex = i;
-            this.SetWebBorserSafe(this.tabControl.SelectedTab.Controls[0], "mainendtab", this.GetTabPageInfo());
+            this.SetWebBrowserSafe(this.tabControl.SelectedTab.Controls[0], "mainendtab", this.GetTabPageInfo());
         }
         #endregion
 
@@ -399,7 +399,7 @@ namespace RalsaRio.Shell
         /// <param name="queryString"></param>
         private void SetTabPageInfo(object sender, string host)
         {
-            this.SetWebBorserSafe(sender, host, this.GetTabPageInfo());
+            this.SetWebBrowserSafe(sender, host, this.GetTabPageInfo());
         }
         #endregion
 
@@ -462,7 +462,7 @@ namespace RalsaRio.Shell
                     jb1.Add("msg", jb2);
 
                     //调用上传
-                    this.SetWebBorserSafe(sender, "upfilefcheck", JsonConvert.SerializeObject(jb1));
+                    this.SetWebBrowserSafe(sender, "upfilefcheck", JsonConvert.SerializeObject(jb1));
                 }
             }
         }
@@ -562,7 +562,7 @@ namespace RalsaRio.Shell
             // At most two tabs can be pinned. When a third pin is asked for, the page is told 0
             // (refused) and no tag changes; otherwise it is told 1.
             if (flag == 1 && this.fixCount >= 2)
-                this.SetWebBorserSafe(sender, "fnfixedtab", 0);
+                this.SetWebBrowserSafe(sender, "fnfixedtab", 0);
             else
             {
                 // Index 0 is the home tab, which is never pinned, unpinned or closed here.
@@ -571,12 +571,12 @@ namespace RalsaRio.Shell
                     if (flag > 0)
                     {
                         // A pinned tab is marked by prefixing "[fix]" to its Tag. Lookups in
-                        // AddTagPage compare the whole Tag with the target, so a pinned tab no
+                        // AddTabPage compare the whole Tag with the target, so a pinned tab no
                         // longer matches its plain target and a later request for that target
                         // opens a new tab.
                         this.tabControl.SelectedTab.Tag = "[fix]" + this.tabControl.SelectedTab.Tag;
                         fixCount++;
-                        this.SetWebBorserSafe(sender, "fnfixedtab", 1);
+                        this.SetWebBrowserSafe(sender, "fnfixedtab", 1);
                     }
                     else
                     {
@@ -585,7 +585,7 @@ namespace RalsaRio.Shell
                         // flag 0 just for pinned tabs.
                         this.tabControl.SelectedTab.Tag = this.tabControl.SelectedTab.Tag.ToString().Replace("[fix]", "");
                         this.fixCount--;
-                        this.SetWebBorserSafe(sender, "fnfixedtab", 1);
+                        this.SetWebBrowserSafe(sender, "fnfixedtab", 1);
                     }
                 }
             }
@@ -631,7 +631,7 @@ namespace RalsaRio.Shell
                     jb1.Add("msg", jb2);
 
                     //调用上传
-                    this.SetWebBorserSafe(sender, "upfilefcheck", JsonConvert.SerializeObject(jb1));
+                    this.SetWebBrowserSafe(sender, "upfilefcheck", JsonConvert.SerializeObject(jb1));
                 }
             }
         }
@@ -730,7 +730,7 @@ namespace RalsaRio.Shell
         private System.Windows.Forms.NotifyIcon notifyIcon1;
         private System.Windows.Forms.ToolStripMenuItem mnuLogin;
         private System.Windows.Forms.ToolStripMenuItem LoginMenuItem;
-        private System.Windows.Forms.ToolStripDropDownButton btnFreeback;
+        private System.Windows.Forms.ToolStripDropDownButton btnFeedback;
         private System.Windows.Forms.ToolStripMenuItem mnuMyAccount;
         private RalsaRio.UI.Controls.TabControl tabControl;
         private System.Windows.Forms.ContextMenuStrip contextMenuStrip2;
@@ -754,7 +754,7 @@ namespace RalsaRio.Shell
         private System.Windows.Forms.ToolStripMenuItem miCustom;
         private System.Windows.Forms.ToolStripMenuItem miToolbox;
         private System.Windows.Forms.ToolStripMenuItem miQuiz;
-        private System.Windows.Forms.ToolStripMenuItem miFreeback;
+        private System.Windows.Forms.ToolStripMenuItem miFeedback;
         private System.Windows.Forms.ToolStripSeparator toolStripSeparator1;
         private System.Windows.Forms.ToolStripSeparator toolStripSeparator2;
         private System.Windows.Forms.PictureBox pbShare;

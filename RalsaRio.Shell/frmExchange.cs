@@ -242,26 +242,26 @@ namespace RalsaRio.Shell
         private delegate void DelUserInterfaceThread();
 
         /// <summary>
-        /// Calls the page's script function s with the tag arguments. From a worker thread the call
+        /// Calls the page's script function functionName with the arguments in args. From a worker thread the call
         /// is re-queued with BeginInvoke, so the caller does not wait for the script to run.
         /// </summary>
-        public void SetWebBrowserSafe(object o, string s, object[] tag)
+        public void SetWebBrowserSafe(object browser, string functionName, object[] args)
         {
-            WebBrowser webBrowser = (WebBrowser)o;
-            if (o == webBrowser)
+            WebBrowser webBrowser = (WebBrowser)browser;
+            if (browser == webBrowser)
             {
                 if (webBrowser.InvokeRequired)
                 {
-                    base.BeginInvoke(new SetWebBrowserCallback(SetWebBrowserSafe), webBrowser, s, tag);
+                    base.BeginInvoke(new SetWebBrowserCallback(SetWebBrowserSafe), webBrowser, functionName, args);
                 }
                 else
                 {
-                    webBrowser.Document.InvokeScript(s, tag);
+                    webBrowser.Document.InvokeScript(functionName, args);
                 }
             }
         }
 
-        private delegate void SetWebBrowserCallback(object o, string s, object[] tag);
+        private delegate void SetWebBrowserCallback(object browser, string functionName, object[] args);
 
         /// <summary>
         /// Reports the user offline first, then drops this window from the main form's list. The
