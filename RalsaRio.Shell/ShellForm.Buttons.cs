@@ -15,7 +15,7 @@ namespace RalsaRio.Shell {
         private string GetTabPageInfo() {
             List<object> tabPages = new List<object>();
             for (int i = 0; i < tabControl.TabCount; i++) {
-                object obj = new object();
+                object tabInfo = new object();
                 int selected = 0;
                 int fixTag = 0;
                 if (tabControl.SelectedIndex == i) {
@@ -32,13 +32,13 @@ namespace RalsaRio.Shell {
                     fixTag = 0;
                 }
 
-                obj = new {
+                tabInfo = new {
                     caption = tabControl.TabPages[i].Text,
                     selected = selected,
                     index = i,
                     fix = fixTag
                 };
-                tabPages.Add(obj);
+                tabPages.Add(tabInfo);
             }
             // The page receives an object wrapping the tab array under "query". For two tabs where
             // the second is selected and tagged "[fix]", this gives
@@ -266,10 +266,10 @@ namespace RalsaRio.Shell {
             if (isStart) {
                 // The count is reset so the first tick after starting shows the message icon.
                 timeCount = 0;
-                msgFlag = true;
+                trayBlinking = true;
                 this.timer1.Enabled = true;
             } else {
-                msgFlag = false;
+                trayBlinking = false;
                 this.timer1.Enabled = false;
                 // The timer may stop on either state, so the normal logo is set explicitly.
                 this.notifyIcon1.Icon = Properties.Resources.onlinelogo;

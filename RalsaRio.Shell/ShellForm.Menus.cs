@@ -151,8 +151,8 @@ namespace RalsaRio.Shell
         {
             if (this.InvokeRequired)
             {
-                DelShowTipForm iff = new DelShowTipForm(ShowTipForm);
-                this.Invoke(iff);
+                DelShowTipForm del = new DelShowTipForm(ShowTipForm);
+                this.Invoke(del);
             }
             else
             {
@@ -193,7 +193,7 @@ namespace RalsaRio.Shell
             // The three shell formats below all share one stream that holds a single 4-byte
             // little-endian value.
             MemoryStream memo = new MemoryStream(4);
-            byte[] bytes = new byte[] { (byte)(5), 0, 0, 0 };
+            byte[] bytes = new byte[] { 5, 0, 0, 0 };
             memo.Write(bytes, 0, bytes.Length);
             dataObj.SetData("Shell Object Offsets", memo);
             dataObj.SetData("Preferred DropEffect", memo);
@@ -262,8 +262,8 @@ namespace RalsaRio.Shell
 
             if (this.InvokeRequired)
             {
-                DelOpenUrlByMsg iff = new DelOpenUrlByMsg(OpenUrlByMsg);
-                this.BeginInvoke(iff, args[0].ToString());
+                DelOpenUrlByMsg del = new DelOpenUrlByMsg(OpenUrlByMsg);
+                this.BeginInvoke(del, args[0].ToString());
             }
             else
             {
@@ -304,7 +304,7 @@ namespace RalsaRio.Shell
 
         #region 控件关闭事件--窗体状态的保持
         /// <summary>
-        /// Closing the window only hides it, and the app stays in the tray. ws remembers the state
+        /// Closing the window only hides it, and the app stays in the tray. savedWindowState remembers the state
         /// so the tray click can restore it. The real exit goes through CloseApp, or Windows ends it
         /// when the user logs off or shuts down.
         /// </summary>
@@ -316,7 +316,7 @@ namespace RalsaRio.Shell
             }
             //释放将Form的关闭进行暂停的Cancel；
             e.Cancel = true;
-            ws = this.WindowState;
+            savedWindowState = this.WindowState;
             this.Hide();
         }
 
@@ -461,17 +461,17 @@ namespace RalsaRio.Shell
         private void notifyIcon1_MouseClick(object sender, MouseEventArgs e)
         {
             //单击并且没有消息提示
-            if (!msgFlag && e.Button == MouseButtons.Left)
+            if (!trayBlinking && e.Button == MouseButtons.Left)
             {
                 this.Visible = true;
-                this.WindowState = this.ws;
+                this.WindowState = this.savedWindowState;
                 this.TopMost = true;
                 this.BringToFront();
                 this.Show();
                 this.TopMost = false;
 
             }//单击并且有消息提示
-            else if (msgFlag && e.Button == MouseButtons.Left)
+            else if (trayBlinking && e.Button == MouseButtons.Left)
             {
                 startNotify(false);
                 // While messages are flagged, the flashing stops first. With no queued messages
@@ -579,9 +579,9 @@ namespace RalsaRio.Shell
             // Paste runs only when the focused element is editable, so it does not go into plain
             // page content.
             System.Windows.Forms.HtmlElement elmActive = ((WebBrowser)(this.tabControl.SelectedTab.Controls[0])).Document.ActiveElement;
-            string CE = elmActive.GetAttribute("contenteditable");
+            string contentEditable = elmActive.GetAttribute("contenteditable");
 
-            if (CE == "true" || elmActive.TagName.ToLower() == "input" || elmActive.TagName.ToLower() == "textarea")
+            if (contentEditable == "true" || elmActive.TagName.ToLower() == "input" || elmActive.TagName.ToLower() == "textarea")
             {
                 ((WebBrowser)(this.tabControl.SelectedTab.Controls[0])).Document.ExecCommand("Paste", false, null);
             }

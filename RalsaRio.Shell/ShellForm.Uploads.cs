@@ -180,8 +180,8 @@ namespace RalsaRio.Shell
 
             try
             {
-                string strJsonFilter1 = "图片文件(*.jpg,*.jpeg,*.gif,*.bmp,*.png)|*.jpg;*.jpeg;*.gif;*.bmp;*.png";
-                openFileDialog1.Filter = strJsonFilter1;
+                string strFilter = "图片文件(*.jpg,*.jpeg,*.gif,*.bmp,*.png)|*.jpg;*.jpeg;*.gif;*.bmp;*.png";
+                openFileDialog1.Filter = strFilter;
                 if (openFileDialog1.ShowDialog() == DialogResult.OK)
                 {
                     if (!string.IsNullOrEmpty(openFileDialog1.FileName) && File.Exists(openFileDialog1.FileName))
@@ -190,7 +190,7 @@ namespace RalsaRio.Shell
                         string md5String = GlobalServices.CommonService.GetMD5Hash(openFileDialog1.FileName);
                         System.IO.FileInfo fInfo = new System.IO.FileInfo(openFileDialog1.FileName);
                         //格式不合法
-                        if ((strJsonFilter1 + ";").IndexOf("*" + fInfo.Extension.ToLower() + ";") < 0)
+                        if ((strFilter + ";").IndexOf("*" + fInfo.Extension.ToLower() + ";") < 0)
                         {
                             jobjResult.Add("code", 0);
                             jobjResult.Add("msg", "文件格式不合法，不能上传！");

@@ -78,7 +78,7 @@ namespace RalsaRio.Shell
         RalsaRio.Interfaces.HttpClient wcShare; //分享附件下载
 
         frmTip taskWnd;
-        System.Windows.Forms.FormWindowState ws;//保存状态
+        System.Windows.Forms.FormWindowState savedWindowState;//保存状态
 
         frmAgreement _frmAgreement;
 
@@ -105,7 +105,7 @@ namespace RalsaRio.Shell
         bool currIsLogin = false;
         bool refreshHome = false;
         int timeCount;
-        bool msgFlag;
+        bool trayBlinking;
         int timeCount2;
         #region "构造函数"
         public ShellForm()
@@ -452,17 +452,17 @@ namespace RalsaRio.Shell
                     File.Copy(openFileDialog1.FileName, newfile, true);
 
                     //组织返回JSON数据
-                    JObject jb1 = new JObject();
-                    JObject jb2 = new JObject();
-                    jb1.Add("code", 1);
-                    jb2.Add("md5", fileMD5);
-                    jb2.Add("size", new FileInfo(newfile).Length);
-                    jb2.Add("filename", Path.GetFileName(file));
-                    jb2.Add("filepath", newfile);
-                    jb1.Add("msg", jb2);
+                    JObject json = new JObject();
+                    JObject data = new JObject();
+                    json.Add("code", 1);
+                    data.Add("md5", fileMD5);
+                    data.Add("size", new FileInfo(newfile).Length);
+                    data.Add("filename", Path.GetFileName(file));
+                    data.Add("filepath", newfile);
+                    json.Add("msg", data);
 
                     //调用上传
-                    this.SetWebBrowserSafe(sender, "upfilefcheck", JsonConvert.SerializeObject(jb1));
+                    this.SetWebBrowserSafe(sender, "upfilefcheck", JsonConvert.SerializeObject(json));
                 }
             }
         }
@@ -621,17 +621,17 @@ namespace RalsaRio.Shell
                     }
 
                     //组织返回JSON数据
-                    JObject jb1 = new JObject();
-                    JObject jb2 = new JObject();
-                    jb1.Add("code", 1);
-                    jb2.Add("md5", fileMD5);
-                    jb2.Add("size", new FileInfo(newfile).Length);
-                    jb2.Add("filename", Path.GetFileName(file));
-                    jb2.Add("filepath", newfile);
-                    jb1.Add("msg", jb2);
+                    JObject json = new JObject();
+                    JObject data = new JObject();
+                    json.Add("code", 1);
+                    data.Add("md5", fileMD5);
+                    data.Add("size", new FileInfo(newfile).Length);
+                    data.Add("filename", Path.GetFileName(file));
+                    data.Add("filepath", newfile);
+                    json.Add("msg", data);
 
                     //调用上传
-                    this.SetWebBrowserSafe(sender, "upfilefcheck", JsonConvert.SerializeObject(jb1));
+                    this.SetWebBrowserSafe(sender, "upfilefcheck", JsonConvert.SerializeObject(json));
                 }
             }
         }
@@ -656,15 +656,15 @@ namespace RalsaRio.Shell
                 Directory.CreateDirectory(GlobalConstants.TempFilePath);
 
             // path    文件名
-            string DownFileName = GlobalConstants.TempFilePath + "\\" + nvc["path"];
+            string filePath = GlobalConstants.TempFilePath + "\\" + nvc["path"];
             // Reject a missing "path" and any path that resolves outside TempFilePath, so a query
             // value such as one with ".." segments cannot make the download or copy touch a file
             // elsewhere; the check runs before the save dialog, so a rejected request shows
             // nothing.
-            if (string.IsNullOrEmpty(nvc["path"]) || !IsInsideFolder(GlobalConstants.TempFilePath, DownFileName))
+            if (string.IsNullOrEmpty(nvc["path"]) || !IsInsideFolder(GlobalConstants.TempFilePath, filePath))
                 return;
             // fname   文件标题名
-            string FileName = "";
+            string saveAs = "";
             saveFileDialog1.DefaultExt = Path.GetExtension(nvc["path"]);
             saveFileDialog1.FileName = Path.GetFileName(nvc["filename"]);
             // DefaultExt comes from Path.GetExtension and so keeps its leading dot; the filter is
@@ -672,15 +672,15 @@ namespace RalsaRio.Shell
             saveFileDialog1.Filter = saveFileDialog1.DefaultExt + "|*." + saveFileDialog1.DefaultExt;
             if (saveFileDialog1.ShowDialog() == DialogResult.OK)
             {
-                FileName = saveFileDialog1.FileName;
+                saveAs = saveFileDialog1.FileName;
             }
             else
                 return;
 
             //如果文件已经存在，直接拷贝过去
-            if (File.Exists(DownFileName))
+            if (File.Exists(filePath))
             {
-                File.Copy(DownFileName, FileName, true);
+                File.Copy(filePath, saveAs, true);
                 this.SetStateMsg("保存成功！");
                 return;
             }
@@ -695,7 +695,7 @@ namespace RalsaRio.Shell
             // The user state carries the temp path, the display name and the chosen save path, in
             // that order; the completion handler relies on this order to copy the finished file to
             // where the user asked.
-            hc.DownloadFileAsync(u, DownFileName, new string[] { DownFileName, nvc["filename"], FileName });
+            hc.DownloadFileAsync(u, filePath, new string[] { filePath, nvc["filename"], saveAs });
         }
 
         /// <summary>

@@ -110,9 +110,9 @@ namespace RalsaRio.Shell
                 Encoding utf8 = Encoding.UTF8;
                 // HttpUtility.UrlEncode writes lowercase hex, so both sides are uppercased for the
                 // comparison. Input with '+' never matches and falls to gb2312.
-                string s = HttpUtility.UrlDecode(str.ToUpper(), utf8);
-                string str3 = HttpUtility.UrlEncode(s, utf8).ToUpper();
-                if (str.ToUpper() == str3)
+                string decoded = HttpUtility.UrlDecode(str.ToUpper(), utf8);
+                string reencoded = HttpUtility.UrlEncode(decoded, utf8).ToUpper();
+                if (str.ToUpper() == reencoded)
                 {
                     encoding = Encoding.UTF8;
                 }
@@ -152,8 +152,7 @@ namespace RalsaRio.Shell
             string msg = JsonConvert.SerializeObject(obj,new IsoDateTimeConverter());
             // msg is already JSON and is inserted raw, so strings keep their quotes. For example,
             // code 0 with "ok" gives {"code":0,"msg":"ok"}. Dates are written in ISO 8601 form.
-            string result = @"{""code"":" + code + @",""msg"":" + msg + @"}";
-            return result;
+            return @"{""code"":" + code + @",""msg"":" + msg + @"}";
         }
 
         /// <summary>
@@ -169,8 +168,7 @@ namespace RalsaRio.Shell
             string _result = JsonConvert.SerializeObject(result, new IsoDateTimeConverter());
             // Same shape with an added "result" member. Each part is serialized separately, so a
             // null msg or result appears as null.
-            string retresult = @"{""code"":" + code + @",""msg"":" + _msg + @",""result"":" + _result + @"}";
-            return retresult;
+            return @"{""code"":" + code + @",""msg"":" + _msg + @",""result"":" + _result + @"}";
         }
 
     }

@@ -196,13 +196,13 @@ namespace RalsaRio.Shell
             fInfo.hwnd = base.Handle;
             if (isFlash)
             {
-                // 7 is FLASHW_ALL (3) | FLASHW_TIMER (4): caption and taskbar button flash until a
+                // FLASHW_ALL (3) | FLASHW_TIMER (4): caption and taskbar button flash until a
                 // stop call, such as the one in Activated.
-                fInfo.dwFlags = 7u;
+                fInfo.dwFlags = FLASHW_ALL | FLASHW_TIMER;
             }
             else
             {
-                fInfo.dwFlags = 0u;
+                fInfo.dwFlags = FLASHW_STOP;
             }
             // Only the count matters with FLASHW_TIMER unset; a timeout of 0 uses the default
             // cursor blink rate.
@@ -352,7 +352,7 @@ namespace RalsaRio.Shell
                 {
                     if (!string.IsNullOrEmpty(this.openFileDialog1.FileName) && File.Exists(this.openFileDialog1.FileName))
                     {
-                        string filepath = "";
+                        string md5 = "";
                         FileInfo fileinfo = new FileInfo(this.openFileDialog1.FileName);
                         // The extension is matched as a whole "*.ext;" entry of the filter string,
                         // case-insensitively.
@@ -399,8 +399,8 @@ namespace RalsaRio.Shell
 
                         // The MD5 hash names the file on the server. A hash already present in
                         // filepaths counts as a duplicate, whatever the local file name.
-                        filepath = GlobalServices.CommonService.GetMD5Hash(this.openFileDialog1.FileName);
-                        if (filepaths.Contains(filepath))
+                        md5 = GlobalServices.CommonService.GetMD5Hash(this.openFileDialog1.FileName);
+                        if (filepaths.Contains(md5))
                         {
                             jobject.Add("code", 0);
                             jobject.Add("msg", "已经上传，不能重复上传！");
@@ -415,13 +415,13 @@ namespace RalsaRio.Shell
                         attach.Add("filesize", fileinfo.Length);
                         attach.Add("fileext", fileinfo.Extension);
                         attach.Add("filename", fileinfo.Name);
-                        attach.Add("filepath", filepath + fileinfo.Extension);
+                        attach.Add("filepath", md5 + fileinfo.Extension);
                         jobject.Add("msg", attach);
 
                         SetWebBrowserSafe(sender, host, new object[] { JsonConvert.SerializeObject(jobject) });
 
                         // wc starts null; WC must be set before this point.
-                        wc.UploadFileAsync(new Uri(GlobalConstants.UploadURL + "?type=1&overwrite=false&path=exchange&filename=" + filepath), null, this.openFileDialog1.FileName, new object[] { Path.GetFileName(this.openFileDialog1.FileName), sender, host });
+                        wc.UploadFileAsync(new Uri(GlobalConstants.UploadURL + "?type=1&overwrite=false&path=exchange&filename=" + md5), null, this.openFileDialog1.FileName, new object[] { Path.GetFileName(this.openFileDialog1.FileName), sender, host });
                     }
                 }
                 else
@@ -470,7 +470,7 @@ namespace RalsaRio.Shell
                         return;
                     }
 
-                    string filepath1 = GlobalServices.CommonService.GetMD5Hash(filepath);
+                    string md5 = GlobalServices.CommonService.GetMD5Hash(filepath);
                     // The display name always ends in .jpg, while fileext and the server name use
                     // the captured file's own extension.
                     string filename = "截屏_" + DateTime.Now.ToString("yyyyMMddHHmmss") + ".jpg";
@@ -479,12 +479,12 @@ namespace RalsaRio.Shell
                     attach.Add("filesize", fileinfo.Length);
                     attach.Add("fileext", fileinfo.Extension);
                     attach.Add("filename", filename);
-                    attach.Add("filepath", filepath1 + fileinfo.Extension);
+                    attach.Add("filepath", md5 + fileinfo.Extension);
                     jobject.Add("msg", attach);
 
                     SetWebBrowserSafe(sender, host, new object[] { JsonConvert.SerializeObject(jobject) });
 
-                    wc.UploadFileAsync(new Uri(GlobalConstants.UploadURL + "?type=1&overwrite=false&path=exchange&filename=" + filepath1), null, filepath, new object[] { filename, sender, host });
+                    wc.UploadFileAsync(new Uri(GlobalConstants.UploadURL + "?type=1&overwrite=false&path=exchange&filename=" + md5), null, filepath, new object[] { filename, sender, host });
                 }
             }
             catch (Exception ex)

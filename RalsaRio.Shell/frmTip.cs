@@ -26,20 +26,20 @@ namespace RalsaRio.Shell
    // Snaps the form flush to any working-area edge it comes within 15 px of. With the work area at
    // Y 0, a Top of 10 becomes 0.
    Rectangle workingArea = Screen.PrimaryScreen.WorkingArea;
-   int num = 15;
-   if (base.Top < workingArea.Y + num)
+   int snap = 15;
+   if (base.Top < workingArea.Y + snap)
    {
     base.Top = workingArea.Y;
    }
-   if (base.Left < workingArea.X + num)
+   if (base.Left < workingArea.X + snap)
    {
     base.Left = workingArea.X;
    }
-   if ((base.Left + base.Width) > ((workingArea.X + workingArea.Width) - num))
+   if ((base.Left + base.Width) > ((workingArea.X + workingArea.Width) - snap))
    {
     base.Left = workingArea.Right - base.Width;
    }
-   if ((base.Top + base.Height) > ((workingArea.Y + workingArea.Height) - num))
+   if ((base.Top + base.Height) > ((workingArea.Y + workingArea.Height) - snap))
    {
     base.Top = workingArea.Bottom - base.Height;
    }
