@@ -78,9 +78,9 @@ namespace RalsaRio.Shell
         RalsaRio.Interfaces.HttpClient wcShare; //分享附件下载
 
         frmTip taskWnd;
-        System.Windows.Forms.FormWindowState ws;//保存状态
+        System.Windows.Forms.FormWindowState savedWindowState;//保存状态
 
-        frmAgreement _frmAggrement;
+        frmAgreement _frmAgreement;
 
         public string AppTitleName
         {
@@ -105,7 +105,7 @@ namespace RalsaRio.Shell
         bool currIsLogin = false;
         bool refreshHome = false;
         int timeCount;
-        bool msgFlag;
+        bool trayBlinking;
         int timeCount2;
         #region "构造函数"
         public ShellForm()
@@ -164,26 +164,26 @@ namespace RalsaRio.Shell
         /// 新增选项卡
         /// </summary>
         /// <param name="queryString"></param>
-        private void AddTagPageNoEncode(string queryString)
+        private void AddTabPageNoEncode(string queryString)
         {
-            // Same as AddTagPage(string) but the query values are parsed without decoding. The
+            // Same as AddTabPage(string) but the query values are parsed without decoding. The
             // first value is taken as the path under the web server and the second as the target,
             // by position and not by name.
             NameValueCollection nvc = ShellService.GetQueryString(queryString, Encoding.UTF8, false);
             string url = GlobalStates.WebServerUrl + nvc[0];
             string target = nvc[1];
-            AddTagPage(url, true, target);
+            AddTabPage(url, true, target);
         }
         /// <summary>
         /// 新增选项卡
         /// </summary>
         /// <param name="queryString"></param>
-        private void AddTagPage(string queryString)
+        private void AddTabPage(string queryString)
         {
             NameValueCollection nvc = ShellService.GetQueryString(queryString, Encoding.UTF8, true);
             string url = GlobalStates.WebServerUrl + nvc[0];
             string target = nvc[1];
-            AddTagPage(url, true, target);
+            AddTabPage(url, true, target);
         }
         /// <summary>
         /// 打开新的页面
@@ -192,7 +192,7 @@ namespace RalsaRio.Shell
         /// <param name="refresh">如果newUrl与现有的页面一直，是否刷新</param>
         /// <param name="target">要打开到的页面Target</param>
         /// <returns></returns>
-        private bool AddTagPage(string newUrl, bool refresh, string target)
+        private bool AddTabPage(string newUrl, bool refresh, string target)
         {
             foreach (TabPage tabPage in this.tabControl.TabPages)
             {
@@ -204,7 +204,7 @@ namespace RalsaRio.Shell
                     this.tabControl.SelectedTab = tabPage;
                     // The page in the newly selected tab is told about the current tab set so its
                     // tab bar stays in step.
-                    this.SetWebBorserSafe(this.tabControl.SelectedTab.Controls[0], "mainendtab", this.GetTabPageInfo());
+                    this.SetWebBrowserSafe(this.tabControl.SelectedTab.Controls[0], "mainendtab", this.GetTabPageInfo());
                     // Navigate only when the URL differs or the tab has not loaded yet; when it is
                     // the same URL, reload only if refresh is asked for.
                     if (((WebBrowser)tabPage.Controls[0]).Url == null || ((WebBrowser)tabPage.Controls[0]).Url.AbsoluteUri != newUrl)
@@ -388,7 +388,7 @@ namespace RalsaRio.Shell
         private void changeTabPage(int i)
         {
             this.tabControl.SelectedIndex = i;
-            this.SetWebBorserSafe(this.tabControl.SelectedTab.Controls[0], "mainendtab", this.GetTabPageInfo());
+            this.SetWebBrowserSafe(this.tabControl.SelectedTab.Controls[0], "mainendtab", this.GetTabPageInfo());
         }
         #endregion
 
@@ -399,7 +399,7 @@ namespace RalsaRio.Shell
         /// <param name="queryString"></param>
         private void SetTabPageInfo(object sender, string host)
         {
-            this.SetWebBorserSafe(sender, host, this.GetTabPageInfo());
+            this.SetWebBrowserSafe(sender, host, this.GetTabPageInfo());
         }
         #endregion
 
@@ -452,17 +452,17 @@ namespace RalsaRio.Shell
                     File.Copy(openFileDialog1.FileName, newfile, true);
 
                     //组织返回JSON数据
-                    JObject jb1 = new JObject();
-                    JObject jb2 = new JObject();
-                    jb1.Add("code", 1);
-                    jb2.Add("md5", fileMD5);
-                    jb2.Add("size", new FileInfo(newfile).Length);
-                    jb2.Add("filename", Path.GetFileName(file));
-                    jb2.Add("filepath", newfile);
-                    jb1.Add("msg", jb2);
+                    JObject json = new JObject();
+                    JObject data = new JObject();
+                    json.Add("code", 1);
+                    data.Add("md5", fileMD5);
+                    data.Add("size", new FileInfo(newfile).Length);
+                    data.Add("filename", Path.GetFileName(file));
+                    data.Add("filepath", newfile);
+                    json.Add("msg", data);
 
                     //调用上传
-                    this.SetWebBorserSafe(sender, "upfilefcheck", JsonConvert.SerializeObject(jb1));
+                    this.SetWebBrowserSafe(sender, "upfilefcheck", JsonConvert.SerializeObject(json));
                 }
             }
         }
@@ -562,7 +562,7 @@ namespace RalsaRio.Shell
             // At most two tabs can be pinned. When a third pin is asked for, the page is told 0
             // (refused) and no tag changes; otherwise it is told 1.
             if (flag == 1 && this.fixCount >= 2)
-                this.SetWebBorserSafe(sender, "fnfixedtab", 0);
+                this.SetWebBrowserSafe(sender, "fnfixedtab", 0);
             else
             {
                 // Index 0 is the home tab, which is never pinned, unpinned or closed here.
@@ -571,12 +571,12 @@ namespace RalsaRio.Shell
                     if (flag > 0)
                     {
                         // A pinned tab is marked by prefixing "[fix]" to its Tag. Lookups in
-                        // AddTagPage compare the whole Tag with the target, so a pinned tab no
+                        // AddTabPage compare the whole Tag with the target, so a pinned tab no
                         // longer matches its plain target and a later request for that target
                         // opens a new tab.
                         this.tabControl.SelectedTab.Tag = "[fix]" + this.tabControl.SelectedTab.Tag;
                         fixCount++;
-                        this.SetWebBorserSafe(sender, "fnfixedtab", 1);
+                        this.SetWebBrowserSafe(sender, "fnfixedtab", 1);
                     }
                     else
                     {
@@ -585,7 +585,7 @@ namespace RalsaRio.Shell
                         // flag 0 just for pinned tabs.
                         this.tabControl.SelectedTab.Tag = this.tabControl.SelectedTab.Tag.ToString().Replace("[fix]", "");
                         this.fixCount--;
-                        this.SetWebBorserSafe(sender, "fnfixedtab", 1);
+                        this.SetWebBrowserSafe(sender, "fnfixedtab", 1);
                     }
                 }
             }
@@ -621,17 +621,17 @@ namespace RalsaRio.Shell
                     }
 
                     //组织返回JSON数据
-                    JObject jb1 = new JObject();
-                    JObject jb2 = new JObject();
-                    jb1.Add("code", 1);
-                    jb2.Add("md5", fileMD5);
-                    jb2.Add("size", new FileInfo(newfile).Length);
-                    jb2.Add("filename", Path.GetFileName(file));
-                    jb2.Add("filepath", newfile);
-                    jb1.Add("msg", jb2);
+                    JObject json = new JObject();
+                    JObject data = new JObject();
+                    json.Add("code", 1);
+                    data.Add("md5", fileMD5);
+                    data.Add("size", new FileInfo(newfile).Length);
+                    data.Add("filename", Path.GetFileName(file));
+                    data.Add("filepath", newfile);
+                    json.Add("msg", data);
 
                     //调用上传
-                    this.SetWebBorserSafe(sender, "upfilefcheck", JsonConvert.SerializeObject(jb1));
+                    this.SetWebBrowserSafe(sender, "upfilefcheck", JsonConvert.SerializeObject(json));
                 }
             }
         }
@@ -656,15 +656,15 @@ namespace RalsaRio.Shell
                 Directory.CreateDirectory(GlobalConstants.TempFilePath);
 
             // path    文件名
-            string DownFileName = GlobalConstants.TempFilePath + "\\" + nvc["path"];
+            string filePath = GlobalConstants.TempFilePath + "\\" + nvc["path"];
             // Reject a missing "path" and any path that resolves outside TempFilePath, so a query
             // value such as one with ".." segments cannot make the download or copy touch a file
             // elsewhere; the check runs before the save dialog, so a rejected request shows
             // nothing.
-            if (string.IsNullOrEmpty(nvc["path"]) || !IsInsideFolder(GlobalConstants.TempFilePath, DownFileName))
+            if (string.IsNullOrEmpty(nvc["path"]) || !IsInsideFolder(GlobalConstants.TempFilePath, filePath))
                 return;
             // fname   文件标题名
-            string FileName = "";
+            string saveAs = "";
             saveFileDialog1.DefaultExt = Path.GetExtension(nvc["path"]);
             saveFileDialog1.FileName = Path.GetFileName(nvc["filename"]);
             // DefaultExt comes from Path.GetExtension and so keeps its leading dot; the filter is
@@ -672,15 +672,15 @@ namespace RalsaRio.Shell
             saveFileDialog1.Filter = saveFileDialog1.DefaultExt + "|*." + saveFileDialog1.DefaultExt;
             if (saveFileDialog1.ShowDialog() == DialogResult.OK)
             {
-                FileName = saveFileDialog1.FileName;
+                saveAs = saveFileDialog1.FileName;
             }
             else
                 return;
 
             //如果文件已经存在，直接拷贝过去
-            if (File.Exists(DownFileName))
+            if (File.Exists(filePath))
             {
-                File.Copy(DownFileName, FileName, true);
+                File.Copy(filePath, saveAs, true);
                 this.SetStateMsg("保存成功！");
                 return;
             }
@@ -695,7 +695,7 @@ namespace RalsaRio.Shell
             // The user state carries the temp path, the display name and the chosen save path, in
             // that order; the completion handler relies on this order to copy the finished file to
             // where the user asked.
-            hc.DownloadFileAsync(u, DownFileName, new string[] { DownFileName, nvc["filename"], FileName });
+            hc.DownloadFileAsync(u, filePath, new string[] { filePath, nvc["filename"], saveAs });
         }
 
         /// <summary>
@@ -730,7 +730,7 @@ namespace RalsaRio.Shell
         private System.Windows.Forms.NotifyIcon notifyIcon1;
         private System.Windows.Forms.ToolStripMenuItem mnuLogin;
         private System.Windows.Forms.ToolStripMenuItem LoginMenuItem;
-        private System.Windows.Forms.ToolStripDropDownButton btnFreeback;
+        private System.Windows.Forms.ToolStripDropDownButton btnFeedback;
         private System.Windows.Forms.ToolStripMenuItem mnuMyAccount;
         private RalsaRio.UI.Controls.TabControl tabControl;
         private System.Windows.Forms.ContextMenuStrip contextMenuStrip2;
@@ -754,7 +754,7 @@ namespace RalsaRio.Shell
         private System.Windows.Forms.ToolStripMenuItem miCustom;
         private System.Windows.Forms.ToolStripMenuItem miToolbox;
         private System.Windows.Forms.ToolStripMenuItem miQuiz;
-        private System.Windows.Forms.ToolStripMenuItem miFreeback;
+        private System.Windows.Forms.ToolStripMenuItem miFeedback;
         private System.Windows.Forms.ToolStripSeparator toolStripSeparator1;
         private System.Windows.Forms.ToolStripSeparator toolStripSeparator2;
         private System.Windows.Forms.PictureBox pbShare;
