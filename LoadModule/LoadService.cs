@@ -12,7 +12,7 @@ namespace LoadModule
         ArrayList workItems = new ArrayList();
         ManualResetEvent holdInitWebServer = new ManualResetEvent(false);
 
-        public void LoadAssemblies(Delegate SetLoadInfo)
+        public void LoadAssemblies(Delegate setLoadInfo)
         {
             GlobalStates.Proxy = GlobalServices.NetworkConfigService.LoadWebProxy();
             GlobalStates.LocalIP = GlobalServices.CommonService.GetLocalIP();
@@ -26,7 +26,7 @@ namespace LoadModule
             }
             
             //启动服务端http请求接受模块，从服务端初始化Ip和Port
-            GlobalServices.EventService.SubscribeEvent("holdInitWebServer", OnholdInitWebServer);
+            GlobalServices.EventService.SubscribeEvent("holdInitWebServer", OnHoldInitWebServer);
             StartAssembly("RalsaRio.WebServer");
             // Blocks the loading thread with no timeout until the "holdInitWebServer" event fires;
             // if RalsaRio.WebServer never raises it, loading never continues.
@@ -34,22 +34,22 @@ namespace LoadModule
 
             GlobalServices.RequestService.StartChannel();
             StartAssembly("RalsaRio.Shell");
-            SetLoadInfo.DynamicInvoke("FinishedLoading");
+            setLoadInfo.DynamicInvoke("FinishedLoading");
 
             // UnLoadAll follows, so exit happens once this call returns.
             GlobalServices.UIService.ShowShellForm();
             UnLoadAll();
         }
 
-        private void OnholdInitWebServer(params object[] args)
+        private void OnHoldInitWebServer(params object[] args)
         {
             holdInitWebServer.Set();
         }
 
         public void StartAssembly(string assemblyName, params object[] args)
         {
-            Assembly workItemAss = AppDomain.CurrentDomain.Load(assemblyName);
-            Type[] types = workItemAss.GetExportedTypes();
+            Assembly workItemAssembly = AppDomain.CurrentDomain.Load(assemblyName);
+            Type[] types = workItemAssembly.GetExportedTypes();
             foreach (Type type in types)
             {
                 MethodInfo mi = type.GetMethod("ConstructWorkItem");
