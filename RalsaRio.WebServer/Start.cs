@@ -7,7 +7,6 @@ namespace RalsaRio.WebServer
     using HttpServer.Routing;
     using RalsaRio.Interfaces;
     using RalsaRio.Interfaces.Services;
-    using RalsaRio.WebServer;
     using System;
     using System.Collections.Generic;
     using System.IO;
@@ -21,7 +20,7 @@ namespace RalsaRio.WebServer
         private static HttpServer.HttpListener httpListener;
         private Thread threadServer;
 
-        public static void startServer()
+        public static void StartServer()
         {
             #region
             MvcServer server = new MvcServer();
@@ -39,9 +38,9 @@ namespace RalsaRio.WebServer
             try
             {
                 assembly = Assembly.Load("RalsaRio.Res");
-                ResourceFileModule module = new ResourceFileModule();
-                module.AddResources("/res", assembly, "RalsaRio.Res");
-                server.Add(module);
+                ResourceFileModule resModule = new ResourceFileModule();
+                resModule.AddResources("/res", assembly, "RalsaRio.Res");
+                server.Add(resModule);
             }
             catch
             {
@@ -49,19 +48,19 @@ namespace RalsaRio.WebServer
             try
             {
                 assembly = Assembly.Load("RalsaRio.Editor");
-                ResourceFileModule module2 = new ResourceFileModule();
-                module2.AddResources("/editor", assembly, "RalsaRio.Editor");
-                server.Add(module2);
+                ResourceFileModule editorModule = new ResourceFileModule();
+                editorModule.AddResources("/editor", assembly, "RalsaRio.Editor");
+                server.Add(editorModule);
             }
             catch
             {
             }
             try
             {
-                FileModule module3 = new FileModule();
-                module3.Resources.Add(new FileResources("/", GlobalConstants.MiscPath));
+                FileModule fileModule = new FileModule();
+                fileModule.Resources.Add(new FileResources("/", GlobalConstants.MiscPath));
                 server.Add(new AttModule());
-                server.Add(module3);
+                server.Add(fileModule);
             }
             catch
             {
@@ -182,13 +181,13 @@ namespace RalsaRio.WebServer
             {
                 try
                 {
-                    server.Start(0x50);
+                    server.Start(80);
                 }
                 catch
                 {
                     server.Remove(httpListener);
-                    GlobalStates.WebServerPort += new Random().Next(100, 0x2710);
-                    if (GlobalStates.WebServerPort > 0xffff)
+                    GlobalStates.WebServerPort += new Random().Next(100, 10000);
+                    if (GlobalStates.WebServerPort > IPEndPoint.MaxPort)
                     {
                         GlobalStates.WebServerPort = GetFreePort();
                     }
@@ -198,16 +197,16 @@ namespace RalsaRio.WebServer
                 }
                 break;
             }
-            Thread.Sleep(0x3e8);
+            Thread.Sleep(1000);
             GlobalServices.EventService.PublishEvent("holdInitWebServer", new object[0]);
             #endregion
         }
 
         private static void server_ErrorPageRequested(object sender, ErrorPageEventArgs e)
         {
-            string str = "<html>\r\n    <head>\r\n        <meta http-equiv=\"Content-Type\" content=\"text/html; charset=utf-8\" />\r\n        <title>{1}</title>\r\n    </head>\r\n    <body>\r\n        <h1>{0} - {1}</h1>\r\n        <pre>{2}</pre>\r\n        <p>内部错误！（如果重复出现，请重新启动程序）</p>\r\n        <p><a href=\"{3}\">返回上一页</a>  <a href=\"/user/index\" target=\"home\">返回\"我的账号\"</a></p>\r\n    </body>\r\n</html>";
-            string s = string.Format(str, (int)e.Response.Status, WebUtility.HtmlEncode(e.Response.Reason), WebUtility.HtmlEncode(Convert.ToString(e.Exception)), WebUtility.HtmlEncode(e.Request.Uri.PathAndQuery));
-            byte[] bytes = e.Response.Encoding.GetBytes(s);
+            string template = "<html>\r\n    <head>\r\n        <meta http-equiv=\"Content-Type\" content=\"text/html; charset=utf-8\" />\r\n        <title>{1}</title>\r\n    </head>\r\n    <body>\r\n        <h1>{0} - {1}</h1>\r\n        <pre>{2}</pre>\r\n        <p>内部错误！（如果重复出现，请重新启动程序）</p>\r\n        <p><a href=\"{3}\">返回上一页</a>  <a href=\"/user/index\" target=\"home\">返回\"我的账号\"</a></p>\r\n    </body>\r\n</html>";
+            string html = string.Format(template, (int)e.Response.Status, WebUtility.HtmlEncode(e.Response.Reason), WebUtility.HtmlEncode(Convert.ToString(e.Exception)), WebUtility.HtmlEncode(e.Request.Uri.PathAndQuery));
+            byte[] bytes = e.Response.Encoding.GetBytes(html);
             e.Response.Body.Write(bytes, 0, bytes.Length);
             e.IsHandled = true;
         }
@@ -215,7 +214,7 @@ namespace RalsaRio.WebServer
         public void ConstructWorkItem()
         {
             GlobalServices.WebServerService = this;
-            this.threadServer = new Thread(new ThreadStart(Start.startServer));
+            this.threadServer = new Thread(new ThreadStart(Start.StartServer));
             this.threadServer.IsBackground = true;
             this.threadServer.Start();
         }
@@ -226,36 +225,36 @@ namespace RalsaRio.WebServer
 
         private static int GetFreePort()
         {
-            for (int i = 0x68e; i < 0x6a2; i++)
+            for (int i = 1678; i < 1698; i++)
             {
                 if (!IsUsedIPEndPoint(i))
                 {
                     return i;
                 }
             }
-            return 0xea60;
+            return 60000;
         }
 
         public static IList<IPEndPoint> GetUsedIPEndPoint()
         {
-            IPGlobalProperties iPGlobalProperties = IPGlobalProperties.GetIPGlobalProperties();
-            IPEndPoint[] activeTcpListeners = iPGlobalProperties.GetActiveTcpListeners();
-            IPEndPoint[] activeUdpListeners = iPGlobalProperties.GetActiveUdpListeners();
-            TcpConnectionInformation[] activeTcpConnections = iPGlobalProperties.GetActiveTcpConnections();
-            IList<IPEndPoint> list = new List<IPEndPoint>();
+            IPGlobalProperties properties = IPGlobalProperties.GetIPGlobalProperties();
+            IPEndPoint[] activeTcpListeners = properties.GetActiveTcpListeners();
+            IPEndPoint[] activeUdpListeners = properties.GetActiveUdpListeners();
+            TcpConnectionInformation[] activeTcpConnections = properties.GetActiveTcpConnections();
+            IList<IPEndPoint> endPoints = new List<IPEndPoint>();
             foreach (IPEndPoint point in activeTcpListeners)
             {
-                list.Add(point);
+                endPoints.Add(point);
             }
-            foreach (IPEndPoint point2 in activeUdpListeners)
+            foreach (IPEndPoint point in activeUdpListeners)
             {
-                list.Add(point2);
+                endPoints.Add(point);
             }
-            foreach (TcpConnectionInformation information in activeTcpConnections)
+            foreach (TcpConnectionInformation connection in activeTcpConnections)
             {
-                list.Add(information.LocalEndPoint);
+                endPoints.Add(connection.LocalEndPoint);
             }
-            return list;
+            return endPoints;
         }
 
         public static bool IsUsedIPEndPoint(int port)
@@ -282,7 +281,7 @@ namespace RalsaRio.WebServer
                 this.threadServer.Abort();
                 this.threadServer = null;
                 GC.Collect();
-                this.threadServer = new Thread(new ThreadStart(Start.startServer));
+                this.threadServer = new Thread(new ThreadStart(Start.StartServer));
                 this.threadServer.IsBackground = true;
                 this.threadServer.Start();
             }
