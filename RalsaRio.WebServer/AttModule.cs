@@ -26,7 +26,7 @@ namespace RalsaRio.WebServer
                 }
                 path = Path.GetFileNameWithoutExtension(request.QueryString["path"]);
                 extension = Path.GetExtension(request.QueryString["path"]);
-                string str3 = $"{GlobalConstants.DataPath}\\{path.Substring(0, 2)}\\{path}";
+                string dataFile = $"{GlobalConstants.DataPath}\\{path.Substring(0, 2)}\\{path}";
                 if (GlobalStates.AttPool.ContainsKey(path) && GlobalStates.DTaskDatas.ContainsKey(path))
                 {
                     ContentTypeHeader header = null;
@@ -42,31 +42,31 @@ namespace RalsaRio.WebServer
                     response.ContentLength.Value = GlobalStates.DTaskDatas[path].Size;
                     HttpServer.Messages.ResponseWriter writer = new HttpServer.Messages.ResponseWriter();
                     writer.SendHeaders(context.HttpContext, context.Response);
-                    BinaryWriter writer2 = new BinaryWriter(context.HttpContext.Stream);
-                    int num = 0;
-                    int length = 0;
-                    int num3 = 0;
+                    BinaryWriter bodyWriter = new BinaryWriter(context.HttpContext.Stream);
+                    int received = 0;
+                    int sent = 0;
+                    int idleChecks = 0;
                     while (true)
                     {
                         byte[] buffer = GlobalStates.AttPool[path];
-                        num = buffer.Length;
-                        if (num > length)
+                        received = buffer.Length;
+                        if (received > sent)
                         {
-                            num3 = 0;
-                            byte[] buffer2 = new byte[num - length];
-                            Buffer.BlockCopy(buffer, length, buffer2, 0, num - length);
-                            writer2.Write(buffer2);
-                            writer2.Flush();
-                            length = num;
+                            idleChecks = 0;
+                            byte[] chunk = new byte[received - sent];
+                            Buffer.BlockCopy(buffer, sent, chunk, 0, received - sent);
+                            bodyWriter.Write(chunk);
+                            bodyWriter.Flush();
+                            sent = received;
                         }
-                        else if (num == length)
+                        else if (received == sent)
                         {
-                            if (num3 >= 3)
+                            if (idleChecks >= 3)
                             {
                                 break;
                             }
-                            num3++;
-                            Thread.Sleep(0x7d0);
+                            idleChecks++;
+                            Thread.Sleep(2000);
                             continue;
                         }
                         if (GlobalStates.DTaskDatas[path].Size == 0L)
@@ -74,7 +74,7 @@ namespace RalsaRio.WebServer
                             GlobalStates.DTaskDatas[path].State = DTaskState.Failed;
                             break;
                         }
-                        if ((GlobalStates.DTaskDatas[path].State != DTaskState.Running) || (num == GlobalStates.DTaskDatas[path].Size))
+                        if ((GlobalStates.DTaskDatas[path].State != DTaskState.Running) || (received == GlobalStates.DTaskDatas[path].Size))
                         {
                             if (GlobalStates.DTaskDatas[path].State == DTaskState.Running)
                             {
