@@ -183,7 +183,7 @@ namespace RalsaRio.StartUpApplication
         private void frmWait_Load(object sender, System.EventArgs e)
         {
             this.Height = 100 + SystemInformation.CaptionHeight;
-            ThreadUpdateAssemblies();
+            ThreadCheckForUpdates();
             Thread thLoadAssemblies = new Thread(new ThreadStart(DoLoading));
             //设置为单线程单元
             thLoadAssemblies.SetApartmentState(ApartmentState.STA);
@@ -260,10 +260,7 @@ namespace RalsaRio.StartUpApplication
         private static DateTime LastModFromDisk(string filePath)
         {
             FileInfo fi = new FileInfo(filePath);
-            DateTime re = fi.LastWriteTime;
-            fi = null;
-
-            return re;
+            return fi.LastWriteTime;
 
         }
 
@@ -283,26 +280,26 @@ namespace RalsaRio.StartUpApplication
         }
 
         //使用进度自动跟新程序
-        private void ThreadUpdateAssemblies()
+        private void ThreadCheckForUpdates()
         {
-            this.thUpdater = new System.Threading.Thread(new ThreadStart(DoUpdate));
+            this.thUpdater = new System.Threading.Thread(new ThreadStart(CheckForUpdates));
             this.thUpdater.IsBackground = true;
             this.thUpdater.Start();
         }
 
-        private void ThreadUpdateAssemblies2()
+        private void ThreadInstallUpdates()
         {
-            Thread thUpdater = new Thread(new ThreadStart(DoUpdate2));
+            Thread thInstaller = new Thread(new ThreadStart(InstallUpdates));
             //设置为单线程单元
-            thUpdater.SetApartmentState(ApartmentState.STA);
+            thInstaller.SetApartmentState(ApartmentState.STA);
             //启动线程
-            thUpdater.Start();
+            thInstaller.Start();
         }
 
         /// <summary>
         /// 自动更新执行
         /// </summary>
-        private void DoUpdate()
+        private void CheckForUpdates()
         {
             if (InitWebService())
             {
@@ -398,7 +395,7 @@ namespace RalsaRio.StartUpApplication
 
         }
 
-        private void DoUpdate2()
+        private void InstallUpdates()
         {
             //下载需要更新的文件
             bool isUpdate = AutoUpdateFilesOneByOne(updateFileList);
@@ -433,12 +430,12 @@ namespace RalsaRio.StartUpApplication
                 //取文件夹名称
                 string strFromPathFolderName = strFromPath.Substring(strFromPath.LastIndexOf("\\") + 1, strFromPath.Length - strFromPath.LastIndexOf("\\") - 1);
                 //如果没有此文件夹,则创建
-                if (!Directory.Exists(@strToPath + "\\" + strFromPathFolderName))
+                if (!Directory.Exists(strToPath + "\\" + strFromPathFolderName))
                 {
-                    Directory.CreateDirectory(@strToPath + "\\" + strFromPathFolderName);
+                    Directory.CreateDirectory(strToPath + "\\" + strFromPathFolderName);
                 }
                 //取文件名称
-                string[] curfilenames = System.IO.Directory.GetFiles(@strFromPath);
+                string[] curfilenames = System.IO.Directory.GetFiles(strFromPath);
                 //移动本文件夹文件
                 for (int i = 0; i < curfilenames.Length; i++)
                 {
@@ -448,7 +445,7 @@ namespace RalsaRio.StartUpApplication
                     {
                         try
                         {//清除文件中只读属性
-                            File.SetAttributes(@strToPath + "\\" + strFromPathFolderName + "\\" + strCurFileName, FileAttributes.Normal);
+                            File.SetAttributes(strToPath + "\\" + strFromPathFolderName + "\\" + strCurFileName, FileAttributes.Normal);
                         }
                         catch
                         {
@@ -456,8 +453,8 @@ namespace RalsaRio.StartUpApplication
                         }
                         currupdated++;
                         this.InstallMsg = "安装进度：正在安装 " + strFromPathFolderName + "\\" + strCurFileName + " (" + currupdated.ToString() + "/" + totalupdate.ToString() + ")";
-                        File.Delete(@strToPath + "\\" + strFromPathFolderName + "\\" + strCurFileName);
-                        File.Move(curfilenames[i], @strToPath + "\\" + strFromPathFolderName + "\\" + strCurFileName);
+                        File.Delete(strToPath + "\\" + strFromPathFolderName + "\\" + strCurFileName);
+                        File.Move(curfilenames[i], strToPath + "\\" + strFromPathFolderName + "\\" + strCurFileName);
                     }
                     catch
                     {
@@ -465,12 +462,12 @@ namespace RalsaRio.StartUpApplication
                     }
                 }
                 //创建DirectoryInfo实例，用当前执行目录做为子目录
-                DirectoryInfo di = new DirectoryInfo(@strFromPath);
+                DirectoryInfo di = new DirectoryInfo(strFromPath);
                 //获取所有子目录
                 DirectoryInfo[] subdir = di.GetDirectories();
                 for (int t = 0; t < subdir.Length; t++)
                 {
-                    MoveFolder(strFromPath + "\\" + subdir[t].Name, @strToPath + "\\" + strFromPathFolderName);
+                    MoveFolder(strFromPath + "\\" + subdir[t].Name, strToPath + "\\" + strFromPathFolderName);
                 }
             }
             catch { }
@@ -506,21 +503,21 @@ namespace RalsaRio.StartUpApplication
                 //反馈当前正在升级的文件信息
                 string remoteSaveFilePath = ((object[])objWantedFileList[k])[0].ToString();//远程文件
 
-                string saveFile = this.UPDATETEMP + "\\"; //先下载到本地的临时文件夹下面
-                string renamedFile = saveFile + remoteSaveFilePath;
+                string tempFolder = this.UPDATETEMP + "\\"; //先下载到本地的临时文件夹下面
+                string tempFile = tempFolder + remoteSaveFilePath;
 
                 //下载远程文件到本地临时文件
 
-                if (!Directory.Exists(saveFile))
+                if (!Directory.Exists(tempFolder))
                 {
-                    Directory.CreateDirectory(saveFile);
+                    Directory.CreateDirectory(tempFolder);
                 }
 
                 try
                 {
                     currupdated++;
                     this.UpdateMsg = "下载进度：正在下载 " + remoteSaveFilePath + " (" + currupdated.ToString() + "/" + totalupdate.ToString() + ")";
-                    if (!IsInsideFolder(this.UPDATETEMP, renamedFile))
+                    if (!IsInsideFolder(this.UPDATETEMP, tempFile))
                     {
                         throw new IOException("Invalid update file path: " + remoteSaveFilePath);
                     }
@@ -531,31 +528,31 @@ namespace RalsaRio.StartUpApplication
                     if (intPos != -1)
                     {
                         dirPath = remoteSaveFilePath.Substring(0, intPos);
-                        if (!Directory.Exists(saveFile + dirPath))
+                        if (!Directory.Exists(tempFolder + dirPath))
                         {
-                            Directory.CreateDirectory(saveFile + dirPath);
+                            Directory.CreateDirectory(tempFolder + dirPath);
                         }
                     }
 
                     byte[] datum = (byte[])fileInfo[0];
 
-                    int Length = (int)fileInfo[2];//文件的实际大小
+                    int length = (int)fileInfo[2];//文件的实际大小
                     string lastWriteDateTime = fileInfo[1].ToString();
 
-                    byte[] Decompress = Unzip(datum, Length);
+                    byte[] decompressed = Unzip(datum, length);
 
-                    FileStream FS = File.Open(renamedFile, FileMode.Create, FileAccess.Write);
+                    FileStream fs = File.Open(tempFile, FileMode.Create, FileAccess.Write);
                     try
                     {
-                        FS.Write(Decompress, 0, Decompress.Length);
+                        fs.Write(decompressed, 0, decompressed.Length);
                     }
                     finally
                     {
-                        FS.Close();
+                        fs.Close();
                     }
 
                     DateTime dt = GetDateTime(lastWriteDateTime);
-                    File.SetLastWriteTime(renamedFile, dt);
+                    File.SetLastWriteTime(tempFile, dt);
 
                     //到此就复制了 文件并已经设置了时间属性了
                     //从List移除
@@ -591,14 +588,14 @@ namespace RalsaRio.StartUpApplication
         /// 解压缩
         /// </summary>
         /// <param name="data"></param>
-        /// <param name="Length"></param>
+        /// <param name="length"></param>
         /// <returns></returns>
-        private static byte[] Unzip(byte[] data, int Length)
+        private static byte[] Unzip(byte[] data, int length)
         {
             MemoryStream ms = new MemoryStream(data);
             BZip2InputStream strmUnzip = new BZip2InputStream(ms);
-            byte[] block = new byte[Length];
-            strmUnzip.Read(block, 0, Length);
+            byte[] block = new byte[length];
+            strmUnzip.Read(block, 0, length);
             strmUnzip.Close();
             ms.Close();
 
@@ -639,7 +636,7 @@ namespace RalsaRio.StartUpApplication
             this.btnUpdate.Enabled = false;
             this.btnSkip.Enabled = false;
             this.txtUpdate.Enabled = false;
-            ThreadUpdateAssemblies2();
+            ThreadInstallUpdates();
         }
 
         private void btnSkip_Click(object sender, EventArgs e)

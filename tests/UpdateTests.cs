@@ -55,12 +55,12 @@ namespace RalsaRio.Tests
                 field("UPDATETEMP").SetValue(form, basePath + "\\UpdateTemp");
                 Assert.NotEqual(IntPtr.Zero, form.Handle); // its Invoke runs on this thread
 
-                call("DoUpdate");
+                call("CheckForUpdates");
                 ArrayList list = (ArrayList)field("updateFileList").GetValue(form);
                 Assert.Equal(@"bin\UpdateTest.txt", ((object[])Assert.Single(list))[0]);
                 Assert.Equal(File.ReadAllText(remote.Server.DataFile("res", "AppRes/updatelogs.txt"), Encoding.GetEncoding("gb2312")), ((TextBox)field("txtUpdate").GetValue(form)).Text);
 
-                call("DoUpdate2");
+                call("InstallUpdates");
                 Assert.Equal("new", File.ReadAllText(local));
                 Assert.Equal(time, File.GetLastWriteTime(local));
                 Assert.Empty(Directory.GetFiles(Path.Combine(basePath, "UpdateTemp"), "*", SearchOption.AllDirectories));
