@@ -126,7 +126,7 @@ namespace RalsaRio.StartUpApplication
                 DelUserInterfaceThread setUserInterface = delegate
                 {
                     lblUpdateMsg.Text = value; //设置Label
-                    progressBar1.Value = System.Convert.ToInt32(((currupdated + 0.0) / totalupdate) * 100);
+                    pbUpdate.Value = System.Convert.ToInt32(((currupdated + 0.0) / totalupdate) * 100);
                 };
                 //通过封送处理器 主线程访问句柄
                 this.Invoke(setUserInterface);
@@ -143,7 +143,7 @@ namespace RalsaRio.StartUpApplication
                 DelUserInterfaceThread setUserInterface = delegate
                 {
                     lblInstallMsg.Text = value; //设置Label
-                    progressBar2.Value = Math.Min(100, System.Convert.ToInt32(((currupdated + 0.0) / totalupdate) * 100));
+                    pbInstall.Value = Math.Min(100, System.Convert.ToInt32(((currupdated + 0.0) / totalupdate) * 100));
                 };
                 //通过封送处理器 主线程访问句柄
                 this.Invoke(setUserInterface);
@@ -178,7 +178,7 @@ namespace RalsaRio.StartUpApplication
 
         #region 窗体事件
 
-        private ProgressBar progressBar1;
+        private ProgressBar pbUpdate;
 
         private void frmWait_Load(object sender, System.EventArgs e)
         {
@@ -366,7 +366,7 @@ namespace RalsaRio.StartUpApplication
                         DelUserInterfaceThread setUserInterface = delegate
                                                                       {
                                                                           this.Height = 380 + SystemInformation.CaptionHeight;
-                                                                          this.panel1.Visible = true;
+                                                                          this.panelUpdate.Visible = true;
                                                                           this.txtUpdate.Text = updatelog;
                                                                           this.Refresh();
                                                                       };
@@ -415,7 +415,7 @@ namespace RalsaRio.StartUpApplication
             DelUserInterfaceThread setUserInterface = delegate
             {
                 this.Height = 100 + SystemInformation.CaptionHeight;
-                this.panel1.Visible = false;
+                this.panelUpdate.Visible = false;
             };
             //通过封送处理器 主线程访问句柄
             this.Invoke(setUserInterface);
@@ -649,7 +649,7 @@ namespace RalsaRio.StartUpApplication
             DelUserInterfaceThread setUserInterface = delegate
                                                           {
                                                               this.Height = 100 + SystemInformation.CaptionHeight;
-                                                              this.panel1.Visible = false;
+                                                              this.panelUpdate.Visible = false;
                                                           };
             //通过封送处理器 主线程访问句柄
             this.Invoke(setUserInterface);
@@ -745,13 +745,13 @@ namespace RalsaRio.StartUpApplication
 
 
         private TextBox txtUpdate;
-        private Label label1;
+        private Label lblUpdateLog;
         private Button btnUpdate;
         private Button btnSkip;
-        private Panel panel1;
+        private Panel panelUpdate;
         private Label lblUpdateMsg;
-        private Panel panel2;
-        private ProgressBar progressBar2;
+        private Panel panelMsg;
+        private ProgressBar pbInstall;
         private Label lblInstallMsg;
 
         /// <summary>
@@ -771,19 +771,19 @@ namespace RalsaRio.StartUpApplication
         {
             System.ComponentModel.ComponentResourceManager resources = new System.ComponentModel.ComponentResourceManager(typeof(frmWait));
             this.lblMsg = new System.Windows.Forms.Label();
-            this.progressBar1 = new System.Windows.Forms.ProgressBar();
+            this.pbUpdate = new System.Windows.Forms.ProgressBar();
             this.txtUpdate = new System.Windows.Forms.TextBox();
-            this.label1 = new System.Windows.Forms.Label();
+            this.lblUpdateLog = new System.Windows.Forms.Label();
             this.btnUpdate = new System.Windows.Forms.Button();
             this.btnSkip = new System.Windows.Forms.Button();
-            this.panel1 = new System.Windows.Forms.Panel();
+            this.panelUpdate = new System.Windows.Forms.Panel();
             this.liHomeUrl = new System.Windows.Forms.LinkLabel();
-            this.progressBar2 = new System.Windows.Forms.ProgressBar();
+            this.pbInstall = new System.Windows.Forms.ProgressBar();
             this.lblInstallMsg = new System.Windows.Forms.Label();
             this.lblUpdateMsg = new System.Windows.Forms.Label();
-            this.panel2 = new System.Windows.Forms.Panel();
-            this.panel1.SuspendLayout();
-            this.panel2.SuspendLayout();
+            this.panelMsg = new System.Windows.Forms.Panel();
+            this.panelUpdate.SuspendLayout();
+            this.panelMsg.SuspendLayout();
             this.SuspendLayout();
             // 
             // lblMsg
@@ -797,15 +797,15 @@ namespace RalsaRio.StartUpApplication
             this.lblMsg.Size = new System.Drawing.Size(0, 12);
             this.lblMsg.TabIndex = 0;
             // 
-            // progressBar1
+            // pbUpdate
             // 
-            this.progressBar1.Anchor = ((System.Windows.Forms.AnchorStyles)(((System.Windows.Forms.AnchorStyles.Bottom | System.Windows.Forms.AnchorStyles.Left)
+            this.pbUpdate.Anchor = ((System.Windows.Forms.AnchorStyles)(((System.Windows.Forms.AnchorStyles.Bottom | System.Windows.Forms.AnchorStyles.Left)
                         | System.Windows.Forms.AnchorStyles.Right)));
-            this.progressBar1.Location = new System.Drawing.Point(20, 268);
-            this.progressBar1.Margin = new System.Windows.Forms.Padding(4, 4, 4, 4);
-            this.progressBar1.Name = "progressBar1";
-            this.progressBar1.Size = new System.Drawing.Size(359, 29);
-            this.progressBar1.TabIndex = 2;
+            this.pbUpdate.Location = new System.Drawing.Point(20, 268);
+            this.pbUpdate.Margin = new System.Windows.Forms.Padding(4, 4, 4, 4);
+            this.pbUpdate.Name = "pbUpdate";
+            this.pbUpdate.Size = new System.Drawing.Size(359, 29);
+            this.pbUpdate.TabIndex = 2;
             // 
             // txtUpdate
             // 
@@ -823,16 +823,16 @@ namespace RalsaRio.StartUpApplication
             this.txtUpdate.TabIndex = 5;
             this.txtUpdate.Text = "程序更新";
             // 
-            // label1
+            // lblUpdateLog
             // 
-            this.label1.AutoSize = true;
-            this.label1.BackColor = System.Drawing.Color.Transparent;
-            this.label1.Location = new System.Drawing.Point(17, 11);
-            this.label1.Margin = new System.Windows.Forms.Padding(4, 0, 4, 0);
-            this.label1.Name = "label1";
-            this.label1.Size = new System.Drawing.Size(65, 12);
-            this.label1.TabIndex = 3;
-            this.label1.Text = "更新日志：";
+            this.lblUpdateLog.AutoSize = true;
+            this.lblUpdateLog.BackColor = System.Drawing.Color.Transparent;
+            this.lblUpdateLog.Location = new System.Drawing.Point(17, 11);
+            this.lblUpdateLog.Margin = new System.Windows.Forms.Padding(4, 0, 4, 0);
+            this.lblUpdateLog.Name = "lblUpdateLog";
+            this.lblUpdateLog.Size = new System.Drawing.Size(65, 12);
+            this.lblUpdateLog.TabIndex = 3;
+            this.lblUpdateLog.Text = "更新日志：";
             // 
             // btnUpdate
             // 
@@ -861,25 +861,25 @@ namespace RalsaRio.StartUpApplication
             this.btnSkip.Visible = false;
             this.btnSkip.Click += new System.EventHandler(this.btnSkip_Click);
             // 
-            // panel1
+            // panelUpdate
             // 
-            this.panel1.BackColor = System.Drawing.SystemColors.Control;
-            this.panel1.Controls.Add(this.btnUpdate);
-            this.panel1.Controls.Add(this.liHomeUrl);
-            this.panel1.Controls.Add(this.progressBar1);
-            this.panel1.Controls.Add(this.progressBar2);
-            this.panel1.Controls.Add(this.lblInstallMsg);
-            this.panel1.Controls.Add(this.label1);
-            this.panel1.Controls.Add(this.btnSkip);
-            this.panel1.Controls.Add(this.txtUpdate);
-            this.panel1.Controls.Add(this.lblUpdateMsg);
-            this.panel1.Dock = System.Windows.Forms.DockStyle.Top;
-            this.panel1.Location = new System.Drawing.Point(0, 0);
-            this.panel1.Margin = new System.Windows.Forms.Padding(0);
-            this.panel1.Name = "panel1";
-            this.panel1.Size = new System.Drawing.Size(400, 370);
-            this.panel1.TabIndex = 6;
-            this.panel1.Visible = false;
+            this.panelUpdate.BackColor = System.Drawing.SystemColors.Control;
+            this.panelUpdate.Controls.Add(this.btnUpdate);
+            this.panelUpdate.Controls.Add(this.liHomeUrl);
+            this.panelUpdate.Controls.Add(this.pbUpdate);
+            this.panelUpdate.Controls.Add(this.pbInstall);
+            this.panelUpdate.Controls.Add(this.lblInstallMsg);
+            this.panelUpdate.Controls.Add(this.lblUpdateLog);
+            this.panelUpdate.Controls.Add(this.btnSkip);
+            this.panelUpdate.Controls.Add(this.txtUpdate);
+            this.panelUpdate.Controls.Add(this.lblUpdateMsg);
+            this.panelUpdate.Dock = System.Windows.Forms.DockStyle.Top;
+            this.panelUpdate.Location = new System.Drawing.Point(0, 0);
+            this.panelUpdate.Margin = new System.Windows.Forms.Padding(0);
+            this.panelUpdate.Name = "panelUpdate";
+            this.panelUpdate.Size = new System.Drawing.Size(400, 370);
+            this.panelUpdate.TabIndex = 6;
+            this.panelUpdate.Visible = false;
             // 
             // liHomeUrl
             // 
@@ -894,15 +894,15 @@ namespace RalsaRio.StartUpApplication
             this.liHomeUrl.Text = "www.vendor.example";
             this.liHomeUrl.LinkClicked += new System.Windows.Forms.LinkLabelLinkClickedEventHandler(this.liHomeUrl_LinkClicked);
             // 
-            // progressBar2
+            // pbInstall
             // 
-            this.progressBar2.Anchor = ((System.Windows.Forms.AnchorStyles)(((System.Windows.Forms.AnchorStyles.Bottom | System.Windows.Forms.AnchorStyles.Left)
+            this.pbInstall.Anchor = ((System.Windows.Forms.AnchorStyles)(((System.Windows.Forms.AnchorStyles.Bottom | System.Windows.Forms.AnchorStyles.Left)
                         | System.Windows.Forms.AnchorStyles.Right)));
-            this.progressBar2.Location = new System.Drawing.Point(20, 324);
-            this.progressBar2.Margin = new System.Windows.Forms.Padding(4, 4, 4, 4);
-            this.progressBar2.Name = "progressBar2";
-            this.progressBar2.Size = new System.Drawing.Size(360, 29);
-            this.progressBar2.TabIndex = 4;
+            this.pbInstall.Location = new System.Drawing.Point(20, 324);
+            this.pbInstall.Margin = new System.Windows.Forms.Padding(4, 4, 4, 4);
+            this.pbInstall.Name = "pbInstall";
+            this.pbInstall.Size = new System.Drawing.Size(360, 29);
+            this.pbInstall.TabIndex = 4;
             // 
             // lblInstallMsg
             // 
@@ -930,23 +930,23 @@ namespace RalsaRio.StartUpApplication
             this.lblUpdateMsg.TabIndex = 0;
             this.lblUpdateMsg.Text = "下载进度：";
             // 
-            // panel2
+            // panelMsg
             // 
-            this.panel2.BackColor = System.Drawing.SystemColors.Control;
-            this.panel2.Controls.Add(this.lblMsg);
-            this.panel2.Dock = System.Windows.Forms.DockStyle.Fill;
-            this.panel2.Location = new System.Drawing.Point(0, 370);
-            this.panel2.Margin = new System.Windows.Forms.Padding(0);
-            this.panel2.Name = "panel2";
-            this.panel2.Size = new System.Drawing.Size(400, 102);
-            this.panel2.TabIndex = 7;
+            this.panelMsg.BackColor = System.Drawing.SystemColors.Control;
+            this.panelMsg.Controls.Add(this.lblMsg);
+            this.panelMsg.Dock = System.Windows.Forms.DockStyle.Fill;
+            this.panelMsg.Location = new System.Drawing.Point(0, 370);
+            this.panelMsg.Margin = new System.Windows.Forms.Padding(0);
+            this.panelMsg.Name = "panelMsg";
+            this.panelMsg.Size = new System.Drawing.Size(400, 102);
+            this.panelMsg.TabIndex = 7;
             // 
             // frmWait
             // 
             this.AutoScaleMode = System.Windows.Forms.AutoScaleMode.None;
             this.ClientSize = new System.Drawing.Size(400, 472);
-            this.Controls.Add(this.panel2);
-            this.Controls.Add(this.panel1);
+            this.Controls.Add(this.panelMsg);
+            this.Controls.Add(this.panelUpdate);
             this.Font = new System.Drawing.Font("宋体", 9F, System.Drawing.FontStyle.Regular, System.Drawing.GraphicsUnit.Point, ((byte)(134)));
             this.FormBorderStyle = System.Windows.Forms.FormBorderStyle.FixedSingle;
             this.Icon = ((System.Drawing.Icon)(resources.GetObject("$this.Icon")));
@@ -960,10 +960,10 @@ namespace RalsaRio.StartUpApplication
             this.FormClosing += new System.Windows.Forms.FormClosingEventHandler(this.frmWait_FormClosing);
             this.Load += new System.EventHandler(this.frmWait_Load);
             this.KeyDown += new System.Windows.Forms.KeyEventHandler(this.frmWait_KeyDown);
-            this.panel1.ResumeLayout(false);
-            this.panel1.PerformLayout();
-            this.panel2.ResumeLayout(false);
-            this.panel2.PerformLayout();
+            this.panelUpdate.ResumeLayout(false);
+            this.panelUpdate.PerformLayout();
+            this.panelMsg.ResumeLayout(false);
+            this.panelMsg.PerformLayout();
             this.ResumeLayout(false);
 
         }
