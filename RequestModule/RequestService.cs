@@ -230,10 +230,10 @@ namespace RequestModule
                     {
                         // The returned id is the last MsgID in query order. For example, a batch
                         // with MsgIDs 5 then 7 acknowledges 7.
-                        int identify = CreateMessages(result);
-                        if (identify > 0)
+                        int lastMsgId = CreateMessages(result);
+                        if (lastMsgId > 0)
                         {
-                            _accountService.AcceptMessages(identify);
+                            _accountService.AcceptMessages(lastMsgId);
                         }
                     }
                     GlobalStates.IsConnectServer = true;
@@ -297,19 +297,19 @@ namespace RequestModule
                 // CheckUserStatus is still published.
                 if (msg == 1)//登录成功
                 {
-                    GlobalStates.LoginName = ((JToken)jo).SelectToken("result.memberinfo[0].LoginName").Value<string>();
+                    GlobalStates.LoginName = jo.SelectToken("result.memberinfo[0].LoginName").Value<string>();
                     GlobalStates.EnPassword = (string)jobj["Password"];
                     GlobalStates.IsActiveUser = true;
                     GlobalStates.IsServerLogined = true;
                     GlobalStates.LoginJson = json;
-                    GlobalStates.MemberID = ((JToken)jo).SelectToken("result.memberinfo[0].MemberID").Value<int>();
-                    GlobalStates.NickName = ((JToken)jo).SelectToken("result.memberinfo[0].NickName").Value<string>();
-                    GlobalStates.Status = ((JToken)jo).SelectToken("result.memberinfo[0].Status").Value<int>();
-                    GlobalStates.LastLoginTime = ((JToken)jo).SelectToken("result.memberinfo[0].LastLoginTime").Value<DateTime>();
+                    GlobalStates.MemberID = jo.SelectToken("result.memberinfo[0].MemberID").Value<int>();
+                    GlobalStates.NickName = jo.SelectToken("result.memberinfo[0].NickName").Value<string>();
+                    GlobalStates.Status = jo.SelectToken("result.memberinfo[0].Status").Value<int>();
+                    GlobalStates.LastLoginTime = jo.SelectToken("result.memberinfo[0].LastLoginTime").Value<DateTime>();
                     GlobalStates.VIPState = ((JToken)jo).SelectToken("result.memberinfo[0].VIPState").Value<int>();
                     GlobalStates.VIPExpiredDate = ((JToken)jo).SelectToken("result.memberinfo[0].VIPExpiredDate").Value<DateTime>();
                     GlobalStates.VIPLevel = ((JToken)jo).SelectToken("result.memberinfo[0].VIPLevel").Value<int>();
-                    if (((JToken)jo).SelectToken("result.memberteams[0]") != null)
+                    if (jo.SelectToken("result.memberteams[0]") != null)
                     {
                         GlobalStates.TeamJson = jo["result"]["memberteams"].ToString();
                     }
@@ -387,10 +387,10 @@ namespace RequestModule
             try
             {
                 result = 0;
-                JObject jorel = JObject.Parse(json);
-                if (((JToken)jorel).SelectToken("query[0]") != null)
+                JObject reply = JObject.Parse(json);
+                if (reply.SelectToken("query[0]") != null)
                 {
-                    foreach (JToken jo in jorel["query"])
+                    foreach (JToken jo in reply["query"])
                     {
                         Message msg = new Message
                         {
@@ -438,9 +438,9 @@ namespace RequestModule
             try
             {
                 HttpWebRequest webRequest = (HttpWebRequest)WebRequest.Create(GlobalStates.WebServerUrl + "/common/test");
-                using (HttpWebResponse webReponse = (HttpWebResponse)webRequest.GetResponse())
+                using (HttpWebResponse webResponse = (HttpWebResponse)webRequest.GetResponse())
                 {
-                    if (webReponse.StatusCode != System.Net.HttpStatusCode.OK)
+                    if (webResponse.StatusCode != System.Net.HttpStatusCode.OK)
                     {
                         return false;
                     }
