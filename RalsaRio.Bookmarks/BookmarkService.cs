@@ -141,8 +141,7 @@ namespace RalsaRio.Bookmarks
                 IFormatter formatter = new BinaryFormatter();
                 formatter.Binder = new BookmarkBinder();
                 stream = new FileStream(GlobalStates.UserDataPath + GlobalConstants.BookmarkFile, FileMode.Open, FileAccess.Read, FileShare.Read);
-                List<Bookmark> bookmarks = (List<Bookmark>)formatter.Deserialize(stream);
-                return bookmarks;
+                return (List<Bookmark>)formatter.Deserialize(stream);
             }
             catch
             {
