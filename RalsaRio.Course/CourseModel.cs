@@ -6,19 +6,19 @@ namespace RalsaRio.Course
 {
     public class CourseModel
     {
-        public static string ReturnJsonResult(int code, object obj)
+        public static string ReturnJsonResult(int code, object msg)
         {
             // Dates are written in ISO format.
-            string result = JsonConvert.SerializeObject(obj,new Newtonsoft.Json.Converters.IsoDateTimeConverter());
+            string msgJson = JsonConvert.SerializeObject(msg,new Newtonsoft.Json.Converters.IsoDateTimeConverter());
             // The serialized value is placed under "msg" as a JSON value, so a string message
             // arrives quoted.
-            return "{\"code\":" + code + ",\"msg\":" + result + "}";
+            return "{\"code\":" + code + ",\"msg\":" + msgJson + "}";
         }
         public static string ReturnJsonResult(int code, object msg, object result)
         {
-            string _msg = JsonConvert.SerializeObject(msg, new Newtonsoft.Json.Converters.IsoDateTimeConverter());
-            string _result = JsonConvert.SerializeObject(result, new Newtonsoft.Json.Converters.IsoDateTimeConverter());
-            return "{\"code\":" + code + ",\"msg\":" + _msg + ",\"result\":" + _result + "}";
+            string msgJson = JsonConvert.SerializeObject(msg, new Newtonsoft.Json.Converters.IsoDateTimeConverter());
+            string resultJson = JsonConvert.SerializeObject(result, new Newtonsoft.Json.Converters.IsoDateTimeConverter());
+            return "{\"code\":" + code + ",\"msg\":" + msgJson + ",\"result\":" + resultJson + "}";
         }
         public static string CheckCoursePermission(string json)
         {
