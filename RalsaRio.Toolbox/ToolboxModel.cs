@@ -58,11 +58,11 @@ namespace RalsaRio.Toolbox
                 string t = File.ReadAllText(downfavList);
                 t = t.Substring(t.IndexOf('=') + 1);
                 var downlist = JObject.Parse(t);
-                var json1 = JObject.Parse(json);
-                string filePath = ((JProperty)(json1.First)).Name;
+                var entry = JObject.Parse(json);
+                string filePath = ((JProperty)(entry.First)).Name;
                 if (downlist[filePath] == null)
                 {
-                    (downlist).AddFirst(json1.First);
+                    (downlist).AddFirst(entry.First);
                     CreateDownFavList(JsonConvert.SerializeObject(downlist));
                     return ReturnJsonResult(1, "添加成功！");
                 }
@@ -77,7 +77,7 @@ namespace RalsaRio.Toolbox
                     if (isDown && !isDel)
                     {
                         downlist.Remove(filePath);
-                        (downlist).AddFirst(json1.First);
+                        (downlist).AddFirst(entry.First);
                         CreateDownFavList(JsonConvert.SerializeObject(downlist));
                         return ReturnJsonResult(1, "添加成功！");
                     }
@@ -97,22 +97,22 @@ namespace RalsaRio.Toolbox
         public static void UnZip(string[] args)
         {
             using var stream = new ZipInputStream(File.OpenRead(args[0]));
-            ZipEntry zip;
-            while ((zip = stream.GetNextEntry()) != null)
+            ZipEntry entry;
+            while ((entry = stream.GetNextEntry()) != null)
             {
-                var lstr = args[1];
-                string name = Path.GetFileName(zip.Name);
-                Directory.CreateDirectory(lstr);
+                var targetDir = args[1];
+                string name = Path.GetFileName(entry.Name);
+                Directory.CreateDirectory(targetDir);
                 if (name != String.Empty)
                 {
-                    var xFile = args[1] + "\\" + zip.Name;
-                    if (!IsInside(args[1], xFile))
+                    var file = args[1] + "\\" + entry.Name;
+                    if (!IsInside(args[1], file))
                     {
                         stream.Close();
-                        throw new InvalidDataException("Zip entry is outside the target directory: " + zip.Name);
+                        throw new InvalidDataException("Zip entry is outside the target directory: " + entry.Name);
                     }
-                    Directory.CreateDirectory(Path.GetDirectoryName(xFile));
-                    using var streamWriter = File.Create(xFile);
+                    Directory.CreateDirectory(Path.GetDirectoryName(file));
+                    using var fileStream = File.Create(file);
                     var size = 2048;
                     var data = new byte[2048];
                     while (true)
@@ -120,20 +120,20 @@ namespace RalsaRio.Toolbox
                         size = stream.Read(data, 0, data.Length);
                         if (size > 0)
                         {
-                            streamWriter.Write(data, 0, size);
+                            fileStream.Write(data, 0, size);
                         }
                         else
                         {
                             break;
                         }
                     }
-                    streamWriter.Close();
+                    fileStream.Close();
                 }
             }
             stream.Close();
         }
 
-        private static bool IsInside(string baseDir, string path)
+        internal static bool IsInside(string baseDir, string path)
         {
             string root = Path.GetFullPath(baseDir + "\\");
             string full = Path.GetFullPath(path);
@@ -141,7 +141,7 @@ namespace RalsaRio.Toolbox
         }
 
         // 进程是否打开
-        public static bool GetProcessIsRun(string processName)
+        public static bool IsProcessRunning(string processName)
         {
             if (Process.GetProcessesByName(processName).Length > 0)
             {
@@ -158,13 +158,12 @@ namespace RalsaRio.Toolbox
         /// 处理json函数
         /// </summary>
         /// <param name="code">代码</param>
-        /// <param name="obj">显示的信息</param>
+        /// <param name="msg">显示的信息</param>
         /// <returns></returns>
-        public static string ReturnJsonResult(int code, object obj)
+        public static string ReturnJsonResult(int code, object msg)
         {
-            string m = JsonConvert.SerializeObject(obj, new Newtonsoft.Json.Converters.IsoDateTimeConverter());
-            string result = "{\"code\":" + code + ",\"msg\":" + m + "}";
-            return result;
+            string msgJson = JsonConvert.SerializeObject(msg, new Newtonsoft.Json.Converters.IsoDateTimeConverter());
+            return "{\"code\":" + code + ",\"msg\":" + msgJson + "}";
         }
 
         /// <summary>
@@ -176,10 +175,9 @@ namespace RalsaRio.Toolbox
         /// <returns></returns>
         public static string ReturnJsonResult(int code, object msg, object result)
         {
-            string m = JsonConvert.SerializeObject(msg, new Newtonsoft.Json.Converters.IsoDateTimeConverter());
-            string r = JsonConvert.SerializeObject(result, new Newtonsoft.Json.Converters.IsoDateTimeConverter());
-            string jsonResult = "{\"code\":" + code + ",\"msg\":" + m + ",\"result\":" + r + "}";
-            return jsonResult;
+            string msgJson = JsonConvert.SerializeObject(msg, new Newtonsoft.Json.Converters.IsoDateTimeConverter());
+            string resultJson = JsonConvert.SerializeObject(result, new Newtonsoft.Json.Converters.IsoDateTimeConverter());
+            return "{\"code\":" + code + ",\"msg\":" + msgJson + ",\"result\":" + resultJson + "}";
         }
     }
 }

@@ -98,7 +98,7 @@ namespace RalsaRio.Toolbox.Controllers
                 if (r["code"].Value<int>() == 0)
                 {
                     #region 下载
-                    if (ToolboxModel.GetProcessIsRun(Path.GetFileNameWithoutExtension(startFile)))
+                    if (ToolboxModel.IsProcessRunning(Path.GetFileNameWithoutExtension(startFile)))
                         return new StringContent("{\"code\":6,\"msg\":\"程序正在运行，不能更新！\"}");
 
                     if (!File.Exists(path))
@@ -108,7 +108,7 @@ namespace RalsaRio.Toolbox.Controllers
                             URL = GlobalConstants.DownloadURL + "?type=toolbox&path=" + filePath,
                             MD5 = filePath,
                             IsPool = false,
-                            ModuleId = 5,
+                            ModuleId = (int)GlobalEnums.ProductType.Toolbox,
                             ModuleName = "工具箱",
                             IsEncrypt = false,
                             FileName = filePath,
@@ -169,7 +169,7 @@ namespace RalsaRio.Toolbox.Controllers
             {
                 var result = ToolboxModel.AddDownFavList(this.Parameters["json"], true, false);
 
-                var re = GlobalServices.RequestService.RequestData(WebService.Content, 1, "Toolbox", "UpdateToolboxDownCount", new string[] { this.Parameters["json"] });
+                GlobalServices.RequestService.RequestData(WebService.Content, 1, "Toolbox", "UpdateToolboxDownCount", new string[] { this.Parameters["json"] });
                 return new StringContent(result);
             }
             catch
@@ -207,7 +207,7 @@ namespace RalsaRio.Toolbox.Controllers
             if (r["code"].Value<int>() == 0)
             {
                 #region 下载
-                if (!IsUnder(GlobalConstants.DataPath, filePath) || !IsUnder(GlobalConstants.ToolPath, toolDir) || !IsUnder(toolDir, startpath))
+                if (!ToolboxModel.IsInside(GlobalConstants.DataPath, filePath) || !ToolboxModel.IsInside(GlobalConstants.ToolPath, toolDir) || !ToolboxModel.IsInside(toolDir, startpath))
                     return new StringContent(ToolboxModel.ReturnJsonResult(-1, "操作失败！"));
                 if (File.Exists(filePath))
                 {
@@ -263,29 +263,22 @@ namespace RalsaRio.Toolbox.Controllers
             }
             string filePath = this.Parameters["filepath"];
             filePath = GlobalConstants.DataPath + "\\" + filePath.Substring(0, 2) + "\\" + filePath;
-            string startpath = GlobalConstants.ToolPath + "\\" + Path.GetFileNameWithoutExtension(filePath) + "\\";
-            if (!IsUnder(GlobalConstants.DataPath, filePath) || !IsUnder(GlobalConstants.ToolPath, startpath))
+            string toolDir = GlobalConstants.ToolPath + "\\" + Path.GetFileNameWithoutExtension(filePath) + "\\";
+            if (!ToolboxModel.IsInside(GlobalConstants.DataPath, filePath) || !ToolboxModel.IsInside(GlobalConstants.ToolPath, toolDir))
                 return new StringContent(ToolboxModel.ReturnJsonResult(-1, "操作失败！"));
-            string StartFile = this.Parameters["startfile"];
-            if (ToolboxModel.GetProcessIsRun(Path.GetFileNameWithoutExtension(StartFile)))
+            string startFile = this.Parameters["startfile"];
+            if (ToolboxModel.IsProcessRunning(Path.GetFileNameWithoutExtension(startFile)))
                 return new StringContent("{\"code\":-1,\"msg\":\"程序正在运行，不能删除！\"}");
             if (File.Exists(filePath))
             {
                 File.Delete(filePath);
             }
-            if (Directory.Exists(startpath))
+            if (Directory.Exists(toolDir))
             {
-                Directory.Delete(startpath, true);
+                Directory.Delete(toolDir, true);
             }
             var result = ToolboxModel.AddDownFavList(this.Parameters["json"], true, true);
             return new StringContent(result);
-        }
-
-        private static bool IsUnder(string baseDir, string path)
-        {
-            string root = Path.GetFullPath(baseDir + "\\");
-            string full = Path.GetFullPath(path);
-            return full.Length > root.Length && full.StartsWith(root, StringComparison.OrdinalIgnoreCase);
         }
 
 
