@@ -84,7 +84,7 @@ namespace RalsaRio.Case.Controllers
             string rateStr;
             if (jo.SelectToken("query[0].Rate") != null)
             {
-                rateStr = GlobalServices.TemplateService.GetTemplate("CaseRate").Replace("{width}", (jo.SelectToken("query[0].Rate").Value<float>() * 13).ToString()).Replace("{rate}", Math.Round((double)(jo.SelectToken("query[0].Rate").Value<float>()), 2).ToString());
+                rateStr = GlobalServices.TemplateService.GetTemplate("CaseRate").Replace("{width}", (jo.SelectToken("query[0].Rate").Value<float>() * 13).ToString()).Replace("{rate}", Math.Round(jo.SelectToken("query[0].Rate").Value<float>(), 2).ToString());
                 ViewData["Rate"] = rateStr;
             }
             string myRateStr;
@@ -133,19 +133,19 @@ namespace RalsaRio.Case.Controllers
                     int fileSize = 0;
                     if (jt[@"FileSize"] != null)
                     {
-                        fileSize = Convert.ToInt32(jt[@"FileSize"].Value<int>() / 1024);
+                        fileSize = jt[@"FileSize"].Value<int>() / 1024;
                     }
-                    string FileName = jt["CRCCode"].Value<string>();
+                    string md5 = jt["CRCCode"].Value<string>();
                     string fileExt = jt["FileExt"].Value<string>();
-                    bool attisplay = GlobalServices.TemplateService.GetAttIsPlay(fileExt);
-                    if (attisplay)
+                    bool playable = GlobalServices.TemplateService.GetAttIsPlay(fileExt);
+                    if (playable)
                     {
-                        ViewData["PlayValue"] = " data-parent=\"" + jt["CaseID"].Value<string>() + "\" data-class=\"" + fileExt + "\" data-size=\"" + jt["FileSize"].Value<string>() + "\" data-md5=\"" + FileName + "\"";
+                        ViewData["PlayValue"] = " data-parent=\"" + jt["CaseID"].Value<string>() + "\" data-class=\"" + fileExt + "\" data-size=\"" + jt["FileSize"].Value<string>() + "\" data-md5=\"" + md5 + "\"";
                         ViewData["PlaySize"] = fileSize.ToString() + " KB";
                     }
                     else
                     {
-                        attitem = GlobalServices.TemplateService.GetTemplate("CaseAtt1").Replace("{title}", jt["AttachSubject"].Value<string>()).Replace("{type}", GlobalServices.TemplateService.GetAttType(fileExt)).Replace("{bsize}", jt["FileSize"].Value<string>()).Replace("{size}", fileSize.ToString() + " KB").Replace("{id}", FileName).Replace("{ext}", fileExt).Replace("{caseid}", jt["CaseID"].Value<string>());
+                        attitem = GlobalServices.TemplateService.GetTemplate("CaseAtt1").Replace("{title}", jt["AttachSubject"].Value<string>()).Replace("{type}", GlobalServices.TemplateService.GetAttType(fileExt)).Replace("{bsize}", jt["FileSize"].Value<string>()).Replace("{size}", fileSize.ToString() + " KB").Replace("{id}", md5).Replace("{ext}", fileExt).Replace("{caseid}", jt["CaseID"].Value<string>());
                         attsStr += attitem;
                     }
                 }
@@ -157,22 +157,22 @@ namespace RalsaRio.Case.Controllers
             }
             if (jo.SelectToken("related[0]") != null)
             {
-                string releatedAttsStr = string.Empty;
+                string relatedStr = string.Empty;
                 for (int i = 1; i <= jo.SelectToken("related").ToArray().Count(); i++)
                 {
-                    string attitem = string.Empty;
+                    string relatedItem = string.Empty;
                     JToken jt = jo.SelectToken("related").ToArray()[i - 1];
                     if (i == 1)
                     {
-                        attitem = "<li class=\"first\"><a href=\"/case/learning_one?caseid=" + jt["CaseID"].Value<int>() + "\">" + jt["CaseSubject"].Value<string>() + "</a></li>";
+                        relatedItem = "<li class=\"first\"><a href=\"/case/learning_one?caseid=" + jt["CaseID"].Value<int>() + "\">" + jt["CaseSubject"].Value<string>() + "</a></li>";
                     }
                     else
                     {
-                        attitem = "<li><a href=\"/case/learning_one?caseid=" + jt["CaseID"].Value<int>() + "\">" + jt["CaseSubject"].Value<string>() + "</a></li>";
+                        relatedItem = "<li><a href=\"/case/learning_one?caseid=" + jt["CaseID"].Value<int>() + "\">" + jt["CaseSubject"].Value<string>() + "</a></li>";
                     }
-                    releatedAttsStr += attitem;
+                    relatedStr += relatedItem;
                 }
-                ViewData["Related"] = releatedAttsStr;
+                ViewData["Related"] = relatedStr;
             }
             else
             {
@@ -269,7 +269,7 @@ namespace RalsaRio.Case.Controllers
                 string ext = Path.GetExtension(jo["md5"].Value<string>());
                 string fullPath = GlobalConstants.DataPath + '\\' + md5.Substring(0,2) + '\\' + md5;//存放地址
                 string caseid = jo["caseid"].Value<string>();
-                string crc32 = jo["md5"].Value<string>();
+                string fileName = jo["md5"].Value<string>();
                 if (!File.Exists(fullPath))
                 {
                     if ((!GlobalStates.AttPool.ContainsKey(md5)) || (GlobalStates.AttPool[md5].Count() == 0))
@@ -277,11 +277,11 @@ namespace RalsaRio.Case.Controllers
                         DTaskData tdata = null;
                         if (ext.ToLower() == ".swf" || ext.ToLower() == ".flv")
                         {
-                            tdata = new DTaskData() { URL = GlobalConstants.DownloadURL + "?path=" + md5, MD5 = md5, IsPool = true, CaseId = Parameters["caseid"], CaseTitle = Parameters["casetitle"], ModuleId = 1, ModuleName = "案例", IsEncrypt = true, FileName = Parameters["filename"], Name = Parameters["attachsubject"] };
+                            tdata = new DTaskData() { URL = GlobalConstants.DownloadURL + "?path=" + md5, MD5 = md5, IsPool = true, CaseId = Parameters["caseid"], CaseTitle = Parameters["casetitle"], ModuleId = (int)GlobalEnums.ProductType.Case, ModuleName = "案例", IsEncrypt = true, FileName = Parameters["filename"], Name = Parameters["attachsubject"] };
                         }
                         else
                         {
-                            tdata = new DTaskData() { URL = GlobalConstants.DownloadURL + "?path=" + md5, MD5 = md5, IsPool = false, CaseId = Parameters["caseid"], CaseTitle = Parameters["casetitle"], ModuleId = 1, ModuleName = "案例", IsEncrypt = true, FileName = Parameters["filename"], Name = Parameters["attachsubject"] };
+                            tdata = new DTaskData() { URL = GlobalConstants.DownloadURL + "?path=" + md5, MD5 = md5, IsPool = false, CaseId = Parameters["caseid"], CaseTitle = Parameters["casetitle"], ModuleId = (int)GlobalEnums.ProductType.Case, ModuleName = "案例", IsEncrypt = true, FileName = Parameters["filename"], Name = Parameters["attachsubject"] };
                         }
                         //附件检查置顶状态
                         if (GlobalStates.DTaskDatas.ContainsKey(md5))
@@ -299,12 +299,12 @@ namespace RalsaRio.Case.Controllers
                 }
                 if (!File.Exists(fullPath) && GlobalStates.AttPool.ContainsKey(md5))
                 {
-                    return new StringContent("{\"code\":4,\"msg\":\"/case/playatt?size=" + size + "&v=" + DateTime.Now.Ticks + "&caseid=" + caseid + "&md5=" + crc32 + "\",\"lrc\":\"" + GlobalStates.WebServerUrl + "/lrc/" + md5 + ".xml\"}");
+                    return new StringContent("{\"code\":4,\"msg\":\"/case/playatt?size=" + size + "&v=" + DateTime.Now.Ticks + "&caseid=" + caseid + "&md5=" + fileName + "\",\"lrc\":\"" + GlobalStates.WebServerUrl + "/lrc/" + md5 + ".xml\"}");
                 }
                 if (ext.ToLower() == ".swf" || ext.ToLower() == ".flv")
                 {
                     string result = GlobalServices.RequestService.RequestData(WebService.Account, 1, "Account", "AddMemberExperience", new string[] { "{\"operid\":" + "4" + "}" });
-                    return new StringContent("{\"code\":4,\"msg\":\"/case/playatt?size=" + size + "&v=" + DateTime.Now.Ticks + "&caseid=" + caseid + "&md5=" + crc32 + "\",\"lrc\":\"" + GlobalStates.WebServerUrl + "/lrc/" + md5 + ".xml\",\"result\":" + result + "}");
+                    return new StringContent("{\"code\":4,\"msg\":\"/case/playatt?size=" + size + "&v=" + DateTime.Now.Ticks + "&caseid=" + caseid + "&md5=" + fileName + "\",\"lrc\":\"" + GlobalStates.WebServerUrl + "/lrc/" + md5 + ".xml\",\"result\":" + result + "}");
                 }
                 //直接打开文件
                 OpenAtt(jo["md5"].Value<string>(), size);
@@ -324,9 +324,9 @@ namespace RalsaRio.Case.Controllers
         public IActionResult PlayAtt()
         {
             string caseid = Parameters["caseid"];
-            string crc32 = Parameters["md5"];
+            string fileName = Parameters["md5"];
             string size = Parameters["size"];
-            string json = "{\"caseid\":" + caseid + ",\"md5\":\"" + crc32 + "\"}";
+            string json = "{\"caseid\":" + caseid + ",\"md5\":\"" + fileName + "\"}";
             JObject jo = JObject.Parse(json);
             string md5 = Path.GetFileNameWithoutExtension(jo["md5"].Value<string>());
             string ext = Path.GetExtension(jo["md5"].Value<string>());
@@ -341,19 +341,19 @@ namespace RalsaRio.Case.Controllers
                 GlobalStates.AttPool.Remove(md5);
                 GC.Collect();
             }
-            byte[] encBytes = new byte[0];
+            byte[] fileBytes = new byte[0];
             try
             {
-                encBytes = GlobalServices.CommonService.DecryptFile(fullPath);
+                fileBytes = GlobalServices.CommonService.DecryptFile(fullPath);
             }
             catch
             {
-                encBytes = File.ReadAllBytes(fullPath);
-                if (encBytes.Length.ToString() != size)
+                fileBytes = File.ReadAllBytes(fullPath);
+                if (fileBytes.Length.ToString() != size)
                 {
                     File.Delete(fullPath);
-                    encBytes = null;
-                    return Redirect("/case/OperateAtt?v=" + DateTime.Now.Ticks + @" &json={""caseid"":""" + caseid + @""",""md5"":""" + crc32 + @""",""size"":" + size + "}");
+                    fileBytes = null;
+                    return Redirect("/case/OperateAtt?v=" + DateTime.Now.Ticks + @" &json={""caseid"":""" + caseid + @""",""md5"":""" + fileName + @""",""size"":" + size + "}");
                 }
             }
             ContentTypeHeader mtype = null;
@@ -366,11 +366,11 @@ namespace RalsaRio.Case.Controllers
                 mtype = new ContentTypeHeader("video/x-flv");
             }
             Response.ContentType = mtype;
-            Response.ContentLength.Value = encBytes.Length;
+            Response.ContentLength.Value = fileBytes.Length;
             BinaryWriter bw = new BinaryWriter(Response.Body);
-            bw.Write(encBytes);
+            bw.Write(fileBytes);
             bw.Flush();
-            encBytes = null;
+            fileBytes = null;
             GC.Collect();
             return Render();
         }
@@ -391,15 +391,15 @@ namespace RalsaRio.Case.Controllers
             {
                 return;
             }
-            byte[] encBytes = new byte[0];
+            byte[] fileBytes = new byte[0];
             try
             {
-                encBytes = GlobalServices.CommonService.DecryptFile(fullPath);
+                fileBytes = GlobalServices.CommonService.DecryptFile(fullPath);
             }
             catch
             {
-                encBytes = File.ReadAllBytes(fullPath);
-                if (encBytes.Length != size)
+                fileBytes = File.ReadAllBytes(fullPath);
+                if (fileBytes.Length != size)
                 {
                     File.Delete(fullPath);
                     return;
@@ -414,7 +414,7 @@ namespace RalsaRio.Case.Controllers
             try
             {
                 fs = new FileStream(filePath, FileMode.Create);
-                fs.Write(encBytes, 0, encBytes.Length);
+                fs.Write(fileBytes, 0, fileBytes.Length);
             }
             catch
             {
@@ -527,7 +527,7 @@ namespace RalsaRio.Case.Controllers
         /// <returns></returns>
         public IActionResult AddFavList()
         {
-            string favjson = "{\"contentid\":" + Parameters["caseid"] + ",\"ctype\":" + 1 + "}";
+            string favjson = "{\"contentid\":" + Parameters["caseid"] + ",\"ctype\":" + (int)GlobalEnums.ProductType.Case + "}";
             string result = CaseModel.AddFav(favjson);
             return new StringContent(result);
         }
@@ -545,7 +545,7 @@ namespace RalsaRio.Case.Controllers
             {
                 return new StringContent(@"{""code"":0,""msg"":0}");
             }
-            string json = "{\"contentid\":" + Parameters["caseid"] + ",\"ctype\":" + 1 + "}";
+            string json = "{\"contentid\":" + Parameters["caseid"] + ",\"ctype\":" + (int)GlobalEnums.ProductType.Case + "}";
             string result = GlobalServices.RequestService.RequestData(WebService.Account, 1, "User", "GetFavState", json);
             return new StringContent(result);
         }
@@ -559,7 +559,7 @@ namespace RalsaRio.Case.Controllers
         /// <returns></returns>
         public IActionResult AddDownList()
         {
-            string downjson = "{\"contentid\":" + Parameters["caseid"] + ",\"ctype\":" + 1 + ",\"isbuy\":false}";
+            string downjson = "{\"contentid\":" + Parameters["caseid"] + ",\"ctype\":" + (int)GlobalEnums.ProductType.Case + ",\"isbuy\":false}";
             string result = CaseModel.AddDown(downjson);
             return new StringContent(result);
         }
@@ -578,7 +578,7 @@ namespace RalsaRio.Case.Controllers
                 return new StringContent("");
             }
             JObject jo = JObject.Parse(Parameters["json"]);
-            jo.Add("ctype", 1);
+            jo.Add("ctype", (int)GlobalEnums.ProductType.Case);
             string result = GlobalServices.RequestService.RequestData(WebService.Account, 1, "User", "GetFavoriteList", JsonConvert.SerializeObject(jo));
             return new StringContent(result);
         }
@@ -596,7 +596,7 @@ namespace RalsaRio.Case.Controllers
                 return new StringContent("");
             }
             JObject jo = JObject.Parse(Parameters["json"]);
-            jo.Add("ctype", 1);
+            jo.Add("ctype", (int)GlobalEnums.ProductType.Case);
             jo.Add("isbuy", -1);
             string result = GlobalServices.RequestService.RequestData(WebService.Account, 1, @"User", @"GetUsedList", JsonConvert.SerializeObject(jo));
             return new StringContent(result);
