@@ -100,9 +100,7 @@ namespace RalsaRio.Case
 
                 r.Remove("Tags");
                 r.Remove("Apps");
-                string sr = JsonConvert.SerializeObject(r);
-
-                return sr;
+                return JsonConvert.SerializeObject(r);
 
             }
             catch (Exception ex)
@@ -115,8 +113,7 @@ namespace RalsaRio.Case
         // 获取案件详情
         public static string GetOneCaseInfo(string json)
         {
-            var result = GlobalServices.RequestService.RequestData(WebService.Content, approveRequired: false, controller: "Case", action: "GetOneCaseInfo", postType: PostType.Json, args: json);
-            return result;
+            return GlobalServices.RequestService.RequestData(WebService.Content, approveRequired: false, controller: "Case", action: "GetOneCaseInfo", postType: PostType.Json, args: json);
         }
 
         // 获取热门案件
@@ -126,8 +123,7 @@ namespace RalsaRio.Case
             // Add throws if the request already carries "cateid". Here 0 is sent for every call.
             j.Add("cateid", 0);
             var s = JsonConvert.SerializeObject(j);
-            var result = GlobalServices.RequestService.RequestData(WebService.Content, approveRequired: false, controller: "Case", action: "GetCaseHot", postType: PostType.Json, args: s);
-            return result;
+            return GlobalServices.RequestService.RequestData(WebService.Content, approveRequired: false, controller: "Case", action: "GetCaseHot", postType: PostType.Json, args: s);
         }
 
         // 获取首页热门案件
@@ -255,10 +251,9 @@ namespace RalsaRio.Case
             // Code 3 means "not logged in". AddDown uses the same code, and no request is sent.
             if (!GlobalStates.IsActiveServerLogined)
             {
-                return ReturnJsonResult(3, "请先登录");
+                return ReturnJsonResult((int)GlobalEnums.ForumStatus.NotLogined, "请先登录");
             }
-            var result = GlobalServices.RequestService.RequestData(WebService.Account, approveRequired: true, controller: "User", action: "InsertFavorite", postType: PostType.Json, args: json);
-            return result;
+            return GlobalServices.RequestService.RequestData(WebService.Account, approveRequired: true, controller: "User", action: "InsertFavorite", postType: PostType.Json, args: json);
         }
 
         public static void CreateDownList(string str)
@@ -270,10 +265,9 @@ namespace RalsaRio.Case
         {
             if (!GlobalStates.IsActiveServerLogined)
             {
-                return ReturnJsonResult(3, "请先登录");
+                return ReturnJsonResult((int)GlobalEnums.ForumStatus.NotLogined, "请先登录");
             }
-            var result = GlobalServices.RequestService.RequestData(WebService.Account, approveRequired: true, controller: "User", action: "InsertUsed", postType: PostType.Json, args: json);
-            return result;
+            return GlobalServices.RequestService.RequestData(WebService.Account, approveRequired: true, controller: "User", action: "InsertUsed", postType: PostType.Json, args: json);
         }
 
 
@@ -282,11 +276,10 @@ namespace RalsaRio.Case
         /// string message therefore comes out quoted, for example code 3 with "x" gives
         /// {"code":3,"msg":"x"}.
         /// </summary>
-        public static string ReturnJsonResult(int code, object obj)
+        public static string ReturnJsonResult(int code, object msg)
         {
-            var result1 = JsonConvert.SerializeObject(obj, new IsoDateTimeConverter());
-            string result2 = "{\"code\":" + code + ",\"msg\":" + result1 + "}";
-            return result2;
+            var msgJson = JsonConvert.SerializeObject(msg, new IsoDateTimeConverter());
+            return "{\"code\":" + code + ",\"msg\":" + msgJson + "}";
         }
 
         /// <summary>
@@ -295,10 +288,9 @@ namespace RalsaRio.Case
         /// </summary>
         public static string ReturnJsonResult(int code, object msg, object result)
         {
-            var result1 = JsonConvert.SerializeObject(msg, new IsoDateTimeConverter());
-            var result2 = JsonConvert.SerializeObject(result, new IsoDateTimeConverter());
-            string result3 = "{\"code\":" + code + ",\"msg\":" + result1 + ",\"result\":" + result2 + "}";
-            return result3;
+            var msgJson = JsonConvert.SerializeObject(msg, new IsoDateTimeConverter());
+            var resultJson = JsonConvert.SerializeObject(result, new IsoDateTimeConverter());
+            return "{\"code\":" + code + ",\"msg\":" + msgJson + ",\"result\":" + resultJson + "}";
         }
     }
 }
