@@ -104,7 +104,7 @@ namespace RalsaRio.Material.Controllers
                             URL = GlobalConstants.DownloadURL + "?type=material&path=" + filePath,
                             MD5 = filePath,
                             IsPool = false,
-                            ModuleId = 3,
+                            ModuleId = (int)GlobalEnums.ProductType.Material,
                             ModuleName = "素材",
                             IsEncrypt = true,
                             FileName = filePath,
@@ -181,14 +181,14 @@ namespace RalsaRio.Material.Controllers
                         File.Delete(path);
                         return new StringContent("{\"code\":-2,\"msg\":-2}");
                     }
-                    string renderPath = GlobalConstants.TempFilePath + "\\" + filePath;
+                    string tempPath = GlobalConstants.TempFilePath + "\\" + filePath;
                     if (!Directory.Exists(GlobalConstants.TempFilePath))
                         Directory.CreateDirectory(GlobalConstants.TempFilePath);
                     
                     FileStream fs = null;
                     try
                     {
-                        fs = new FileStream(renderPath, FileMode.Create);
+                        fs = new FileStream(tempPath, FileMode.Create);
                         fs.Write(content, 0, content.Length);
                         
                     }
@@ -207,7 +207,7 @@ namespace RalsaRio.Material.Controllers
                             GC.Collect();
                         }
                     }
-                    Process.Start(renderPath);
+                    Process.Start(tempPath);
                     
 
                     return new StringContent("{\"code\":0,\"msg\":0}");
@@ -258,14 +258,14 @@ namespace RalsaRio.Material.Controllers
                         File.Delete(path);
                         return new StringContent("{\"code\":-2,\"msg\":-2}");
                     }
-                    string renderPath = GlobalConstants.TempFilePath + "\\" + filePath;
+                    string tempPath = GlobalConstants.TempFilePath + "\\" + filePath;
                     if (!Directory.Exists(GlobalConstants.TempFilePath))
                         Directory.CreateDirectory(GlobalConstants.TempFilePath);
                    
                     FileStream fs = null;
                     try
                     {
-                        fs = new FileStream(renderPath, FileMode.Create);
+                        fs = new FileStream(tempPath, FileMode.Create);
                         fs.Write(content, 0, content.Length);
                         
                     }
@@ -284,7 +284,7 @@ namespace RalsaRio.Material.Controllers
                             GC.Collect();
                         }
                     }
-                    return new StringContent("{\"code\":0,\"msg\":\"" + GlobalServices.CommonService.MyUrlEnCode(renderPath) + "\"}");
+                    return new StringContent("{\"code\":0,\"msg\":\"" + GlobalServices.CommonService.MyUrlEnCode(tempPath) + "\"}");
                 }
             }
             else
@@ -332,14 +332,14 @@ namespace RalsaRio.Material.Controllers
                         File.Delete(path);
                         return new StringContent("{\"code\":-2,\"msg\":-2}");
                     }
-                    string renderPath = GlobalConstants.TempFilePath + "\\" + filePath;
+                    string tempPath = GlobalConstants.TempFilePath + "\\" + filePath;
                     if (!Directory.Exists(GlobalConstants.TempFilePath))
                         Directory.CreateDirectory(GlobalConstants.TempFilePath);
                     
                     FileStream fs = null;
                     try
                     {
-                        fs = new FileStream(renderPath, FileMode.Create);
+                        fs = new FileStream(tempPath, FileMode.Create);
                         fs.Write(content, 0, content.Length);
                         
                     }
@@ -358,7 +358,7 @@ namespace RalsaRio.Material.Controllers
                             GC.Collect();
                         }
                     }
-                    return new StringContent("{\"code\":0,\"msg\":\"" + GlobalServices.CommonService.MyUrlEnCode(renderPath) + "\"}");
+                    return new StringContent("{\"code\":0,\"msg\":\"" + GlobalServices.CommonService.MyUrlEnCode(tempPath) + "\"}");
                 }
             }
             else
@@ -409,13 +409,13 @@ namespace RalsaRio.Material.Controllers
                         File.Delete(path);
                         return new StringContent("{\"code\":-2,\"msg\":-2}");
                     }
-                    string renderPath = GlobalConstants.TempFilePath + "\\" + filePath;
+                    string tempPath = GlobalConstants.TempFilePath + "\\" + filePath;
                     if (!Directory.Exists(GlobalConstants.TempFilePath))
                         Directory.CreateDirectory(GlobalConstants.TempFilePath);
                     FileStream fs = null;
                     try
                     {
-                        fs = new FileStream(renderPath, FileMode.Create);
+                        fs = new FileStream(tempPath, FileMode.Create);
                         fs.Write(content, 0, content.Length);
                         
                     }
@@ -438,7 +438,7 @@ namespace RalsaRio.Material.Controllers
                     try
                     {
                         PPTClass pclass = new PPTClass();
-                        pclass.InsertImageToActivePPT(renderPath);
+                        pclass.InsertImageToActivePPT(tempPath);
                         
                         return new StringContent("{\"code\":0,\"msg\":\"插入当前幻灯片后\"}");
                     }
@@ -463,7 +463,7 @@ namespace RalsaRio.Material.Controllers
         ///<summary>素材下载按钮触发模块下载计数</summary>
         public IActionResult AddDownList()
         {
-            string json = "{\"mid\":" + Parameters["mid"] + ",\"contentid\":" + Parameters["mid"] + ",\"ctype\":" + (int)3 + ",\"isbuy\":false}";
+            string json = "{\"mid\":" + Parameters["mid"] + ",\"contentid\":" + Parameters["mid"] + ",\"ctype\":" + (int)GlobalEnums.ProductType.Material + ",\"isbuy\":false}";
             string res = MaterialModel.AddDownloaded(json);
             return new StringContent(res);
         }
@@ -471,7 +471,7 @@ namespace RalsaRio.Material.Controllers
         ///<summary>加入素材收藏</summary>
         public IActionResult AddFavList()
         {
-            string json = "{\"contentid\":" + Parameters["mid"] + ",\"ctype\":" + (int)3 + "}";
+            string json = "{\"contentid\":" + Parameters["mid"] + ",\"ctype\":" + (int)GlobalEnums.ProductType.Material + "}";
             string res = MaterialModel.AddFav(json);
             return new StringContent(res);
         }
@@ -481,9 +481,9 @@ namespace RalsaRio.Material.Controllers
             if (GlobalStates.IsActiveServerLogined)
             {
                 JObject para = JObject.Parse(Parameters["json"]);
-                para.Add("ctype", 3);
-                var pppResult = GlobalServices.RequestService.RequestData(WebService.Account, 1, "User", "GetFavoriteList", JsonConvert.SerializeObject(para));
-                return new StringContent(pppResult);
+                para.Add("ctype", (int)GlobalEnums.ProductType.Material);
+                var result = GlobalServices.RequestService.RequestData(WebService.Account, 1, "User", "GetFavoriteList", JsonConvert.SerializeObject(para));
+                return new StringContent(result);
             }
             else
             {
@@ -496,10 +496,10 @@ namespace RalsaRio.Material.Controllers
             if (GlobalStates.IsActiveServerLogined)
             {
                 JObject para = JObject.Parse(Parameters["json"]);
-                para.Add("ctype", 3);
+                para.Add("ctype", (int)GlobalEnums.ProductType.Material);
                 para.Add("isbuy", -1);
-                var pppResult = GlobalServices.RequestService.RequestData(WebService.Account, 1, "User", "GetUsedList", JsonConvert.SerializeObject(para));
-                return new StringContent(pppResult);
+                var result = GlobalServices.RequestService.RequestData(WebService.Account, 1, "User", "GetUsedList", JsonConvert.SerializeObject(para));
+                return new StringContent(result);
             }
             else
             {
@@ -511,9 +511,9 @@ namespace RalsaRio.Material.Controllers
         {
             if (GlobalStates.IsActiveServerLogined)
             {
-                string json = "{\"contentid\":" + Parameters["mid"] + ",\"ctype\":" + (int)3 + "}";
-                var pppResult = GlobalServices.RequestService.RequestData(WebService.Account, 1, "User", "GetFavState", json);
-                return new StringContent(pppResult);
+                string json = "{\"contentid\":" + Parameters["mid"] + ",\"ctype\":" + (int)GlobalEnums.ProductType.Material + "}";
+                var result = GlobalServices.RequestService.RequestData(WebService.Account, 1, "User", "GetFavState", json);
+                return new StringContent(result);
             }
             else
             {
@@ -524,18 +524,18 @@ namespace RalsaRio.Material.Controllers
 
         public IActionResult GetDownPer()
         {
-            string mID = Parameters["filepath"];
-            if (GlobalStates.DTaskDatas.ContainsKey(mID))
+            string filePath = Parameters["filepath"];
+            if (GlobalStates.DTaskDatas.ContainsKey(filePath))
             {
-                if (GlobalStates.DTaskDatas[mID].State == DTaskState.Failed || GlobalStates.DTaskDatas[mID].State == DTaskState.Copying)
+                if (GlobalStates.DTaskDatas[filePath].State == DTaskState.Failed || GlobalStates.DTaskDatas[filePath].State == DTaskState.Copying)
                 {
                     return new StringContent("-1");
                 }
-                if (GlobalStates.DTaskDatas[mID].State == DTaskState.Completed)
+                if (GlobalStates.DTaskDatas[filePath].State == DTaskState.Completed)
                 {
                     return new StringContent("100");
                 }
-                return new StringContent(GlobalStates.DTaskDatas[mID].Percentage.ToString());
+                return new StringContent(GlobalStates.DTaskDatas[filePath].Percentage.ToString());
             }
             return new StringContent("-1");
         }

@@ -34,15 +34,15 @@ namespace RalsaRio.Material.Models
                 {
                     return result;
                 }
-                JToken MyTags;
+                JToken tags;
                 foreach (JObject item in returnedResult["query"])
                 {
-                    MyTags = JToken.FromObject(
+                    tags = JToken.FromObject(
                         returnedResult["Tags"].Where(
                             tag => (int)tag["MID"] == (int)item["MID"]
                         )
                     );
-                    item.Add("Tags", MyTags);
+                    item.Add("Tags", tags);
                 }
 
                 returnedResult.Remove("Tags");
@@ -91,7 +91,7 @@ namespace RalsaRio.Material.Models
         {
             if (!GlobalStates.IsActiveServerLogined)
             {
-                return ReturnJsonResult(3, "请先登录");
+                return ReturnJsonResult((int)GlobalEnums.ForumStatus.NotLogined, "请先登录");
             }
             else 
             {
@@ -116,7 +116,7 @@ namespace RalsaRio.Material.Models
         {
             if (!GlobalStates.IsActiveServerLogined)
             {
-                return ReturnJsonResult(3, "请先登录");
+                return ReturnJsonResult((int)GlobalEnums.ForumStatus.NotLogined, "请先登录");
             }
             else 
             {
@@ -145,21 +145,19 @@ namespace RalsaRio.Material.Models
                 );
         }
 
-        public static string ReturnJsonResult(int code, object obj)
+        public static string ReturnJsonResult(int code, object msg)
         {
-            var msg = JsonConvert.SerializeObject(obj, new IsoDateTimeConverter());
+            var msgJson = JsonConvert.SerializeObject(msg, new IsoDateTimeConverter());
 
-            var str = "{\"code\":" + code + ",\"msg\":" + msg + "}";
-            return str;
+            return "{\"code\":" + code + ",\"msg\":" + msgJson + "}";
         }
 
         public static string ReturnJsonResult(int code, object msg, object result)
         {
-            var msgg = JsonConvert.SerializeObject(msg, new IsoDateTimeConverter());
-            var results = JsonConvert.SerializeObject(result, new IsoDateTimeConverter());
-            var str = "{\"code\":" + code + ",\"msg\":" + msgg + ",\"result\":" + results+"}";
+            var msgJson = JsonConvert.SerializeObject(msg, new IsoDateTimeConverter());
+            var resultJson = JsonConvert.SerializeObject(result, new IsoDateTimeConverter());
             
-            return str;
+            return "{\"code\":" + code + ",\"msg\":" + msgJson + ",\"result\":" + resultJson+"}";
         }
         #endregion
     }
