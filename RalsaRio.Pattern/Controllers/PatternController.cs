@@ -344,19 +344,19 @@ namespace RalsaRio.Pattern.Controllers
             string PermissionInfo = PatternModel.CheckPatternPermission(json);
             JObject jobj1 = JObject.Parse(PermissionInfo);
 
-            string res = jobj["FilePath"].Value<string>();
+            string filePath = jobj["FilePath"].Value<string>();
             int FileSize = jobj["FileSize"].Value<int>();
 
             #endregion
 
-            string strFilePath = GlobalConstants.DataPath + "\\" + res.Substring(0, 2) +@"\"+ res;
-            if (!IsUnderFolder(GlobalConstants.DataPath, strFilePath) || !IsUnderFolder(GlobalConstants.TempFilePath, GlobalConstants.TempFilePath + "\\" + res))
+            string path = GlobalConstants.DataPath + "\\" + filePath.Substring(0, 2) +@"\"+ filePath;
+            if (!IsUnderFolder(GlobalConstants.DataPath, path) || !IsUnderFolder(GlobalConstants.TempFilePath, GlobalConstants.TempFilePath + "\\" + filePath))
             {
                 return new StringContent("{\"code\":-2,\"msg\":\"文件不存在，请重新下载！\"}");
             }
             if (jobj1["code"].Value<int>() == 0)
             {
-                if (!System.IO.File.Exists(strFilePath))
+                if (!System.IO.File.Exists(path))
                 {
                     return new StringContent("{\"code\":-2,\"msg\":\"文件不存在，请重新下载！\"}");
                 }
@@ -364,24 +364,24 @@ namespace RalsaRio.Pattern.Controllers
                 byte[] fileBytes = new byte[] { };
                 try
                 {
-                    fileBytes = GlobalServices.CommonService.DecryptFile(strFilePath);                        
+                    fileBytes = GlobalServices.CommonService.DecryptFile(path);                        
                 }
                 catch
                 {
-                    fileBytes = System.IO.File.ReadAllBytes(strFilePath);
+                    fileBytes = System.IO.File.ReadAllBytes(path);
                 }
 
                 if (fileBytes.Length != FileSize)
                 {
-                    System.IO.File.Delete(strFilePath);
+                    System.IO.File.Delete(path);
                     return new StringContent("{\"code\":-2,\"msg\":\"文件不存在，请重新下载！\"}");
                 }
 
-                string fileName = GlobalConstants.TempFilePath + "\\" + res;
+                string tempPath = GlobalConstants.TempFilePath + "\\" + filePath;
 
-                if (System.IO.File.Exists(fileName))
+                if (System.IO.File.Exists(tempPath))
                 {
-                    System.Diagnostics.Process.Start(fileName);
+                    System.Diagnostics.Process.Start(tempPath);
                     return new StringContent("{\"code\":0,\"msg\":0}");
                 }
 
@@ -391,7 +391,7 @@ namespace RalsaRio.Pattern.Controllers
                 System.IO.FileStream fStream = null;
                 try
                 {
-                    fStream = new System.IO.FileStream(fileName, System.IO.FileMode.Create, System.IO.FileAccess.ReadWrite);
+                    fStream = new System.IO.FileStream(tempPath, System.IO.FileMode.Create, System.IO.FileAccess.ReadWrite);
                     fStream.Write(fileBytes, 0, fileBytes.Length);                                        
                 }
                 catch (Exception e)
@@ -408,8 +408,8 @@ namespace RalsaRio.Pattern.Controllers
                         GC.Collect();
                     }
                 }
-                System.IO.File.SetAttributes(fileName, System.IO.FileAttributes.ReadOnly);
-                System.Diagnostics.Process.Start(fileName);
+                System.IO.File.SetAttributes(tempPath, System.IO.FileAttributes.ReadOnly);
+                System.Diagnostics.Process.Start(tempPath);
 
                 return new StringContent("{\"code\":0,\"msg\":0}");
             }
@@ -428,20 +428,20 @@ namespace RalsaRio.Pattern.Controllers
             string PermissionInfo = PatternModel.CheckPatternPermission(json);
             JObject jobj1 = JObject.Parse(PermissionInfo);
 
-            string res = jobj["FilePath"].Value<string>();
+            string filePath = jobj["FilePath"].Value<string>();
             int FileSize = jobj["FileSize"].Value<int>();
             int oper = jobj["oper"].Value<int>();
             #endregion
 
-            string strFilePath = GlobalConstants.DataPath + "\\" + res.Substring(0, 2) + @"\" + res;
-            if (!IsUnderFolder(GlobalConstants.DataPath, strFilePath) || !IsUnderFolder(GlobalConstants.TempFilePath, GlobalConstants.TempFilePath + "\\" + res))
+            string path = GlobalConstants.DataPath + "\\" + filePath.Substring(0, 2) + @"\" + filePath;
+            if (!IsUnderFolder(GlobalConstants.DataPath, path) || !IsUnderFolder(GlobalConstants.TempFilePath, GlobalConstants.TempFilePath + "\\" + filePath))
             {
                 return new StringContent("{\"code\":-2,\"msg\":\"文件不存在，请重新下载！\"}");
             }
 
             if (jobj1["code"].Value<int>() == 0)
             {
-                if (!System.IO.File.Exists(strFilePath))
+                if (!System.IO.File.Exists(path))
                 {
                     return new StringContent("{\"code\":-2,\"msg\":\"文件不存在，请重新下载！\"}");
                 }
@@ -450,24 +450,24 @@ namespace RalsaRio.Pattern.Controllers
                 byte[] fileBytes = new byte[] { };
                 try
                 {
-                    fileBytes = GlobalServices.CommonService.DecryptFile(strFilePath);
+                    fileBytes = GlobalServices.CommonService.DecryptFile(path);
                 }
                 catch
                 {
-                    fileBytes = System.IO.File.ReadAllBytes(strFilePath);
+                    fileBytes = System.IO.File.ReadAllBytes(path);
                 }
 
                 if (fileBytes.Length != FileSize)
                 {
-                    System.IO.File.Delete(strFilePath);
+                    System.IO.File.Delete(path);
                     return new StringContent("{\"code\":-2,\"msg\":\"文件不存在，请重新下载！\"}");
                 }
 
-                string fileName = GlobalConstants.TempFilePath + "\\" + res;
+                string tempPath = GlobalConstants.TempFilePath + "\\" + filePath;
 
-                if (System.IO.File.Exists(fileName))
+                if (System.IO.File.Exists(tempPath))
                 {
-                    return new StringContent(PatternModel.ApplyPattern(fileName, oper));
+                    return new StringContent(PatternModel.ApplyPattern(tempPath, oper));
                 }
 
                 if (!System.IO.Directory.Exists(GlobalConstants.TempFilePath)) System.IO.Directory.CreateDirectory(GlobalConstants.TempFilePath);
@@ -476,7 +476,7 @@ namespace RalsaRio.Pattern.Controllers
                 System.IO.FileStream fStream = null;
                 try
                 {
-                    fStream = new System.IO.FileStream(fileName, System.IO.FileMode.Create, System.IO.FileAccess.ReadWrite);
+                    fStream = new System.IO.FileStream(tempPath, System.IO.FileMode.Create, System.IO.FileAccess.ReadWrite);
                     fStream.Write(fileBytes, 0, fileBytes.Length);
                 }
                 catch (Exception e)
@@ -493,9 +493,9 @@ namespace RalsaRio.Pattern.Controllers
                         GC.Collect();
                     }
                 }
-                System.IO.File.SetAttributes(fileName, System.IO.FileAttributes.ReadOnly);
+                System.IO.File.SetAttributes(tempPath, System.IO.FileAttributes.ReadOnly);
 
-                return new StringContent(PatternModel.ApplyPattern(fileName, oper));
+                return new StringContent(PatternModel.ApplyPattern(tempPath, oper));
             }
             else
             {

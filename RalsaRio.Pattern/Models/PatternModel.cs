@@ -53,8 +53,7 @@ namespace RalsaRio.Pattern.Models
                 return ReturnJsonResult((int)GlobalEnums.ForumStatus.NotLogined, "请先登录");
             }
 
-            string result = GlobalServices.RequestService.RequestData(WebService.Account, 1, "User", "InsertUsed", new string[] { json });
-            return result;
+            return GlobalServices.RequestService.RequestData(WebService.Account, 1, "User", "InsertUsed", new string[] { json });
         }
 
         public static string AddFav(string json)
@@ -111,17 +110,17 @@ namespace RalsaRio.Pattern.Models
         }
 
 
-        public static string ReturnJsonResult(int code, object obj)
+        public static string ReturnJsonResult(int code, object msg)
         {
-            string result = JsonConvert.SerializeObject(obj, new Newtonsoft.Json.Converters.IsoDateTimeConverter());
-            return "{\"code\":" + code + ",\"msg\":" + result + "}";
+            string msgJson = JsonConvert.SerializeObject(msg, new Newtonsoft.Json.Converters.IsoDateTimeConverter());
+            return "{\"code\":" + code + ",\"msg\":" + msgJson + "}";
         }
 
         public static string ReturnJsonResult(int code, object msg, object result)
         {
-            string msgAreult = JsonConvert.SerializeObject(msg, new Newtonsoft.Json.Converters.IsoDateTimeConverter());
-            string resultAreult = JsonConvert.SerializeObject(result, new Newtonsoft.Json.Converters.IsoDateTimeConverter());
-            return "{\"code\":" + code + ",\"msg\":" + msgAreult + ",\"result\":" + resultAreult + "}";
+            string msgJson = JsonConvert.SerializeObject(msg, new Newtonsoft.Json.Converters.IsoDateTimeConverter());
+            string resultJson = JsonConvert.SerializeObject(result, new Newtonsoft.Json.Converters.IsoDateTimeConverter());
+            return "{\"code\":" + code + ",\"msg\":" + msgJson + ",\"result\":" + resultJson + "}";
         }
     }
 }
