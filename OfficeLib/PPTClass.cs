@@ -204,7 +204,7 @@ namespace OfficeLib
             {
                 throw new Exception("打开错误");
             }
-            int afterSlideIndex;
+            int slideIndex;
             if (Convert.ToDouble(my_PPT.Version, System.Globalization.CultureInfo.InvariantCulture) < 12.0)
                 throw new Exception("必须安装Office2007或Office2010");
             if (my_PPT.Presentations.Count < 1)
@@ -215,7 +215,7 @@ namespace OfficeLib
             // master's first custom layout.
             if (my_PPT.ActivePresentation.Slides.Count == 0)
             {
-                afterSlideIndex = 1;
+                slideIndex = 1;
                 my_PPT.ActivePresentation.Slides.AddSlide(1, my_PPT.ActivePresentation.SlideMaster.CustomLayouts[1]);
             }
             else
@@ -224,17 +224,17 @@ namespace OfficeLib
                  {
                      // The picture goes onto the selected slide itself, not after it, so the index
                      // is used unchanged.
-                     afterSlideIndex = my_PPT.ActiveWindow.Selection.SlideRange.SlideIndex;
+                     slideIndex = my_PPT.ActiveWindow.Selection.SlideRange.SlideIndex;
                  }
                  catch (Exception ex)
                  {
-                     afterSlideIndex = my_PPT.ActivePresentation.Slides.Count;
+                     slideIndex = my_PPT.ActivePresentation.Slides.Count;
                  }
             }
     
             // Position 0,0 with width and height -1 keeps the picture's own size; it is linked to
             // the file and also saved with the presentation.
-            my_PPT.ActivePresentation.Slides[afterSlideIndex].Shapes.AddPicture(insertFilePath, MsoTriState.msoTrue,
+            my_PPT.ActivePresentation.Slides[slideIndex].Shapes.AddPicture(insertFilePath, MsoTriState.msoTrue,
                                                                                    MsoTriState.msoTrue, 0.0F,
                                                                                    0.0F, -1.0F, -1.0F);
 
