@@ -147,12 +147,12 @@ namespace RalsaRio.Shell
         /// <param name="code">返回代码</param>
         /// <param name="obj">返回内容</param>
         /// <returns></returns>
-        public static string ReturnJsonResult(int code, object obj)
+        public static string ReturnJsonResult(int code, object msg)
         {
-            string msg = JsonConvert.SerializeObject(obj,new IsoDateTimeConverter());
-            // msg is already JSON and is inserted raw, so strings keep their quotes. For example,
+            string msgJson = JsonConvert.SerializeObject(msg,new IsoDateTimeConverter());
+            // msgJson is already JSON and is inserted raw, so strings keep their quotes. For example,
             // code 0 with "ok" gives {"code":0,"msg":"ok"}. Dates are written in ISO 8601 form.
-            return @"{""code"":" + code + @",""msg"":" + msg + @"}";
+            return @"{""code"":" + code + @",""msg"":" + msgJson + @"}";
         }
 
         /// <summary>
@@ -164,11 +164,11 @@ namespace RalsaRio.Shell
         /// <returns></returns>
         public static string ReturnJsonResult(int code, object msg, object result)
         {
-            string _msg = JsonConvert.SerializeObject(msg, new IsoDateTimeConverter());
-            string _result = JsonConvert.SerializeObject(result, new IsoDateTimeConverter());
+            string msgJson = JsonConvert.SerializeObject(msg, new IsoDateTimeConverter());
+            string resultJson = JsonConvert.SerializeObject(result, new IsoDateTimeConverter());
             // Same shape with an added "result" member. Each part is serialized separately, so a
             // null msg or result appears as null.
-            return @"{""code"":" + code + @",""msg"":" + _msg + @",""result"":" + _result + @"}";
+            return @"{""code"":" + code + @",""msg"":" + msgJson + @",""result"":" + resultJson + @"}";
         }
 
     }

@@ -344,10 +344,10 @@ namespace RalsaRio.Help.Models
             return answersHtml;
         }
 
-        public static string ReturnJsonResult(int code, object obj)
+        public static string ReturnJsonResult(int code, object msg)
 		{
-			string json = JsonConvert.SerializeObject(obj, new JsonConverter[] { new IsoDateTimeConverter() });
-			return string.Concat(new object[] { "{\"code\":", code, ",\"msg\":", json, "}" });
+			string msgJson = JsonConvert.SerializeObject(msg, new JsonConverter[] { new IsoDateTimeConverter() });
+			return string.Concat(new object[] { "{\"code\":", code, ",\"msg\":", msgJson, "}" });
 		}
 
 		public static string ReturnJsonResult(int code, object msg, object result)

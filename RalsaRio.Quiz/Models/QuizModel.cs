@@ -93,13 +93,13 @@ namespace RalsaRio.Quiz.Models
         /// <param name="code">要返回的代码</param>
         /// <param name="obj">返回的消息\结果对象只提供不带结果集的返回，结果为该JSON对象的result的属性</param>
         /// <returns>含有result的最简洁的JSON字符串对象</returns>
-        public static string ReturnJsonResult(int code, object obj)
+        public static string ReturnJsonResult(int code, object msg)
         {
             // Dates are written in ISO 8601 form.
-            var msg = JsonConvert.SerializeObject(obj, new Json.Converters.IsoDateTimeConverter());
-            // The reply is concatenated by hand; msg is already JSON text, so a string becomes
+            var msgJson = JsonConvert.SerializeObject(msg, new Json.Converters.IsoDateTimeConverter());
+            // The reply is concatenated by hand; msgJson is already JSON text, so a string becomes
             // quoted and null becomes null, for example {"code":0,"msg":"ok"}.
-            return "{\"code\":" + code + ",\"msg\":" + msg + "}";
+            return "{\"code\":" + code + ",\"msg\":" + msgJson + "}";
         }
 
         /// <summary>

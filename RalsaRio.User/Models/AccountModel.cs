@@ -133,11 +133,11 @@ namespace RalsaRio.User.Models
         /// <param name="code"></param>
         /// <param name="obj"></param>
         /// <returns></returns>
-        public static string ReturnJsonResult(int code, object obj)
+        public static string ReturnJsonResult(int code, object msg)
         {
             // The code is concatenated as raw digits and msg is serialized JSON, so the output
             // stays valid JSON for any message text; dates come out in ISO 8601 form.
-            return @"{""code"":" + code + @",""msg"":" + JsonConvert.SerializeObject(obj, new IsoDateTimeConverter()) + "}";
+            return @"{""code"":" + code + @",""msg"":" + JsonConvert.SerializeObject(msg, new IsoDateTimeConverter()) + "}";
         }
 
         /// <summary>

@@ -38,11 +38,11 @@ namespace RalsaRio.User.Models
         /// <param name="code"></param>
         /// <param name="obj"></param>
         /// <returns></returns>
-        public static string ReturnJsonResult(int code, object obj)
+        public static string ReturnJsonResult(int code, object msg)
         {
             // Same envelope as the account handlers, so clients can read both replies the same
             // way.
-            return @"{""code"":" + code + @",""msg"":" + JsonConvert.SerializeObject(obj, new IsoDateTimeConverter()) + "}";
+            return @"{""code"":" + code + @",""msg"":" + JsonConvert.SerializeObject(msg, new IsoDateTimeConverter()) + "}";
         }
 
         #endregion

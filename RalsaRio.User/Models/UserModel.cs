@@ -407,23 +407,23 @@ namespace RalsaRio.User.Models
         /// </summary>
         /// <param name="code">代码</param>
         /// <param name="obj">附带的数据，如果是字符还会加上双引号</param>
-        public static string ReturnJsonResult(int code, object obj)
+        public static string ReturnJsonResult(int code, object msg)
         {
 
-            string info = JsonConvert.SerializeObject(obj, new Newtonsoft.Json.Converters.IsoDateTimeConverter());
+            string msgJson = JsonConvert.SerializeObject(msg, new Newtonsoft.Json.Converters.IsoDateTimeConverter());
 
-            return "{\"code\":" + code + ",\"msg\":" + info + "}";
+            return "{\"code\":" + code + ",\"msg\":" + msgJson + "}";
         }
 
         public static string ReturnJsonResult(int code, object msg,object result)
         {
 
-            string info = JsonConvert.SerializeObject(msg, new Newtonsoft.Json.Converters.IsoDateTimeConverter());
+            string msgJson = JsonConvert.SerializeObject(msg, new Newtonsoft.Json.Converters.IsoDateTimeConverter());
 
             string resultJson = JsonConvert.SerializeObject(result, new Newtonsoft.Json.Converters.IsoDateTimeConverter());
 
 
-            return "{\"code\":" + code + ",\"msg\":" + info + ",\"result\":" + resultJson +"}";
+            return "{\"code\":" + code + ",\"msg\":" + msgJson + ",\"result\":" + resultJson +"}";
         }
 
         public static string UploadFace(string json)
