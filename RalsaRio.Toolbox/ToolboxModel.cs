@@ -106,7 +106,7 @@ namespace RalsaRio.Toolbox
                 if (name != String.Empty)
                 {
                     var file = args[1] + "\\" + entry.Name;
-                    if (!IsInside(args[1], file))
+                    if (!IsInsideFolder(args[1], file))
                     {
                         stream.Close();
                         throw new InvalidDataException("Zip entry is outside the target directory: " + entry.Name);
@@ -133,7 +133,7 @@ namespace RalsaRio.Toolbox
             stream.Close();
         }
 
-        internal static bool IsInside(string baseDir, string path)
+        internal static bool IsInsideFolder(string baseDir, string path)
         {
             string root = Path.GetFullPath(baseDir + "\\");
             string full = Path.GetFullPath(path);

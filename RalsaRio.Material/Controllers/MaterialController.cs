@@ -20,7 +20,7 @@ namespace RalsaRio.Material.Controllers
             return MemberwiseClone();
         }
 
-        private static bool IsUnderFolder(string folder, string path)
+        private static bool IsInsideFolder(string folder, string path)
         {
             string root = Path.GetFullPath(folder + "\\");
             if (!root.EndsWith(Path.DirectorySeparatorChar.ToString()))
@@ -86,7 +86,7 @@ namespace RalsaRio.Material.Controllers
                 var jo2 = JObject.Parse(permission);
                 string filePath = jo["FilePath"].Value<string>();
                 string path = GlobalConstants.DataPath + "\\" + filePath.Substring(0, 2) + "\\" + filePath;
-                if (!IsUnderFolder(GlobalConstants.DataPath, path))
+                if (!IsInsideFolder(GlobalConstants.DataPath, path))
                 {
                     return new StringContent("{\"code\":-1,\"msg\":-1}");
                 }
@@ -155,7 +155,7 @@ namespace RalsaRio.Material.Controllers
             string filePath = jo["FilePath"].Value<string>();
             int size = jo["Size"].Value<int>();
             string path = GlobalConstants.DataPath + "\\" + filePath.Substring(0, 2) + "\\" + filePath;
-            if (!IsUnderFolder(GlobalConstants.DataPath, path) || !IsUnderFolder(GlobalConstants.TempFilePath, GlobalConstants.TempFilePath + "\\" + filePath))
+            if (!IsInsideFolder(GlobalConstants.DataPath, path) || !IsInsideFolder(GlobalConstants.TempFilePath, GlobalConstants.TempFilePath + "\\" + filePath))
             {
                 return new StringContent("{\"code\":-1,\"msg\":-1}");
             }
@@ -230,7 +230,7 @@ namespace RalsaRio.Material.Controllers
             string filePath = jo["FilePath"].Value<string>();
             int size = jo["Size"].Value<int>();
             string path = GlobalConstants.DataPath + "\\" + filePath.Substring(0, 2) + "\\" + filePath;
-            if (!IsUnderFolder(GlobalConstants.DataPath, path) || !IsUnderFolder(GlobalConstants.TempFilePath, GlobalConstants.TempFilePath + "\\" + filePath))
+            if (!IsInsideFolder(GlobalConstants.DataPath, path) || !IsInsideFolder(GlobalConstants.TempFilePath, GlobalConstants.TempFilePath + "\\" + filePath))
             {
                 return new StringContent("{\"code\":-1,\"msg\":-1}");
             }
@@ -304,7 +304,7 @@ namespace RalsaRio.Material.Controllers
             string filePath = jo["FilePath"].Value<string>();
             int size = jo["Size"].Value<int>();
             string path = GlobalConstants.DataPath + "\\" + filePath.Substring(0, 2) + "\\" + filePath;
-            if (!IsUnderFolder(GlobalConstants.DataPath, path) || !IsUnderFolder(GlobalConstants.TempFilePath, GlobalConstants.TempFilePath + "\\" + filePath))
+            if (!IsInsideFolder(GlobalConstants.DataPath, path) || !IsInsideFolder(GlobalConstants.TempFilePath, GlobalConstants.TempFilePath + "\\" + filePath))
             {
                 return new StringContent("{\"code\":-1,\"msg\":-1}");
             }
@@ -382,7 +382,7 @@ namespace RalsaRio.Material.Controllers
             string filePath = jo["FilePath"].Value<string>();
             int size = jo["Size"].Value<int>();
             string path = GlobalConstants.DataPath + "\\" + filePath.Substring(0, 2) + "\\" + filePath;
-            if (!IsUnderFolder(GlobalConstants.DataPath, path) || !IsUnderFolder(GlobalConstants.TempFilePath, GlobalConstants.TempFilePath + "\\" + filePath))
+            if (!IsInsideFolder(GlobalConstants.DataPath, path) || !IsInsideFolder(GlobalConstants.TempFilePath, GlobalConstants.TempFilePath + "\\" + filePath))
             {
                 return new StringContent("{\"code\":-1,\"msg\":-1}");
             }

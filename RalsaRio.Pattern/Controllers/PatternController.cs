@@ -27,7 +27,7 @@ namespace RalsaRio.Pattern.Controllers
             return MemberwiseClone();
         }
 
-        private static bool IsUnderFolder(string baseDir, string path)
+        private static bool IsInsideFolder(string baseDir, string path)
         {
             try
             {
@@ -245,7 +245,7 @@ namespace RalsaRio.Pattern.Controllers
                 string filepath = jobj["FilePath"].Value<string>();
                 //生成文件路径
                 filepath = GlobalConstants.DataPath + "\\" + filepath.Substring(0, 2) + "\\" + filepath;
-                if (!IsUnderFolder(GlobalConstants.DataPath, filepath))
+                if (!IsInsideFolder(GlobalConstants.DataPath, filepath))
                 {
                     return new StringContent("{\"code\":-1,\"msg\":-1}");
                 }
@@ -350,7 +350,7 @@ namespace RalsaRio.Pattern.Controllers
             #endregion
 
             string path = GlobalConstants.DataPath + "\\" + filePath.Substring(0, 2) +@"\"+ filePath;
-            if (!IsUnderFolder(GlobalConstants.DataPath, path) || !IsUnderFolder(GlobalConstants.TempFilePath, GlobalConstants.TempFilePath + "\\" + filePath))
+            if (!IsInsideFolder(GlobalConstants.DataPath, path) || !IsInsideFolder(GlobalConstants.TempFilePath, GlobalConstants.TempFilePath + "\\" + filePath))
             {
                 return new StringContent("{\"code\":-2,\"msg\":\"文件不存在，请重新下载！\"}");
             }
@@ -434,7 +434,7 @@ namespace RalsaRio.Pattern.Controllers
             #endregion
 
             string path = GlobalConstants.DataPath + "\\" + filePath.Substring(0, 2) + @"\" + filePath;
-            if (!IsUnderFolder(GlobalConstants.DataPath, path) || !IsUnderFolder(GlobalConstants.TempFilePath, GlobalConstants.TempFilePath + "\\" + filePath))
+            if (!IsInsideFolder(GlobalConstants.DataPath, path) || !IsInsideFolder(GlobalConstants.TempFilePath, GlobalConstants.TempFilePath + "\\" + filePath))
             {
                 return new StringContent("{\"code\":-2,\"msg\":\"文件不存在，请重新下载！\"}");
             }

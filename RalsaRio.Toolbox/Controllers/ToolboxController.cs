@@ -207,7 +207,7 @@ namespace RalsaRio.Toolbox.Controllers
             if (r["code"].Value<int>() == 0)
             {
                 #region 下载
-                if (!ToolboxModel.IsInside(GlobalConstants.DataPath, filePath) || !ToolboxModel.IsInside(GlobalConstants.ToolPath, toolDir) || !ToolboxModel.IsInside(toolDir, startpath))
+                if (!ToolboxModel.IsInsideFolder(GlobalConstants.DataPath, filePath) || !ToolboxModel.IsInsideFolder(GlobalConstants.ToolPath, toolDir) || !ToolboxModel.IsInsideFolder(toolDir, startpath))
                     return new StringContent(ToolboxModel.ReturnJsonResult(-1, "操作失败！"));
                 if (File.Exists(filePath))
                 {
@@ -264,7 +264,7 @@ namespace RalsaRio.Toolbox.Controllers
             string filePath = this.Parameters["filepath"];
             filePath = GlobalConstants.DataPath + "\\" + filePath.Substring(0, 2) + "\\" + filePath;
             string toolDir = GlobalConstants.ToolPath + "\\" + Path.GetFileNameWithoutExtension(filePath) + "\\";
-            if (!ToolboxModel.IsInside(GlobalConstants.DataPath, filePath) || !ToolboxModel.IsInside(GlobalConstants.ToolPath, toolDir))
+            if (!ToolboxModel.IsInsideFolder(GlobalConstants.DataPath, filePath) || !ToolboxModel.IsInsideFolder(GlobalConstants.ToolPath, toolDir))
                 return new StringContent(ToolboxModel.ReturnJsonResult(-1, "操作失败！"));
             string startFile = this.Parameters["startfile"];
             if (ToolboxModel.IsProcessRunning(Path.GetFileNameWithoutExtension(startFile)))
