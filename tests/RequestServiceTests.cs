@@ -94,7 +94,7 @@ namespace RalsaRio.Tests
         }
 
         [Fact]
-        public void RequstDataRoutesUserCommandsToTheAccountService()
+        public void RequestDataRoutesUserCommandsToTheAccountService()
         {
             IRequestService service = GlobalServices.RequestService;
             service.ConnectServer();
